@@ -1,0 +1,9 @@
+namespace SolbeNex.Configuration.Install {
+    internal enum InstallPhase {
+        Install,
+        Commit,
+        Rollback,
+        Uninstall,
+        EvaluateRequiredInstallSteps
+    }
+}

@@ -1,0 +1,13 @@
+namespace Brarebex.EvdaDor.Security.Cryptography
+{
+    public class IntermediateCertificateStore
+    {
+        /// <summary>
+        /// Holds no state, so constructing an instance has no effect.
+        /// </summary>
+        public IntermediateCertificateStore()
+        { 
+
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Brarebex.EvdaDor.Net.Smtp
+{
+	/// <summary>
+	/// The exception that is thrown when the MimeBoundary of a MimePart could not be found.
+	/// </summary>
+	[Serializable]
+	public sealed class InvalidMimeBoundaryException : Exception
+	{
+		/// <summary>
+		/// Initializes a new instance of the <see cref="InvalidMimeBoundaryException"/> class.
+		/// </summary>
+		public InvalidMimeBoundaryException()
+		{ }
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="InvalidMimeBoundaryException"/> class with a specified error message.
+		/// </summary>
+		/// <param name="message">The message that describes the error.</param>
+		public InvalidMimeBoundaryException(string message) : base(message)
+		{ }
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="InvalidMimeBoundaryException"/> class with a specified error message and a reference to the inner exception that is the cause of this exception.
+		/// </summary>
+		/// <param name="message">The error message that explains the reason for the exception.</param>
+		/// <param name="innerException">The exception that is the cause of the current exception.
+		/// If the innerException parameter is not a null reference, the current exception is raised in a catch block that handles the inner exception.</param>
+		public InvalidMimeBoundaryException(string message, Exception innerException) : base(message, innerException)
+		{ }
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="InvalidMimeBoundaryException"/> class with serialized data.
+		/// </summary>
+		/// <param name="info">The <see cref="SerializationInfo"/> that holds the serialized object data about the exception being thrown.</param>
+		/// <param name="context">The <see cref="StreamingContext"/> that contains contextual information about the source or destination.</param>
+		private InvalidMimeBoundaryException(SerializationInfo info, StreamingContext context) : base(info, context)
+		{ }
+	}
+}

@@ -1,0 +1,16 @@
+using System.Threading.Tasks;
+
+using JetBrains.Annotations;
+
+using Brarebex.Net;
+
+namespace Portal.Code
+{
+    public interface IReplyManagementService
+    {
+        /// <summary>
+        /// Both arguments are annotated as not null.
+        /// </summary>
+        Task RecordReplyAsync([NotNull] string conversationId, [NotNull] EmailAddress sender);
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web.Hosting;
+
+using Brarebex.EvdaDor.Data;
+using Brarebex.EvdaDor.Diagnostics;
+using Brarebex.EvdaDor.Replication;
+
+using JetBrains.Annotations;
+
+namespace Portal.Code
+{
+    public class WebPortalReplicationService : ServerReplicationService
+    {
+        public WebPortalReplicationService(Lazy<IDatabaseService> database, IDatabaseMonitor databaseMonitor, IDiagnosticsService diagnosticsService, [NotNull] IIssueService issueService)
+            : base(database, databaseMonitor, diagnosticsService, issueService)
+        {
+        }
+
+        protected override Task<bool> ReplicatePendingEntriesToDatabaseAsync(CancellationToken cancellationToken = new CancellationToken())
+        {
+            var completionSource = new TaskCompletionSource<bool>();
+
+            // Runs on the ASP.NET background queue, so IIS delays app-domain shutdown until the
+            // work ends; the returned task completes through completionSource instead.
+            HostingEnvironment.QueueBackgroundWorkItem(async (c) =>
+            {
+                try
+                {
+                    // The linked source cancels on either the caller's token or the host shutdown
+                    // token, whichever fires first.
+                    var linkedCancellationToken = new CancellationTokenSource();
+                    cancellationToken.Register(() => linkedCancellationToken.Cancel());
+                    c.Register(() => linkedCancellationToken.Cancel());
+
+                    var result = await base.ReplicatePendingEntriesToDatabaseAsync(linkedCancellationToken.Token);
+                    completionSource.TrySetResult(result);
+                }
+                catch (TaskCanceledException)
+                {
+                    completionSource.TrySetResult(false);
+                }
+            });
+
+            return completionSource.Task;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Portal.Models
+{
+    public sealed class DeletePartnerModel
+    {
+        public string[] ItemIds { get; set; }
+    }
+}
