@@ -51,4 +51,63 @@ namespace Brarebex.EvdaDor.Configuration.Deployment
         public HttpServiceConfigUrlaclKey Key;
         public HttpServiceConfigUrlaclParam Param;
     }
+    [StructLayout(LayoutKind.Sequential)]
+    public struct HttpapiVersion
+    {
+        public ushort HttpApiMajorVersion;
+        public ushort HttpApiMinorVersion;
+
+        public HttpapiVersion(ushort majorVersion, ushort minorVersion)
+        {
+            HttpApiMajorVersion = majorVersion;
+            HttpApiMinorVersion = minorVersion;
+        }
+    }
+    /// <summary>
+    /// How the client certificate is checked; values are the native DefaultCertCheckMode bits.
+    /// </summary>
+    [Flags]
+    public enum HttpServiceConfigSslClientCertCheck : uint
+    {
+        Default = 0,
+        NoVerifyRevocation = 1,
+        CachedRevocationOnly = 2,
+        UseRevocationFreshnessTime = 4,
+        NoUsageCheck = 0x10000
+    }
+    [Flags]
+    public enum HttpServiceConfigSslFlag : uint
+    {
+        None = 0,
+        UseDsMapper = 1,
+        NegotiateClientCert = 2,
+        NoRawFilter = 4,
+        Reject = 8
+    }
+    [StructLayout(LayoutKind.Sequential)]
+    public struct HttpServiceConfigSslKey
+    {
+        /// <summary>
+        /// Points to the SOCKADDR of the IP address and port the certificate is bound to.
+        /// </summary>
+        public IntPtr pIpPort;
+    }
+    [StructLayout(LayoutKind.Sequential)]
+    public struct HttpServiceConfigSslSet
+    {
+        public HttpServiceConfigSslKey KeyDesc;
+        public HttpServiceConfigSslParam ParamDesc;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct HttpServiceConfigSslSniKey
+    {
+        public SockaddrStorage IpPort;
+        [MarshalAs(UnmanagedType.LPWStr)] public string Host;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct HttpServiceConfigSslSniSet
+    {
+        public HttpServiceConfigSslSniKey KeyDesc;
+        public HttpServiceConfigSslParam ParamDesc;
+    }
 }
