@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 
 using InfiniTec.Diagnostics;
+using Trace = InfiniTec.Diagnostics.Trace;
 
 using JetBrains.Annotations;
 

@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using InfiniTec.Diagnostics;
+using Trace = InfiniTec.Diagnostics.Trace;
 using InfiniTec.Threading;
 using JetBrains.Annotations;
 using Brarebex.EvdaDor.IntranetServices;
