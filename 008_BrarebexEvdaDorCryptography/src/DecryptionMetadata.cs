@@ -3,9 +3,9 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Brarebex.EvdaDor.Security;
 using Brarebex.EvdaDor.Security.KeyManagement;
-using Brarebex.EvdaDor.Security.PublicKeyLookup;
 using Brarebex.Security.Cryptography;
 using Brarebex.Security.Cryptography.Keys;
+using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

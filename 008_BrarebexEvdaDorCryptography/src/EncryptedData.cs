@@ -1,4 +1,5 @@
 using Brarebex.Security.Cryptography.Keys;
+using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 using System.Security.Cryptography;
 
 namespace Brarebex.EvdaDor.Cryptography

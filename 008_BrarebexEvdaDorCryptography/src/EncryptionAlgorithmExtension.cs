@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using Brarebex.Security.Cryptography.Keys;
+using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

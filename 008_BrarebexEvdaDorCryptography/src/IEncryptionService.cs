@@ -1,6 +1,7 @@
 using System.IO;
 
 using Brarebex.Security.Cryptography.Keys;
+using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

@@ -3,7 +3,8 @@ using System.ComponentModel;
 namespace Brarebex.EvdaDor.Cryptography
 {
 	/// <summary>
-	/// NotYetIdentified and None cannot be turned into text by the converter.
+	/// NotYetIdentified, None, SignedAndEnveloped and MultipartEncrypted cannot be turned into text by
+	/// the converter; the last two describe the MIME structure rather than an smime-type parameter.
 	/// </summary>
 	[TypeConverter(typeof(SMimeTypeConverter))]
 	public enum SMimeType
@@ -20,6 +21,10 @@ namespace Brarebex.EvdaDor.Cryptography
 
 		NotYetIdentified,
 
-		AuthEnvelopedData
+		AuthEnvelopedData,
+
+		SignedAndEnveloped,
+
+		MultipartEncrypted
 	}
 }

@@ -125,7 +125,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 		/// <param name="boundary">The boundary.</param>
 		/// <param name="name">The name.</param>
 		/// <param name="additionalParameters">The additional parameters.</param>
-		public ContentTypeSmtpHeader(string mediaType, Encoding encoding, string boundary, string name,
+		public ContentTypeSmtpHeader(string mediaType, Encoding encoding = null, string boundary = null, string name = null,
 			params HeaderParameter[] additionalParameters) :
 				this(mediaType, encoding, boundary)
 		{

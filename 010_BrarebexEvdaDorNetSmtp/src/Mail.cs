@@ -171,7 +171,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 		{
 			// The first match in traversal order wins, so with several text parts of the same type
 			// only the earliest is used.
-			return GetAllMimePartsWithParents()
+			return this.GetAllMimePartsWithParents()
 				.FirstOrDefault(m => m.Child.IsBodyMimePart(type));
 		}
 

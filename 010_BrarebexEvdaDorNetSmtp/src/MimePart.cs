@@ -53,7 +53,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
         /// </summary>
         protected bool IsBodyPresent { get; set; }
 
-        protected Text.LineEndingType LineEndingType { get; private set; }
+        protected LineEndingType LineEndingType { get; private set; }
 
         public static Encoding FallbackSourceEncoding { get; set; } = Encoding.Default;
 
@@ -391,9 +391,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
             // Use the original line ending type for signature validation, as signatures may not verify if the line endings do not match.
             var writer = new StreamWriter(stream)
             {
-                NewLine = (serializationOptions.HasFlag(SerializationOptions.SerializeForSignatureValidation) && LineEndingType != Text.LineEndingType.Unknown
+                NewLine = (serializationOptions.HasFlag(SerializationOptions.SerializeForSignatureValidation) && LineEndingType != LineEndingType.Unknown
                         ? LineEndingType
-                        : Text.LineEndingType.CrLf).GetLineEnding()
+                        : LineEndingType.CrLf).GetLineEnding()
             };
 
             await headers.SerializeAsync(writer);
@@ -465,7 +465,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
         /// <param name="contentType">The mime type of the content.</param>
         /// <param name="headers">The headers of the mime part.</param>
         /// <param name="nestingLevel">The current nesting depth of the mime part.</param>
-        protected static MimePart ParseMimePart([NotNull] ILineReader reader, [CanBeNull] string contentType, [CanBeNull] SmtpHeaderCollection headers, int nestingLevel)
+        protected static MimePart ParseMimePart([NotNull] ILineReader reader, [CanBeNull] string contentType, [CanBeNull] SmtpHeaderCollection headers = null, int nestingLevel = 0)
 		{
 			if (reader == null)
 			{
@@ -534,7 +534,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 			MimePart mimePart = CreateMimePart(contentType, headers);
             // Every part created here records CRLF. SerializeHeadersAsync uses this value only
             // when serializing for signature validation.
-            mimePart.LineEndingType = Text.LineEndingType.CrLf;
+            mimePart.LineEndingType = LineEndingType.CrLf;
 
             // This position is taken after the headers, so RawContent holds only the body. Headers
             // are written separately from Headers on serialization, so header edits still take

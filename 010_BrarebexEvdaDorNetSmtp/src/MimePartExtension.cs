@@ -610,7 +610,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
                         SmtpContentFilterAction filterActionResult;
                         try
                         {
-                            using (var archive = ZipArchive.Open(await contentStream,
+                            using (var archive = SharpCompress.Archives.Zip.ZipArchive.Open(await contentStream,
                                                                  DefaultReaderOptionsWithEncoding))
                             {
                                 filterActionResult = filterSet.GetSmtpContentFilterAction(mimePart.Filename,

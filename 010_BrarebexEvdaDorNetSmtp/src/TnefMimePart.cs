@@ -394,13 +394,13 @@ namespace Brarebex.EvdaDor.Net.Smtp
         private static void SetFilenameEncoding(MimeEntity mimeEntity, ParameterEncodingMethod encodingMethod)
         {
             if (mimeEntity.ContentDisposition?.Parameters != null &&
-                mimeEntity.ContentDisposition.Parameters.TryGetValue("filename", out var filenameParameter))
+                mimeEntity.ContentDisposition.Parameters.TryGetValue("filename", out Parameter filenameParameter))
             {
                 filenameParameter.EncodingMethod = encodingMethod;
             }
 
             if (mimeEntity.ContentType?.Parameters != null &&
-                mimeEntity.ContentType.Parameters.TryGetValue("name", out var nameParameter))
+                mimeEntity.ContentType.Parameters.TryGetValue("name", out Parameter nameParameter))
             {
                 nameParameter.EncodingMethod = encodingMethod;
             }

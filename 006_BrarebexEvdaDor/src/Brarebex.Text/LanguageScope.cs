@@ -1,0 +1,45 @@
+using System;
+using System.Globalization;
+
+namespace Brarebex.Text
+{
+	/// <summary>
+	/// Switches the culture and the UI culture of the current context until the scope is disposed, which restores the
+	/// cultures that were active before.
+	/// </summary>
+	/// <example>
+	/// <code>using (new LanguageScope(CultureInfo.GetCultureInfo("de-DE"))) { ... }</code>
+	/// </example>
+	public sealed class LanguageScope : IDisposable
+	{
+		private readonly CultureInfo _PreviousCulture;
+		private readonly CultureInfo _PreviousUICulture;
+		private bool _IsDisposed;
+
+		public LanguageScope(CultureInfo culture)
+		{
+			if (culture == null)
+			{
+				throw new ArgumentNullException(nameof(culture));
+			}
+
+			_PreviousCulture = CultureInfo.CurrentCulture;
+			_PreviousUICulture = CultureInfo.CurrentUICulture;
+
+			CultureInfo.CurrentCulture = culture;
+			CultureInfo.CurrentUICulture = culture;
+		}
+
+		public void Dispose()
+		{
+			if (_IsDisposed)
+			{
+				return;
+			}
+
+			_IsDisposed = true;
+			CultureInfo.CurrentCulture = _PreviousCulture;
+			CultureInfo.CurrentUICulture = _PreviousUICulture;
+		}
+	}
+}

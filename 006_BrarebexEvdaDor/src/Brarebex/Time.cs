@@ -1,0 +1,18 @@
+using System;
+
+namespace Brarebex
+{
+	/// <summary>
+	/// The clock of the product: all code reads the current time through this class.
+	/// </summary>
+	public static class Time
+	{
+		/// <summary>
+		/// Gets the current local date and time.
+		/// </summary>
+		public static DateTime Now()
+		{
+			return DateTime.Now;
+		}
+	}
+}

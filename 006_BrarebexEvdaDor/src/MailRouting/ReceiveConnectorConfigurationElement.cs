@@ -1,0 +1,20 @@
+using System.Configuration;
+
+namespace Brarebex.EvdaDor.MailRouting
+{
+	/// <summary>
+	/// The settings shared by all kinds of receive connectors; each kind derives its own element.
+	/// </summary>
+	public abstract class ReceiveConnectorConfigurationElement : ConfigurationElement
+	{
+		/// <summary>
+		/// Gets or sets the name of the connector, which identifies it within its collection.
+		/// </summary>
+		[ConfigurationProperty("name", IsRequired = true, IsKey = true)]
+		public string Name
+		{
+			get { return (string)this["name"]; }
+			set { this["name"] = value; }
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Threading;
+
+using SharpCompress.Archives.Zip;
+
+using GZipStream = System.IO.Compression.GZipStream;
+
+namespace Brarebex.EvdaDor.MailValidation
+{
+	/// <summary>
+	/// The content filter rules that apply to one mail (sender and recipient), merged from all
+	/// content filter sets that apply.
+	/// </summary>
+	public interface IContentFilterSet
+	{
+		/// <summary>
+		/// Returns the action for a file, judged by name, media type and size.
+		/// </summary>
+		/// <param name="fileName">The file name.</param>
+		/// <param name="isOfMediaType">Tells whether the file is of a media type a filter entry names.</param>
+		/// <param name="mailIsTrusted">If set to <c>true</c>, the actions for trusted mails apply.</param>
+		/// <param name="recipientIsLocalUser">If set to <c>true</c>, the mail is sent to a local recipient.</param>
+		/// <param name="size">The size of the file, in bytes.</param>
+		/// <param name="isFileInArchive">If set to <c>true</c>, the file was found inside an archive.</param>
+		SmtpContentFilterAction GetSmtpContentFilterAction(string fileName, Func<string, bool> isOfMediaType, bool mailIsTrusted, bool recipientIsLocalUser, long size, bool isFileInArchive = false);
+
+		/// <summary>
+		/// Returns the action for a ZIP archive: the most severe of the action for the archive itself
+		/// and the actions for the files it contains.
+		/// </summary>
+		SmtpContentFilterAction GetSmtpContentFilterAction(string fileName, long fileSize, ZipArchive archive, bool mailIsTrusted, bool recipientIsLocalUser, CancellationToken cancellationToken);
+
+		/// <summary>
+		/// Returns the action for a GZIP file: the most severe of the action for the file itself and
+		/// the action for its decompressed content.
+		/// </summary>
+		SmtpContentFilterAction GetSmtpContentFilterAction(string fileName, long fileSize, GZipStream archive, bool mailIsTrusted, bool recipientIsLocalUser);
+	}
+}

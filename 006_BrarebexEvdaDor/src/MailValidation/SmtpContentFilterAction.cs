@@ -1,0 +1,42 @@
+using System;
+using System.Globalization;
+
+namespace Brarebex.EvdaDor.MailValidation
+{
+	/// <summary>
+	/// The action the content filter takes for one attachment of a mail.
+	/// </summary>
+	[Serializable]
+	public sealed class SmtpContentFilterAction
+	{
+		/// <summary>
+		/// Gets a new action of type <see cref="SmtpContentFilterActionType.None" />, the result when no
+		/// filter entry matches. Each call returns a new instance, because callers change the
+		/// returned action.
+		/// </summary>
+		public static SmtpContentFilterAction None => new SmtpContentFilterAction { ActionType = SmtpContentFilterActionType.None };
+
+		public SmtpContentFilterActionType ActionType { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether the recipient must enter a password to get the
+		/// attachment; such an attachment is always kept on the Web Portal.
+		/// </summary>
+		public bool IsAttachmentPasswordRequired { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether the attachment is uploaded to the Web Portal and
+		/// replaced by a download link.
+		/// </summary>
+		public bool KeepAttachmentOnWebPortal { get; set; }
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture,
+				"{0} (password required: {1}, keep on Web Portal: {2})",
+				ActionType,
+				IsAttachmentPasswordRequired,
+				KeepAttachmentOnWebPortal);
+		}
+	}
+}

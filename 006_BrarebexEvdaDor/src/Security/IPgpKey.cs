@@ -1,0 +1,10 @@
+namespace Brarebex.EvdaDor.Security
+{
+	/// <summary>
+	/// An OpenPGP key (public key ring and, where present, secret key ring) as held by the
+	/// certificate stores; the signature and encryption services sign, encrypt and decrypt with it.
+	/// </summary>
+	public interface IPgpKey
+	{
+	}
+}
