@@ -77,7 +77,7 @@ namespace Brarebex.EvdaDor.Cryptography
             CertificateStoreLocation storeLocation, 
             Trace trace = null, 
             X509KeyUsageFlags requiredKeyUsages = X509KeyUsageFlags.None, 
-            X509ChainStatusFlags flagsToCheck = X509ChainStatusFlags.AllFlags, 
+            X509ChainStatusFlags flagsToCheck = ~X509ChainStatusFlags.NoError, 
             X509RevocationMode revocationCheck = X509RevocationMode.Online, 
             X509RevocationFlag revocationFlags = X509RevocationFlag.EntireChain, 
             IEnumerable<X509Certificate2> additionalCertificates = null, 
@@ -205,7 +205,7 @@ namespace Brarebex.EvdaDor.Cryptography
         /// <param name="statusFlagsToCheck">The status flags to check.</param>
         /// <param name="revocationCheck">The method used to check whether the certificate is revoked.</param>
         /// <param name="additionalCertificates">Additionally certificates which may be utilized for the chain.</param>
-        public void ValidateCertificate(X509Certificate2 certificate, CertificateStoreLocation storeLocation, Trace trace = null, X509KeyUsageFlags requiredKeyUsages = X509KeyUsageFlags.None, X509ChainStatusFlags statusFlagsToCheck = X509ChainStatusFlags.AllFlags, X509RevocationMode revocationCheck = X509RevocationMode.Online, IEnumerable<X509Certificate2> additionalCertificates = null)
+        public void ValidateCertificate(X509Certificate2 certificate, CertificateStoreLocation storeLocation, Trace trace = null, X509KeyUsageFlags requiredKeyUsages = X509KeyUsageFlags.None, X509ChainStatusFlags statusFlagsToCheck = ~X509ChainStatusFlags.NoError, X509RevocationMode revocationCheck = X509RevocationMode.Online, IEnumerable<X509Certificate2> additionalCertificates = null)
         {
             if (certificate == null)
             {

@@ -82,7 +82,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 				// this property from calling each other without end.
 				if (Server != value)
 				{
-					this[Keywords.Server] = value;
+					base[Keywords.Server] = value;
 					_Server = value;
 				}
 			}
@@ -101,7 +101,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 				{
 					// The flag is stored as text, for example "True", because connection strings
 					// hold string values.
-					this[Keywords.UseIntegratedSecurity] = value.ToString();
+					base[Keywords.UseIntegratedSecurity] = value.ToString();
 					_UseIntegratedSecurity = value;
 
 					// Switching to integrated security wipes the credentials; switching it off
@@ -126,7 +126,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 			{
 				if (UserName != value)
 				{
-					this[Keywords.Username] = value;
+					base[Keywords.Username] = value;
 					_UserName = value;
 
 					// A non-empty user name turns integrated security off, and an empty or null
@@ -147,7 +147,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 			{
 				if (_Password != value)
 				{
-					this[Keywords.Password] = value;
+					base[Keywords.Password] = value;
 					_Password = value;
 				}
 			}
@@ -170,7 +170,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 				if (_Protocol != value)
 				{
 					_Protocol = value;
-					this[Keywords.Procotol] = value.ToString();
+					base[Keywords.Procotol] = value.ToString();
 				}
 			}
 		}

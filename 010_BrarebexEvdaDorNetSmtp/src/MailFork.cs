@@ -88,7 +88,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
         public MailFork Clone()
         {
             // RequestedCryptographicStatus is not passed, so the clone's requested status is None.
-            return new MailFork(Envelope.Clone(), (Mail)Mail.DeepClone(), CryptographicStatus);
+            return new MailFork(Envelope.Clone(), (Mail)Mail?.DeepClone(), CryptographicStatus);
         }
     }
 }

@@ -245,7 +245,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
                 if (newMimePart is MultipartMimePart)
                 {
                     // This runs only for multipart replacements.
-                    newMimePart.Headers.Add("MIME-Version", "1.0");
+                    newMimePart.Headers.Add("MIME-Version", "1.0", DuplicateHeaderOption.DoNotAdd);
                 }
             }
 

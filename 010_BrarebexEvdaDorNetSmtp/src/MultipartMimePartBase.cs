@@ -227,7 +227,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
             bool crlfInsertedAtBeginning = reader.CurrentLineEndsWithLineBreak && includeCrlfFromLastLine;
             if (crlfInsertedAtBeginning)
             {
-                builder.AppendLine();
+                builder.Append("\r\n");
             }
 
             bool firstLine = true;
@@ -239,7 +239,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
                 {
                     if (lastLineEndedWithLineBreak)
                     {
-                        builder.AppendLine();
+                        builder.Append("\r\n");
                     }
 
                     // Without any line and without a leading break the result is null rather than
@@ -253,7 +253,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
                 if (!firstLine)
                 {
-                    builder.AppendLine();
+                    builder.Append("\r\n");
                 }
 
                 builder.Append(line);

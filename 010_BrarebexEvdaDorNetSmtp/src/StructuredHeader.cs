@@ -380,8 +380,8 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
 			// A new collection is built, so later changes to the source header do not reach this
 			// one.
-			var newParameters = new KeyedCollection<string, HeaderParameter>(p => p.Name, StringComparer.OrdinalIgnoreCase, null);
-			newParameters.AddRange(sourceHeader._Parameters);
+			var newParameters = new KeyedCollection<string, HeaderParameter>(p => p.Name, StringComparer.OrdinalIgnoreCase, _Parameters);
+			sourceHeader._Parameters.Foreach(newParameters.AddOrReplace);
 			_Parameters = newParameters;
 		}
 

@@ -267,7 +267,10 @@ namespace Brarebex.EvdaDor.Net.Smtp
 						IsBodyPresent = true;
 					}
 
-					long end = reader.StreamPosition;
+					// The line break after the last line ends the body, not the text: the decoder of
+					// quoted-printable text drops it as well, so the text stays the same when
+					// the part is re-encoded (e.g. by DowngradeTo7Bit).
+					long end = reader.StreamPosition - (IsBodyPresent ? BoundLineReader.GetLastLineBreakLength(reader) : 0);
 					if (end > start)
 					{
 						new BoundStream(reader.Stream, start, end - start).CopyTo(content);

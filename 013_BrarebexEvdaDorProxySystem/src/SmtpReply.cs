@@ -106,7 +106,7 @@ namespace Brarebex.EvdaDor.ProxySystem
 		/// Sender ok" the text group is " Sender ok", with its leading space kept. For "250 OK" it
 		/// is "OK".
 		/// </summary>
-		private static readonly Regex _ReplyParseRegex = new Regex("(?<code>\\d\\d\\d)(?<separator>[-\\s])(?<enhancedstatuscode>(?<severity>[245])\\.(?<subject>\\d{1,3})\\.(?<detail>\\d{1,3})){0,1}(?<text>.*)",
+		private static readonly Regex _ReplyParseRegex = new Regex("^(?<code>\\d\\d\\d)(?<separator>[-\\s])(?<enhancedstatuscode>(?<severity>[245])\\.(?<subject>\\d{1,3})\\.(?<detail>\\d{1,3})){0,1}(?<text>.*)",
 			RegexOptions.ExplicitCapture
 			| RegexOptions.Compiled
 			| RegexOptions.IgnorePatternWhitespace

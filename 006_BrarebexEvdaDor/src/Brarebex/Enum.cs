@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Brarebex
 {
@@ -29,6 +31,40 @@ namespace Brarebex
 
 			ulong bits = ToBits(value);
 			return bits != 0 && (bits & ~_DefinedBits) == 0;
+		}
+
+		/// <summary>
+		/// Converts the name of a value, or a comma-separated list of names of flags, to the value.
+		/// </summary>
+		/// <exception cref="ArgumentNullException"><paramref name="value"/> is <c>null</c>.</exception>
+		/// <exception cref="ArgumentException"><paramref name="value"/> names no value of <typeparamref name="T"/>.</exception>
+		public static T Parse(string value)
+		{
+			if (value == null)
+			{
+				throw new ArgumentNullException(nameof(value));
+			}
+
+			return (T)Enum.Parse(typeof(T), value);
+		}
+
+		/// <summary>
+		/// Splits a combination of flags into the defined single-bit values it contains, in
+		/// ascending order, e.g. Read | Write into Read and Write. Bits that no single-bit value
+		/// defines are left out; zero gives no value.
+		/// </summary>
+		public static IEnumerable<T> ExplodeFlags(T value)
+		{
+			ulong bits = ToBits(value);
+			return ((T[])Enum.GetValues(typeof(T)))
+				.Where(flag => IsSingleBit(ToBits(flag)) && (bits & ToBits(flag)) != 0)
+				.Distinct()
+				.OrderBy(ToBits);
+		}
+
+		private static bool IsSingleBit(ulong bits)
+		{
+			return bits != 0 && (bits & (bits - 1)) == 0;
 		}
 
 		private static ulong GetDefinedBits()

@@ -7,7 +7,7 @@ namespace Brarebex.EvdaDor.MailValidation
 	/// The action the content filter takes for one attachment of a mail.
 	/// </summary>
 	[Serializable]
-	public sealed class SmtpContentFilterAction
+	public sealed class SmtpContentFilterAction : ContentFilterAction
 	{
 		/// <summary>
 		/// Gets a new action of type <see cref="SmtpContentFilterActionType.None" />, the result when no

@@ -2,7 +2,7 @@ using System;
 
 using JetBrains.Annotations;
 
-using Brarebex.Configuration;
+using Brarebex.EvdaDor.Configuration;
 
 namespace Brarebex.EvdaDor.IntranetServices.Legacy
 {

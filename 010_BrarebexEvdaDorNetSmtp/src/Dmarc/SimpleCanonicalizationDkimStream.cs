@@ -86,16 +86,16 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 					// The CR held from the previous block and this LF form one Crlf, which is
 					// counted but not yet written.
 					_ConsecutiveCrlfs++;
+					// The first byte was handled against the carried-over CR, so scanning starts after
+					// it.
+					c = 1;
 				}
 				else
 				{
 					UnfoldPendingCrlfs();
-					_InnerStream.Write(buffer, offset, count);
+					_InnerStream.Write(_Crlf, 0, 1);
 				}
 
-				// The first byte was handled against the carried-over CR, so scanning starts after
-				// it.
-				c = 1;
 				_LastBlockEndedWithPossibleCrlf = false;
 			}
 
@@ -111,7 +111,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 				}
 
 				// Step 2: Skip Crlfs, look out for non-Crlf sequences
-				if (c + b == count)
+				if (c + b >= count - 1)
 					break;
 
 				// Content follows, so the held Crlfs belong inside the body and must be written
@@ -153,8 +153,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 				{
 					// The last byte is not a CR, so the pending Crlfs can be written out here.
 					UnfoldPendingCrlfs();
-					b++;
-					_InnerStream.Write(buffer, offset + c, b);
+					_InnerStream.Write(buffer, offset + c + b, 1);
 				}
 			}
 		}

@@ -1,0 +1,16 @@
+namespace Brarebex.Net
+{
+	/// <summary>
+	/// Extension methods for <see cref="EmailAddress"/>.
+	/// </summary>
+	public static class EmailAddressExtension
+	{
+		/// <summary>
+		/// Determines whether <paramref name="address"/> is <c>null</c> or has no text, such as <see cref="EmailAddress.Empty"/>.
+		/// </summary>
+		public static bool IsNullOrEmpty(this EmailAddress address)
+		{
+			return address == null || address.Address.Length == 0;
+		}
+	}
+}

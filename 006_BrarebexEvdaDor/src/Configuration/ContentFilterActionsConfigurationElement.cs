@@ -1,0 +1,16 @@
+using System.Configuration;
+
+namespace Brarebex.EvdaDor.Configuration
+{
+	/// <summary>
+	/// The actions the entries of the content filter sets refer to by name.
+	/// </summary>
+	public sealed class ContentFilterActionsConfigurationElement : ConfigurationElement
+	{
+		/// <summary>
+		/// Gets the actions taken on attachments of mails passing the gateway.
+		/// </summary>
+		[ConfigurationProperty("smtpContentFilterActions")]
+		public SmtpContentFilterActionConfigurationElementCollection SmtpContentFilterActions => (SmtpContentFilterActionConfigurationElementCollection)this["smtpContentFilterActions"];
+	}
+}

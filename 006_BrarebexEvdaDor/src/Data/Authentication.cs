@@ -1,0 +1,31 @@
+using System;
+
+namespace Brarebex.EvdaDor.Data
+{
+    /// <summary>
+    /// Credentials of a user name and a password, for example of a SQL Server login.
+    /// </summary>
+    [Serializable]
+    public class Authentication : DatabaseAuthentication
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Authentication"/> class.
+        /// </summary>
+        public Authentication() : base(DatabaseAuthenticationType.SqlServer)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Authentication"/> class with the given credentials.
+        /// </summary>
+        public Authentication(string username, string password) : this()
+        {
+            Username = username;
+            Password = password;
+        }
+
+        public string Username { get; set; }
+
+        public string Password { get; set; }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+
+namespace Brarebex.EvdaDor.Data
+{
+    /// <summary>
+    /// How a connection to the database server authenticates. Authentication with a SQL Server
+    /// login is an <see cref="Authentication"/>, which carries the credentials.
+    /// </summary>
+    [Serializable]
+    public class DatabaseAuthentication
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DatabaseAuthentication"/> class that authenticates with the Windows account of the process.
+        /// </summary>
+        public DatabaseAuthentication() : this(DatabaseAuthenticationType.IntegratedSecurity)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DatabaseAuthentication"/> class.
+        /// </summary>
+        /// <param name="authenticationType">How the connection authenticates.</param>
+        public DatabaseAuthentication(DatabaseAuthenticationType authenticationType)
+        {
+            AuthenticationType = authenticationType;
+        }
+
+        public DatabaseAuthenticationType AuthenticationType { get; set; }
+    }
+}

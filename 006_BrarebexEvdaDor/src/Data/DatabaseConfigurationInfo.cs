@@ -1,0 +1,32 @@
+using System;
+
+namespace Brarebex.EvdaDor.Data
+{
+    /// <summary>
+    /// The settings used to connect to a database on a SQL server. A <see langword="null" /> <see cref="Username" />
+    /// selects integrated security.
+    /// </summary>
+    [Serializable]
+    public class DatabaseConfigurationInfo
+    {
+        public string ServerName { get; set; }
+
+        /// <summary>
+        /// Gets or sets the name of the SQL server instance, or <see langword="null" /> for the default instance.
+        /// </summary>
+        public string InstanceName { get; set; }
+
+        public string DatabaseName { get; set; }
+
+        public string Username { get; set; }
+
+        public string Password { get; set; }
+
+        /// <summary>
+        /// Gets the data source of a connection string: the server name, followed by the instance name if there is one.
+        /// </summary>
+        public string DataSource => string.IsNullOrEmpty(InstanceName) ? ServerName : ServerName + "\\" + InstanceName;
+
+        public bool UseIntegratedSecurity => string.IsNullOrEmpty(Username);
+    }
+}
