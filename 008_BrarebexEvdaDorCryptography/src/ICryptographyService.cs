@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using Brarebex.EvdaDor.Security;
 using Brarebex.EvdaDor.Security.Cryptography;
+using Brarebex.EvdaDor.WebServices.ServerCertificateEnrollment;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

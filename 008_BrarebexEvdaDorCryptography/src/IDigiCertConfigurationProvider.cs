@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+using Brarebex.EvdaDor.WebServices;
+
 namespace Brarebex.EvdaDor.Cryptography
 {
 	public interface IDigiCertConfigurationProvider

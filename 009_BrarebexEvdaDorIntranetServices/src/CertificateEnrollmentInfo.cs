@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 using JetBrains.Annotations;
 
@@ -11,6 +12,14 @@ namespace Brarebex.EvdaDor.IntranetServices
     /// Base class for key and certificate enrollment requests. ProviderKey tells a subclass which
     /// enrollment provider handles it.
     /// </summary>
+    [Serializable]
+    [KnownType(typeof(SwissSignCertificateEnrollmentInfo))]
+    [KnownType(typeof(PgpKeyEnrollmentInfo))]
+    [KnownType(typeof(GlobalSignCertificateEnrollmentInfo))]
+    [KnownType(typeof(WindowsCACertificateEnrollmentInfo))]
+    [KnownType(typeof(DTrustCertificateEnrollmentInfo))]
+    [KnownType(typeof(DfnCertificateEnrollmentInfo))]
+    [KnownType(typeof(DigiCertCertificateEnrollmentInfo))]
     public abstract class CertificateEnrollmentInfo
     {
         public EmailAddress MailAddress { get; private set; }

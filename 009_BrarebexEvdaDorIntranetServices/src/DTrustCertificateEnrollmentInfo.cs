@@ -8,6 +8,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 	/// <summary>
 	/// Specifies the options for an end-user certificate with D-Trust enrollment request.
 	/// </summary>
+	[System.Serializable]
 	public sealed class DTrustCertificateEnrollmentInfo : CertificateEnrollmentInfo
 	{
 		/// <summary>

@@ -8,6 +8,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 	/// <summary>
 	/// Specifies the options for an end-user certificate with Deutsche Forschungsnetz enrollment request.
 	/// </summary>
+	[System.Serializable]
 	public sealed class DfnCertificateEnrollmentInfo : CertificateEnrollmentInfo
 	{
 		/// <summary>

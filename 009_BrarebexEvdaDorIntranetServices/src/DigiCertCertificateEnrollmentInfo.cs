@@ -8,6 +8,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 	/// <summary>
 	/// Specifies the options for an end-user certificate with DigiCert enrollment request.
 	/// </summary>
+	[System.Serializable]
 	public sealed class DigiCertCertificateEnrollmentInfo : CertificateEnrollmentInfo
 	{
 		/// <summary>

@@ -8,6 +8,7 @@ namespace Brarebex.EvdaDor.IntranetServices
     /// <summary>
     /// Enrollment data for a PGP key, which needs a display name in addition to the address.
     /// </summary>
+    [Serializable]
     public class PgpKeyEnrollmentInfo : CertificateEnrollmentInfo
     {
         public string DisplayName { get; private set; }

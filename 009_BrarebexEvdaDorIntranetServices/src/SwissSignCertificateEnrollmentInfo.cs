@@ -11,6 +11,7 @@ namespace Brarebex.EvdaDor.IntranetServices
     /// Enrollment data for a SwissSign certificate. The explicit constructor checks none of its
     /// values.
     /// </summary>
+    [Serializable]
     public sealed class SwissSignCertificateEnrollmentInfo : CertificateEnrollmentInfo
     {
         public string DisplayName { get; private set; }

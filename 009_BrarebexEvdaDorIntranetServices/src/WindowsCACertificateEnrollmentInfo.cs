@@ -8,6 +8,7 @@ namespace Brarebex.EvdaDor.IntranetServices
     /// <summary>
     /// Contains all information needed to enroll a certificate with the Windows CA Certificate Enrollment Service
     /// </summary>
+    [System.Serializable]
     public sealed class WindowsCACertificateEnrollmentInfo : CertificateEnrollmentInfo
     {
         /// <summary>

@@ -35,6 +35,11 @@ namespace Brarebex.EvdaDor.WebServices
         public int Id { get; set; }
 
         /// <summary>
+        /// Gets or sets the status of the organization.
+        /// </summary>
+        public string Status { get; set; }
+
+        /// <summary>
         /// Gets or sets the name of the organization.
         /// </summary>
         public string Name { get; set; }
