@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 
 using JetBrains.Annotations;
 
-using InfiniTec.IO;
-
 namespace Brarebex.EvdaDor.Net.Smtp
 {
 	/// <summary>
@@ -164,56 +162,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
 				throw new ArgumentNullException(nameof(reader));
 			}
 
-			var content = MailStorage.Current.GetStorageStream();
-			try
-			{
-				TransferEncoding transferEncoding = Headers.TransferEncoding;
-				if (transferEncoding == TransferEncoding.Base64 || transferEncoding == TransferEncoding.QuotedPrintable)
-				{
-					using (var decoder = Decoder.GetDecoder(transferEncoding, Headers.ContentType, content, FallbackSourceEncoding))
-					{
-						string line;
-						while ((line = reader.ReadLine()) != null)
-						{
-							IsBodyPresent = true;
-							decoder.Decode(line);
-						}
-
-						decoder.Close();
-						Sha256Hash = decoder.Sha256Hash;
-					}
-				}
-				else
-				{
-					// Content that is not transfer encoded is taken byte for byte from the stream; read
-					// as lines it would depend on the charset.
-					long start = reader.StreamPosition;
-					while (reader.ReadLine() != null)
-					{
-						IsBodyPresent = true;
-					}
-
-					long end = reader.StreamPosition;
-					if (end > start)
-					{
-						new BoundStream(reader.Stream, start, end - start).CopyTo(content);
-					}
-
-					Sha256Hash = ComputeSha256Hash(content);
-				}
-			}
-			catch (FormatException ex)
-			{
-				content.Dispose();
-				throw new DecodingException($"The content of the mime part could not be decoded. Error: {ex.Message}", ex);
-			}
-			catch
-			{
-				content.Dispose();
-				throw;
-			}
-
-			content.Seek(0, SeekOrigin.Begin);
+			var content = TransferEncodingTool.ReadContent(reader, Headers, false, out bool isBodyPresent, out byte[] sha256Hash, out _);
+			IsBodyPresent = isBodyPresent;
+			Sha256Hash = sha256Hash;
 			_Content?.Dispose();
 			_Content = content;
 		}
@@ -301,7 +252,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 			content.CopyTo(newContent);
 			newContent.Seek(0, SeekOrigin.Begin);
 
-			Sha256Hash = ComputeSha256Hash(newContent);
+			Sha256Hash = TransferEncodingTool.ComputeSha256Hash(newContent);
 			IsBodyPresent = newContent.Length > 0;
 			_Content?.Dispose();
 			_Content = newContent;
@@ -327,18 +278,6 @@ namespace Brarebex.EvdaDor.Net.Smtp
 			}
 
 			return false;
-		}
-
-		private static byte[] ComputeSha256Hash(Stream content)
-		{
-			long position = content.Position;
-			content.Seek(0, SeekOrigin.Begin);
-			using (var sha256 = System.Security.Cryptography.SHA256.Create())
-			{
-				byte[] hash = sha256.ComputeHash(content);
-				content.Seek(position, SeekOrigin.Begin);
-				return hash;
-			}
 		}
 	}
 }

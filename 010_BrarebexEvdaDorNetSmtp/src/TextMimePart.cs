@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 
 using JetBrains.Annotations;
 
-using InfiniTec.IO;
-
 using Brarebex.Text;
 using Brarebex.EvdaDor.Net.Smtp.Internals.Serialization;
 
@@ -234,63 +232,14 @@ namespace Brarebex.EvdaDor.Net.Smtp
 				throw new ArgumentNullException(nameof(reader));
 			}
 
-			var content = MailStorage.Current.GetStorageStream();
-			try
+			var content = TransferEncodingTool.ReadContent(reader, Headers, true, out bool isBodyPresent, out byte[] sha256Hash, out Encoding detectedSourceEncoding);
+			IsBodyPresent = isBodyPresent;
+			Sha256Hash = sha256Hash;
+			if (detectedSourceEncoding != null && !Encoding.ASCII.Equals(detectedSourceEncoding) && Encoding.ASCII.Equals(Headers.ContentType.ContentEncoding))
 			{
-				TransferEncoding transferEncoding = Headers.TransferEncoding;
-				if (transferEncoding == TransferEncoding.Base64 || transferEncoding == TransferEncoding.QuotedPrintable)
-				{
-					using (var decoder = Decoder.GetDecoder(transferEncoding, Headers.ContentType, content, FallbackSourceEncoding))
-					{
-						string line;
-						while ((line = reader.ReadLine()) != null)
-						{
-							IsBodyPresent = true;
-							decoder.Decode(line);
-						}
-
-						decoder.Close();
-						Sha256Hash = decoder.Sha256Hash;
-						if (!Encoding.ASCII.Equals(decoder.DetectedSourceEncoding) && Encoding.ASCII.Equals(Headers.ContentType.ContentEncoding))
-						{
-							_DetectedEncoding = decoder.DetectedSourceEncoding;
-						}
-					}
-				}
-				else
-				{
-					// The text is taken byte for byte from the stream, so it does not depend on the
-					// encoding the reader uses for lines.
-					long start = reader.StreamPosition;
-					while (reader.ReadLine() != null)
-					{
-						IsBodyPresent = true;
-					}
-
-					// The line break after the last line ends the body, not the text: the decoder of
-					// quoted-printable text drops it as well, so the text stays the same when
-					// the part is re-encoded (e.g. by DowngradeTo7Bit).
-					long end = reader.StreamPosition - (IsBodyPresent ? BoundLineReader.GetLastLineBreakLength(reader) : 0);
-					if (end > start)
-					{
-						new BoundStream(reader.Stream, start, end - start).CopyTo(content);
-					}
-
-					Sha256Hash = ComputeSha256Hash(content);
-				}
-			}
-			catch (FormatException ex)
-			{
-				content.Dispose();
-				throw new DecodingException($"The content of the mime part could not be decoded. Error: {ex.Message}", ex);
-			}
-			catch
-			{
-				content.Dispose();
-				throw;
+				_DetectedEncoding = detectedSourceEncoding;
 			}
 
-			content.Seek(0, SeekOrigin.Begin);
 			_Content?.Dispose();
 			_Content = content;
 		}
@@ -392,7 +341,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 			content.Write(bytes, 0, bytes.Length);
 			content.Seek(0, SeekOrigin.Begin);
 
-			Sha256Hash = ComputeSha256Hash(content);
+			Sha256Hash = TransferEncodingTool.ComputeSha256Hash(content);
 			IsBodyPresent = bytes.Length > 0;
 			_Content?.Dispose();
 			_Content = content;
@@ -477,18 +426,6 @@ namespace Brarebex.EvdaDor.Net.Smtp
 			}
 
 			return true;
-		}
-
-		private static byte[] ComputeSha256Hash(Stream content)
-		{
-			long position = content.Position;
-			content.Seek(0, SeekOrigin.Begin);
-			using (var sha256 = System.Security.Cryptography.SHA256.Create())
-			{
-				byte[] hash = sha256.ComputeHash(content);
-				content.Seek(position, SeekOrigin.Begin);
-				return hash;
-			}
 		}
 	}
 }

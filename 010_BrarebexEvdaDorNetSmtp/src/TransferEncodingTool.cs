@@ -1,17 +1,99 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 
 using JetBrains.Annotations;
 
+using InfiniTec.IO;
+
 namespace Brarebex.EvdaDor.Net.Smtp
 {
 	/// <summary>
-	/// Decodes quoted-printable text, RFC 2047 encoded words and charset names.
+	/// Decodes the content of mime parts, quoted-printable text, RFC 2047 encoded words and charset names.
 	/// </summary>
 	internal static class TransferEncodingTool
 	{
+		/// <summary>
+		/// Reads the body of a mime part: base64 and quoted-printable content is decoded, other content
+		/// is taken byte for byte from the stream (so it does not depend on the encoding the reader
+		/// uses for lines), without the line break that ends the body when <paramref name="withoutLastLineBreak"/> is set.
+		/// </summary>
+		public static ClonableStream ReadContent([NotNull] ILineReader reader, [NotNull] SmtpHeaderCollection headers, bool withoutLastLineBreak,
+			out bool isBodyPresent, out byte[] sha256Hash, out Encoding detectedSourceEncoding)
+		{
+			isBodyPresent = false;
+			detectedSourceEncoding = null;
+			var content = MailStorage.Current.GetStorageStream();
+			try
+			{
+				TransferEncoding transferEncoding = headers.TransferEncoding;
+				if (transferEncoding == TransferEncoding.Base64 || transferEncoding == TransferEncoding.QuotedPrintable)
+				{
+					using (var decoder = Decoder.GetDecoder(transferEncoding, headers.ContentType, content, MimePart.FallbackSourceEncoding))
+					{
+						string line;
+						while ((line = reader.ReadLine()) != null)
+						{
+							isBodyPresent = true;
+							decoder.Decode(line);
+						}
+
+						decoder.Close();
+						sha256Hash = decoder.Sha256Hash;
+						detectedSourceEncoding = decoder.DetectedSourceEncoding;
+					}
+				}
+				else
+				{
+					long start = reader.StreamPosition;
+					while (reader.ReadLine() != null)
+					{
+						isBodyPresent = true;
+					}
+
+					// The quoted-printable decoder drops the line break that ends the body as well, so
+					// text stays the same when the part is re-encoded (e.g. by DowngradeTo7Bit).
+					long end = reader.StreamPosition - (withoutLastLineBreak && isBodyPresent ? BoundLineReader.GetLastLineBreakLength(reader) : 0);
+					if (end > start)
+					{
+						new BoundStream(reader.Stream, start, end - start).CopyTo(content);
+					}
+
+					sha256Hash = ComputeSha256Hash(content);
+				}
+			}
+			catch (FormatException ex)
+			{
+				content.Dispose();
+				throw new DecodingException($"The content of the mime part could not be decoded. Error: {ex.Message}", ex);
+			}
+			catch
+			{
+				content.Dispose();
+				throw;
+			}
+
+			content.Seek(0, SeekOrigin.Begin);
+			return content;
+		}
+
+		/// <summary>
+		/// The SHA-256 hash of the whole stream; its position is kept.
+		/// </summary>
+		public static byte[] ComputeSha256Hash([NotNull] Stream content)
+		{
+			long position = content.Position;
+			content.Seek(0, SeekOrigin.Begin);
+			using (var sha256 = SHA256.Create())
+			{
+				byte[] hash = sha256.ComputeHash(content);
+				content.Seek(position, SeekOrigin.Begin);
+				return hash;
+			}
+		}
+
 		/// <summary>
 		/// An RFC 2047 encoded word: =?charset[*language]?B|Q?text?=
 		/// </summary>
