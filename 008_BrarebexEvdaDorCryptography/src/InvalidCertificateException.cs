@@ -16,25 +16,8 @@ namespace Brarebex.EvdaDor.Cryptography
     {
         public IReadOnlyList<X509ChainStatusFlags> ChainStatus { get; }
 
-        public InvalidCertificateException()
-        {
-            ChainStatus = new X509ChainStatusFlags[0];
-        }
-
-        public InvalidCertificateException(string message)
-            : base(message)
-        {
-            ChainStatus = new X509ChainStatusFlags[0];
-        }
-
         public InvalidCertificateException(IEnumerable<X509ChainStatusFlags> chainStatus, string message)
             : base(message)
-        {
-            ChainStatus = chainStatus?.ToArray() ?? new X509ChainStatusFlags[0];
-        }
-
-        public InvalidCertificateException(IEnumerable<X509ChainStatusFlags> chainStatus, string message, Exception innerException)
-            : base(message, innerException)
         {
             ChainStatus = chainStatus?.ToArray() ?? new X509ChainStatusFlags[0];
         }

@@ -6,16 +6,6 @@ namespace Brarebex.EvdaDor.IntranetServices
     /// <typeparam name="T">The type of the result.</typeparam>
     public class ScopedResponseEntry<T>
     {
-        public ScopedResponseEntry()
-        {
-        }
-
-        public ScopedResponseEntry(string gatewayRole, T result)
-        {
-            GatewayRole = gatewayRole;
-            Result = result;
-        }
-
         /// <summary>
         /// Gets or sets the identifier of the gateway role that generated the result.
         /// </summary>

@@ -24,12 +24,6 @@ namespace Brarebex.EvdaDor.Net.Smtp
 		{
 		}
 
-		/// <summary>
-		/// Gets the smime-type parameter of the Content-Type, e.g. "enveloped-data" or "signed-data", or null if it is missing.
-		/// </summary>
-		[CanBeNull]
-		public string SMimeTypeParameter => Headers.ContentType.TryGetParameterValue("smime-type", out var value) ? value : null;
-
 		/// <inheritdoc />
 		protected override MimePart CreateInstanceForCloning()
 		{

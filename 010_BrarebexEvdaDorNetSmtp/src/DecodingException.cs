@@ -13,12 +13,6 @@ namespace Brarebex.EvdaDor.Net.Smtp
 	public class DecodingException : MailParsingException
 	{
 		/// <summary>
-		/// Initializes a new instance of the <see cref="DecodingException"/> class.
-		/// </summary>
-		public DecodingException() : this("The content of the mail could not be decoded.")
-		{ }
-
-		/// <summary>
 		/// Initializes a new instance of the <see cref="DecodingException"/> class with a specified error message.
 		/// </summary>
 		/// <param name="message">The message that describes the error.</param>

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 
 using JetBrains.Annotations;
 
@@ -13,12 +12,11 @@ namespace Brarebex.EvdaDor.Net.Smtp
 	{
 		private readonly byte[] _Content;
 
-		internal InlineAttachment([NotNull] string filename, [NotNull] string mediaType, [NotNull] byte[] content, InlineAttachmentType type)
+		internal InlineAttachment([NotNull] string filename, [NotNull] string mediaType, [NotNull] byte[] content)
 		{
 			Filename = filename ?? throw new ArgumentNullException(nameof(filename));
 			MediaType = mediaType ?? throw new ArgumentNullException(nameof(mediaType));
 			_Content = content ?? throw new ArgumentNullException(nameof(content));
-			Type = type;
 		}
 
 		/// <summary>
@@ -40,19 +38,5 @@ namespace Brarebex.EvdaDor.Net.Smtp
 		/// Gets the size of the decoded content.
 		/// </summary>
 		public long Size => _Content.LongLength;
-
-		/// <summary>
-		/// Gets how the file was embedded.
-		/// </summary>
-		internal InlineAttachmentType Type { get; }
-
-		/// <summary>
-		/// Gets the decoded content in a new read-only stream.
-		/// </summary>
-		[NotNull]
-		public Stream GetContentStream()
-		{
-			return new MemoryStream(_Content, false);
-		}
 	}
 }

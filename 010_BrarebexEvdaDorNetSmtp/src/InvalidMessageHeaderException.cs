@@ -13,24 +13,10 @@ namespace Brarebex.EvdaDor.Net.Smtp
 	public sealed class InvalidMessageHeaderException : MailParsingException
 	{
 		/// <summary>
-		/// Initializes a new instance of the <see cref="InvalidMessageHeaderException"/> class.
-		/// </summary>
-		public InvalidMessageHeaderException() : this("A message header is invalid.")
-		{ }
-
-		/// <summary>
 		/// Initializes a new instance of the <see cref="InvalidMessageHeaderException"/> class with a specified error message.
 		/// </summary>
 		/// <param name="message">The message that describes the error.</param>
 		public InvalidMessageHeaderException([CanBeNull] string message) : base(message)
-		{ }
-
-		/// <summary>
-		/// Initializes a new instance of the <see cref="InvalidMessageHeaderException"/> class with a specified error message and the exception that caused it.
-		/// </summary>
-		/// <param name="message">The message that describes the error.</param>
-		/// <param name="innerException">The exception that is the cause of this exception.</param>
-		public InvalidMessageHeaderException([CanBeNull] string message, [CanBeNull] Exception innerException) : base(message, innerException)
 		{ }
 
 		private InvalidMessageHeaderException(SerializationInfo info, StreamingContext context) : base(info, context)

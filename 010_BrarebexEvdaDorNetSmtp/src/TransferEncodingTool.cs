@@ -8,6 +8,8 @@ using JetBrains.Annotations;
 
 using InfiniTec.IO;
 
+using Brarebex.Text;
+
 namespace Brarebex.EvdaDor.Net.Smtp
 {
 	/// <summary>
@@ -296,9 +298,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
 			for (int i = 0; i < length; i++)
 			{
 				char c = input[i];
-				if (c == '=' && i + 2 < length && IsHex(input[i + 1]) && IsHex(input[i + 2]))
+				if (c == '=' && i + 2 < length && input[i + 1].IsHexDigit() && input[i + 2].IsHexDigit())
 				{
-					result.WriteByte((byte)(HexValue(input[i + 1]) * 16 + HexValue(input[i + 2])));
+					result.WriteByte((byte)(Uri.FromHex(input[i + 1]) * 16 + Uri.FromHex(input[i + 2])));
 					i += 2;
 				}
 				else if (c == '_' && decodeUnderscoreAsSpace)
@@ -319,21 +321,6 @@ namespace Brarebex.EvdaDor.Net.Smtp
 			}
 
 			return result.ToArray();
-		}
-
-		private static bool IsHex(char c)
-		{
-			return (c >= '0' && c <= '9') || (c >= 'a' && c <= 'f') || (c >= 'A' && c <= 'F');
-		}
-
-		private static int HexValue(char c)
-		{
-			if (c <= '9')
-			{
-				return c - '0';
-			}
-
-			return (c & ~0x20) - 'A' + 10;
 		}
 	}
 }

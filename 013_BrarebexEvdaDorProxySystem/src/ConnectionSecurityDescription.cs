@@ -8,16 +8,6 @@ namespace Brarebex.EvdaDor.ProxySystem
 		/// <summary>
 		/// The connection was not encrypted.
 		/// </summary>
-		Unsecure,
-
-		/// <summary>
-		/// The connection was encrypted after a STARTTLS command.
-		/// </summary>
-		StartTls,
-
-		/// <summary>
-		/// The connection was encrypted from the start (SMTPS).
-		/// </summary>
-		Tls
+		Unsecure
 	}
 }

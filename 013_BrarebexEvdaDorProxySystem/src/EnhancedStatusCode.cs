@@ -10,7 +10,7 @@ namespace Brarebex.EvdaDor.ProxySystem
 	/// for example "5.1.1" for a bad destination mailbox address.
 	/// </summary>
 	[Serializable]
-	public struct EnhancedStatusCode : IEquatable<EnhancedStatusCode>
+	public struct EnhancedStatusCode
 	{
 		/// <summary>
 		/// The "x.0.0" code: other or undefined status.
@@ -105,21 +105,6 @@ namespace Brarebex.EvdaDor.ProxySystem
 		public override string ToString()
 		{
 			return string.Format(CultureInfo.InvariantCulture, "{0}.{1}.{2}", (int)_Severity, (int)_Subject, _Detail);
-		}
-
-		public bool Equals(EnhancedStatusCode other)
-		{
-			return _Severity == other._Severity && _Subject == other._Subject && _Detail == other._Detail;
-		}
-
-		public override bool Equals(object obj)
-		{
-			return obj is EnhancedStatusCode other && Equals(other);
-		}
-
-		public override int GetHashCode()
-		{
-			return ((int)_Severity * 1000 + (int)_Subject) * 1000 + _Detail;
 		}
 
 		/// <summary>

@@ -3,27 +3,24 @@ using System.Configuration;
 
 using JetBrains.Annotations;
 
+using Brarebex.Configuration;
+
 namespace Brarebex.EvdaDor.ProxySystem
 {
 	/// <summary>
 	/// The header removal rules, keyed by header name; each header name appears once.
 	/// </summary>
 	[ConfigurationCollection(typeof(HeaderRemovalRuleConfigurationElement))]
-	public sealed class HeaderRemovalRuleConfigurationElementCollection : ConfigurationElementCollection
+	public sealed class HeaderRemovalRuleConfigurationElementCollection : ConfigurationElementCollection<HeaderRemovalRuleConfigurationElement, string>
 	{
-		protected override ConfigurationElement CreateNewElement()
-		{
-			return new HeaderRemovalRuleConfigurationElement();
-		}
-
-		protected override object GetElementKey([NotNull] ConfigurationElement element)
+		protected override object GetElementKey([NotNull] HeaderRemovalRuleConfigurationElement element)
 		{
 			if (element == null)
 			{
 				throw new ArgumentNullException(nameof(element));
 			}
 
-			return ((HeaderRemovalRuleConfigurationElement)element).HeaderName;
+			return element.HeaderName;
 		}
 	}
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace Brarebex.EvdaDor.ProxySystem
 {
 	/// <summary>
@@ -7,14 +5,5 @@ namespace Brarebex.EvdaDor.ProxySystem
 	/// </summary>
 	public interface IIPListener
 	{
-		/// <summary>
-		/// Raised for every socket the listener accepts.
-		/// </summary>
-		event EventHandler<ConnectionEstablishedEventArgs> ConnectionEstablished;
-
-		/// <summary>
-		/// Raised when the listener is enabled or disabled.
-		/// </summary>
-		event EventHandler<ListenerEnabledChangedEventArgs> EnabledChanged;
 	}
 }

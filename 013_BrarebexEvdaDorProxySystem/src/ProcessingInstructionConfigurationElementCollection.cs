@@ -3,27 +3,24 @@ using System.Configuration;
 
 using JetBrains.Annotations;
 
+using Brarebex.Configuration;
+
 namespace Brarebex.EvdaDor.ProxySystem
 {
 	/// <summary>
 	/// The processing instructions, keyed by name.
 	/// </summary>
 	[ConfigurationCollection(typeof(ProcessingInstructionConfigurationElement))]
-	public sealed class ProcessingInstructionConfigurationElementCollection : ConfigurationElementCollection
+	public sealed class ProcessingInstructionConfigurationElementCollection : ConfigurationElementCollection<ProcessingInstructionConfigurationElement, string>
 	{
-		protected override ConfigurationElement CreateNewElement()
-		{
-			return new ProcessingInstructionConfigurationElement();
-		}
-
-		protected override object GetElementKey([NotNull] ConfigurationElement element)
+		protected override object GetElementKey([NotNull] ProcessingInstructionConfigurationElement element)
 		{
 			if (element == null)
 			{
 				throw new ArgumentNullException(nameof(element));
 			}
 
-			return ((ProcessingInstructionConfigurationElement)element).Name;
+			return element.Name;
 		}
 	}
 }

@@ -3,27 +3,24 @@ using System.Configuration;
 
 using JetBrains.Annotations;
 
+using Brarebex.Configuration;
+
 namespace Brarebex.EvdaDor.ProxySystem
 {
 	/// <summary>
 	/// The servers that support the XCLIENT command, keyed by host.
 	/// </summary>
 	[ConfigurationCollection(typeof(XClientSettingConfigurationElement))]
-	public sealed class XClientSettingConfigurationElementCollection : ConfigurationElementCollection
+	public sealed class XClientSettingConfigurationElementCollection : ConfigurationElementCollection<XClientSettingConfigurationElement, string>
 	{
-		protected override ConfigurationElement CreateNewElement()
-		{
-			return new XClientSettingConfigurationElement();
-		}
-
-		protected override object GetElementKey([NotNull] ConfigurationElement element)
+		protected override object GetElementKey([NotNull] XClientSettingConfigurationElement element)
 		{
 			if (element == null)
 			{
 				throw new ArgumentNullException(nameof(element));
 			}
 
-			return ((XClientSettingConfigurationElement)element).Host;
+			return element.Host;
 		}
 	}
 }

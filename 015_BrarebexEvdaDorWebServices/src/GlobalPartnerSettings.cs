@@ -10,11 +10,6 @@ namespace Brarebex.EvdaDor.WebServices
     [Serializable]
     public class GlobalPartnerSettings
     {
-        public GlobalPartnerSettings()
-        {
-            UrlProtection = new UrlProtectionSettings();
-        }
-
         public GlobalPartnerSettings(CryptographicTechnologyPreference preferredTechnology, string inboundContentFilterSet, string outboundContentFilterSet, UrlProtectionSettings urlProtection)
         {
             PreferredTechnology = preferredTechnology;

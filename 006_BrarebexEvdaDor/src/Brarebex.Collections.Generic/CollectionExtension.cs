@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using InfiniTec.Collection.Generic;
+
 namespace Brarebex.Collections.Generic
 {
 	/// <summary>
@@ -58,13 +60,7 @@ namespace Brarebex.Collections.Generic
 				throw new ArgumentNullException(nameof(match));
 			}
 
-			List<T> itemsToRemove = collection.Where(item => match(item)).ToList();
-			foreach (T item in itemsToRemove)
-			{
-				collection.Remove(item);
-			}
-
-			return itemsToRemove.Count;
+			return collection.Remove(item => match(item));
 		}
 
 		/// <summary>

@@ -37,12 +37,6 @@ namespace Brarebex.Configuration
         }
 
         /// <summary>
-        /// Gets the element at the given position.
-        /// </summary>
-        /// <param name="index">The zero-based position of the element.</param>
-        public TElement this[int index] => (TElement)BaseGet(index);
-
-        /// <summary>
         /// Adds an element. An element with the key of an existing one replaces it.
         /// </summary>
         /// <param name="element">The element to add.</param>
@@ -74,34 +68,11 @@ namespace Brarebex.Configuration
         }
 
         /// <summary>
-        /// Removes the element with the key of the given element.
-        /// </summary>
-        /// <param name="element">The element to remove.</param>
-        public void Remove([NotNull] TElement element)
-        {
-            if (element == null)
-            {
-                throw new ArgumentNullException(nameof(element));
-            }
-
-            BaseRemove(GetElementKey(element));
-        }
-
-        /// <summary>
         /// Removes all elements.
         /// </summary>
         public void Clear()
         {
             BaseClear();
-        }
-
-        /// <summary>
-        /// Determines whether the collection holds an element with the given key.
-        /// </summary>
-        /// <param name="key">The key to look for.</param>
-        public bool Contains(TKey key)
-        {
-            return TryGet(key, out _);
         }
 
         /// <summary>

@@ -11,15 +11,13 @@ namespace Brarebex.Configuration
     {
         private readonly TimeSpan _MinValue;
         private readonly TimeSpan _MaxValue;
-        private readonly bool _ExcludeRange;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="NullableTimeSpanValidator"/> class.
         /// </summary>
         /// <param name="minValue">The smallest valid value.</param>
         /// <param name="maxValue">The largest valid value.</param>
-        /// <param name="excludeRange"><c>true</c> if the values of the range are the invalid ones.</param>
-        public NullableTimeSpanValidator(TimeSpan minValue, TimeSpan maxValue, bool excludeRange = false)
+        public NullableTimeSpanValidator(TimeSpan minValue, TimeSpan maxValue)
         {
             if (minValue > maxValue)
             {
@@ -28,7 +26,6 @@ namespace Brarebex.Configuration
 
             _MinValue = minValue;
             _MaxValue = maxValue;
-            _ExcludeRange = excludeRange;
         }
 
         /// <inheritdoc />
@@ -46,11 +43,10 @@ namespace Brarebex.Configuration
             }
 
             var timeSpan = (TimeSpan)value;
-            bool isInRange = timeSpan >= _MinValue && timeSpan <= _MaxValue;
-            if (isInRange == _ExcludeRange)
+            if (timeSpan < _MinValue || timeSpan > _MaxValue)
             {
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture,
-                    _ExcludeRange ? "The time span {0} must not lie between {1} and {2}." : "The time span {0} must lie between {1} and {2}.",
+                    "The time span {0} must lie between {1} and {2}.",
                     timeSpan, _MinValue, _MaxValue));
             }
         }

@@ -38,12 +38,7 @@ namespace Brarebex.Configuration
             set => MaxValue = TimeSpan.Parse(value, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>
-        /// Gets or sets a value indicating whether the values of the range are the invalid ones.
-        /// </summary>
-        public bool ExcludeRange { get; set; }
-
         /// <inheritdoc />
-        public override ConfigurationValidatorBase ValidatorInstance => new NullableTimeSpanValidator(MinValue, MaxValue, ExcludeRange);
+        public override ConfigurationValidatorBase ValidatorInstance => new NullableTimeSpanValidator(MinValue, MaxValue);
     }
 }

@@ -43,32 +43,9 @@ namespace Brarebex.Security.Cryptography.Keys
 		public string Oid { get; }
 
 		/// <summary>
-		/// Gets a copy of the DER encoded parameters, or null when there are none.
-		/// </summary>
-		[CanBeNull]
-		public byte[] Parameters => (byte[])_Parameters?.Clone();
-
-		/// <summary>
 		/// Gets the friendly name of the algorithm, or the identifier when it has none.
 		/// </summary>
 		public string FriendlyName => new Oid(Oid).FriendlyName ?? Oid;
-
-		/// <summary>
-		/// Returns the DER encoding of the whole structure.
-		/// </summary>
-		[NotNull]
-		public byte[] GetEncoded()
-		{
-			byte[] oid = CryptoConfig.EncodeOID(Oid);
-			byte[] parameters = _Parameters ?? new byte[0];
-			using (var stream = new MemoryStream())
-			{
-				WriteLength(stream, oid.Length + parameters.Length, 0x30);
-				stream.Write(oid, 0, oid.Length);
-				stream.Write(parameters, 0, parameters.Length);
-				return stream.ToArray();
-			}
-		}
 
 		/// <summary>
 		/// Reads a structure from its DER encoding.
@@ -117,20 +94,6 @@ namespace Brarebex.Security.Cryptography.Keys
 			}
 
 			return builder.ToString();
-		}
-
-		private static void WriteLength(Stream stream, int length, byte tag)
-		{
-			stream.WriteByte(tag);
-			if (length < 0x80)
-			{
-				stream.WriteByte((byte)length);
-				return;
-			}
-
-			byte[] bytes = Enumerable.Reverse(BitConverter.GetBytes(length)).SkipWhile(b => b == 0).ToArray();
-			stream.WriteByte((byte)(0x80 | bytes.Length));
-			stream.Write(bytes, 0, bytes.Length);
 		}
 
 		public bool Equals(Asn1AlgorithmIdentifier other)

@@ -62,24 +62,5 @@ namespace Brarebex.Security.Cryptography.Keys
 		/// </summary>
 		[NotNull]
 		public RSAEncryptionPadding Padding { get; }
-
-		/// <summary>
-		/// Returns the identifier for a padding mode; OAEP uses SHA-256 unless <paramref name="padding"/> names SHA-1.
-		/// </summary>
-		[NotNull]
-		public static RsaEncryptionIdentifier FromPadding([NotNull] RSAEncryptionPadding padding)
-		{
-			if (padding == null)
-			{
-				throw new ArgumentNullException(nameof(padding));
-			}
-
-			if (padding.Mode == RSAEncryptionPaddingMode.Pkcs1)
-			{
-				return Pkcs1;
-			}
-
-			return padding.OaepHashAlgorithm == HashAlgorithmName.SHA1 ? OaepSha1 : OaepSha256;
-		}
 	}
 }

@@ -18,14 +18,12 @@ namespace Brarebex.Security.Cryptography.Keys
 	{
 		private const byte ExplicitVersionTag = 0xA0;
 
-		private readonly byte[] _RawData;
 		private readonly byte[] _SerialNumber;
 		private readonly byte[] _Signature;
 
-		private X509Certificate4(byte[] rawData, int version, byte[] serialNumber, Asn1AlgorithmIdentifier signatureAlgorithm,
+		private X509Certificate4(int version, byte[] serialNumber, Asn1AlgorithmIdentifier signatureAlgorithm,
 			Asn1X500DistinguishedName issuerName, Asn1X500DistinguishedName subjectName, byte[] signature)
 		{
-			_RawData = rawData;
 			Version = version;
 			_SerialNumber = serialNumber;
 			SignatureAlgorithm = signatureAlgorithm;
@@ -52,28 +50,16 @@ namespace Brarebex.Security.Cryptography.Keys
 		public Asn1X500DistinguishedName SubjectName { get; }
 
 		/// <summary>
-		/// Gets the serial number as big-endian bytes, without leading zero bytes.
-		/// </summary>
-		[NotNull]
-		public byte[] GetSerialNumber() => (byte[])_SerialNumber.Clone();
-
-		/// <summary>
 		/// Gets the serial number as upper-case hex string, without leading zero bytes.
 		/// </summary>
 		[NotNull]
-		public string SerialNumber => string.Concat(_SerialNumber.Select(b => b.ToString("X2")));
+		public string SerialNumber => _SerialNumber.ToHexString();
 
 		/// <summary>
 		/// Gets the signature of the issuer over the certificate.
 		/// </summary>
 		[NotNull]
 		public byte[] GetSignature() => (byte[])_Signature.Clone();
-
-		/// <summary>
-		/// Gets a copy of the DER encoding.
-		/// </summary>
-		[NotNull]
-		public byte[] RawData => (byte[])_RawData.Clone();
 
 		/// <summary>
 		/// Reads a certificate from its DER encoding.
@@ -110,7 +96,7 @@ namespace Brarebex.Security.Cryptography.Keys
 				var signatureAlgorithm = Asn1AlgorithmIdentifier.Decode(Encode(DerReader.SequenceTag, DerReader.ReadElement(certificate, DerReader.SequenceTag)));
 				byte[] signature = DerReader.ReadOctetAlignedBitString(certificate);
 
-				return new X509Certificate4((byte[])rawData.Clone(), version, serialNumber, signatureAlgorithm, issuer, subject, signature);
+				return new X509Certificate4(version, serialNumber, signatureAlgorithm, issuer, subject, signature);
 			}
 		}
 

@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.Serialization;
 
 namespace Brarebex.ServiceModel.Server
@@ -9,21 +8,6 @@ namespace Brarebex.ServiceModel.Server
     [DataContract]
     public class WebServiceInvocationFault
     {
-        public WebServiceInvocationFault()
-        {
-        }
-
-        public WebServiceInvocationFault(Exception exception)
-        {
-            if (exception == null)
-            {
-                throw new ArgumentNullException(nameof(exception));
-            }
-
-            Message = exception.Message;
-            ExceptionType = exception.GetType().FullName;
-        }
-
         /// <summary>
         /// Gets or sets the message of the exception that failed the operation.
         /// </summary>

@@ -1,4 +1,4 @@
-using System.Text;
+using System;
 
 namespace Brarebex
 {
@@ -7,8 +7,6 @@ namespace Brarebex
 	/// </summary>
 	public static class ByteArrayExtension
 	{
-		private const string HexDigits = "0123456789ABCDEF";
-
 		/// <summary>
 		/// Formats the bytes as upper-case hexadecimal digits without separators, e.g. { 0x0A, 0xFF } gives "0AFF".
 		/// A null array gives an empty string.
@@ -20,14 +18,7 @@ namespace Brarebex
 				return string.Empty;
 			}
 
-			var builder = new StringBuilder(data.Length * 2);
-			foreach (byte b in data)
-			{
-				builder.Append(HexDigits[b >> 4]);
-				builder.Append(HexDigits[b & 0x0F]);
-			}
-
-			return builder.ToString();
+			return BitConverter.ToString(data).Replace("-", string.Empty);
 		}
 	}
 }

@@ -43,14 +43,6 @@ namespace Brarebex.EvdaDor.Configuration
 		{
 		}
 
-		/// <summary>
-		/// Initializes a new instance of the <see cref="DynamicConfigurationElementCollection{TElement, TKey}"/> class holding the given elements.
-		/// </summary>
-		/// <param name="items">The elements.</param>
-		protected DynamicConfigurationElementCollection([NotNull] IEnumerable<TElement> items) : base(items)
-		{
-		}
-
 		/// <inheritdoc />
 		public override ConfigurationElementCollectionType CollectionType => ConfigurationElementCollectionType.BasicMap;
 

@@ -15,15 +15,6 @@ namespace Brarebex.EvdaDor.Data
         {
         }
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="Authentication"/> class with the given credentials.
-        /// </summary>
-        public Authentication(string username, string password) : this()
-        {
-            Username = username;
-            Password = password;
-        }
-
         public string Username { get; set; }
 
         public string Password { get; set; }

@@ -10,13 +10,6 @@ namespace Brarebex.EvdaDor.Data
     public class DatabaseAuthentication
     {
         /// <summary>
-        /// Initializes a new instance of the <see cref="DatabaseAuthentication"/> class that authenticates with the Windows account of the process.
-        /// </summary>
-        public DatabaseAuthentication() : this(DatabaseAuthenticationType.IntegratedSecurity)
-        {
-        }
-
-        /// <summary>
         /// Initializes a new instance of the <see cref="DatabaseAuthentication"/> class.
         /// </summary>
         /// <param name="authenticationType">How the connection authenticates.</param>

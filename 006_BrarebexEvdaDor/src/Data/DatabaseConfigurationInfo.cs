@@ -21,12 +21,5 @@ namespace Brarebex.EvdaDor.Data
         public string Username { get; set; }
 
         public string Password { get; set; }
-
-        /// <summary>
-        /// Gets the data source of a connection string: the server name, followed by the instance name if there is one.
-        /// </summary>
-        public string DataSource => string.IsNullOrEmpty(InstanceName) ? ServerName : ServerName + "\\" + InstanceName;
-
-        public bool UseIntegratedSecurity => string.IsNullOrEmpty(Username);
     }
 }

@@ -39,7 +39,5 @@ namespace Brarebex.EvdaDor.Data
         public double InfoThreshold { get; set; }
 
         public double WarningThreshold { get; set; }
-
-        public bool IsWarning => FillGrade > WarningThreshold;
     }
 }

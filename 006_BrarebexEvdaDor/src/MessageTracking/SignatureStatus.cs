@@ -19,11 +19,6 @@ namespace Brarebex.EvdaDor.MessageTracking
 		/// <summary>
 		/// The signature does not match the content: the content was modified after signing.
 		/// </summary>
-		DoesNotMatch,
-
-		/// <summary>
-		/// The key needed to check the signature was not found.
-		/// </summary>
-		VerificationKeyNotFound
+		DoesNotMatch
 	}
 }

@@ -100,26 +100,12 @@ namespace Brarebex.EvdaDor.Properties {
 		}
 
 		/// <summary>
-		/// Looks up a localized string similar to The DNS record '{0}' ({1}) is missing..
-		/// </summary>
-		public static string DnsEntryMissingIssue_Format_EntryMissingFormat(object arg0, object arg1) {
-			return string.Format(resourceCulture, ResourceManager.GetString("DnsEntryMissingIssue_Format_EntryMissing", resourceCulture), arg0, arg1);
-		}
-
-		/// <summary>
 		///   Looks up a localized string similar to The DNS record '{0}' ({1}) could not be checked..
 		/// </summary>
 		public static string DnsEntryMissingIssue_Format_GenericError {
 			get {
 				return ResourceManager.GetString("DnsEntryMissingIssue_Format_GenericError", resourceCulture);
 			}
-		}
-
-		/// <summary>
-		/// Looks up a localized string similar to The DNS record '{0}' ({1}) could not be checked..
-		/// </summary>
-		public static string DnsEntryMissingIssue_Format_GenericErrorFormat(object arg0, object arg1) {
-			return string.Format(resourceCulture, ResourceManager.GetString("DnsEntryMissingIssue_Format_GenericError", resourceCulture), arg0, arg1);
 		}
 
 		/// <summary>
@@ -147,13 +133,6 @@ namespace Brarebex.EvdaDor.Properties {
 			get {
 				return ResourceManager.GetString("ServerReplicationIssue_Exception", resourceCulture);
 			}
-		}
-
-		/// <summary>
-		/// Looks up a localized string similar to The replication between the servers failed: {0}.
-		/// </summary>
-		public static string ServerReplicationIssue_ExceptionFormat(object arg0) {
-			return string.Format(resourceCulture, ResourceManager.GetString("ServerReplicationIssue_Exception", resourceCulture), arg0);
 		}
 
 		/// <summary>

@@ -10,10 +10,6 @@ namespace Brarebex.EvdaDor.Security
     [Serializable]
     public class SerializedPgpKey
     {
-        public SerializedPgpKey()
-        {
-        }
-
         /// <param name="publicKey">The serialized public key ring.</param>
         /// <param name="secretKey">The serialized secret key ring, or <see langword="null" />.</param>
         /// <param name="footprint">The footprint of the key, or <see langword="null" /> if the ring holds several keys.</param>

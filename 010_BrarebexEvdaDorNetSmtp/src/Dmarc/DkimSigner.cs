@@ -7,7 +7,6 @@ using InfiniTec.Diagnostics;
 using JetBrains.Annotations;
 using Brarebex.EvdaDor.Dmarc;
 using Brarebex.EvdaDor.MessageTracking;
-using Brarebex.EvdaDor.Net.Smtp.Internals.FastAddressing;
 using Brarebex.EvdaDor.ProxySystem;
 
 namespace Brarebex.EvdaDor.Net.Smtp.Dmarc

@@ -14,21 +14,6 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 		/// <summary>
 		/// Initializes a new instance of the <see cref="InvalidDkimHeaderValueException" /> class.
 		/// </summary>
-		public InvalidDkimHeaderValueException() : this("A value of the DKIM header is invalid.")
-		{
-		}
-
-		/// <summary>
-		/// Initializes a new instance of the <see cref="InvalidDkimHeaderValueException" /> class.
-		/// </summary>
-		/// <param name="message">The message of the exception.</param>
-		public InvalidDkimHeaderValueException([CanBeNull] string message) : base(message)
-		{
-		}
-
-		/// <summary>
-		/// Initializes a new instance of the <see cref="InvalidDkimHeaderValueException" /> class.
-		/// </summary>
 		/// <param name="message">The message of the exception.</param>
 		/// <param name="innerException">The exception that caused this one.</param>
 		public InvalidDkimHeaderValueException([CanBeNull] string message, [CanBeNull] Exception innerException) : base(message, innerException)

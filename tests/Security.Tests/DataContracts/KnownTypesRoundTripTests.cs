@@ -62,12 +62,16 @@ namespace Security.Tests.DataContracts
             yield return new object[] { typeof(IConfigurationController), "AddOrUpdateRule", rule };
 
             var logging = new ScopedResponse<LoggingSettings>();
-            logging.Entries.Add(new ScopedResponseEntry<LoggingSettings>("gw1", new GatewayRoleLoggingSettings
+            logging.Entries.Add(new ScopedResponseEntry<LoggingSettings>
             {
-                DebugDropPath = @"C:\Drop", AutoDisableTime = new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc),
-                Categories = new List<CategorySetting> { new CategorySetting("Smtp", true) },
-            }));
-            logging.Errors.Add(new ScopedResponseEntry<ExceptionDescription>("gw2", new ExceptionDescription(new InvalidOperationException("down"))));
+                GatewayRole = "gw1",
+                Result = new GatewayRoleLoggingSettings
+                {
+                    DebugDropPath = @"C:\Drop", AutoDisableTime = new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc),
+                    Categories = new List<CategorySetting> { new CategorySetting("Smtp", true) },
+                },
+            });
+            logging.Errors.Add(new ScopedResponseEntry<ExceptionDescription> { GatewayRole = "gw2", Result = new ExceptionDescription(new InvalidOperationException("down")) });
             yield return new object[] { typeof(ITroubleshootingController), "GetLoggingSettings", logging };
 
             var environment = new EnvironmentInfo

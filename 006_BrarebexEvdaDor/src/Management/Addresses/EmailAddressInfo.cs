@@ -10,10 +10,6 @@ namespace Brarebex.EvdaDor.Management.Addresses
     [Serializable]
     public class EmailAddressInfo
     {
-        public EmailAddressInfo()
-        {
-        }
-
         public EmailAddressInfo(EmailAddress address, bool isPrimary)
         {
             Address = address ?? throw new ArgumentNullException(nameof(address));

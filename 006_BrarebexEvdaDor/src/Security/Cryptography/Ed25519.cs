@@ -27,11 +27,6 @@ namespace Brarebex.EvdaDor.Security.Cryptography
         }
 
         /// <summary>
-        /// Gets the 32 byte public key, as published in the "p" tag of a DKIM key record (RFC 8463).
-        /// </summary>
-        public byte[] PublicKey => _PublicKey.GetEncoded();
-
-        /// <summary>
         /// Creates an instance that can only verify signatures.
         /// </summary>
         /// <param name="publicKey">The 32 byte public key.</param>
