@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using JetBrains.Annotations;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 
 namespace Brarebex.Asn1.Primitives
 {
@@ -14,7 +16,8 @@ namespace Brarebex.Asn1.Primitives
 		/// <summary>
 		/// Reads the DER encoded structure from the current position of the reader.
 		/// </summary>
-		/// <exception cref="InvalidDataException">The data is not a SubjectPublicKeyInfo structure.</exception>
+		/// <exception cref="IOException">The data is not DER encoded.</exception>
+		/// <exception cref="ArgumentException">The data is not a SubjectPublicKeyInfo structure.</exception>
 		public Asn1PublicKeyInfo([NotNull] BinaryReader reader)
 		{
 			if (reader == null)
@@ -22,12 +25,8 @@ namespace Brarebex.Asn1.Primitives
 				throw new ArgumentNullException(nameof(reader));
 			}
 
-			using (var contents = DerReader.ReadSequence(reader))
-			{
-				// The algorithm identifier is skipped; the caller knows the key type from its context.
-				DerReader.ReadElement(contents, DerReader.SequenceTag);
-				_PublicKey = DerReader.ReadOctetAlignedBitString(contents);
-			}
+			// The algorithm identifier is not checked; the caller knows the key type from its context.
+			_PublicKey = SubjectPublicKeyInfo.GetInstance(Asn1Object.FromStream(reader.BaseStream)).PublicKey.GetOctets();
 		}
 
 		/// <summary>

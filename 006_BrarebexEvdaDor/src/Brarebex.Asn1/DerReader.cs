@@ -10,7 +10,6 @@ namespace Brarebex.Asn1
 	internal static class DerReader
 	{
 		public const byte IntegerTag = 0x02;
-		public const byte BitStringTag = 0x03;
 		public const byte OctetStringTag = 0x04;
 		public const byte SequenceTag = 0x30;
 
@@ -90,22 +89,6 @@ namespace Brarebex.Asn1
 
 			var result = new byte[contents.Length - start];
 			Buffer.BlockCopy(contents, start, result, 0, result.Length);
-			return result;
-		}
-
-		/// <summary>
-		/// Reads a BIT STRING whose length is a multiple of eight bits and returns its bytes.
-		/// </summary>
-		public static byte[] ReadOctetAlignedBitString([NotNull] BinaryReader reader)
-		{
-			var contents = ReadElement(reader, BitStringTag);
-			if (contents.Length == 0 || contents[0] != 0)
-			{
-				throw new InvalidDataException("The ASN.1 bit string is not octet aligned.");
-			}
-
-			var result = new byte[contents.Length - 1];
-			Buffer.BlockCopy(contents, 1, result, 0, result.Length);
 			return result;
 		}
 

@@ -1,11 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 
 using JetBrains.Annotations;
 
-using Brarebex.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 
 namespace Brarebex.Security.Cryptography.Keys
 {
@@ -16,8 +15,6 @@ namespace Brarebex.Security.Cryptography.Keys
 	[Serializable]
 	public class Asn1AlgorithmIdentifier : IEquatable<Asn1AlgorithmIdentifier>
 	{
-		private const byte ObjectIdentifierTag = 0x06;
-
 		private readonly byte[] _Parameters;
 
 		/// <summary>
@@ -50,7 +47,8 @@ namespace Brarebex.Security.Cryptography.Keys
 		/// <summary>
 		/// Reads a structure from its DER encoding.
 		/// </summary>
-		/// <exception cref="InvalidDataException">The data is not an AlgorithmIdentifier.</exception>
+		/// <exception cref="ArgumentException">The data is not a DER encoded AlgorithmIdentifier.</exception>
+		/// <exception cref="InvalidOperationException">The data is DER of another type than SEQUENCE.</exception>
 		[NotNull]
 		public static Asn1AlgorithmIdentifier Decode([NotNull] byte[] encoded)
 		{
@@ -59,41 +57,8 @@ namespace Brarebex.Security.Cryptography.Keys
 				throw new ArgumentNullException(nameof(encoded));
 			}
 
-			using (var reader = new BinaryReader(new MemoryStream(encoded, false)))
-			using (var contents = DerReader.ReadSequence(reader))
-			{
-				byte[] oidContents = DerReader.ReadElement(contents, ObjectIdentifierTag);
-				int parametersLength = (int)(contents.BaseStream.Length - contents.BaseStream.Position);
-				byte[] parameters = parametersLength == 0 ? null : contents.ReadBytes(parametersLength);
-				return new Asn1AlgorithmIdentifier(DecodeOid(oidContents), parameters);
-			}
-		}
-
-		private static string DecodeOid(byte[] contents)
-		{
-			if (contents.Length == 0)
-			{
-				throw new InvalidDataException("The object identifier is empty.");
-			}
-
-			var builder = new System.Text.StringBuilder();
-			builder.Append(contents[0] / 40 > 2 ? 2 : contents[0] / 40);
-			builder.Append('.');
-			builder.Append(contents[0] / 40 > 2 ? contents[0] - 80 : contents[0] % 40);
-
-			ulong value = 0;
-			for (int i = 1; i < contents.Length; i++)
-			{
-				value = (value << 7) | (uint)(contents[i] & 0x7F);
-				if ((contents[i] & 0x80) == 0)
-				{
-					builder.Append('.');
-					builder.Append(value);
-					value = 0;
-				}
-			}
-
-			return builder.ToString();
+			var identifier = AlgorithmIdentifier.GetInstance(encoded);
+			return new Asn1AlgorithmIdentifier(identifier.Algorithm.Id, identifier.Parameters?.GetEncoded());
 		}
 
 		public bool Equals(Asn1AlgorithmIdentifier other)

@@ -2,7 +2,8 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using JetBrains.Annotations;
-using Brarebex.Asn1;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 
 namespace Brarebex.Security.Cryptography.Keys
 {
@@ -17,7 +18,8 @@ namespace Brarebex.Security.Cryptography.Keys
 		/// <summary>
 		/// Reads the DER encoded structure from the current position of the reader.
 		/// </summary>
-		/// <exception cref="InvalidDataException">The data is not an RSAPublicKey structure.</exception>
+		/// <exception cref="IOException">The data is not DER encoded.</exception>
+		/// <exception cref="ArgumentException">The data is not an RSAPublicKey structure.</exception>
 		public Asn1RsaPublicKey([NotNull] BinaryReader reader)
 		{
 			if (reader == null)
@@ -25,11 +27,9 @@ namespace Brarebex.Security.Cryptography.Keys
 				throw new ArgumentNullException(nameof(reader));
 			}
 
-			using (var contents = DerReader.ReadSequence(reader))
-			{
-				_Modulus = DerReader.ReadUnsignedInteger(contents);
-				_Exponent = DerReader.ReadUnsignedInteger(contents);
-			}
+			var key = RsaPublicKeyStructure.GetInstance(Asn1Object.FromStream(reader.BaseStream));
+			_Modulus = key.Modulus.ToByteArrayUnsigned();
+			_Exponent = key.PublicExponent.ToByteArrayUnsigned();
 		}
 
 		/// <summary>

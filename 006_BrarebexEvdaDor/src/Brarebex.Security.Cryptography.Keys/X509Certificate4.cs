@@ -1,10 +1,8 @@
 using System;
-using System.IO;
-using System.Linq;
 
 using JetBrains.Annotations;
 
-using Brarebex.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 
 namespace Brarebex.Security.Cryptography.Keys
 {
@@ -16,8 +14,6 @@ namespace Brarebex.Security.Cryptography.Keys
 	[Serializable]
 	public sealed class X509Certificate4
 	{
-		private const byte ExplicitVersionTag = 0xA0;
-
 		private readonly byte[] _SerialNumber;
 		private readonly byte[] _Signature;
 
@@ -64,7 +60,8 @@ namespace Brarebex.Security.Cryptography.Keys
 		/// <summary>
 		/// Reads a certificate from its DER encoding.
 		/// </summary>
-		/// <exception cref="InvalidDataException">The data is not a DER encoded certificate.</exception>
+		/// <exception cref="ArgumentException">The data is not a DER encoded certificate.</exception>
+		/// <exception cref="InvalidOperationException">The data is DER of another type than SEQUENCE.</exception>
 		[NotNull]
 		public static X509Certificate4 FromRawData([NotNull] byte[] rawData)
 		{
@@ -73,55 +70,15 @@ namespace Brarebex.Security.Cryptography.Keys
 				throw new ArgumentNullException(nameof(rawData));
 			}
 
-			using (var reader = new BinaryReader(new MemoryStream(rawData, false)))
-			using (var certificate = DerReader.ReadSequence(reader))
-			using (var tbsCertificate = DerReader.ReadSequence(certificate))
-			{
-				int version = 1;
-				if (DerReader.PeekTag(tbsCertificate) == ExplicitVersionTag)
-				{
-					using (var versionReader = new BinaryReader(new MemoryStream(DerReader.ReadElement(tbsCertificate, ExplicitVersionTag), false)))
-					{
-						byte[] versionBytes = DerReader.ReadUnsignedInteger(versionReader);
-						version = versionBytes.Aggregate(0, (value, b) => (value << 8) | b) + 1;
-					}
-				}
-
-				byte[] serialNumber = DerReader.ReadUnsignedInteger(tbsCertificate);
-				DerReader.ReadElement(tbsCertificate, DerReader.SequenceTag);
-				var issuer = new Asn1X500DistinguishedName(Encode(DerReader.SequenceTag, DerReader.ReadElement(tbsCertificate, DerReader.SequenceTag)));
-				DerReader.ReadElement(tbsCertificate, DerReader.SequenceTag);
-				var subject = new Asn1X500DistinguishedName(Encode(DerReader.SequenceTag, DerReader.ReadElement(tbsCertificate, DerReader.SequenceTag)));
-
-				var signatureAlgorithm = Asn1AlgorithmIdentifier.Decode(Encode(DerReader.SequenceTag, DerReader.ReadElement(certificate, DerReader.SequenceTag)));
-				byte[] signature = DerReader.ReadOctetAlignedBitString(certificate);
-
-				return new X509Certificate4(version, serialNumber, signatureAlgorithm, issuer, subject, signature);
-			}
-		}
-
-		/// <summary>
-		/// Puts tag and length in front of the contents that <see cref="DerReader.ReadElement"/> returned.
-		/// </summary>
-		private static byte[] Encode(byte tag, byte[] contents)
-		{
-			using (var stream = new MemoryStream())
-			{
-				stream.WriteByte(tag);
-				if (contents.Length < 0x80)
-				{
-					stream.WriteByte((byte)contents.Length);
-				}
-				else
-				{
-					byte[] length = Enumerable.Reverse(BitConverter.GetBytes(contents.Length)).SkipWhile(b => b == 0).ToArray();
-					stream.WriteByte((byte)(0x80 | length.Length));
-					stream.Write(length, 0, length.Length);
-				}
-
-				stream.Write(contents, 0, contents.Length);
-				return stream.ToArray();
-			}
+			var certificate = X509CertificateStructure.GetInstance(rawData);
+			// ToByteArrayUnsigned gives no bytes for zero, whose serial number is "00".
+			byte[] serialNumber = certificate.SerialNumber.PositiveValue.ToByteArrayUnsigned();
+			// GetEncoded, not GetDerEncoded: the names keep the bytes of the certificate, whose
+			// attributes in a set need not be in the sorted DER order.
+			return new X509Certificate4(certificate.Version, serialNumber.Length == 0 ? new byte[1] : serialNumber,
+				Asn1AlgorithmIdentifier.Decode(certificate.SignatureAlgorithm.GetEncoded()),
+				new Asn1X500DistinguishedName(certificate.Issuer.GetEncoded()), new Asn1X500DistinguishedName(certificate.Subject.GetEncoded()),
+				certificate.GetSignatureOctets());
 		}
 
 		public override string ToString() => SubjectName.Name;

@@ -1,14 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using System.Text;
 
 using JetBrains.Annotations;
 
-using Brarebex.Asn1;
 using Brarebex.Net;
+
+using Org.BouncyCastle.Asn1;
+using GeneralName = Org.BouncyCastle.Asn1.X509.GeneralName;
+using GeneralNames = Org.BouncyCastle.Asn1.X509.GeneralNames;
 
 namespace Brarebex.EvdaDor.Security.X509Certificates
 {
@@ -18,11 +19,6 @@ namespace Brarebex.EvdaDor.Security.X509Certificates
 	public static class X509Certificate2Extension
 	{
 		private const string SubjectAlternativeNameOid = "2.5.29.17";
-
-		/// <summary>
-		/// The context tag of an rfc822Name in a GeneralNames sequence (RFC 5280, 4.2.1.6).
-		/// </summary>
-		private const byte Rfc822NameTag = 0x81;
 
 		/// <summary>
 		/// Returns the mail addresses a certificate is issued for: the rfc822Name entries of its
@@ -52,34 +48,23 @@ namespace Brarebex.EvdaDor.Security.X509Certificates
 		private static IEnumerable<string> GetSubjectAlternativeMailNames(X509Certificate2 certificate)
 		{
 			X509Extension extension = certificate.Extensions.Cast<X509Extension>().FirstOrDefault(e => e.Oid?.Value == SubjectAlternativeNameOid);
-			if (extension == null)
+			if (extension == null || extension.RawData.Length == 0)
 			{
 				return Enumerable.Empty<string>();
 			}
 
-			var names = new List<string>();
 			try
 			{
-				using (var reader = new BinaryReader(new MemoryStream(extension.RawData, false)))
-				using (var generalNames = DerReader.ReadSequence(reader))
-				{
-					while (generalNames.BaseStream.Position < generalNames.BaseStream.Length)
-					{
-						byte tag = DerReader.PeekTag(generalNames);
-						byte[] contents = DerReader.ReadElement(generalNames, tag);
-						if (tag == Rfc822NameTag)
-						{
-							names.Add(Encoding.ASCII.GetString(contents));
-						}
-					}
-				}
+				return GeneralNames.GetInstance(extension.RawData).GetNames()
+					.Where(name => name.TagNo == GeneralName.Rfc822Name)
+					.Select(name => DerIA5String.GetInstance(name.Name).GetString())
+					.ToList();
 			}
-			catch (InvalidDataException)
+			catch (Exception ex) when (ex is ArgumentException || ex is InvalidOperationException)
 			{
-				// An extension that cannot be read contributes the names read up to the damage.
+				// An extension that cannot be read contributes no names.
+				return Enumerable.Empty<string>();
 			}
-
-			return names;
 		}
 
 		private static IEnumerable<string> GetSubjectMailNames(X509Certificate2 certificate)
