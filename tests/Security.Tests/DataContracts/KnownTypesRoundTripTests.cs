@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Runtime.Serialization;
+using System.ServiceModel.Description;
 using Brarebex.EvdaDor;
 using Brarebex.EvdaDor.Configuration;
 using Brarebex.EvdaDor.IntranetServices;
@@ -106,16 +106,11 @@ namespace Security.Tests.DataContracts
         }
 
         /// <summary>
-        /// The known types of an operation as WCF collects them: ContractDescription.GetContract(contract).Operations[..].KnownTypes
-        /// (through reflection, as the test project does not reference System.ServiceModel).
+        /// The known types of an operation as WCF collects them.
         /// </summary>
         private static IEnumerable<Type> GetOperationKnownTypes(Type contract, string operation)
         {
-            Type description = Type.GetType("System.ServiceModel.Description.ContractDescription, System.ServiceModel, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089", true);
-            object contractDescription = description.GetMethod("GetContract", new[] { typeof(Type) }).Invoke(null, new object[] { contract });
-            object operationDescription = ((IEnumerable)description.GetProperty("Operations").GetValue(contractDescription))
-                                          .Cast<object>().Single(op => (string)op.GetType().GetProperty("Name").GetValue(op) == operation);
-            return ((IEnumerable)operationDescription.GetType().GetProperty("KnownTypes").GetValue(operationDescription)).Cast<Type>().ToList();
+            return ContractDescription.GetContract(contract).Operations.Single(op => op.Name == operation).KnownTypes;
         }
 
         /// <summary>
