@@ -1,0 +1,18 @@
+using System.Diagnostics;
+
+using Trace = InfiniTec.Diagnostics.Trace;
+
+namespace Brarebex.EvdaDor.Diagnostics
+{
+	/// <summary>
+	/// The central asset to configure diagnosis.
+	/// </summary>
+	public interface IDiagnosticsService
+	{
+		Trace Trace { get; }
+
+		void Initialize(EventLog defaultLog, string defaultLogFileName, EventLog connectionLog = null);
+
+		void RegisterTraceCategory(string name, Trace trace);
+	}
+}

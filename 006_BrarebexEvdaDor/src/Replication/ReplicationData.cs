@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Brarebex.EvdaDor.Replication
+{
+	/// <summary>
+	/// The artifacts of one type that a subscriber receives.
+	/// </summary>
+	public class ReplicationData<T>
+		where T : ReplicationArtifact
+	{
+		public ReplicationData(IEnumerable<ArtifactInfo<T>> artefacts, IReplicationService replicationService)
+		{
+			Artefacts = artefacts?.ToArray() ?? throw new ArgumentNullException(nameof(artefacts));
+			ReplicationService = replicationService;
+		}
+
+		public IReadOnlyList<ArtifactInfo<T>> Artefacts { get; }
+
+		public IReplicationService ReplicationService { get; }
+	}
+
+	/// <summary>
+	/// A received artifact with its id and the key of the gateway role that sent it.
+	/// </summary>
+	public class ArtifactInfo<T>
+		where T : ReplicationArtifact
+	{
+		public ArtifactInfo(Guid id, T artifact, string gatewayRoleKey)
+		{
+			Id = id;
+			Artifact = artifact;
+			GatewayRoleKey = gatewayRoleKey;
+		}
+
+		public Guid Id { get; }
+
+		public T Artifact { get; }
+
+		public string GatewayRoleKey { get; }
+	}
+}
