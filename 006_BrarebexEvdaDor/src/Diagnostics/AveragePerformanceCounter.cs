@@ -18,7 +18,7 @@ namespace Brarebex.EvdaDor.Diagnostics
 		private int _InstanceCount;
 		private readonly object _ValueLock = new object();
 
-		public AveragePerformanceCounter(PerformanceCounter counter, bool isCachedEntry)
+		public AveragePerformanceCounter(PerformanceCounter counter, bool isCachedEntry = false)
 		{
 			_Counter = counter;
 			_IsCachedEntry = isCachedEntry;

@@ -11,6 +11,11 @@ namespace Brarebex.EvdaDor.Diagnostics
 	{
 		Trace Trace { get; }
 
+		/// <summary>
+		/// Gets the diagnostics configuration: log file, trace categories and health thresholds.
+		/// </summary>
+		DiagnosticsConfigurationSection Configuration { get; }
+
 		void Initialize(EventLog defaultLog, string defaultLogFileName, EventLog connectionLog = null);
 
 		void RegisterTraceCategory(string name, Trace trace);

@@ -82,6 +82,24 @@ namespace Brarebex.EvdaDor.Properties {
 		}
 
 		/// <summary>
+		///   Looks up a localized string similar to The CPU usage of the service has exceeded {0} percent..
+		/// </summary>
+		public static string CpuThresholdCrossedIssue_CriticalAndWarning {
+			get {
+				return ResourceManager.GetString("CpuThresholdCrossedIssue_CriticalAndWarning", resourceCulture);
+			}
+		}
+
+		/// <summary>
+		///   Looks up a localized string similar to The CPU usage of the service is back to normal..
+		/// </summary>
+		public static string CpuThresholdCrossedIssue_Normal {
+			get {
+				return ResourceManager.GetString("CpuThresholdCrossedIssue_Normal", resourceCulture);
+			}
+		}
+
+		/// <summary>
 		///   Looks up a localized string similar to Check DNS record again.
 		/// </summary>
 		public static string DnsEntryMissingIssue_ActionName {
@@ -105,6 +123,33 @@ namespace Brarebex.EvdaDor.Properties {
 		public static string DnsEntryMissingIssue_Format_GenericError {
 			get {
 				return ResourceManager.GetString("DnsEntryMissingIssue_Format_GenericError", resourceCulture);
+			}
+		}
+
+		/// <summary>
+		///   Looks up a localized string similar to The free space on drive {0} is critically low: {1} MB left. Debug logs on this drive have been disabled..
+		/// </summary>
+		public static string HddThresholdCrossedIssue_Critical {
+			get {
+				return ResourceManager.GetString("HddThresholdCrossedIssue_Critical", resourceCulture);
+			}
+		}
+
+		/// <summary>
+		///   Looks up a localized string similar to The free space on drive {0} is sufficient again..
+		/// </summary>
+		public static string HddThresholdCrossedIssue_Normal {
+			get {
+				return ResourceManager.GetString("HddThresholdCrossedIssue_Normal", resourceCulture);
+			}
+		}
+
+		/// <summary>
+		///   Looks up a localized string similar to The free space on drive {0} is running low: {1} MB left..
+		/// </summary>
+		public static string HddThresholdCrossedIssue_Warning {
+			get {
+				return ResourceManager.GetString("HddThresholdCrossedIssue_Warning", resourceCulture);
 			}
 		}
 
