@@ -176,21 +176,22 @@ namespace Brarebex.EvdaDor.Diagnostics
 	}
 
 	/// <summary>
-	/// The free space of a drive below which it counts as a warning or as critical.
+	/// The free space of a drive below which it counts as a warning or as critical. The limits in
+	/// MB are long, so the monitor's conversion to bytes does not overflow above 2047 MB.
 	/// </summary>
 	public class HddThresholdsConfigurationElement : ConfigurationElement
 	{
-		[ConfigurationProperty("criticalFreeSpaceMb", DefaultValue = 500)]
-		public int CriticalFreeSpaceMb
+		[ConfigurationProperty("criticalFreeSpaceMb", DefaultValue = 500L)]
+		public long CriticalFreeSpaceMb
 		{
-			get => (int)this["criticalFreeSpaceMb"];
+			get => (long)this["criticalFreeSpaceMb"];
 			set => this["criticalFreeSpaceMb"] = value;
 		}
 
-		[ConfigurationProperty("warningFreeSpaceMb", DefaultValue = 2048)]
-		public int WarningFreeSpaceMb
+		[ConfigurationProperty("warningFreeSpaceMb", DefaultValue = 2048L)]
+		public long WarningFreeSpaceMb
 		{
-			get => (int)this["warningFreeSpaceMb"];
+			get => (long)this["warningFreeSpaceMb"];
 			set => this["warningFreeSpaceMb"] = value;
 		}
 
