@@ -128,7 +128,7 @@ namespace Brarebex.EvdaDor.Diagnostics
 				using (EventLogReader logReader = new EventLogReader(eventLogQuery))
 				{
 					logReader.Seek(SeekOrigin.Begin, rowOffset);
-					// ToList forces the lazy iterator to run before the reader is disposed.
+					// The entries are read before the reader is disposed.
 					return ReadEvents(logReader, rowCount).ToList();
 				}
 			}
@@ -196,6 +196,11 @@ namespace Brarebex.EvdaDor.Diagnostics
 				throw new ArgumentNullException(nameof(logReader));
 			}
 
+			// Read into a list rather than by an iterator: an iterator would keep the reader in a field
+			// of a compiled class, and Mono, which has no EventLogReader, could then not load that class
+			// when the assembly's types are scanned.
+			var entries = new List<EventLogEntry>();
+
 			// The do-while reads at least one entry, even when rowCount is zero or less.
 			int count = 0;
 			do
@@ -204,22 +209,24 @@ namespace Brarebex.EvdaDor.Diagnostics
 				EventLogRecord eventRecord = (EventLogRecord)logReader.ReadEvent();
 				if (eventRecord == null)
 				{
-					yield break;
+					break;
 				}
 
 				// This sets the current thread's culture before FormatDescription runs.
 				Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfoByIetfLanguageTag("en-us");
 
-				yield return new EventLogEntry
+				entries.Add(new EventLogEntry
 				{
 					Message = eventRecord.FormatDescription(),
 					EventId = eventRecord.Id,
 					EntryType = GetEntryTypeFromLevel(eventRecord.Level),
 					TimeGenerated = eventRecord.TimeCreated ?? DateTime.MinValue,
 					Source = eventRecord.ProviderName
-				};
+				});
 			}
 			while (count < rowCount);
+
+			return entries;
 		}
 
 		/// <summary>
