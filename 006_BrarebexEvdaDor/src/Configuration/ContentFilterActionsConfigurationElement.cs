@@ -12,5 +12,11 @@ namespace Brarebex.EvdaDor.Configuration
 		/// </summary>
 		[ConfigurationProperty("smtpContentFilterActions")]
 		public SmtpContentFilterActionConfigurationElementCollection SmtpContentFilterActions => (SmtpContentFilterActionConfigurationElementCollection)this["smtpContentFilterActions"];
+
+		/// <summary>
+		/// Gets the actions taken on files uploaded to the Web Portal.
+		/// </summary>
+		[ConfigurationProperty("webPortalContentFilterActions")]
+		public WebPortalContentFilterActionConfigurationElementCollection WebPortalContentFilterActions => (WebPortalContentFilterActionConfigurationElementCollection)this["webPortalContentFilterActions"];
 	}
 }

@@ -8,6 +8,7 @@ namespace Brarebex.EvdaDor.MailValidation
 	/// </summary>
 	[Serializable]
 	[KnownType(typeof(SmtpContentFilterAction))]
+	[KnownType(typeof(WebPortalContentFilterAction))]
 	public abstract class ContentFilterAction
 	{
 		/// <summary>

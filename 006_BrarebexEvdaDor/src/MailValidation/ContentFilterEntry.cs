@@ -28,5 +28,10 @@ namespace Brarebex.EvdaDor.MailValidation
 		/// Gets or sets the name of the action for matching files in other mails.
 		/// </summary>
 		public string ActionOnUntrustedMails { get; set; }
+
+		/// <summary>
+		/// Gets or sets the name of the action for matching files uploaded to the Web Portal.
+		/// </summary>
+		public string ActionOnWebPortalMails { get; set; }
 	}
 }

@@ -11,7 +11,7 @@ namespace Brarebex.EvdaDor.MailValidation
 	{
 		public ContentFilterSet()
 		{
-			Entries = new List<ContentFilterEntry>();
+			FilterEntries = new List<ContentFilterEntry>();
 		}
 
 		public string Name { get; set; }
@@ -36,6 +36,6 @@ namespace Brarebex.EvdaDor.MailValidation
 		/// <summary>
 		/// Gets or sets the entries; the first entry that matches a file decides its action.
 		/// </summary>
-		public IList<ContentFilterEntry> Entries { get; set; }
+		public IList<ContentFilterEntry> FilterEntries { get; set; }
 	}
 }

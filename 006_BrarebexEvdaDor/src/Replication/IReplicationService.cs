@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Brarebex.EvdaDor.Replication
@@ -7,6 +8,11 @@ namespace Brarebex.EvdaDor.Replication
 	/// </summary>
 	public interface IReplicationService
 	{
+		/// <summary>
+		/// Raised when a replication partner is announced, so the services can send it their artifacts.
+		/// </summary>
+		event EventHandler<ReplicationPartnerAddedEventArgs> ReplicationPartnerAdded;
+
 		IReplicationService SubscribeTo<T>(ReplicationDataHandler<T> handler)
 			where T : ReplicationArtifact;
 

@@ -10,15 +10,21 @@ namespace Brarebex.EvdaDor.Replication
 	public class ReplicationData<T>
 		where T : ReplicationArtifact
 	{
-		public ReplicationData(IEnumerable<ArtifactInfo<T>> artefacts, IReplicationService replicationService)
+		public ReplicationData(IEnumerable<ArtifactInfo<T>> artefacts, IReplicationService replicationService, string hostKey = null)
 		{
 			Artefacts = artefacts?.ToArray() ?? throw new ArgumentNullException(nameof(artefacts));
 			ReplicationService = replicationService;
+			HostKey = hostKey;
 		}
 
 		public IReadOnlyList<ArtifactInfo<T>> Artefacts { get; }
 
 		public IReplicationService ReplicationService { get; }
+
+		/// <summary>
+		/// Gets the key of the host the artifacts came from, or <c>null</c> if it is not a configured partner.
+		/// </summary>
+		public string HostKey { get; }
 	}
 
 	/// <summary>

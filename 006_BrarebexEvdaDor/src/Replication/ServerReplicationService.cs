@@ -216,7 +216,7 @@ namespace Brarebex.EvdaDor.Replication
 
                 // A distribution left running by an earlier timeout is awaited again instead of
                 // starting a new one, and the artifacts passed in this call are then not used.
-                var artifactDistributionTask = _PendingArtifactDistributionTask ?? Task.Run(() => DistributeArtifacts(artifacts));
+                var artifactDistributionTask = _PendingArtifactDistributionTask ?? Task.Run(() => DistributeArtifacts(artifacts, null));
 
                 // Waits at most 45 seconds; a timed-out distribution keeps running in the
                 // background.
@@ -280,7 +280,7 @@ namespace Brarebex.EvdaDor.Replication
                 using (var context = _Database.Value.CreateDbContext<ReplicationDBContext>())
                 {
                     // Ids are mapped back to row versions, and the matching rows are deleted.
-                    context.DeleteByColumn(a => a.RowVersion, artifactIds.Select(GetRowVersionFromId));
+                    context.DeleteByColumn((DatabaseArtefact a) => a.RowVersion, artifactIds.Select(GetRowVersionFromId));
                 }
             }
             catch (Exception ex)

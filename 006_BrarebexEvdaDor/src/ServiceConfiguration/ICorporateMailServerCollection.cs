@@ -1,0 +1,10 @@
+namespace Brarebex.EvdaDor.ServiceConfiguration
+{
+	/// <summary>
+	/// Defines a facet to manage the corporate mail servers of the configuration.
+	/// The service implementing it is not in this repository, so no member is used yet.
+	/// </summary>
+	public interface ICorporateMailServerCollection
+	{
+	}
+}
