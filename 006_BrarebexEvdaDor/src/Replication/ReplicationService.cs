@@ -729,10 +729,17 @@ namespace Brarebex.EvdaDor.Replication
 		{
 			lock (_ReplicationToDatabaseLock)
 			{
-				if (_DelayedReplicationCallbackToken != null)
+				// One delayed run at a time; it clears its token before it starts, else the token
+				// it leaves behind would turn that run and every later one away.
+				if (_DelayedReplicationCallbackToken == null)
 				{
 					_DelayedReplicationCallbackToken = Dispatcher.RegisterCallback(TimeSpan.FromSeconds(10),
-					                                                               () => ReplicatePendingEntriesToDatabaseAsync()
+					                                                               () =>
+					                                                               {
+						                                                               lock (_ReplicationToDatabaseLock)
+							                                                               _DelayedReplicationCallbackToken = null;
+						                                                               return ReplicatePendingEntriesToDatabaseAsync();
+					                                                               }
 					                                                              );
 				}
 			}
