@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 
 namespace Brarebex.Configuration
@@ -8,5 +9,18 @@ namespace Brarebex.Configuration
     /// </summary>
     public abstract class ExportableConfigurationElement : ConfigurationElement
     {
+        /// <summary>
+        /// Returns a copy of this element, so that changes to the copy leave this element as it is.
+        /// </summary>
+        public ExportableConfigurationElement Export()
+        {
+            var copy = (ExportableConfigurationElement)Activator.CreateInstance(GetType(), true);
+
+            // Reset takes over the values of the given element; nested elements and the items of
+            // collections are taken over into new instances.
+            copy.Reset(this);
+
+            return copy;
+        }
     }
 }
