@@ -76,7 +76,7 @@ namespace Brarebex.EvdaDor.Addins
 			// injects container dependencies into the new add-in.
 			var addin = module.Activate(reference);
 
-			return _UnityContainer.BuildUp(addin);
+			return _UnityContainer.BuildUp(addin.GetType(), addin);
 		}
 
 		public void LoadAddIns()

@@ -95,6 +95,30 @@ namespace Brarebex.EvdaDor.Text
 		}
 
 		/// <summary>
+		/// Writes an attribute with values of the template, e.g. <c>style="color:@Theme.TextColor"</c>.
+		/// Each value is a tuple Razor generates: the text before it, the value with its position,
+		/// and whether it is markup (written as it is) rather than code (written by <see cref="Write"/>).
+		/// </summary>
+		public void WriteAttribute(string name, Tuple<string, int> prefix, Tuple<string, int> suffix, params object[] values)
+		{
+			_Writer.Write(prefix.Item1);
+			foreach (dynamic value in values)
+			{
+				_Writer.Write(value.Item1.Item1);
+				if (value.Item3)
+				{
+					WriteLiteral((string)value.Item2.Item1);
+				}
+				else
+				{
+					Write((object)value.Item2.Item1);
+				}
+			}
+
+			_Writer.Write(suffix.Item1);
+		}
+
+		/// <summary>
 		/// Returns the text for <see cref="Write"/> to write unencoded.
 		/// </summary>
 		public IHtmlString Raw(string value)

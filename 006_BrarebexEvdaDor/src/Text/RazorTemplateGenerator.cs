@@ -117,7 +117,7 @@ namespace Brarebex.EvdaDor.Text
 						return;
 					}
 
-					if (typeof(System.Reflection.Binder).Assembly == null)
+					if (typeof(Microsoft.CSharp.RuntimeBinder.Binder).Assembly == null)
 					{
 						throw new InvalidOperationException("Microsoft.CSharp assembly cannot be loaded.");
 					}
