@@ -76,11 +76,7 @@ namespace Security.Tests.Replication
             container.RegisterType<IReplicationController, ReplicationController>(new ContainerControlledLifetimeManager());
 
             var host = new UnityServiceHost(typeof(ReplicationController), container, address);
-            var endpoint = host.AddServiceEndpoint(typeof(IReplicationController), new BasicHttpBinding(), "");
-            // .NET applies the contract behaviours the service class carries as attributes ([UnityInstanceProvider]);
-            // Mono's ServiceHost leaves them out, so they are attached here as .NET would.
-            foreach (var behavior in typeof(ReplicationController).GetCustomAttributes(true).OfType<IContractBehavior>())
-                endpoint.Contract.Behaviors.Add(behavior);
+            host.AddServiceEndpoint(typeof(IReplicationController), new BasicHttpBinding(), "");
             host.Open();
             var factory = new ChannelFactory<IReplicationController>(new BasicHttpBinding(), new EndpointAddress(address));
             try

@@ -211,5 +211,25 @@ namespace Brarebex.EvdaDor.ServiceHost.Server
         }
 
         public IUnityContainer UnityContainer { get; private set; }
+
+        /// <summary>
+        ///     Adds the contract behaviours the service class carries as attributes ([UnityInstanceProvider]) to
+        ///     its endpoints' contracts where the runtime has not done so (Mono's WCF reads none from the class).
+        /// </summary>
+        protected override void OnOpening()
+        {
+            foreach (ServiceEndpoint endpoint in Description.Endpoints)
+            {
+                foreach (IContractBehavior behavior in Description.ServiceType.GetCustomAttributes(true).OfType<IContractBehavior>())
+                {
+                    if (!endpoint.Contract.Behaviors.Contains(behavior.GetType()))
+                    {
+                        endpoint.Contract.Behaviors.Add(behavior);
+                    }
+                }
+            }
+
+            base.OnOpening();
+        }
     }
 }
