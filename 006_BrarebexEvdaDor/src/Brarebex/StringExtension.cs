@@ -20,6 +20,11 @@ namespace Brarebex
 			return !string.IsNullOrEmpty(value);
 		}
 
+		public static bool IsNullOrWhiteSpace(this string value)
+		{
+			return string.IsNullOrWhiteSpace(value);
+		}
+
 		public static bool IsNotNullOrWhiteSpace(this string value)
 		{
 			return !string.IsNullOrWhiteSpace(value);

@@ -3,18 +3,12 @@ using System;
 namespace Brarebex.EvdaDor.Data
 {
     /// <summary>
-    /// Credentials of a user name and a password, for example of a SQL Server login.
+    /// Credentials of a user name and a password, for example of a SQL Server login or a Windows
+    /// account.
     /// </summary>
     [Serializable]
-    public class Authentication : DatabaseAuthentication
+    public class Authentication
     {
-        /// <summary>
-        /// Initializes a new instance of the <see cref="Authentication"/> class.
-        /// </summary>
-        public Authentication() : base(DatabaseAuthenticationType.SqlServer)
-        {
-        }
-
         public string Username { get; set; }
 
         public string Password { get; set; }

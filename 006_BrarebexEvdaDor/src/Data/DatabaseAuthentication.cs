@@ -3,11 +3,12 @@ using System;
 namespace Brarebex.EvdaDor.Data
 {
     /// <summary>
-    /// How a connection to the database server authenticates. Authentication with a SQL Server
-    /// login is an <see cref="Authentication"/>, which carries the credentials.
+    /// How a connection to the database server authenticates. With a SQL Server login the
+    /// inherited <see cref="Authentication.Username"/> and <see cref="Authentication.Password"/>
+    /// are the credentials; with Windows security they are not used.
     /// </summary>
     [Serializable]
-    public class DatabaseAuthentication
+    public class DatabaseAuthentication : Authentication
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="DatabaseAuthentication"/> class.

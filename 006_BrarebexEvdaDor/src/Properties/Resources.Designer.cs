@@ -82,6 +82,33 @@ namespace Brarebex.EvdaDor.Properties {
 		}
 
 		/// <summary>
+		///   Looks up a localized string similar to The database '{0}' on the server '{1}' cannot be reached..
+		/// </summary>
+		public static string DatabaseConnectionIssue_Broken {
+			get {
+				return ResourceManager.GetString("DatabaseConnectionIssue_Broken", resourceCulture);
+			}
+		}
+
+		/// <summary>
+		///   Looks up a localized string similar to The database '{0}' on the server '{1}' can be reached again..
+		/// </summary>
+		public static string DatabaseConnectionIssue_Restored {
+			get {
+				return ResourceManager.GetString("DatabaseConnectionIssue_Restored", resourceCulture);
+			}
+		}
+
+		/// <summary>
+		///   Looks up a localized string similar to The database is {0:P0} full ({1} GB used). SQL Server Express limits a database to 10 GB..
+		/// </summary>
+		public static string DatabaseFillGradeIssue_Format {
+			get {
+				return ResourceManager.GetString("DatabaseFillGradeIssue_Format", resourceCulture);
+			}
+		}
+
+		/// <summary>
 		///   Looks up a localized string similar to Check DNS record again.
 		/// </summary>
 		public static string DnsEntryMissingIssue_ActionName {

@@ -22,7 +22,7 @@ namespace Brarebex.EvdaDor.Data.Installer
     /// <summary>
     /// Provides functions to ensure a configuration database is available.
     /// </summary>
-    public sealed class DatabaseManager
+    public sealed partial class DatabaseManager : IDatabaseManager
     {
         /// <summary>
         /// Servers reporting this version or later get compatibility level 100, earlier ones 90;
@@ -341,8 +341,7 @@ namespace Brarebex.EvdaDor.Data.Installer
             {
                 case DatabaseAuthenticationType.SqlServer:
                     {
-                        // SqlServer authentication is expected to be the Authentication subtype;
-                        // any other object with that type makes the cast throw.
+                        // The credentials are those of the DatabaseAuthentication itself.
                         connectionStringBuilder.UserID = ((Authentication)databaseAuthentication).Username;
                         connectionStringBuilder.Password = ((Authentication)databaseAuthentication).Password;
 

@@ -1,0 +1,12 @@
+namespace Brarebex.EvdaDor.Data
+{
+    /// <summary>
+    /// The configured database of a role.
+    /// </summary>
+    public interface IDatabaseConfiguration
+    {
+        string DatabaseName { get; }
+
+        string ServerName { get; }
+    }
+}
