@@ -5,8 +5,9 @@ using System.IO;
 using System.Linq;
 using Brarebex.Configuration;
 using Brarebex.EvdaDor.Addins;
+using Brarebex.EvdaDor.Diagnostics;
 using Brarebex.EvdaDor.WebServices;
-using Security.Tests.Hosting;
+using Security.Tests.Diagnostics;
 using Unity;
 using Xunit;
 
@@ -104,7 +105,7 @@ namespace Security.Tests.Addins
             });
             container.RegisterInstance(new Punctuation { Mark = "!" });
             var webServices = new KnownTypesRecorder();
-            var service = new AddInService(NullDiagnostics.Create(), webServices, container);
+            var service = new AddInService(new DiagnosticsService(new DiagnosticsTestEnvironment(string.Empty).ConfigurationManager), webServices, container);
 
             service.LoadAddIns();
             service.InitializeAddIns();

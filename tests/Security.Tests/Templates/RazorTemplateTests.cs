@@ -1,9 +1,10 @@
 using System;
 using System.IO;
+using Brarebex.EvdaDor.Diagnostics;
 using Brarebex.EvdaDor.Net.Smtp;
 using Brarebex.EvdaDor.Text;
 using Brarebex.Text;
-using Security.Tests.Hosting;
+using Security.Tests.Diagnostics;
 using Xunit;
 
 namespace Security.Tests.Templates
@@ -30,7 +31,7 @@ namespace Security.Tests.Templates
         /// <summary>A template service over a folder, as the portal's is over App_Data/Templates.</summary>
         private sealed class FolderTemplateService : TemplateService
         {
-            public FolderTemplateService(string path) : base(NullDiagnostics.Create())
+            public FolderTemplateService(string path) : base(new DiagnosticsService(new DiagnosticsTestEnvironment(string.Empty).ConfigurationManager))
             {
                 TemplatePath = path;
             }
