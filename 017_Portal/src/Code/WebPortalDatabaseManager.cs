@@ -11,6 +11,9 @@ using Portal.Properties;
 
 namespace Portal.Code
 {
+    // The global namespace Resources of the site's resource files would hide the class otherwise.
+    using Resources = Portal.Properties.Resources;
+
     public class WebPortalDatabaseManager : DatabaseManager
     {
         /// <summary>
@@ -40,7 +43,7 @@ namespace Portal.Code
             yield return new Update(new Version(12, 3, 3), requirePowerUserRights: true, Resources.Update_12_3_3);
         }
 
-        protected override string VersionPropertyName
+        public override string VersionPropertyName
         {
             get
             {

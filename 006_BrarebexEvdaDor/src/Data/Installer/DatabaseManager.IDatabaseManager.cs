@@ -6,7 +6,7 @@ namespace Brarebex.EvdaDor.Data.Installer
     /// <summary>
     /// The database tasks a role's configuration hands on to the manager.
     /// </summary>
-    public sealed partial class DatabaseManager
+    public partial class DatabaseManager
     {
         public DatabaseTestResult CheckDatabaseAccess(DatabaseConfigurationInfo request)
         {

@@ -22,7 +22,7 @@ namespace Brarebex.EvdaDor.Data.Installer
     /// <summary>
     /// Provides functions to ensure a configuration database is available.
     /// </summary>
-    public sealed partial class DatabaseManager : IDatabaseManager
+    public partial class DatabaseManager : IDatabaseManager
     {
         /// <summary>
         /// Servers reporting this version or later get compatibility level 100, earlier ones 90;
@@ -54,7 +54,7 @@ namespace Brarebex.EvdaDor.Data.Installer
         public IDatabaseSettings NewSettings { get; set; }
 
         [PublicAPI]
-        public string VersionPropertyName { get; set; }
+        public virtual string VersionPropertyName { get; set; }
 
         [PublicAPI]
         public string DatabaseFileName { get; set; }

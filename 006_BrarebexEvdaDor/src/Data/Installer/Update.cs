@@ -25,5 +25,15 @@ namespace Brarebex.EvdaDor.Data.Installer
             _UpdateScripts = new List<string>(updateScripts ?? new string[0]);
             IsTransactional = transactional;
         }
+
+        /// <summary>
+        /// An update of one script that needs the rights of the database owner. The manager runs
+        /// every update on the administrative connection it is given, so it has them; the script
+        /// runs in a transaction, so a failing batch leaves none of the update behind.
+        /// </summary>
+        public Update(Version version, bool requirePowerUserRights, string script)
+            : this(version, transactional: true, script)
+        {
+        }
     }
 }
