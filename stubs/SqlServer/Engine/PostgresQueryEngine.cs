@@ -40,7 +40,6 @@ namespace SqlServer.Engine
                 Database = database,
                 Pooling = false,
                 SearchPath = "dbo,public",
-                Timezone = "UTC",
                 CommandTimeout = 0,
                 Enlist = false,
                 IncludeErrorDetail = true

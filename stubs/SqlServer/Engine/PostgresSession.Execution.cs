@@ -173,6 +173,28 @@ namespace SqlServer.Engine
             }
         }
 
+        internal bool IsAlive()
+        {
+            if (_Connection.State != ConnectionState.Open)
+            {
+                return false;
+            }
+
+            try
+            {
+                using (var command = new NpgsqlCommand(";", _Connection))
+                {
+                    command.ExecuteNonQuery();
+                }
+
+                return true;
+            }
+            catch (NpgsqlException)
+            {
+                return false;
+            }
+        }
+
         private void UndoStatement(TSqlException error)
         {
             if (_TranCount == 0 || _Connection.State != ConnectionState.Open)

@@ -322,8 +322,6 @@ namespace SqlServer.Engine
             var name = procedure.ProcedureReference.Name;
             string schema = Translator.SchemaOf(name);
             string text = string.Concat(Enumerable.Range(procedure.FirstTokenIndex, procedure.LastTokenIndex - procedure.FirstTokenIndex + 1).Select(i => procedure.ScriptTokenStream[i].Text));
-            // Kept as CREATE PROCEDURE, so that running it parses the same way whichever statement made it.
-            var parsed = NewParser().Parse(new StringReader(text), out _);
             var exists = PostgresQueryEngine.Query(_Connection, "SELECT 1 FROM tsql.procedures WHERE lower(schema_name) = lower(@s) AND lower(name) = lower(@n)", ("s", schema), ("n", name.BaseIdentifier.Value)).Any();
             if (!PostgresQueryEngine.Query(_Connection, "SELECT 1 FROM pg_namespace WHERE nspname = @s", ("s", schema)).Any())
             {

@@ -104,19 +104,34 @@ namespace SqlServer.Engine
         public IList<BatchItem> ExecuteBatch(string sql)
         {
             _Items = new List<BatchItem>();
-            EnsureConnection();
             var frame = new Frame();
             try
             {
+                EnsureConnection();
                 RunBatch(sql, frame);
             }
             catch (TSqlException ex)
             {
                 Fail(ex);
             }
+            catch (PostgresException ex)
+            {
+                Fail(ErrorMap.FromPostgres(ex, Database, (schema, name) => false, "INSERT", SessionId));
+            }
+            catch (Exception ex) when (!(ex is OutOfMemoryException))
+            {
+                Fail(new TSqlException(50000, ex.Message, 16));
+            }
             finally
             {
-                DropTemporaryTables(frame);
+                try
+                {
+                    DropTemporaryTables(frame);
+                }
+                catch (NpgsqlException)
+                {
+                    // The connection is gone; its temporary tables went with it.
+                }
             }
 
             return _Items;
@@ -125,10 +140,10 @@ namespace SqlServer.Engine
         public IList<BatchItem> ExecuteRpc(string procedureName, IList<ParameterValue> parameters)
         {
             _Items = new List<BatchItem>();
-            EnsureConnection();
             var frame = new Frame();
             try
             {
+                EnsureConnection();
                 string name = ProcedureBaseName(procedureName);
                 if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
                 {
@@ -151,9 +166,24 @@ namespace SqlServer.Engine
             {
                 Fail(ex);
             }
+            catch (PostgresException ex)
+            {
+                Fail(ErrorMap.FromPostgres(ex, Database, (schema, name) => false, "INSERT", SessionId));
+            }
+            catch (Exception ex) when (!(ex is OutOfMemoryException))
+            {
+                Fail(new TSqlException(50000, ex.Message, 16));
+            }
             finally
             {
-                DropTemporaryTables(frame);
+                try
+                {
+                    DropTemporaryTables(frame);
+                }
+                catch (NpgsqlException)
+                {
+                    // The connection is gone; its temporary tables went with it.
+                }
             }
 
             return _Items;
@@ -204,13 +234,22 @@ namespace SqlServer.Engine
 
         private void EnsureConnection()
         {
-            if (_Connection.State != ConnectionState.Open)
+            // A connection the server ended (e.g. by ALTER DATABASE ... SET SINGLE_USER WITH ROLLBACK
+            // IMMEDIATE from another session) is replaced, so the session goes on as in SQL Server's pool.
+            if (_Connection.State != ConnectionState.Open || (_TranCount == 0 && !IsAlive()))
             {
                 _Connection.Dispose();
                 _TranCount = 0;
                 _SavepointActive = false;
                 _IdentityColumns.Clear();
-                _Connection = _Engine.Open(Database);
+                try
+                {
+                    _Connection = _Engine.Open(Database);
+                }
+                catch (PostgresException ex)
+                {
+                    throw new TSqlException(4060, $"Cannot open database \"{Database}\" requested by the login. The login failed. ({ex.MessageText})", 11);
+                }
             }
         }
 
@@ -483,9 +522,17 @@ namespace SqlServer.Engine
                         Rollback();
                     }
 
+                    _SavepointActive = false;
                     break;
                 case SaveTransactionStatement save:
-                    PostgresQueryEngine.Execute(_Connection, "SAVEPOINT " + Translator.QuoteName("save_" + save.Name.Identifier.Value));
+                    if (_TranCount == 0)
+                    {
+                        throw new TSqlException(628, "Cannot issue SAVE TRANSACTION when there is no active transaction.");
+                    }
+
+                    // The statement savepoint is released first, so that releasing it later keeps this one.
+                    PostgresQueryEngine.Execute(_Connection, (_SavepointActive ? "RELEASE SAVEPOINT " + StatementSavepoint + "; " : string.Empty) + "SAVEPOINT " + Translator.QuoteName("save_" + save.Name.Identifier.Value));
+                    _SavepointActive = false;
                     _Savepoints.Add(save.Name.Identifier.Value);
                     break;
                 case SetTransactionIsolationLevelStatement isolation:

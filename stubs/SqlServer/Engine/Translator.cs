@@ -66,6 +66,11 @@ namespace SqlServer.Engine
             return "$" + _Parameters.Count.ToString(CultureInfo.InvariantCulture);
         }
 
+        private static string FragmentText(TSqlFragment fragment)
+        {
+            return string.Concat(Enumerable.Range(fragment.FirstTokenIndex, Math.Max(0, fragment.LastTokenIndex - fragment.FirstTokenIndex + 1)).Select(i => fragment.ScriptTokenStream?[i].Text)).Trim();
+        }
+
         private static TSqlException NotSupported(TSqlFragment fragment)
         {
             string text = fragment == null ? string.Empty : string.Concat(Enumerable.Range(fragment.FirstTokenIndex, Math.Max(0, fragment.LastTokenIndex - fragment.FirstTokenIndex + 1)).Select(i => fragment.ScriptTokenStream?[i].Text));
@@ -345,7 +350,7 @@ namespace SqlServer.Engine
             var args = function.Parameters;
             string Arg(int i) => i < args.Count ? (args[i] is DefaultLiteral ? "NULL" : Expr(args[i])) : "NULL";
             string All() => string.Join(", ", args.Select((a, i) => Arg(i)));
-            string Literal(int i) => i < args.Count && args[i] is StringLiteral s ? s.Value : i < args.Count && args[i] is ColumnReferenceExpression c ? c.MultiPartIdentifier.Identifiers.Last().Value : null;
+            string Literal(int i) => i >= args.Count ? null : args[i] is StringLiteral s ? s.Value : args[i] is ColumnReferenceExpression c && c.MultiPartIdentifier != null ? c.MultiPartIdentifier.Identifiers.Last().Value : FragmentText(args[i]);
 
             if (function.CallTarget != null)
             {
