@@ -1,0 +1,33 @@
+// Stand-in for SQL Server (see README): a TDS endpoint on 127.0.0.1 whose T-SQL runs on PostgreSQL.
+// Usage: dotnet SqlServer.dll --port <port> --postgres "<Npgsql connection string>" --sa-password <password>
+using System;
+using System.Collections.Generic;
+using SqlServer.Tds;
+
+namespace SqlServer
+{
+    public static class Program
+    {
+        /// <summary>The engine the endpoint serves (Engine/), taken by name so the endpoint builds on its own.</summary>
+        private const string EngineTypeName = "SqlServer.Engine.PostgresQueryEngine";
+
+        public static int Main(string[] args)
+        {
+            var options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            for (var i = 0; i + 1 < args.Length; i += 2)
+                options[args[i]] = args[i + 1];
+            if (!options.TryGetValue("--port", out var portText) || !int.TryParse(portText, out var port) ||
+                !options.TryGetValue("--postgres", out var postgres) || !options.TryGetValue("--sa-password", out var saPassword))
+            {
+                Console.Error.WriteLine("Usage: SqlServer --port <port> --postgres \"<Npgsql connection string>\" --sa-password <password>");
+                return 2;
+            }
+            var engineType = typeof(Program).Assembly.GetType(EngineTypeName, true);
+            var engine = (IQueryEngine)Activator.CreateInstance(engineType, postgres, saPassword);
+            var server = new TdsServer(engine, port);
+            Console.WriteLine($"SqlServer: listening on 127.0.0.1,{port}");
+            server.Run();
+            return 0;
+        }
+    }
+}
