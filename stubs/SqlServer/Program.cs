@@ -25,6 +25,7 @@ namespace SqlServer
             var engineType = typeof(Program).Assembly.GetType(EngineTypeName, true);
             var engine = (IQueryEngine)Activator.CreateInstance(engineType, postgres, saPassword);
             var server = new TdsServer(engine, port);
+            server.Start();
             Console.WriteLine($"SqlServer: listening on 127.0.0.1,{port}");
             server.Run();
             return 0;

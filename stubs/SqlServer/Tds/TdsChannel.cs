@@ -25,7 +25,8 @@ namespace SqlServer.Tds
     /// </summary>
     public abstract class TdsChannel
     {
-        private readonly List<byte> _Pending = new List<byte>();
+        private byte[] _Pending = new byte[8192];
+        private int _PendingCount;
         private readonly MemoryStream _Message = new MemoryStream();
         private byte _MessageType;
         private byte _MessageStatus;
@@ -70,17 +71,20 @@ namespace SqlServer.Tds
         public IList<TdsMessage> Receive(byte[] data, int offset, int count)
         {
             var messages = new List<TdsMessage>();
-            for (var i = 0; i < count; i++)
-                _Pending.Add(data[offset + i]);
-            while (_Pending.Count >= 8)
+            if (_PendingCount + count > _Pending.Length)
+                Array.Resize(ref _Pending, Math.Max(_Pending.Length * 2, _PendingCount + count));
+            Buffer.BlockCopy(data, offset, _Pending, _PendingCount, count);
+            _PendingCount += count;
+            var start = 0;
+            while (_PendingCount - start >= 8)
             {
-                var length = (_Pending[2] << 8) | _Pending[3];
+                var length = (_Pending[start + 2] << 8) | _Pending[start + 3];
                 if (length < 8)
                     throw new InvalidDataException($"A TDS packet of length {length}.");
-                if (_Pending.Count < length)
+                if (_PendingCount - start < length)
                     break;
-                var type = _Pending[0];
-                var status = _Pending[1];
+                var type = _Pending[start];
+                var status = _Pending[start + 1];
                 if (!_InMessage)
                 {
                     _InMessage = true;
@@ -88,15 +92,16 @@ namespace SqlServer.Tds
                     _MessageStatus = status;
                     _Message.SetLength(0);
                 }
-                for (var i = 8; i < length; i++)
-                    _Message.WriteByte(_Pending[i]);
-                _Pending.RemoveRange(0, length);
+                _Message.Write(_Pending, start + 8, length - 8);
+                start += length;
                 if ((status & TdsMessage.StatusEndOfMessage) != 0 || type == TdsMessage.Attention)
                 {
                     _InMessage = false;
                     messages.Add(new TdsMessage { Type = _MessageType, Status = _MessageStatus, Data = _Message.ToArray() });
                 }
             }
+            Buffer.BlockCopy(_Pending, start, _Pending, 0, _PendingCount - start);
+            _PendingCount -= start;
             return messages;
         }
     }

@@ -390,6 +390,9 @@ namespace SqlServer.Tds
             {
                 switch (item)
                 {
+                    case ResultSet resultSet when resultSet.Columns.Count == 0:
+                        response.Done(doneToken, TdsResponse.DoneMore, 0, null);
+                        break;
                     case ResultSet resultSet:
                         var rows = response.ResultSet(resultSet);
                         response.Done(doneToken, TdsResponse.DoneMore, TdsResponse.CommandSelect, rows);

@@ -19,13 +19,25 @@ namespace SqlServer.Tds
             _Listener = new TcpListener(IPAddress.Loopback, port);
         }
 
+        /// <summary>Starts listening: from here on clients can connect.</summary>
+        public void Start() => _Listener.Start();
+
         /// <summary>Accepts connections until the process ends.</summary>
         public void Run()
         {
-            _Listener.Start();
             while (true)
             {
-                var client = _Listener.AcceptTcpClient();
+                TcpClient client;
+                try
+                {
+                    client = _Listener.AcceptTcpClient();
+                }
+                catch (SocketException e)
+                {
+                    Console.Error.WriteLine($"SqlServer: accept failed: {e.Message}");
+                    Thread.Sleep(100);
+                    continue;
+                }
                 client.NoDelay = true;
                 var connection = new TdsConnection(_Engine, client, Interlocked.Increment(ref _LastSpid));
                 new Thread(connection.Run) { IsBackground = true, Name = "TDS " + connection.Spid }.Start();

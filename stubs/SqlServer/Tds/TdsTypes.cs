@@ -365,6 +365,8 @@ namespace SqlServer.Tds
                     return dateTime;
                 case DateTimeOffset offset:
                     return offset.DateTime;
+                case DateOnly date:
+                    return date.ToDateTime(TimeOnly.MinValue);
                 default:
                     return Convert.ToDateTime(value, CultureInfo.InvariantCulture);
             }
@@ -376,6 +378,8 @@ namespace SqlServer.Tds
             {
                 case DateTimeOffset offset:
                     return offset;
+                case DateOnly date:
+                    return new DateTimeOffset(date.ToDateTime(TimeOnly.MinValue), TimeSpan.Zero);
                 case DateTime dateTime:
                     return dateTime.Kind == DateTimeKind.Local ? new DateTimeOffset(dateTime) : new DateTimeOffset(System.DateTime.SpecifyKind(dateTime, DateTimeKind.Unspecified), TimeSpan.Zero);
                 default:
@@ -391,6 +395,8 @@ namespace SqlServer.Tds
                     return time;
                 case DateTime dateTime:
                     return dateTime.TimeOfDay;
+                case TimeOnly time:
+                    return time.ToTimeSpan();
                 default:
                     return TimeSpan.Parse(Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
             }
