@@ -62,8 +62,40 @@ namespace SqlServer.Tds
             type == SqlDbType.NVarChar || type == SqlDbType.VarChar || type == SqlDbType.VarBinary ||
             type == SqlDbType.NChar || type == SqlDbType.Char || type == SqlDbType.Binary;
 
+        /// <summary>The fixed-length token of a type, which the client expects (and reads without a length) for a NOT NULL column; 0 for none.</summary>
+        private static byte FixedToken(SqlDbType type)
+        {
+            switch (type)
+            {
+                case SqlDbType.BigInt:
+                    return Int8;
+                case SqlDbType.Int:
+                    return Int4;
+                case SqlDbType.SmallInt:
+                    return Int2;
+                case SqlDbType.TinyInt:
+                    return Int1;
+                case SqlDbType.Bit:
+                    return Bit;
+                case SqlDbType.Float:
+                    return Flt8;
+                case SqlDbType.Real:
+                    return Flt4;
+                case SqlDbType.Money:
+                    return Money;
+                case SqlDbType.SmallMoney:
+                    return Money4;
+                case SqlDbType.DateTime:
+                    return DateTime;
+                case SqlDbType.SmallDateTime:
+                    return DateTim4;
+                default:
+                    return 0;
+            }
+        }
+
         /// <summary>
-        /// The column as it is sent: sizes that are missing or too small for the values become max, the legacy
+        /// The column as it is sent: nullable when a value is null, sizes that are missing or too small for the values become max, the legacy
         /// long types become their max types, a decimal without precision gets 38 and the largest scale of its values,
         /// and the time types without precision and scale get scale 7.
         /// </summary>
@@ -79,6 +111,8 @@ namespace SqlServer.Tds
                 Nullable = column.Nullable,
                 Identity = column.Identity,
             };
+            if (!result.Nullable && values.Any(v => v == null || v is DBNull))
+                result.Nullable = true;
             switch (result.Type)
             {
                 case SqlDbType.Text:
@@ -149,6 +183,11 @@ namespace SqlServer.Tds
         /// <summary>The TYPE_INFO of a prepared column.</summary>
         public static void WriteTypeInfo(TdsWriter writer, ColumnInfo column)
         {
+            if (!column.Nullable && FixedToken(column.Type) != 0)
+            {
+                writer.Byte(FixedToken(column.Type));
+                return;
+            }
             switch (column.Type)
             {
                 case SqlDbType.BigInt:
@@ -276,6 +315,11 @@ namespace SqlServer.Tds
                         return;
                     }
                     var data = EncodeFixed(column.Type, column.Scale, value);
+                    if (!column.Nullable && FixedToken(column.Type) != 0)
+                    {
+                        writer.Bytes(data);
+                        return;
+                    }
                     writer.Byte((byte)data.Length);
                     writer.Bytes(data);
                     return;
