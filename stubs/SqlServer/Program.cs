@@ -2,6 +2,7 @@
 // Usage: dotnet SqlServer.dll --port <port> --postgres "<Npgsql connection string>" --sa-password <password>
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using SqlServer.Tds;
 
 namespace SqlServer
@@ -23,7 +24,16 @@ namespace SqlServer
                 return 2;
             }
             var engineType = typeof(Program).Assembly.GetType(EngineTypeName, true);
-            var engine = (IQueryEngine)Activator.CreateInstance(engineType, postgres, saPassword);
+            IQueryEngine engine;
+            try
+            {
+                engine = (IQueryEngine)Activator.CreateInstance(engineType, postgres, saPassword);
+            }
+            catch (TargetInvocationException e)
+            {
+                Console.Error.WriteLine($"SqlServer: the engine could not start: {e.InnerException}");
+                return 1;
+            }
             var server = new TdsServer(engine, port);
             server.Start();
             Console.WriteLine($"SqlServer: listening on 127.0.0.1,{port}");
