@@ -2,16 +2,13 @@
 // Usage: dotnet SqlServer.dll --port <port> --postgres "<Npgsql connection string>" --sa-password <password>
 using System;
 using System.Collections.Generic;
-using System.Reflection;
+using SqlServer.Engine;
 using SqlServer.Tds;
 
 namespace SqlServer
 {
     public static class Program
     {
-        /// <summary>The engine the endpoint serves (Engine/), taken by name so the endpoint builds on its own.</summary>
-        private const string EngineTypeName = "SqlServer.Engine.PostgresQueryEngine";
-
         public static int Main(string[] args)
         {
             var options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -23,15 +20,14 @@ namespace SqlServer
                 Console.Error.WriteLine("Usage: SqlServer --port <port> --postgres \"<Npgsql connection string>\" --sa-password <password>");
                 return 2;
             }
-            var engineType = typeof(Program).Assembly.GetType(EngineTypeName, true);
             IQueryEngine engine;
             try
             {
-                engine = (IQueryEngine)Activator.CreateInstance(engineType, postgres, saPassword);
+                engine = new PostgresQueryEngine(postgres, saPassword);
             }
-            catch (TargetInvocationException e)
+            catch (Exception e)
             {
-                Console.Error.WriteLine($"SqlServer: the engine could not start: {e.InnerException}");
+                Console.Error.WriteLine($"SqlServer: the engine could not start: {e}");
                 return 1;
             }
             var server = new TdsServer(engine, port);

@@ -16,6 +16,9 @@ namespace Brarebex.EvdaDor.Data
 		{
 			_Trace = trace;
 			_DatabaseService = databaseService;
+
+			// The first run starts with the defragmentation; a failed run schedules the next one.
+			Dispatcher.RegisterCallback(TimeSpan.Zero, DefragIndexesAsync);
 		}
 
 		/// <summary>

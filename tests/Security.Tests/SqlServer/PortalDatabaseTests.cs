@@ -65,10 +65,16 @@ namespace Security.Tests.SqlServer
 
             manager.CreateDatabase(new DatabaseAuthentication(DatabaseAuthenticationType.EvdaDorSql) { Username = _Server.UserID, Password = _Server.Password }, false);
 
-            string path = Path.Combine(TestEnvironment.Folder, databaseName + ".config");
+            return WriteConnectionString($"Data Source={_Server.DataSource};Initial Catalog={databaseName};User ID={databaseName}Login;Password=Portal-Pa55");
+        }
+
+        /// <summary>A configuration manager whose "Database" connection string is the given one.</summary>
+        private static IConfigurationManager WriteConnectionString(string connectionString)
+        {
+            string path = Path.Combine(TestEnvironment.Folder, Guid.NewGuid().ToString("N") + ".config");
             File.WriteAllText(path,
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <connectionStrings>\n" +
-                $"    <add name=\"Database\" connectionString=\"Data Source={_Server.DataSource};Initial Catalog={databaseName};User ID={databaseName}Login;Password=Portal-Pa55\" />\n" +
+                $"    <add name=\"Database\" connectionString=\"{connectionString}\" />\n" +
                 "  </connectionStrings>\n</configuration>\n");
             return new MappedConfigurationManager
             {
@@ -139,6 +145,25 @@ namespace Security.Tests.SqlServer
                 Assert.True(restored.Wait(TimeSpan.FromSeconds(30)));
                 Assert.True(monitor.IsConnectionOk);
             }
+        }
+        [Fact]
+        public void IndexDefragmentationRunsItsQueriesAndRetriesAfterAFailure()
+        {
+            var service = new DatabaseService(InstallPortalDatabase("PortalIndexes"), new DiagnosticsService(TestEnvironment.ConfigurationManager));
+            var working = new InfiniTec.Diagnostics.Trace("Tests.IndexDefragmentation.Working");
+            var failing = new InfiniTec.Diagnostics.Trace("Tests.IndexDefragmentation.Failing");
+            var workingWarnings = new StringWriter();
+            var failingWarnings = new StringWriter();
+            working.Source.Switch.Level = failing.Source.Switch.Level = System.Diagnostics.SourceLevels.Warning;
+            working.Source.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(workingWarnings));
+            failing.Source.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(failingWarnings));
+
+            new IndexDefragmentation(working, service);
+            new IndexDefragmentation(failing, new DatabaseService(WriteConnectionString("Data Source=127.0.0.1,1;Initial Catalog=None;User ID=none;Password=none;Connect Timeout=1"), new DiagnosticsService(TestEnvironment.ConfigurationManager)));
+
+            Assert.True(SpinWait.SpinUntil(() => failingWarnings.ToString().Contains("Retrying in a few hours"), TimeSpan.FromSeconds(30)));
+            Thread.Sleep(TimeSpan.FromSeconds(2));
+            Assert.Equal(string.Empty, workingWarnings.ToString());
         }
     }
 }
