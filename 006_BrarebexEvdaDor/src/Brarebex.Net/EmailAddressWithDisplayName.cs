@@ -9,7 +9,7 @@ namespace Brarebex.Net
 	/// A mailbox of an address header (From, Sender, To, Cc): an address and an optional display name.
 	/// </summary>
 	[Serializable]
-	public sealed class EmailAddressWithDisplayName
+	public sealed class EmailAddressWithDisplayName : IEquatable<EmailAddressWithDisplayName>
 	{
 		private const string PhraseSpecials = "()<>[]:;@\\,.\"";
 		private static readonly char[] AddressCharacters = { '@', '<', '>' };
@@ -80,6 +80,34 @@ namespace Brarebex.Net
 			}
 
 			return result;
+		}
+
+		/// <summary>
+		/// Reads one mailbox such as <c>John Doe &lt;john@example.com&gt;</c> (for example a PGP user id). Text that
+		/// holds no address becomes the display name of an entry with the empty address.
+		/// </summary>
+		[NotNull]
+		public static EmailAddressWithDisplayName Parse([CanBeNull] string value)
+		{
+			return ParseMailbox(value) ?? new EmailAddressWithDisplayName(EmailAddress.Empty, value);
+		}
+
+		/// <summary>
+		/// Two mailboxes are equal when their addresses are equal (ignoring case) and their display names are the same.
+		/// </summary>
+		public bool Equals(EmailAddressWithDisplayName other)
+		{
+			return other != null && MailAddress.Equals(other.MailAddress) && string.Equals(DisplayName, other.DisplayName, StringComparison.Ordinal);
+		}
+
+		public override bool Equals(object obj)
+		{
+			return Equals(obj as EmailAddressWithDisplayName);
+		}
+
+		public override int GetHashCode()
+		{
+			return MailAddress.GetHashCode();
 		}
 
 		private static IEnumerable<string> SplitAddressList(string value)

@@ -521,9 +521,10 @@ namespace Brarebex.EvdaDor.Security
 				keyExportOption == KeyExportOption.PublicKeyAndPrivateKeyIfAvailable ? new MemoryStream() : null;
 
 			resultKeyRing.ArmorHeaders.Clear();
-			Version version = Assembly.GetEntryAssembly().GetName().Version;
+			Version version = (Assembly.GetEntryAssembly() ?? typeof(PgpKey).Assembly).GetName().Version;
 			// Replaces any armor headers with one Version header built from the entry assembly's
-			// major and minor version, e.g. "Version: EvdaDor 7.3".
+			// (in a process without one, such as a web application, this library's) major and minor
+			// version, e.g. "Version: EvdaDor 7.3".
 			resultKeyRing.ArmorHeaders.Add(string.Format("Version: EvdaDor {0}.{1}", version.Major, version.Minor));
 
 			resultKeyRing.Save(resultPublicKeyRingBuffer, resultPrivateKeyRingBuffer, true);

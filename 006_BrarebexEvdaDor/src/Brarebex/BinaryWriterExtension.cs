@@ -1,0 +1,27 @@
+using System.IO;
+
+namespace Brarebex
+{
+	/// <summary>
+	/// Writes the parts of versioned binary records; <see cref="BinaryReaderExtension"/> reads them back.
+	/// </summary>
+	public static class BinaryWriterExtension
+	{
+		/// <summary>
+		/// Writes the format version of the record (a 32-bit integer).
+		/// </summary>
+		public static void WriteVersion(this BinaryWriter writer, int version)
+		{
+			writer.Write(version);
+		}
+
+		/// <summary>
+		/// Writes a buffer as its length (a 32-bit integer) followed by its bytes.
+		/// </summary>
+		public static void WriteBuffer(this BinaryWriter writer, byte[] buffer)
+		{
+			writer.Write(buffer.Length);
+			writer.Write(buffer);
+		}
+	}
+}
