@@ -45,6 +45,21 @@ namespace Brarebex.EvdaDor.Security.X509Certificates
 			return result;
 		}
 
+		/// <summary>
+		/// Returns the name of the certificate's holder: the common name of its subject, or, without
+		/// one, the first other name the subject or alternative name gives.
+		/// </summary>
+		[NotNull]
+		public static string GetDisplayName([NotNull] this X509Certificate2 certificate)
+		{
+			if (certificate == null)
+			{
+				throw new ArgumentNullException(nameof(certificate));
+			}
+
+			return certificate.GetNameInfo(X509NameType.SimpleName, false) ?? string.Empty;
+		}
+
 		private static IEnumerable<string> GetSubjectAlternativeMailNames(X509Certificate2 certificate)
 		{
 			X509Extension extension = certificate.Extensions.Cast<X509Extension>().FirstOrDefault(e => e.Oid?.Value == SubjectAlternativeNameOid);
