@@ -2,6 +2,7 @@ using System;
 using System.Security.Cryptography;
 using Brarebex.Security.Cryptography.Keys;
 using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
+using EncryptionAlgorithm = Brarebex.Security.Cryptography.Keys.EncryptionAlgorithm;
 using JetBrains.Annotations;
 
 namespace Brarebex.EvdaDor.Cryptography

@@ -6,6 +6,7 @@ using Brarebex.EvdaDor.Security.KeyManagement;
 using Brarebex.Security.Cryptography;
 using Brarebex.Security.Cryptography.Keys;
 using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
+using EncryptionAlgorithm = Brarebex.Security.Cryptography.Keys.EncryptionAlgorithm;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

@@ -1,5 +1,6 @@
 using Brarebex.Security.Cryptography.Keys;
 using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
+using EncryptionAlgorithm = Brarebex.Security.Cryptography.Keys.EncryptionAlgorithm;
 using System.Security.Cryptography;
 
 namespace Brarebex.EvdaDor.Cryptography

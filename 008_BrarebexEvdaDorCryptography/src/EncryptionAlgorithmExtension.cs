@@ -1,6 +1,7 @@
 using JetBrains.Annotations;
 using Brarebex.Security.Cryptography.Keys;
 using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
+using EncryptionAlgorithm = Brarebex.Security.Cryptography.Keys.EncryptionAlgorithm;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 using Brarebex.Collections.Generic;
 using Brarebex.Security.Cryptography.Keys;
 using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
+using EncryptionAlgorithm = Brarebex.Security.Cryptography.Keys.EncryptionAlgorithm;
 using JetBrains.Annotations;
 
 namespace Brarebex.EvdaDor.Cryptography

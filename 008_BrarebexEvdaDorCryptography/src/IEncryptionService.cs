@@ -2,6 +2,7 @@ using System.IO;
 
 using Brarebex.Security.Cryptography.Keys;
 using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
+using EncryptionAlgorithm = Brarebex.Security.Cryptography.Keys.EncryptionAlgorithm;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

@@ -15,6 +15,7 @@ using Brarebex.EvdaDor.Mime;
 using Brarebex.Net;
 using Brarebex.Security.Cryptography.Keys;
 using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
+using EncryptionAlgorithm = Brarebex.Security.Cryptography.Keys.EncryptionAlgorithm;
 
 namespace Brarebex.EvdaDor.Net.Smtp
 {
