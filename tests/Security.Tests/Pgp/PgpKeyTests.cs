@@ -2,19 +2,24 @@ using System;
 using System.Linq;
 using System.Text;
 using Brarebex;
+using Brarebex.EvdaDor.Diagnostics;
 using Brarebex.EvdaDor.Security;
 using Brarebex.Net;
 using Org.BouncyCastle.Bcpg.OpenPgp;
+using Security.Tests.Diagnostics;
 using Xunit;
 
 namespace Security.Tests.Pgp
 {
 	public class PgpKeyTests
 	{
-		private sealed class PasswordSecureDataService : ISecureDataService
+		private static readonly DiagnosticsTestEnvironment TestEnvironment = new DiagnosticsTestEnvironment(string.Empty);
+
+		private static SecureDataService CreateSecureDataService()
 		{
-			public TResult Protect<TResult>(Func<string, TResult> action) => action("database password");
-			public TResult Unprotect<TResult>(Func<string, TResult> action) => action("database password");
+			var service = new SecureDataService(null, TestEnvironment.ConfigurationManager, new DiagnosticsService(TestEnvironment.ConfigurationManager));
+			service.ChangeEncryptionPassword("database password");
+			return service;
 		}
 
 		[Fact]
@@ -75,12 +80,13 @@ namespace Security.Tests.Pgp
 			// The kept secret ring holds no passphrase any more.
 			Assert.All(new PgpSecretKeyRing(key.SerializedPrivateKey).GetSecretKeys(), k => Assert.Equal(0, (int)k.KeyEncryptionAlgorithm));
 
-			byte[] stored = key.SerializeToDatabase(new PasswordSecureDataService());
+			SecureDataService secureData = CreateSecureDataService();
+			byte[] stored = key.SerializeToDatabase(secureData);
 			// In the database the private key is protected with the service's password.
 			Assert.DoesNotContain(new PgpSecretKeyRing(PgpUtilities.GetDecoderStream(new System.IO.MemoryStream(StoredSecretRing(stored)))).GetSecretKeys(),
 				k => (int)k.KeyEncryptionAlgorithm == 0);
 
-			PgpKey read = PgpKey.ParseFromDatabase(stored, new PasswordSecureDataService());
+			PgpKey read = PgpKey.ParseFromDatabase(stored, secureData);
 			Assert.True(read.KeyInfo.HasPrivateKey);
 			Assert.Null(read.KeyInfo.ValidTo);
 			Assert.Equal(key, read);
