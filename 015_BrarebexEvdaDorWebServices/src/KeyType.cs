@@ -1,7 +1,7 @@
-namespace Brarebex.EvdaDor.WebServices
+namespace Brarebex.EvdaDor.Security
 {
     /// <summary>
-    /// The kind of a cryptographic key passed through the web services.
+    /// The kind of a cryptographic key: in the certificate stores and as passed through the web services.
     /// </summary>
     public enum KeyType
     {
@@ -9,10 +9,13 @@ namespace Brarebex.EvdaDor.WebServices
         /// An X.509 certificate, identified by its thumbprint.
         /// </summary>
         X509,
+        X509Certificate = X509,
 
         /// <summary>
         /// A PGP key, identified by its fingerprint.
         /// </summary>
-        PGP
+        PGP,
+        Pgp = PGP,
+        PgpKey = PGP
     }
 }

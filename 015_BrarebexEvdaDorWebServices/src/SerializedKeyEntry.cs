@@ -1,5 +1,7 @@
 using System;
 
+using Brarebex.EvdaDor.Security;
+
 namespace Brarebex.EvdaDor.WebServices
 {
     /// <summary>

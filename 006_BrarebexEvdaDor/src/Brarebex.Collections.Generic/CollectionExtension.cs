@@ -64,6 +64,25 @@ namespace Brarebex.Collections.Generic
 		}
 
 		/// <summary>
+		/// Removes each of <paramref name="items"/> from the collection.
+		/// </summary>
+		/// <returns>The number of removed items.</returns>
+		public static int RemoveAll<T>(this ICollection<T> collection, IEnumerable<T> items)
+		{
+			if (collection == null)
+			{
+				throw new ArgumentNullException(nameof(collection));
+			}
+
+			if (items == null)
+			{
+				throw new ArgumentNullException(nameof(items));
+			}
+
+			return items.ToList().Count(collection.Remove);
+		}
+
+		/// <summary>
 		/// Replaces the content of the collection with <paramref name="items"/>. The items are read completely
 		/// before the collection is cleared, so they may be computed from the collection itself.
 		/// </summary>

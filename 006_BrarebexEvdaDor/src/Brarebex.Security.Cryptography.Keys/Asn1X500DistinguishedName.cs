@@ -64,6 +64,11 @@ namespace Brarebex.Security.Cryptography.Keys
 
 		public override bool Equals(object obj) => Equals(obj as Asn1X500DistinguishedName);
 
+		/// <summary>
+		/// Compares the encodings byte for byte, as <see cref="Equals(Asn1X500DistinguishedName)"/>.
+		/// </summary>
+		public bool IsEqualTo(Asn1X500DistinguishedName other) => Equals(other);
+
 		public override int GetHashCode()
 		{
 			unchecked

@@ -34,6 +34,18 @@ namespace Brarebex
 		}
 
 		/// <summary>
+		/// Throws when <paramref name="value"/> is not one of the defined values.
+		/// </summary>
+		/// <exception cref="System.ComponentModel.InvalidEnumArgumentException"><paramref name="value"/> is not defined.</exception>
+		public static void EnsureValueIsDefined(T value)
+		{
+			if (!IsValid(value))
+			{
+				throw new System.ComponentModel.InvalidEnumArgumentException(nameof(value), unchecked((int)ToBits(value)), typeof(T));
+			}
+		}
+
+		/// <summary>
 		/// Converts the name of a value, or a comma-separated list of names of flags, to the value.
 		/// </summary>
 		/// <exception cref="ArgumentNullException"><paramref name="value"/> is <c>null</c>.</exception>

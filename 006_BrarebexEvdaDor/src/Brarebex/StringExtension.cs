@@ -20,6 +20,21 @@ namespace Brarebex
 			return !string.IsNullOrEmpty(value);
 		}
 
+		/// <summary>
+		/// Determines whether the value matches the pattern, ignoring case: '*' stands for any run of characters, '?' for one
+		/// character. A null value matches no pattern.
+		/// </summary>
+		public static bool MatchesWildcardPattern(this string value, string pattern)
+		{
+			if (value == null || pattern == null)
+			{
+				return false;
+			}
+
+			string expression = "^" + System.Text.RegularExpressions.Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
+			return System.Text.RegularExpressions.Regex.IsMatch(value, expression, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
+		}
+
 		public static bool IsNullOrWhiteSpace(this string value)
 		{
 			return string.IsNullOrWhiteSpace(value);

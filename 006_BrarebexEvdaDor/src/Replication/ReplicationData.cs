@@ -25,6 +25,14 @@ namespace Brarebex.EvdaDor.Replication
 		/// Gets the key of the host the artifacts came from, or <c>null</c> if it is not a configured partner.
 		/// </summary>
 		public string HostKey { get; }
+
+		/// <summary>
+		/// Replicates an artifact (an answer or a request passed on) through the replication service.
+		/// </summary>
+		public void Replicate(ReplicationArtifact artifact)
+		{
+			ReplicationService.Replicate(artifact);
+		}
 	}
 
 	/// <summary>

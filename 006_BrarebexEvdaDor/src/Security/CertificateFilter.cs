@@ -6,21 +6,32 @@ namespace Brarebex.EvdaDor.Security
     /// The base of the filters that select certificates and keys from the certificate stores, one page at a time.
     /// </summary>
     [Serializable]
-    public abstract class CertificateFilter
+    public abstract class CertificateFilter : RangeFilter
     {
+        protected CertificateFilter(CertificateStoreIds storeIds, CertificateStoreLocations storeLocations)
+        {
+            StoreIds = storeIds;
+            StoreLocations = storeLocations;
+        }
+
         /// <summary>
         /// Gets or sets the thumbprint (or footprint) of the keys to find. It may contain wildcards.
         /// </summary>
         public string Thumbprint { get; set; }
 
         /// <summary>
-        /// Gets or sets the number of entries to skip.
+        /// Gets the stores to search.
         /// </summary>
-        public int Offset { get; set; }
+        public CertificateStoreIds StoreIds { get; set; }
 
         /// <summary>
-        /// Gets or sets the maximum number of entries to return.
+        /// Gets the store locations to search.
         /// </summary>
-        public int Count { get; set; } = int.MaxValue;
+        public CertificateStoreLocations StoreLocations { get; set; }
+
+        /// <summary>
+        /// Gets or sets the validity the keys must have.
+        /// </summary>
+        public KeyValidity Validity { get; set; } = KeyValidity.All;
     }
 }

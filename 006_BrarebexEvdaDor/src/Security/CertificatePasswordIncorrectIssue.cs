@@ -23,6 +23,8 @@ namespace Brarebex.EvdaDor.Security
             _IsSolved = isSolved;
         }
 
+        public string Id => nameof(CertificatePasswordIncorrectIssue) + "." + _StoreName;
+
         public Severity Severity => Severity.Error;
 
         public string ClaimResource => "http://brarebex.de/mailgateway/identity/resources/configuration";

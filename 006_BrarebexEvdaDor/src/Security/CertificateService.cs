@@ -12,6 +12,7 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 
+using InfiniTec;
 using InfiniTec.Collection.Generic;
 using InfiniTec.Diagnostics;
 
@@ -279,7 +280,7 @@ namespace Brarebex.EvdaDor.Security
 
             return _CachedCertificatesWithPin.GetOrAdd(certificate.Thumbprint,
                                                        s => new Lazy<X509Certificate2>(() => {
-                                                           X509Certificate2Extension.SetPinForPrivateKey(certificate, certificatePin);
+                                                           X509Certificates.X509Certificate2Extension.SetPinForPrivateKey(certificate, certificatePin);
                                                            return certificate;
                                                        }
                                                        )).Value;

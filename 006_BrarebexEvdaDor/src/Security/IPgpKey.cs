@@ -1,10 +1,14 @@
 namespace Brarebex.EvdaDor.Security
 {
 	/// <summary>
-	/// An OpenPGP key (public key ring and, where present, secret key ring) as held by the
-	/// certificate stores; the signature and encryption services sign, encrypt and decrypt with it.
+	/// A PGP key as the certificate stores hold it.
 	/// </summary>
 	public interface IPgpKey
 	{
+		PgpKeyDescription KeyInfo { get; }
+
+		byte[] SerializedPublicKey { get; }
+
+		byte[] SerializedPrivateKey { get; }
 	}
 }

@@ -16,7 +16,7 @@ namespace Brarebex.EvdaDor.Security.X509Certificates
 	/// <summary>
 	/// Extensions of <see cref="X509Certificate2"/> for mail certificates.
 	/// </summary>
-	public static class X509Certificate2Extension
+	public static partial class X509Certificate2Extension
 	{
 		private const string SubjectAlternativeNameOid = "2.5.29.17";
 
@@ -69,7 +69,12 @@ namespace Brarebex.EvdaDor.Security.X509Certificates
 
 		private static IEnumerable<string> GetSubjectMailNames(X509Certificate2 certificate)
 		{
-			string decoded = certificate.SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines | X500DistinguishedNameFlags.DoNotUseQuotes);
+			return GetSubjectMailNames(certificate.SubjectName);
+		}
+
+		private static IEnumerable<string> GetSubjectMailNames(X500DistinguishedName subjectName)
+		{
+			string decoded = subjectName.Decode(X500DistinguishedNameFlags.UseNewLines | X500DistinguishedNameFlags.DoNotUseQuotes);
 			return decoded.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
 				.Select(line => line.Trim())
 				.Where(line => line.StartsWith("E=", StringComparison.OrdinalIgnoreCase))
