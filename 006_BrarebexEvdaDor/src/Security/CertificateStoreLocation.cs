@@ -6,12 +6,12 @@ namespace Brarebex.EvdaDor.Security
 	public enum CertificateStoreLocation
 	{
 		/// <summary>
-		/// A Windows certificate store of the local machine.
+		/// The stores of the gateway itself, kept in the database.
 		/// </summary>
 		LocalMachine = 0,
 
 		/// <summary>
-		/// A Windows certificate store of the current user.
+		/// The Windows certificate stores of the machine.
 		/// </summary>
 		CurrentUser = 1,
 
@@ -22,13 +22,14 @@ namespace Brarebex.EvdaDor.Security
 		User = CurrentUser,
 
 		/// <summary>
-		/// The certificate store tables of the database.
+		/// The certificate store tables of the database: the gateway's own stores, which
+		/// <see cref="LocalMachine"/> names.
 		/// </summary>
-		Database = 2,
+		Database = LocalMachine,
 
 		/// <summary>
-		/// The stores of the Windows system itself, such as the trusted root authorities.
+		/// The Windows certificate stores, which <see cref="CurrentUser"/> names.
 		/// </summary>
-		System = 3
+		System = CurrentUser
 	}
 }

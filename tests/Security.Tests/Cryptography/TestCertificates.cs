@@ -41,6 +41,22 @@ namespace Security.Tests.Cryptography
 			});
 		}
 
+		/// <summary>
+		/// The mail certificate of <see cref="CreateMailCertificate"/> with its private key, read from a PKCS#12 container.
+		/// </summary>
+		public static X509Certificate2 CreateMailCertificateWithPrivateKey(string subject, params string[] mailAddresses)
+		{
+			X509Certificate2 certificate = CreateMailCertificate(subject, X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.KeyEncipherment, mailAddresses);
+			var store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+			var entry = new Org.BouncyCastle.Pkcs.X509CertificateEntry(new X509CertificateParser().ReadCertificate(certificate.RawData));
+			store.SetKeyEntry("key", new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(Key.Private), new[] { entry });
+			using (var buffer = new System.IO.MemoryStream())
+			{
+				store.Save(buffer, "pfx".ToCharArray(), new SecureRandom());
+				return new X509Certificate2(buffer.ToArray(), "pfx", X509KeyStorageFlags.Exportable);
+			}
+		}
+
 		private static X509Certificate2 Issue(X509Name subject, long serialNumber, Action<X509V3CertificateGenerator> addExtensions)
 		{
 			var generator = new X509V3CertificateGenerator();
