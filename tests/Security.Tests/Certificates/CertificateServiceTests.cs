@@ -42,7 +42,7 @@ namespace Security.Tests.Certificates
             _Server = new SqlConnectionStringBuilder(server.ConnectionString);
         }
 
-        /// <summary>No program derives from the abstract service yet (016 and 017 are not in the build).</summary>
+        /// <summary>No program derives from the abstract service yet (016 and 017 are not in the build); see <see cref="Start"/> for why its constructor is not run.</summary>
         private sealed class GatewayCertificateService : CertificateService
         {
             public GatewayCertificateService(IReplicationService replication, IDatabaseMonitor monitor, IUnityContainer container)
