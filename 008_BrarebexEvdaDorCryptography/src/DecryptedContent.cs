@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 using JetBrains.Annotations;
 
 namespace Brarebex.EvdaDor.Cryptography

@@ -5,7 +5,6 @@ using Brarebex.EvdaDor.Security;
 using Brarebex.EvdaDor.Security.KeyManagement;
 using Brarebex.Security.Cryptography;
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

@@ -1,5 +1,4 @@
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 using System.Security.Cryptography;
 
 namespace Brarebex.EvdaDor.Cryptography

@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

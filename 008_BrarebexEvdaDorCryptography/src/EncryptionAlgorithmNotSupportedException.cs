@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Brarebex.Collections.Generic;
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 using JetBrains.Annotations;
 
 namespace Brarebex.EvdaDor.Cryptography

@@ -1,7 +1,6 @@
 using System.IO;
 
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

@@ -14,7 +14,6 @@ using Brarebex.EvdaDor.Infrastructure.IO;
 using Brarebex.EvdaDor.Mime;
 using Brarebex.Net;
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 
 namespace Brarebex.EvdaDor.Net.Smtp
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
 
 namespace Brarebex.EvdaDor.WebServices
 {

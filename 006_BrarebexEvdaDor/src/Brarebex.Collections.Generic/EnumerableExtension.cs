@@ -24,5 +24,15 @@ namespace Brarebex.Collections.Generic
 		{
 			return Enumerable.AsEnumerable(source);
 		}
+
+		/// <summary>
+		/// Switches an Entity Framework query (such as the result of AsNoTracking) to in-memory
+		/// evaluation, for the same reason as the <see cref="IQueryable{T}"/> overload.
+		/// </summary>
+		public static IEnumerable<T> AsEnumerable<T>(this System.Data.Entity.Infrastructure.DbQuery<T> source)
+			where T : class
+		{
+			return Enumerable.AsEnumerable(source);
+		}
 	}
 }

@@ -56,10 +56,34 @@ namespace Brarebex.Net
 			Domain = domain;
 		}
 
-		private EmailAddress(string localPart, string domain)
+		/// <summary>
+		/// Initializes a new instance of the <see cref="EmailAddress"/> class from its parts, unchecked.
+		/// </summary>
+		public EmailAddress(string localPart, string domain)
 		{
 			LocalPart = localPart;
 			Domain = domain;
+		}
+
+		/// <summary>
+		/// Makes an address from its parts, as stored apart in the databases.
+		/// </summary>
+		/// <param name="localPart">The part in front of the "@".</param>
+		/// <param name="domain">The part behind the "@".</param>
+		/// <param name="validate">Parse the joined parts, so that an invalid address throws a <see cref="FormatException"/>.</param>
+		public static EmailAddress Create([NotNull] string localPart, [NotNull] string domain, bool validate)
+		{
+			if (localPart == null)
+			{
+				throw new ArgumentNullException(nameof(localPart));
+			}
+
+			if (domain == null)
+			{
+				throw new ArgumentNullException(nameof(domain));
+			}
+
+			return validate ? Parse(localPart + "@" + domain) : new EmailAddress(localPart, domain);
 		}
 
 		/// <summary>

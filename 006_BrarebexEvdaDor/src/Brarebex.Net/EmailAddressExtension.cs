@@ -12,5 +12,13 @@ namespace Brarebex.Net
 		{
 			return address == null || address.Address.Length == 0;
 		}
+
+		/// <summary>
+		/// Determines whether <paramref name="address"/> has text.
+		/// </summary>
+		public static bool IsNotNullOrEmpty(this EmailAddress address)
+		{
+			return !address.IsNullOrEmpty();
+		}
 	}
 }

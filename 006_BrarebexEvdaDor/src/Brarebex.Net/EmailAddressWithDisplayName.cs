@@ -356,6 +356,14 @@ namespace Brarebex.Net
 		}
 
 		/// <summary>
+		/// The address without its display name; <c>null</c> gives <c>null</c>.
+		/// </summary>
+		public static explicit operator EmailAddress(EmailAddressWithDisplayName address)
+		{
+			return address?.MailAddress;
+		}
+
+		/// <summary>
 		/// Returns the header form: the address alone, or <c>"Display Name" &lt;address&gt;</c>, where the
 		/// display name is quoted only if it contains special characters.
 		/// </summary>

@@ -34,6 +34,18 @@ namespace Brarebex
 		}
 
 		/// <summary>
+		/// Throws when <paramref name="value"/> is not valid in the sense of <see cref="IsValid"/>.
+		/// </summary>
+		/// <exception cref="System.ComponentModel.InvalidEnumArgumentException"><paramref name="value"/> is not valid.</exception>
+		public static void EnsureValueIsDefined(T value, bool allowCombinations = false)
+		{
+			if (!IsValid(value, allowCombinations))
+			{
+				throw new System.ComponentModel.InvalidEnumArgumentException(nameof(value), Convert.ToInt32(value), typeof(T));
+			}
+		}
+
+		/// <summary>
 		/// Converts the name of a value, or a comma-separated list of names of flags, to the value.
 		/// </summary>
 		/// <exception cref="ArgumentNullException"><paramref name="value"/> is <c>null</c>.</exception>

@@ -25,6 +25,14 @@ namespace Brarebex.EvdaDor.Replication
 		/// Gets the key of the host the artifacts came from, or <c>null</c> if it is not a configured partner.
 		/// </summary>
 		public string HostKey { get; }
+
+		/// <summary>
+		/// Replicates further artifacts through the service the data came from.
+		/// </summary>
+		public void Replicate(IEnumerable<ReplicationArtifact> artifacts)
+		{
+			ReplicationService.Replicate(artifacts);
+		}
 	}
 
 	/// <summary>

@@ -6,5 +6,14 @@ namespace Brarebex.EvdaDor.Security
 	/// </summary>
 	public interface IPgpKey
 	{
+		/// <summary>
+		/// The description of the primary key: identities, footprint, validity and sub keys.
+		/// </summary>
+		PgpKeyDescription KeyInfo { get; }
+
+		/// <summary>
+		/// Whether the key is valid now.
+		/// </summary>
+		bool IsValid();
 	}
 }

@@ -14,13 +14,11 @@ using System.Threading.Tasks;
 
 using InfiniTec;
 using InfiniTec.Collection.Generic;
-using SolbeNex.Configuration;
 using InfiniTec.Diagnostics;
 
 using JetBrains.Annotations;
 
 using Brarebex.Collections.Generic;
-using Brarebex.Linq.Expressions;
 using Brarebex.Net;
 using Brarebex.EvdaDor.Data;
 using Brarebex.EvdaDor.Diagnostics;
@@ -40,7 +38,6 @@ using X509RevocationMode = System.Security.Cryptography.X509Certificates.X509Rev
 using Brarebex.EvdaDor.Cryptography;
 using Brarebex.EvdaDor.Data.Linq;
 using Brarebex.EvdaDor.Security.Cryptography;
-using Brarebex.Objects;
 using Brarebex.Security.Cryptography.X509Certificates;
 using Brarebex.Text;
 namespace Brarebex.EvdaDor.Security.Cryptography
@@ -706,9 +703,8 @@ namespace Brarebex.EvdaDor.Security.Cryptography
 							{
 								events.AddRange(await AddKey(key, context));
 
-								// Certificates whose type is neither Any nor Encryption do not
-								// trigger a new selection of active keys.
-								if (key.CertificateType == CertificateType.Any || key.CertificateType == CertificateType.Encryption)
+								// Only personal certificates trigger a new selection of active keys.
+								if (key.CertificateType == CertificateType.Personal)
 								{
 									// These addresses are combined with any added earlier in the
 									// batch and receive a new active key after the first save.
@@ -827,7 +823,7 @@ namespace Brarebex.EvdaDor.Security.Cryptography
                 throw new ArgumentNullException(nameof(certificate));
             }
 
-            if (certificate.GetAssociatedEmailAddresses().Any() && certificate.GetCertificateType() == CertificateType.Signing && AssociatedStoreId == CertificateStoreId.Private)
+            if (certificate.GetAssociatedEmailAddresses().Any() && certificate.GetCertificateType() == CertificateType.Personal && AssociatedStoreId == CertificateStoreId.Private)
             {
                 return certificate.HasPrivateKey;
             }
@@ -899,7 +895,7 @@ namespace Brarebex.EvdaDor.Security.Cryptography
                         }
                         else if (pgpKey.IsValid())
                         {
-                            if (pgpKey.KeyInfo.PgpKeySummaries.Any(x => keyOperation == KeyOperation.Encryption && x.CanEncrypt || keyOperation == KeyOperation.Signing && x.CanSign))
+                            if (pgpKey.KeyInfo.PgpKeySummaries.Any(x => keyOperation.HasFlag(KeyOperation.Encryption) && x.CanEncrypt || keyOperation.HasFlag(KeyOperation.Signing) && x.CanSign))
                             {
                                 result.Add(pgpKey);
                             }

@@ -122,7 +122,7 @@ namespace Brarebex.EvdaDor.Security.Cryptography
             if(newEntry.KeyType == KeyType.Certificate)
             {
                 // The certificate is looked up in both the machine and user stores.
-                newKeyOperations = ValidateCertificate(_CertificateService.FindX509CertificateByThumbprint(newEntry.Thumbprint, CertificateStoreId.Local, null, CertificateStoreLocations.Machine | CertificateStoreLocations.User));
+                newKeyOperations = ValidateCertificate(_CertificateService.FindX509CertificateByThumbprint(newEntry.Thumbprint, CertificateStoreId.Private, null, CertificateStoreLocations.LocalMachine | CertificateStoreLocations.CurrentUser), Trace);
             }
             else
             {
@@ -548,7 +548,7 @@ namespace Brarebex.EvdaDor.Security.Cryptography
         {
             if (databaseKey.KeyType == KeyType.OpenPgpPublicKey)
             {
-                var key = _CertificateService.FindPgpKeyByFootPrint(databaseKey.Thumbprint, CertificateStoreId.Local);
+                var key = _CertificateService.FindPgpKeyByFootPrint(databaseKey.Thumbprint, CertificateStoreId.Private);
                 if (key == null)
                 {
                     return KeyCompareInfo.MinValue;
@@ -556,12 +556,12 @@ namespace Brarebex.EvdaDor.Security.Cryptography
                 return new KeyCompareInfo(ValidatePgpKey(key), key.KeyInfo.ValidTo, databaseKey);
             }
 
-            var certificate = _CertificateService.FindX509CertificateByThumbprint(databaseKey.Thumbprint, CertificateStoreId.Local, null, CertificateStoreLocations.Machine | CertificateStoreLocations.User);
+            var certificate = _CertificateService.FindX509CertificateByThumbprint(databaseKey.Thumbprint, CertificateStoreId.Private, null, CertificateStoreLocations.LocalMachine | CertificateStoreLocations.CurrentUser);
             if (certificate == null)
             {
                 return KeyCompareInfo.MinValue;
             }
-            return new KeyCompareInfo(ValidateCertificate(certificate), certificate.NotAfter, databaseKey);
+            return new KeyCompareInfo(ValidateCertificate(certificate, Trace), certificate.NotAfter, databaseKey);
         }
 
         private class KeyCompareInfo : System.IComparable<KeyCompareInfo>

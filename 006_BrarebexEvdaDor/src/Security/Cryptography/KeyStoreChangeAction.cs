@@ -1,0 +1,11 @@
+namespace Brarebex.EvdaDor.Security.Cryptography
+{
+	public enum KeyStoreChangeAction
+	{
+		Add,
+
+		Update,
+
+		Remove
+	}
+}
