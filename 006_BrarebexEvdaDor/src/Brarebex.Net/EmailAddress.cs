@@ -40,6 +40,7 @@ namespace Brarebex.Net
 		/// </summary>
 		/// <param name="address">The address, optionally in angle brackets; "" and "&lt;&gt;" give the empty address.</param>
 		/// <exception cref="FormatException">The address is not valid.</exception>
+		[Newtonsoft.Json.JsonConstructor]
 		public EmailAddress([NotNull] string address)
 		{
 			if (address == null)
