@@ -35,11 +35,12 @@ namespace Brarebex
 
 		/// <summary>
 		/// Throws when <paramref name="value"/> is not valid in the sense of <see cref="IsValid"/>.
+		/// Without <paramref name="allowCombinations"/>, combinations are valid for a [Flags] enumeration.
 		/// </summary>
 		/// <exception cref="System.ComponentModel.InvalidEnumArgumentException"><paramref name="value"/> is not valid.</exception>
-		public static void EnsureValueIsDefined(T value, bool allowCombinations = false)
+		public static void EnsureValueIsDefined(T value, bool? allowCombinations = null)
 		{
-			if (!IsValid(value, allowCombinations))
+			if (!IsValid(value, allowCombinations ?? typeof(T).IsDefined(typeof(FlagsAttribute), false)))
 			{
 				throw new System.ComponentModel.InvalidEnumArgumentException(nameof(value), Convert.ToInt32(value), typeof(T));
 			}

@@ -45,7 +45,9 @@ namespace Security.Tests.KeyStores
 			(await store.GetSignatureAndEncryptionSettingsAsync(new[] { address }, CancellationToken.None)).Single().SMimeSignatureKey;
 
 		[Fact]
-		public async Task NewKeyReplacesTheActiveKeyAndAnAdministratorsChoiceReachesTheOtherRole()
+		public Task NewKeyReplacesTheActiveKeyAndAnAdministratorsChoiceReachesTheOtherRole() => OffTheTestThread(NewKeyReplacesTheActiveKeyAndAnAdministratorsChoiceReachesTheOtherRoleAsync);
+
+		private async Task NewKeyReplacesTheActiveKeyAndAnAdministratorsChoiceReachesTheOtherRoleAsync()
 		{
 			EvdaDorRoles role = ServiceManagement.CurrentRole;
 			ServiceManagement.CurrentRole = EvdaDorRoles.Gateway;
@@ -102,7 +104,9 @@ namespace Security.Tests.KeyStores
 		}
 
 		[Fact]
-		public async Task PromotedPersonalKeyServesTheWholeDomain()
+		public Task PromotedPersonalKeyServesTheWholeDomain() => OffTheTestThread(PromotedPersonalKeyServesTheWholeDomainAsync);
+
+		private async Task PromotedPersonalKeyServesTheWholeDomainAsync()
 		{
 			var certificates = new List<X509Certificate2>();
 			Mock<ICertificateService> certificateService = CertificateService(certificates);
