@@ -1,6 +1,4 @@
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
-using EncryptionAlgorithm = Brarebex.Security.Cryptography.Keys.EncryptionAlgorithm;
 using System.Security.Cryptography;
 
 namespace Brarebex.EvdaDor.Cryptography

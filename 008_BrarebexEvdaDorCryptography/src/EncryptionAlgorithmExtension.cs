@@ -1,7 +1,5 @@
 using JetBrains.Annotations;
 using Brarebex.Security.Cryptography.Keys;
-using Brarebex.EvdaDor.IntranetServices.CertificateManagement;
-using EncryptionAlgorithm = Brarebex.Security.Cryptography.Keys.EncryptionAlgorithm;
 
 namespace Brarebex.EvdaDor.Cryptography
 {

@@ -10,12 +10,14 @@ namespace Brarebex.EvdaDor.Security
         /// </summary>
         X509,
         X509Certificate = X509,
+        Certificate = X509,
 
         /// <summary>
         /// A PGP key, identified by its fingerprint.
         /// </summary>
         PGP,
         Pgp = PGP,
-        PgpKey = PGP
+        PgpKey = PGP,
+        OpenPgpPublicKey = PGP
     }
 }

@@ -34,14 +34,15 @@ namespace Brarebex
 		}
 
 		/// <summary>
-		/// Throws when <paramref name="value"/> is not one of the defined values.
+		/// Throws when <paramref name="value"/> is not valid in the sense of <see cref="IsValid"/>.
+		/// Without <paramref name="allowCombinations"/>, combinations are valid for a [Flags] enumeration.
 		/// </summary>
-		/// <exception cref="System.ComponentModel.InvalidEnumArgumentException"><paramref name="value"/> is not defined.</exception>
-		public static void EnsureValueIsDefined(T value)
+		/// <exception cref="System.ComponentModel.InvalidEnumArgumentException"><paramref name="value"/> is not valid.</exception>
+		public static void EnsureValueIsDefined(T value, bool? allowCombinations = null)
 		{
-			if (!IsValid(value))
+			if (!IsValid(value, allowCombinations ?? typeof(T).IsDefined(typeof(FlagsAttribute), false)))
 			{
-				throw new System.ComponentModel.InvalidEnumArgumentException(nameof(value), unchecked((int)ToBits(value)), typeof(T));
+				throw new System.ComponentModel.InvalidEnumArgumentException(nameof(value), Convert.ToInt32(value), typeof(T));
 			}
 		}
 

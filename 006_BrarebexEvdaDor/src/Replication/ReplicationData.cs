@@ -33,6 +33,14 @@ namespace Brarebex.EvdaDor.Replication
 		{
 			ReplicationService.Replicate(artifact);
 		}
+
+		/// <summary>
+		/// Replicates further artifacts through the service the data came from.
+		/// </summary>
+		public void Replicate(IEnumerable<ReplicationArtifact> artifacts)
+		{
+			ReplicationService.Replicate(artifacts);
+		}
 	}
 
 	/// <summary>

@@ -94,21 +94,6 @@ namespace Brarebex.EvdaDor.Security.X509Certificates
 		}
 
 		/// <summary>
-		/// Returns <see cref="CertificateType.Root"/> for a self-issued authority, <see cref="CertificateType.Intermediate"/> for
-		/// another authority and <see cref="CertificateType.Personal"/> for every other certificate.
-		/// </summary>
-		public static CertificateType GetCertificateType([NotNull] this X509Certificate2 certificate)
-		{
-			X509BasicConstraintsExtension basicConstraints = certificate.Extensions.OfType<X509BasicConstraintsExtension>().FirstOrDefault();
-			if (basicConstraints == null || !basicConstraints.CertificateAuthority)
-			{
-				return CertificateType.Personal;
-			}
-
-			return certificate.IssuerName.RawData.SequenceEqual(certificate.SubjectName.RawData) ? CertificateType.Root : CertificateType.Intermediate;
-		}
-
-		/// <summary>
 		/// Returns the HTTP, LDAP ... addresses of the CRL distribution points and the OCSP responders of the certificate.
 		/// </summary>
 		[NotNull]
