@@ -40,6 +40,7 @@ namespace Security.Tests.Certificates
         public CertificateServiceTests(SqlServerFixture server)
         {
             _Server = new SqlConnectionStringBuilder(server.ConnectionString);
+            SqlServerFixture.ClearAmbientTransactions();
         }
 
         /// <summary>No program derives from the abstract service yet (016 and 017 are not in the build); see <see cref="Start"/> for why its constructor is not run.</summary>

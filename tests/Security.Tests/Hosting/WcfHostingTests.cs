@@ -11,10 +11,13 @@ using Brarebex.EvdaDor.WebServices;
 using Brarebex.ServiceModel.Server;
 using Security.Tests.Cryptography;
 using Unity;
+using Security.Tests.SqlServer;
 using Xunit;
 
 namespace Security.Tests.Hosting
 {
+    // WCF under Mono leaves ambient transactions on its threads: these run apart from the database tests.
+    [Collection(SqlServerCollection.Name)]
     public class WcfHostingTests : IDisposable
     {
         private sealed class MappedConfigurationManager : IConfigurationManager

@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Diagnostics;
 using System.Reflection;
-using System.Transactions;
 using System.Threading;
 using System.Threading.Tasks;
 using Brarebex.Configuration;
@@ -145,35 +144,12 @@ namespace Security.Tests.KeyStores
 										 new Mock<IDatabaseMonitor>().Object, new DiagnosticsService(TestEnvironment.ConfigurationManager), new IssueService(TestEnvironment.ConfigurationManager));
 
 		/// <summary>
-		/// Runs a test after clearing a completed TransactionScope left as the ambient transaction of
-		/// the process's threads. Mono's WCF transaction channels (the hosting and replication tests)
-		/// complete their TransactionScope without disposing it, and SqlClient then refuses to open
-		/// connections on those threads ("The current TransactionScope is already complete").
+		/// Runs a test on a pool thread after clearing the ambient transactions Mono's WCF leaves behind
+		/// (<see cref="SqlServerFixture.ClearAmbientTransactions"/>).
 		/// </summary>
 		public static Task OffTheTestThread(Func<Task> test)
 		{
-			// Mono keeps the ambient transaction in a [ThreadStatic] field; there is none on .NET.
-			FieldInfo ambient = typeof(Transaction).GetField("ambient", BindingFlags.NonPublic | BindingFlags.Static);
-			if (ambient != null)
-			{
-				ambient.SetValue(null, null);
-				// Occupies as many pool threads at once as the process has threads, so that each pool
-				// thread clears its own field.
-				int threads = Process.GetCurrentProcess().Threads.Count;
-				ThreadPool.GetMinThreads(out int minWorkers, out int minCompletionPorts);
-				ThreadPool.SetMinThreads(Math.Max(minWorkers, threads), minCompletionPorts);
-				using (var barrier = new Barrier(threads))
-				{
-					Task.WaitAll(Enumerable.Range(0, threads).Select(_ => Task.Factory.StartNew(() =>
-					{
-						ambient.SetValue(null, null);
-						barrier.SignalAndWait(TimeSpan.FromSeconds(1));
-					}, TaskCreationOptions.DenyChildAttach)).ToArray());
-				}
-
-				ThreadPool.SetMinThreads(minWorkers, minCompletionPorts);
-			}
-
+			SqlServerFixture.ClearAmbientTransactions();
 			return Task.Run(test);
 		}
 

@@ -12,6 +12,7 @@ using Brarebex.EvdaDor.Diagnostics;
 using Brarebex.EvdaDor.MailValidation;
 using Brarebex.EvdaDor.Replication;
 using Security.Tests.Diagnostics;
+using Security.Tests.SqlServer;
 using Xunit;
 using Trace = InfiniTec.Diagnostics.Trace;
 
@@ -21,6 +22,8 @@ namespace Security.Tests.Replication
     /// Replicated content filter sets and actions reach the content filter configuration of a server role and
     /// replace its own.
     /// </summary>
+    // WCF under Mono leaves ambient transactions on its threads: these run apart from the database tests.
+    [Collection(SqlServerCollection.Name)]
     public class ContentFilterReplicationTests
     {
         private sealed class MappedConfigurationManager : IConfigurationManager

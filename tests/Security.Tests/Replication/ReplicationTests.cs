@@ -19,6 +19,7 @@ using Brarebex.ServiceModel.Server;
 using Security.Tests.Diagnostics;
 using Unity;
 using Unity.Lifetime;
+using Security.Tests.SqlServer;
 using Xunit;
 using Trace = InfiniTec.Diagnostics.Trace;
 
@@ -29,6 +30,8 @@ namespace Security.Tests.Replication
     /// talking to it over WCF on 127.0.0.1. The replication database (SQL Server) cannot be had here: the
     /// service gets no database, so the steps that need one fail where they reach for it.
     /// </summary>
+    // WCF under Mono leaves ambient transactions on its threads: these run apart from the database tests.
+    [Collection(SqlServerCollection.Name)]
     public class ReplicationTests
     {
         private static readonly DiagnosticsTestEnvironment TestEnvironment = new DiagnosticsTestEnvironment(string.Empty);

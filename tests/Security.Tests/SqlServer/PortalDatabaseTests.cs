@@ -31,6 +31,7 @@ namespace Security.Tests.SqlServer
         public PortalDatabaseTests(SqlServerFixture server)
         {
             _Server = new SqlConnectionStringBuilder(server.ConnectionString);
+            SqlServerFixture.ClearAmbientTransactions();
         }
 
         private sealed class MappedConfigurationManager : IConfigurationManager

@@ -1,6 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Transactions;
 using Xunit;
 
 namespace Security.Tests.SqlServer
@@ -26,6 +31,39 @@ namespace Security.Tests.SqlServer
         public void Dispose()
         {
             Run("stop");
+        }
+
+        /// <summary>
+        /// Clears a completed TransactionScope left as the ambient transaction of the process's threads.
+        /// Mono's WCF transaction channels complete their TransactionScope without disposing it, and
+        /// SqlClient then enlists the connections of those threads in it (transaction manager requests
+        /// the stand-in refuses) or refuses to open them ("The current TransactionScope is already complete").
+        /// </summary>
+        public static void ClearAmbientTransactions()
+        {
+            // Mono keeps the ambient transaction in a [ThreadStatic] field; there is none on .NET.
+            FieldInfo ambient = typeof(Transaction).GetField("ambient", BindingFlags.NonPublic | BindingFlags.Static);
+            if (ambient == null)
+            {
+                return;
+            }
+
+            ambient.SetValue(null, null);
+            // Occupies as many pool threads at once as the process has threads, so that each pool
+            // thread clears its own field.
+            int threads = Process.GetCurrentProcess().Threads.Count;
+            ThreadPool.GetMinThreads(out int minWorkers, out int minCompletionPorts);
+            ThreadPool.SetMinThreads(Math.Max(minWorkers, threads), minCompletionPorts);
+            using (var barrier = new Barrier(threads))
+            {
+                Task.WaitAll(Enumerable.Range(0, threads).Select(_ => Task.Factory.StartNew(() =>
+                {
+                    ambient.SetValue(null, null);
+                    barrier.SignalAndWait(TimeSpan.FromSeconds(1));
+                }, TaskCreationOptions.DenyChildAttach)).ToArray());
+            }
+
+            ThreadPool.SetMinThreads(minWorkers, minCompletionPorts);
         }
 
         private string Run(string command)
