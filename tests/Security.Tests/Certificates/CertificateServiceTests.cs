@@ -35,11 +35,11 @@ namespace Security.Tests.Certificates
     {
         private static readonly DiagnosticsTestEnvironment TestEnvironment = new DiagnosticsTestEnvironment(string.Empty);
 
-        private readonly SqlConnectionStringBuilder _Server;
+        private readonly SqlServerFixture _Server;
 
         public CertificateServiceTests(SqlServerFixture server)
         {
-            _Server = new SqlConnectionStringBuilder(server.ConnectionString);
+            _Server = server;
             SqlServerFixture.ClearAmbientTransactions();
         }
 
@@ -65,33 +65,9 @@ namespace Security.Tests.Certificates
             public void ReportBrokenConnection(Exception ex) { }
         }
 
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
         /// <summary>Installs a portal database with the schema scripts and returns a database service on it.</summary>
-        private IDatabaseService InstallDatabase(string databaseName)
-        {
-            var manager = new WebPortalDatabaseManager
-            {
-                NewSettings = new DatabaseSettings { ServerName = _Server.DataSource, DatabaseName = databaseName, UserName = databaseName + "Login", Password = "Portal-Pa55" }
-            };
-            manager.CreateDatabase(new DatabaseAuthentication(DatabaseAuthenticationType.EvdaDorSql) { Username = _Server.UserID, Password = _Server.Password }, false);
-
-            string path = Path.Combine(TestEnvironment.Folder, Guid.NewGuid().ToString("N") + ".config");
-            File.WriteAllText(path,
-                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <connectionStrings>\n" +
-                $"    <add name=\"Database\" connectionString=\"Data Source={_Server.DataSource};Initial Catalog={databaseName};User ID={databaseName}Login;Password=Portal-Pa55\" />\n" +
-                "  </connectionStrings>\n</configuration>\n");
-            var configuration = new MappedConfigurationManager
-            {
-                Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
-            };
-            return new DatabaseService(configuration, new DiagnosticsService(TestEnvironment.ConfigurationManager));
-        }
+        private IDatabaseService InstallDatabase(string databaseName) =>
+            new DatabaseService(_Server.InstallPortalDatabase(databaseName), new DiagnosticsService(TestEnvironment.ConfigurationManager));
 
         /// <summary>
         /// Starts the service with the stores a role registers, but for the database root and intermediate stores: their

@@ -45,36 +45,11 @@ namespace Security.Tests.KeyStores
 		private static readonly AsymmetricCipherKeyPair CaKey = GenerateKey();
 		private static long _SerialNumber = 0x0A0B0C;
 
-		private sealed class MappedConfigurationManager : IConfigurationManager
-		{
-			public System.Configuration.Configuration Configuration;
-			public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-			public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-		}
-
 		/// <summary>
 		/// Installs a portal database with the portal's scripts and returns a database service on it.
 		/// </summary>
-		public static DatabaseService InstallDatabase(SqlServerFixture server, string databaseName)
-		{
-			var builder = new SqlConnectionStringBuilder(server.ConnectionString);
-			var manager = new WebPortalDatabaseManager
-			{
-				NewSettings = new DatabaseSettings { ServerName = builder.DataSource, DatabaseName = databaseName, UserName = databaseName + "Login", Password = "Keys-Pa55" }
-			};
-			manager.CreateDatabase(new DatabaseAuthentication(DatabaseAuthenticationType.EvdaDorSql) { Username = builder.UserID, Password = builder.Password }, false);
-
-			string path = Path.Combine(TestEnvironment.Folder, Guid.NewGuid().ToString("N") + ".config");
-			File.WriteAllText(path,
-				"<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <connectionStrings>\n" +
-				$"    <add name=\"Database\" connectionString=\"Data Source={builder.DataSource};Initial Catalog={databaseName};User ID={databaseName}Login;Password=Keys-Pa55\" />\n" +
-				"  </connectionStrings>\n</configuration>\n");
-			var configuration = new MappedConfigurationManager
-			{
-				Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
-			};
-			return new DatabaseService(configuration, new DiagnosticsService(TestEnvironment.ConfigurationManager));
-		}
+		public static DatabaseService InstallDatabase(SqlServerFixture server, string databaseName) =>
+			new DatabaseService(server.InstallPortalDatabase(databaseName), new DiagnosticsService(TestEnvironment.ConfigurationManager));
 
 		/// <summary>A configuration of its own, in which a store creates its section.</summary>
 		public static IConfigurationManager NewConfiguration() => new DiagnosticsTestEnvironment(string.Empty).ConfigurationManager;

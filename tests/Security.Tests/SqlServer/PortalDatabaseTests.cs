@@ -26,19 +26,15 @@ namespace Security.Tests.SqlServer
     {
         private static readonly DiagnosticsTestEnvironment TestEnvironment = new DiagnosticsTestEnvironment(string.Empty);
 
+        private readonly SqlServerFixture _Fixture;
+
         private readonly SqlConnectionStringBuilder _Server;
 
         public PortalDatabaseTests(SqlServerFixture server)
         {
+            _Fixture = server;
             _Server = new SqlConnectionStringBuilder(server.ConnectionString);
             SqlServerFixture.ClearAmbientTransactions();
-        }
-
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
         }
 
         private sealed class Monitor : DatabaseMonitor
@@ -49,39 +45,8 @@ namespace Security.Tests.SqlServer
             protected override Task SendDatabaseFillGradeNotification(DatabaseFillGradeModel model) => Task.CompletedTask;
         }
 
-        /// <summary>
-        /// Creates a portal database with its own login as the setup does, and returns the portal's
-        /// configuration manager, whose "Database" connection string uses that login.
-        /// </summary>
-        private IConfigurationManager InstallPortalDatabase(string databaseName, List<string> progress = null)
-        {
-            var manager = new WebPortalDatabaseManager
-            {
-                NewSettings = new DatabaseSettings { ServerName = _Server.DataSource, DatabaseName = databaseName, UserName = databaseName + "Login", Password = "Portal-Pa55" }
-            };
-            if (progress != null)
-            {
-                manager.UpdateProgressChanged += (sender, e) => progress.Add(e.CurrentAction);
-            }
-
-            manager.CreateDatabase(new DatabaseAuthentication(DatabaseAuthenticationType.EvdaDorSql) { Username = _Server.UserID, Password = _Server.Password }, false);
-
-            return WriteConnectionString($"Data Source={_Server.DataSource};Initial Catalog={databaseName};User ID={databaseName}Login;Password=Portal-Pa55");
-        }
-
-        /// <summary>A configuration manager whose "Database" connection string is the given one.</summary>
-        private static IConfigurationManager WriteConnectionString(string connectionString)
-        {
-            string path = Path.Combine(TestEnvironment.Folder, Guid.NewGuid().ToString("N") + ".config");
-            File.WriteAllText(path,
-                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration>\n  <connectionStrings>\n" +
-                $"    <add name=\"Database\" connectionString=\"{connectionString}\" />\n" +
-                "  </connectionStrings>\n</configuration>\n");
-            return new MappedConfigurationManager
-            {
-                Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
-            };
-        }
+        private IConfigurationManager InstallPortalDatabase(string databaseName, List<string> progress = null) =>
+            _Fixture.InstallPortalDatabase(databaseName, progress == null ? null : new EventHandler<DatabaseUpdateProgressEventArgs>((sender, e) => progress.Add(e.CurrentAction)));
 
         [Fact]
         public void InstallerCreatesTheDatabaseAndItsLoginAndASecondRunFindsItCurrent()
@@ -160,7 +125,7 @@ namespace Security.Tests.SqlServer
             failing.Source.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(failingWarnings));
 
             new IndexDefragmentation(working, service);
-            new IndexDefragmentation(failing, new DatabaseService(WriteConnectionString("Data Source=127.0.0.1,1;Initial Catalog=None;User ID=none;Password=none;Connect Timeout=1"), new DiagnosticsService(TestEnvironment.ConfigurationManager)));
+            new IndexDefragmentation(failing, new DatabaseService(SqlServerFixture.WriteConnectionString("Data Source=127.0.0.1,1;Initial Catalog=None;User ID=none;Password=none;Connect Timeout=1"), new DiagnosticsService(TestEnvironment.ConfigurationManager)));
 
             Assert.True(SpinWait.SpinUntil(() => failingWarnings.ToString().Contains("Retrying in a few hours"), TimeSpan.FromSeconds(30)));
             Thread.Sleep(TimeSpan.FromSeconds(2));

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,11 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Transactions;
+using Brarebex.Configuration;
+using Brarebex.EvdaDor.Data;
+using Brarebex.EvdaDor.Data.Installer;
+using Portal.Code;
+using Security.Tests.Diagnostics;
 using Xunit;
 
 namespace Security.Tests.SqlServer
@@ -32,6 +38,30 @@ namespace Security.Tests.SqlServer
         {
             Run("stop");
         }
+
+        /// <summary>
+        /// Creates a portal database with its own login as the setup does (WebPortalDatabaseManager), and
+        /// returns a configuration whose "Database" connection string uses that login.
+        /// </summary>
+        public IConfigurationManager InstallPortalDatabase(string databaseName, EventHandler<DatabaseUpdateProgressEventArgs> progress = null)
+        {
+            var server = new SqlConnectionStringBuilder(ConnectionString);
+            var manager = new WebPortalDatabaseManager
+            {
+                NewSettings = new DatabaseSettings { ServerName = server.DataSource, DatabaseName = databaseName, UserName = databaseName + "Login", Password = "Portal-Pa55" }
+            };
+            if (progress != null)
+            {
+                manager.UpdateProgressChanged += progress;
+            }
+
+            manager.CreateDatabase(new DatabaseAuthentication(DatabaseAuthenticationType.EvdaDorSql) { Username = server.UserID, Password = server.Password }, false);
+            return WriteConnectionString($"Data Source={server.DataSource};Initial Catalog={databaseName};User ID={databaseName}Login;Password=Portal-Pa55");
+        }
+
+        /// <summary>A configuration whose "Database" connection string is the given one.</summary>
+        public static IConfigurationManager WriteConnectionString(string connectionString) =>
+            new DiagnosticsTestEnvironment($"<connectionStrings><add name=\"Database\" connectionString=\"{connectionString}\" /></connectionStrings>").ConfigurationManager;
 
         /// <summary>
         /// Clears a completed TransactionScope left as the ambient transaction of the process's threads.
