@@ -37,6 +37,7 @@ namespace Security.Tests.SqlServer
         public void Dispose()
         {
             Run("stop");
+            Directory.Delete(_Folder, true);
         }
 
         /// <summary>
