@@ -107,6 +107,23 @@ namespace Brarebex.Net
 			return result;
 		}
 
+		/// <summary>
+		/// Parses an address without throwing.
+		/// </summary>
+		/// <param name="address">The address, optionally in angle brackets.</param>
+		/// <param name="result">The address, or <see langword="null"/> if it is not valid.</param>
+		/// <param name="allowEmpty">Whether "" and "&lt;&gt;" are taken as <see cref="Empty"/>; otherwise they are refused.</param>
+		public static bool TryParse([CanBeNull] string address, out EmailAddress result, bool allowEmpty)
+		{
+			if (!TryParse(address, out result) || (!allowEmpty && result == Empty))
+			{
+				result = null;
+				return false;
+			}
+
+			return true;
+		}
+
 		internal static bool TryParse([CanBeNull] string address, out EmailAddress result)
 		{
 			if (address == null || !TrySplit(address, out string localPart, out string domain))

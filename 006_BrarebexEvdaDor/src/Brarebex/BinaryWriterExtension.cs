@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace Brarebex
@@ -22,6 +23,18 @@ namespace Brarebex
 		{
 			writer.Write(buffer.Length);
 			writer.Write(buffer);
+		}
+
+		/// <summary>
+		/// Writes a flag telling whether the value is there, then the value if it is.
+		/// </summary>
+		public static void WriteOptional<T>(this BinaryWriter writer, T? value, Action<BinaryWriter, T> writeValue) where T : struct
+		{
+			writer.Write(value.HasValue);
+			if (value.HasValue)
+			{
+				writeValue(writer, value.Value);
+			}
 		}
 	}
 }
