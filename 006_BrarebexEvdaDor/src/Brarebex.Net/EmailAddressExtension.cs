@@ -20,5 +20,21 @@ namespace Brarebex.Net
 		{
 			return !address.IsNullOrEmpty();
 		}
+
+		/// <summary>
+		/// Determines whether <paramref name="address"/> is <c>null</c> or has no address, such as <see cref="EmailAddressWithDisplayName.Empty"/>.
+		/// </summary>
+		public static bool IsNullOrEmpty(this EmailAddressWithDisplayName address)
+		{
+			return address == null || address.MailAddress.IsNullOrEmpty();
+		}
+
+		/// <summary>
+		/// Determines whether <paramref name="address"/> has an address.
+		/// </summary>
+		public static bool IsNotNullOrEmpty(this EmailAddressWithDisplayName address)
+		{
+			return !address.IsNullOrEmpty();
+		}
 	}
 }

@@ -17,6 +17,22 @@ namespace Brarebex
 			return source == null ? string.Empty : string.Join(separator, source);
 		}
 
+		/// <summary>
+		/// Concatenates the string representations of all items like <see cref="Join{T}(IEnumerable{T}, string)"/>, but puts
+		/// <paramref name="lastSeparator"/> before the last item ("a, b and c"); a null <paramref name="lastSeparator"/> uses <paramref name="separator"/>.
+		/// </summary>
+		public static string Join<T>(this IEnumerable<T> source, string separator, string lastSeparator)
+		{
+			if (source == null)
+				return string.Empty;
+
+			var items = source.Select(e => e?.ToString()).ToList();
+			if (items.Count < 2 || lastSeparator == null)
+				return string.Join(separator, items);
+
+			return string.Join(separator, items.Take(items.Count - 1)) + lastSeparator + items[items.Count - 1];
+		}
+
 		public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
 		{
 			return source == null || !source.Any();

@@ -133,7 +133,7 @@ namespace Brarebex.EvdaDor.Disclaimer
 		{
 			// Repeated headers are joined with one space, so two headers "a" and "b" yield "a b".
 			// A missing header returns false.
-			return _Fork.Mail.Headers.TryGetValue(name, out value, MultipleHeaderHandling.Concatenate, " ");
+			return _Fork.Mail.Headers.TryGetValue(name, out value, MultipleHeaderHandling.Merge, " ");
 		}
 	}
 }

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 
 using JetBrains.Annotations;
 
-using Brarebex.Xml;
-
 namespace Brarebex.EvdaDor.Disclaimer
 {
 	/// <summary>
