@@ -41,6 +41,18 @@ namespace Brarebex.Net
 		}
 
 		/// <summary>
+		/// Initializes a successful result with the DNSSEC status of the answer.
+		/// </summary>
+		/// <param name="query">The name that was queried.</param>
+		/// <param name="result">The records found; may be empty.</param>
+		/// <param name="dnsSecStatus">The DNSSEC status; <c>null</c> when it was not checked.</param>
+		public DnsResult(string query, [NotNull] IEnumerable<T> result, DnsSecStatus? dnsSecStatus)
+			: this(query, result)
+		{
+			DnsSecStatus = dnsSecStatus;
+		}
+
+		/// <summary>
 		/// Gets the name that was queried.
 		/// </summary>
 		public string Query { get; }
@@ -49,6 +61,11 @@ namespace Brarebex.Net
 		/// Gets the status of the query.
 		/// </summary>
 		public DnsStatusCode Status { get; }
+
+		/// <summary>
+		/// Gets the DNSSEC status of the answer; <c>null</c> when it was not checked.
+		/// </summary>
+		public DnsSecStatus? DnsSecStatus { get; }
 
 		/// <summary>
 		/// Gets the records; never <c>null</c>, and empty unless <see cref="Status" /> is <see cref="DnsStatusCode.Ok" />.

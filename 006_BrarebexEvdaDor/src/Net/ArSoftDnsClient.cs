@@ -9,12 +9,12 @@ namespace Brarebex.EvdaDor.Net
 {
     internal class ArSoftDnsClient : IDnsClient
     {
-        private readonly DnsClient _Client;
+        private readonly ARSoft.Tools.Net.Dns.DnsClient _Client;
         private readonly SelfValidatingInternalDnsSecStubResolver _DnsSecResolver;
 
         public ArSoftDnsClient(IPAddress dnsServer, int queryTimeout)
         {
-            _Client = new DnsClient(dnsServer, queryTimeout);
+            _Client = new ARSoft.Tools.Net.Dns.DnsClient(dnsServer, queryTimeout);
             // Passing null gives the resolver no external cache; it validates DNSSEC itself over
             // the same client.
             _DnsSecResolver = new SelfValidatingInternalDnsSecStubResolver(_Client, null);

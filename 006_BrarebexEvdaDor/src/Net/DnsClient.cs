@@ -377,7 +377,7 @@ namespace Brarebex.EvdaDor.Net
         {
             using (_Trace.StartOperation("Looking up ip address {0}", address))
             {
-                string ptrDomain = string.Join(".", address.GetAddressBytes().Reverse().Select(b => b.ToString(CultureInfo.InvariantCulture)).Concat(new[] { GetPtrDomain(address), "arpa" }));
+                string ptrDomain = string.Join(".", Enumerable.Reverse(address.GetAddressBytes()).Select(b => b.ToString(CultureInfo.InvariantCulture)).Concat(new[] { GetPtrDomain(address), "arpa" }));
                 (ResolveResult<PtrRecord> result, _) = await ResolveAsync<PtrRecord>(DomainName.Parse(ptrDomain), RecordType.Ptr, cancellationToken, disableDnsSec);
 
                 if (result == null || result.ReturnCode != ReturnCode.NoError)
