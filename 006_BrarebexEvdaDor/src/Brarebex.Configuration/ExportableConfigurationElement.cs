@@ -22,5 +22,13 @@ namespace Brarebex.Configuration
 
             return copy;
         }
+
+        /// <summary>
+        /// Takes over the values of <paramref name="element"/>, as made by <see cref="Export"/>.
+        /// </summary>
+        public void Import(ExportableConfigurationElement element)
+        {
+            Reset(element);
+        }
     }
 }

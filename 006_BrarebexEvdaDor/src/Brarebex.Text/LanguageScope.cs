@@ -16,6 +16,14 @@ namespace Brarebex.Text
 		private readonly CultureInfo _PreviousUICulture;
 		private bool _IsDisposed;
 
+		/// <summary>
+		/// Switches to the culture of the given name, e.g. "en-us".
+		/// </summary>
+		public LanguageScope(string cultureName)
+			: this(CultureInfo.GetCultureInfo(cultureName))
+		{
+		}
+
 		public LanguageScope(CultureInfo culture)
 		{
 			if (culture == null)

@@ -9,7 +9,7 @@ namespace Brarebex.EvdaDor.Diagnostics
 	{
 		IEnumerable<IssueEntry> GetIssues();
 
-		bool ReportIssue(IIssue issue, IssueStatus status);
+		bool ReportIssue(IIssue issue, IssueStatus status = IssueStatus.Pending);
 
 		void PerformActionOnIssue(string id);
 	}

@@ -71,7 +71,7 @@ namespace Brarebex.EvdaDor.DnsManagement
 
 					// Only a name-not-found answer counts as a missing record; any other status is
 					// reported as a check error.
-					case DnsStatusCode.DomainNotFound:
+					case DnsStatusCode.NoSuchDomain:
 						_IssueService.Value.ReportIssue(new DnsEntryMissingIssue(dnsEntry, configuration.Name, DnsEntryValidationError.DnsRecordMissing, configuration.LocalizedCategoryNameProvider, () => CheckAndReportDnsRecordAsync(dnsEntry, configuration)));
 						break;
 					default:
