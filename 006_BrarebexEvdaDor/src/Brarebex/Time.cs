@@ -14,5 +14,13 @@ namespace Brarebex
 		{
 			return DateTime.Now;
 		}
+
+		/// <summary>
+		/// Gets the current date and time in UTC.
+		/// </summary>
+		public static DateTime UtcNow()
+		{
+			return DateTime.UtcNow;
+		}
 	}
 }

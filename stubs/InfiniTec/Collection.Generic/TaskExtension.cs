@@ -20,17 +20,20 @@ namespace InfiniTec.Collection.Generic
     {
         public static Task WhenAll(this IEnumerable<Task> tasks) => Task.WhenAll(tasks);
 
-        public static Task WhenAll<T>(this IEnumerable<T> source, Func<T, Task> selector) => source.WhenAll(selector, TaskExecutionMode.Parallel);
+        /// <summary>Waits for the task each item gives and returns the items, enumerated once.</summary>
+        public static Task<IEnumerable<T>> WhenAll<T>(this IEnumerable<T> source, Func<T, Task> selector) => source.WhenAll(selector, TaskExecutionMode.Parallel);
 
-        public static async Task WhenAll<T>(this IEnumerable<T> source, Func<T, Task> selector, TaskExecutionMode mode)
+        public static async Task<IEnumerable<T>> WhenAll<T>(this IEnumerable<T> source, Func<T, Task> selector, TaskExecutionMode mode)
         {
+            var items = source.ToList();
             var tasks = mode == TaskExecutionMode.ExecuteInParallel
-                ? source.Select(item => Task.Run(() => selector(item))).ToList()
-                : source.Select(selector).ToList();
+                ? items.Select(item => Task.Run(() => selector(item))).ToList()
+                : items.Select(selector).ToList();
             if (mode == TaskExecutionMode.SafeParallel)
                 await Task.WhenAll(tasks.Select(t => t.ContinueWith(_ => { }, TaskContinuationOptions.ExecuteSynchronously)));
             else
                 await Task.WhenAll(tasks);
+            return items;
         }
 
         public static Task<T[]> WhenAll<T>(this IEnumerable<Task<T>> tasks, TaskExecutionMode mode)
