@@ -20,5 +20,19 @@ namespace Brarebex.Collections.Generic
 
 			return key != null && dictionary.TryGetValue(key, out TValue value) ? value : defaultValue;
 		}
+
+		/// <summary>
+		/// Gets the value stored under <paramref name="key"/>; a missing one is made by <paramref name="valueFactory"/> and stored first.
+		/// </summary>
+		public static TValue GetOrAdd<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, Func<TKey, TValue> valueFactory)
+		{
+			if (!dictionary.TryGetValue(key, out TValue value))
+			{
+				value = valueFactory(key);
+				dictionary.Add(key, value);
+			}
+
+			return value;
+		}
 	}
 }
