@@ -66,10 +66,10 @@ namespace Brarebex.EvdaDor.UrlSafeguard
             ReplicationData<SendMaliciousUrlVisitedNotificationReplicationArtifact> data)
         {
             bool firstTimeVisit =
-                _UserNotificationConfiguration.Value.IsNotificationEnabled(UrlSafeguardNotificationMaliciousLinkVisitedFirstTime);
+                _UserNotificationConfiguration.Value.IsNotificationEnabled(UrlSafeguardNotificationMaliciousLinkVisitedFirstTime, false);
             bool firstTimeVisitWithPreviousVisits =
                 _UserNotificationConfiguration.Value.IsNotificationEnabled(
-                    UrlSafeguardNotificationMaliciousLinkVisitedFirstTimeWithPreviousVisits);
+                    UrlSafeguardNotificationMaliciousLinkVisitedFirstTimeWithPreviousVisits, true);
 
             // When both notifications are disabled, nothing is sent, but every artifact is still
             // acknowledged below.

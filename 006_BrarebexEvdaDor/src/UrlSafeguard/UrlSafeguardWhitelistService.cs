@@ -16,7 +16,6 @@ using Brarebex;
 using Brarebex.Collections.Generic;
 using Brarebex.EvdaDor.Data;
 using Brarebex.EvdaDor.Diagnostics;
-using Brarebex.EvdaDor.GlobalHelpers;
 using Brarebex.EvdaDor.Replication;
 using Brarebex.Text;
 using Brarebex.Threading;

@@ -125,6 +125,8 @@ namespace InfiniTec.Collection.Generic
             finally { @lock.ExitReadLock(); }
         }
 
+        public static void Read(this ReaderWriterLockSlim @lock, Action read) => @lock.Read(() => { read(); return true; });
+
         public static T Write<T>(this ReaderWriterLockSlim @lock, Func<T> write)
         {
             @lock.EnterWriteLock();
