@@ -72,13 +72,6 @@ namespace Security.Tests.Addins
 
     public class AddInServiceTests : IDisposable
     {
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
         private sealed class KnownTypesRecorder : IWebServicesManager
         {
             public readonly List<Type> Types = new List<Type>();

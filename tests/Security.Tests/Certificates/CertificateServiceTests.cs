@@ -57,14 +57,6 @@ namespace Security.Tests.Certificates
             }
         }
 
-        private sealed class UncheckedDatabaseMonitor : IDatabaseMonitor
-        {
-            public bool? IsConnectionOk => null;
-            public event EventHandler ConnectionRestored { add { } remove { } }
-            public void Initialize(string tableNameToQuery) { }
-            public void ReportBrokenConnection(Exception ex) { }
-        }
-
         /// <summary>Installs a portal database with the schema scripts and returns a database service on it.</summary>
         private IDatabaseService InstallDatabase(string databaseName) =>
             new DatabaseService(_Server.InstallPortalDatabase(databaseName), new DiagnosticsService(TestEnvironment.ConfigurationManager));

@@ -18,13 +18,6 @@ namespace Security.Tests.ConfigurationSections
 {
     public class ConfigurationSectionTests
     {
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
         private static MappedConfigurationManager Open(string path) => new MappedConfigurationManager
         {
             Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)

@@ -20,13 +20,6 @@ namespace Security.Tests.Data
     // connection string points at a closed port on 127.0.0.1, so opening it fails at once.
     public class DatabaseTests
     {
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
         private static readonly DiagnosticsTestEnvironment TestEnvironment = new DiagnosticsTestEnvironment(string.Empty);
 
         private sealed class Monitor : DatabaseMonitor

@@ -12,13 +12,6 @@ namespace Security.Tests.Diagnostics
     /// </summary>
     internal sealed class DiagnosticsTestEnvironment : IDisposable
     {
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
         /// <summary>
         /// Mono keeps the event log in files under this folder, one folder per log.
         /// </summary>

@@ -20,13 +20,6 @@ namespace Security.Tests.Hosting
     [Collection(SqlServerCollection.Name)]
     public class WcfHostingTests : IDisposable
     {
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
         private readonly string _ConfigurationFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
         private readonly MappedConfigurationManager _Configuration;
         private readonly UnityContainer _Container = new UnityContainer();

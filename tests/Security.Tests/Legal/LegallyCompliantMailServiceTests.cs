@@ -19,21 +19,6 @@ namespace Security.Tests.Legal
     /// </summary>
     public class LegallyCompliantMailServiceTests
     {
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
-        private sealed class UncheckedDatabaseMonitor : IDatabaseMonitor
-        {
-            public bool? IsConnectionOk => null;
-            public event EventHandler ConnectionRestored { add { } remove { } }
-            public void Initialize(string tableNameToQuery) { }
-            public void ReportBrokenConnection(Exception ex) { }
-        }
-
         private static readonly DiagnosticsTestEnvironment TestEnvironment = new DiagnosticsTestEnvironment(string.Empty);
 
         private readonly MappedConfigurationManager _Manager = new MappedConfigurationManager

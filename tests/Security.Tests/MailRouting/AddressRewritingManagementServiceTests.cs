@@ -39,14 +39,6 @@ namespace Security.Tests.MailRouting
             }
         }
 
-        private sealed class UncheckedDatabaseMonitor : IDatabaseMonitor
-        {
-            public bool? IsConnectionOk => null;
-            public event EventHandler ConnectionRestored { add { } remove { } }
-            public void Initialize(string tableNameToQuery) { }
-            public void ReportBrokenConnection(Exception ex) { }
-        }
-
         private static AddressRewritingManagementService Start(IDatabaseService database)
         {
             var monitor = new UncheckedDatabaseMonitor();

@@ -30,21 +30,6 @@ namespace Security.Tests.OpenKeys
     /// </summary>
     public class OpenKeysServiceTests : IClassFixture<OpenKeysFixture>
     {
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
-        private sealed class UncheckedDatabaseMonitor : IDatabaseMonitor
-        {
-            public bool? IsConnectionOk => null;
-            public event EventHandler ConnectionRestored { add { } remove { } }
-            public void Initialize(string tableNameToQuery) { }
-            public void ReportBrokenConnection(Exception ex) { }
-        }
-
         /// <summary>
         /// The gateway role's service; the administrative notification (a mail rendered from a template) is recorded
         /// here instead of being sent.

@@ -10,13 +10,6 @@ namespace Security.Tests.ProxySystem
 {
     public class ProxyConfigurationSectionTests
     {
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
         // Writes a .config file declaring the section, opens it and reads the section through the product's Open.
         private static ProxyConfigurationSection Load(string section)
         {

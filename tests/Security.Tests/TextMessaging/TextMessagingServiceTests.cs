@@ -25,21 +25,6 @@ namespace Security.Tests.TextMessaging
     /// </summary>
     public class TextMessagingServiceTests
     {
-        private sealed class MappedConfigurationManager : IConfigurationManager
-        {
-            public System.Configuration.Configuration Configuration;
-            public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)Configuration.GetSection(sectionName);
-            public void CreateSection(string sectionName, ConfigurationSection section) => Configuration.Sections.Add(sectionName, section);
-        }
-
-        private sealed class UncheckedDatabaseMonitor : IDatabaseMonitor
-        {
-            public bool? IsConnectionOk => null;
-            public event EventHandler ConnectionRestored { add { } remove { } }
-            public void Initialize(string tableNameToQuery) { }
-            public void ReportBrokenConnection(Exception ex) { }
-        }
-
         private static int FreePort()
         {
             var socket = new TcpListener(IPAddress.Loopback, 0);

@@ -24,14 +24,6 @@ namespace Security.Tests.UrlSafeguard
     /// </summary>
     public class UrlSafeguardNotificationServiceTests
     {
-        private sealed class UncheckedDatabaseMonitor : IDatabaseMonitor
-        {
-            public bool? IsConnectionOk => null;
-            public event EventHandler ConnectionRestored { add { } remove { } }
-            public void Initialize(string tableNameToQuery) { }
-            public void ReportBrokenConnection(Exception ex) { }
-        }
-
         /// <summary>The notification settings with their registered defaults; sent mails are recorded.</summary>
         private sealed class RecordingNotifications : IUserNotificationConfiguration
         {

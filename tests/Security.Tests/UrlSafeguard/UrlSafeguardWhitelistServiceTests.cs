@@ -33,14 +33,6 @@ namespace Security.Tests.UrlSafeguard
             SqlServerFixture.ClearAmbientTransactions();
         }
 
-        private sealed class UncheckedDatabaseMonitor : IDatabaseMonitor
-        {
-            public bool? IsConnectionOk => null;
-            public event EventHandler ConnectionRestored { add { } remove { } }
-            public void Initialize(string tableNameToQuery) { }
-            public void ReportBrokenConnection(Exception ex) { }
-        }
-
         /// <summary>Answers the curated list's download (the provider can't be reached from here) with a small list.</summary>
         private sealed class CuratedListHandler : HttpMessageHandler
         {
