@@ -42,5 +42,24 @@ namespace Brarebex
 		{
 			return source != null && source.Any();
 		}
+
+		/// <summary>
+		/// Tells whether both sequences hold the same items as many times each, in any order.
+		/// </summary>
+		public static bool IsEquivalant<T>(this IEnumerable<T> source, IEnumerable<T> other)
+		{
+			var left = source.ToList();
+			var right = other.ToList();
+			if (left.Count != right.Count)
+				return false;
+
+			foreach (var item in left)
+			{
+				if (!right.Remove(item))
+					return false;
+			}
+
+			return true;
+		}
 	}
 }

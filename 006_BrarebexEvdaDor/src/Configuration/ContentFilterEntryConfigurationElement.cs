@@ -1,10 +1,13 @@
 using System.Configuration;
 
+using Brarebex.EvdaDor.MailValidation;
+using Brarebex.EvdaDor.ServiceConfiguration;
+
 namespace Brarebex.EvdaDor.Configuration
 {
 	/// <summary>
-	/// An entry of a content filter set: which attachments it matches, by file name or media type,
-	/// and the names of the actions taken on them.
+	/// An entry of a content filter set: the conditions of the attachments it matches and the names
+	/// of the actions taken on them.
 	/// </summary>
 	public sealed class ContentFilterEntryConfigurationElement : ConfigurationElement
 	{
@@ -29,43 +32,29 @@ namespace Brarebex.EvdaDor.Configuration
 		}
 
 		/// <summary>
-		/// Gets or sets the pattern the file name of an attachment is matched with, for example <c>*.exe</c>.
+		/// Gets the conditions of the entry; a file that meets one of them matches the entry.
 		/// </summary>
-		[ConfigurationProperty("fileNamePattern")]
-		public string FileNamePattern
-		{
-			get { return (string)this["fileNamePattern"]; }
-			set { this["fileNamePattern"] = value; }
-		}
-
-		/// <summary>
-		/// Gets or sets the media type an attachment is matched with, for example <c>application/zip</c>.
-		/// </summary>
-		[ConfigurationProperty("mediaType")]
-		public string MediaType
-		{
-			get { return (string)this["mediaType"]; }
-			set { this["mediaType"] = value; }
-		}
+		[ConfigurationProperty("conditions")]
+		public ContentFilterEntryConditionConfigurationElementCollection Conditions => (ContentFilterEntryConditionConfigurationElementCollection)this["conditions"];
 
 		/// <summary>
 		/// Gets or sets the name of the action taken on matching attachments of trusted mails.
 		/// </summary>
-		[ConfigurationProperty("actionOnTrustedMails")]
+		[ConfigurationProperty("actionNameForTrustedMails")]
 		public string ActionOnTrustedMails
 		{
-			get { return (string)this["actionOnTrustedMails"]; }
-			set { this["actionOnTrustedMails"] = value; }
+			get { return (string)this["actionNameForTrustedMails"]; }
+			set { this["actionNameForTrustedMails"] = value; }
 		}
 
 		/// <summary>
 		/// Gets or sets the name of the action taken on matching attachments of untrusted mails.
 		/// </summary>
-		[ConfigurationProperty("actionOnUntrustedMails")]
+		[ConfigurationProperty("actionNameForUntrustedMails")]
 		public string ActionOnUntrustedMails
 		{
-			get { return (string)this["actionOnUntrustedMails"]; }
-			set { this["actionOnUntrustedMails"] = value; }
+			get { return (string)this["actionNameForUntrustedMails"]; }
+			set { this["actionNameForUntrustedMails"] = value; }
 		}
 
 		/// <summary>
@@ -76,6 +65,35 @@ namespace Brarebex.EvdaDor.Configuration
 		{
 			get { return (string)this["actionOnWebPortalMails"]; }
 			set { this["actionOnWebPortalMails"] = value; }
+		}
+
+		/// <summary>
+		/// Gets or sets where the action for uploaded files comes from when <see cref="ActionOnWebPortalMails"/> is empty.
+		/// </summary>
+		[ConfigurationProperty("actionOnWebPortalMailsFallback", DefaultValue = WebPortalContentFilterActionFallback.DecideByActionForUntrustedMails)]
+		public WebPortalContentFilterActionFallback ActionOnWebPortalMailsFallback
+		{
+			get { return (WebPortalContentFilterActionFallback)this["actionOnWebPortalMailsFallback"]; }
+			set { this["actionOnWebPortalMailsFallback"] = value; }
+		}
+
+		/// <summary>
+		/// The entry as a content filter set reports a match: its name and the names of its actions.
+		/// </summary>
+		public static explicit operator ContentFilterEntry(ContentFilterEntryConfigurationElement element)
+		{
+			if (element == null)
+			{
+				return null;
+			}
+
+			return new ContentFilterEntry
+			       {
+				       Name = element.Name,
+				       ActionOnTrustedMails = element.ActionOnTrustedMails,
+				       ActionOnUntrustedMails = element.ActionOnUntrustedMails,
+				       ActionOnWebPortalMails = element.ActionOnWebPortalMails
+			       };
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace Brarebex.EvdaDor.Configuration
 	/// <summary>
 	/// The entries of a content filter set, keyed by their position in the set.
 	/// </summary>
-	[ConfigurationCollection(typeof(ContentFilterEntryConfigurationElement), AddItemName = "filterEntry")]
+	[ConfigurationCollection(typeof(ContentFilterEntryConfigurationElement), AddItemName = "filter")]
 	public sealed class ContentFilterEntryConfigurationElementCollection : Brarebex.Configuration.ConfigurationElementCollection<ContentFilterEntryConfigurationElement, int>
 	{
 		/// <inheritdoc />

@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Configuration;
 
 using Brarebex.Configuration;
+using Brarebex.EvdaDor.ServiceConfiguration;
 
 namespace Brarebex.EvdaDor.Configuration
 {
@@ -11,6 +12,11 @@ namespace Brarebex.EvdaDor.Configuration
 	/// </summary>
 	public sealed class ContentFilterSetConfigurationElement : ExportableConfigurationElement
 	{
+		/// <summary>
+		/// Gets a new set named "Any" without entries or limits, which stands for no restriction.
+		/// </summary>
+		public static ContentFilterSetConfigurationElement Any => new ContentFilterSetConfigurationElement { Name = "Any" };
+
 		/// <summary>
 		/// Gets or sets the name of the set.
 		/// </summary>
@@ -41,6 +47,16 @@ namespace Brarebex.EvdaDor.Configuration
 		{
 			get { return (long?)this["autoUploadToWebPortalThreshold"]; }
 			set { this["autoUploadToWebPortalThreshold"] = value; }
+		}
+
+		/// <summary>
+		/// Gets or sets which attachments above <see cref="AutoUploadToWebPortalThreshold"/> are uploaded to the Web Portal.
+		/// </summary>
+		[ConfigurationProperty("autoUploadToWebPortalStrategy", DefaultValue = WebPortalUploadStrategy.DoNotUpload)]
+		public WebPortalUploadStrategy AutoUploadToWebPortalStrategy
+		{
+			get { return (WebPortalUploadStrategy)this["autoUploadToWebPortalStrategy"]; }
+			set { this["autoUploadToWebPortalStrategy"] = value; }
 		}
 
 		/// <summary>

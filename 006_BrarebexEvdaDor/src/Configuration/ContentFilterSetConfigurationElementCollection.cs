@@ -8,7 +8,7 @@ namespace Brarebex.EvdaDor.Configuration
 	/// <summary>
 	/// The configured sets of content filters, keyed by name.
 	/// </summary>
-	[ConfigurationCollection(typeof(ContentFilterSetConfigurationElement), AddItemName = "contentFilterSet")]
+	[ConfigurationCollection(typeof(ContentFilterSetConfigurationElement), AddItemName = "set")]
 	public sealed class ContentFilterSetConfigurationElementCollection : Brarebex.Configuration.ConfigurationElementCollection<ContentFilterSetConfigurationElement, string>
 	{
 		/// <inheritdoc />

@@ -10,6 +10,11 @@ namespace Brarebex.EvdaDor.MailValidation
 	public class ContentFilterEntry
 	{
 		/// <summary>
+		/// Gets or sets the display name of the entry.
+		/// </summary>
+		public string Name { get; set; }
+
+		/// <summary>
 		/// Gets or sets the file name pattern, e.g. "*.exe"; null when the entry matches by media type only.
 		/// </summary>
 		public string FileNamePattern { get; set; }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
+
+using Brarebex.EvdaDor.ServiceConfiguration;
 
 using SharpCompress.Archives.Zip;
 
@@ -13,6 +16,32 @@ namespace Brarebex.EvdaDor.MailValidation
 	/// </summary>
 	public interface IContentFilterSet
 	{
+		/// <summary>
+		/// Gets the names of the content filter sets merged into this one.
+		/// </summary>
+		IEnumerable<string> ContentFilterSetNames { get; }
+
+		/// <summary>
+		/// Gets the largest mail size in bytes, or <c>null</c> for no limit.
+		/// </summary>
+		long? MaxMailSize { get; }
+
+		/// <summary>
+		/// Gets the attachment size in bytes above which attachments are uploaded to the Web Portal, or
+		/// <c>null</c> for none.
+		/// </summary>
+		long? AutoUploadToWebPortalThreshold { get; }
+
+		/// <summary>
+		/// Gets which attachments above <see cref="AutoUploadToWebPortalThreshold"/> are uploaded.
+		/// </summary>
+		WebPortalUploadStrategy AutoUploadToWebPortalStrategy { get; }
+
+		/// <summary>
+		/// Gets the deepest archive nesting level that is still scanned; deeper archives are rejected.
+		/// </summary>
+		int RejectNestedArchiveThreshold { get; }
+
 		/// <summary>
 		/// Returns the action for a file, judged by name, media type and size.
 		/// </summary>
@@ -35,5 +64,22 @@ namespace Brarebex.EvdaDor.MailValidation
 		/// the action for its decompressed content.
 		/// </summary>
 		SmtpContentFilterAction GetSmtpContentFilterAction(string fileName, long fileSize, GZipStream archive, bool mailIsTrusted, bool recipientIsLocalUser);
+
+		/// <summary>
+		/// Returns the action for a file uploaded to the Web Portal, judged by name, media type and size.
+		/// </summary>
+		WebPortalContentFilterAction GetWebPortalContentFilterAction(string fileName, Func<string, bool> isOfMediaType, long size, bool isFileInArchive = false);
+
+		/// <summary>
+		/// Returns the action for a ZIP archive uploaded to the Web Portal: the most severe of the action
+		/// for the archive itself and the actions for the files it contains.
+		/// </summary>
+		WebPortalContentFilterAction GetWebPortalContentFilterAction(string fileName, long fileSize, ZipArchive archive, CancellationToken cancellationToken);
+
+		/// <summary>
+		/// Returns the action for a GZIP file uploaded to the Web Portal: the most severe of the action
+		/// for the file itself and the action for its decompressed content.
+		/// </summary>
+		WebPortalContentFilterAction GetWebPortalContentFilterAction(string fileName, long fileSize, GZipStream archive);
 	}
 }

@@ -23,6 +23,7 @@ using SharpCompress.Common;
 using SharpCompress.Readers;
 
 using ContentFilterActionConfigurationElement = Brarebex.EvdaDor.Configuration.ContentFilterActionConfigurationElement;
+using ZipArchive = SharpCompress.Archives.Zip.ZipArchive;
 using ContentFilterEntryConditionConfigurationElement = Brarebex.EvdaDor.Configuration.ContentFilterEntryConditionConfigurationElement;
 
 // ReSharper disable ArrangeRedundantParentheses
@@ -501,12 +502,12 @@ namespace Brarebex.EvdaDor.MailValidation
 			{
 				// Returning null drops this entry from matching, so a later entry in the same set
 				// may decide.
-				case WebPortalContentFilterActionFallback.BlockAction:
+				case WebPortalContentFilterActionFallback.Block:
 					return null;
-				case WebPortalContentFilterActionFallback.UntrustedAction:
+				case WebPortalContentFilterActionFallback.DecideByActionForUntrustedMails:
 					actionName = contentFilterEntry.ActionOnUntrustedMails;
 					break;
-				case WebPortalContentFilterActionFallback.TrustedAction:
+				case WebPortalContentFilterActionFallback.DecideByActionForTrustedMails:
 					actionName = contentFilterEntry.ActionOnTrustedMails;
 					break;
 				default:

@@ -30,6 +30,28 @@ namespace Brarebex.EvdaDor.MailValidation
 		/// </summary>
 		public bool KeepAttachmentOnWebPortal { get; set; }
 
+		/// <summary>
+		/// Reject is the most severe, then Remove, then the obsolete types that keep the attachment on the
+		/// Web Portal, then Allow and None.
+		/// </summary>
+		public override int GetSeverity()
+		{
+			switch (ActionType)
+			{
+				case SmtpContentFilterActionType.Reject:
+					return 4;
+				case SmtpContentFilterActionType.Remove:
+					return 3;
+				case SmtpContentFilterActionType.UploadToWebPortal:
+				case SmtpContentFilterActionType.ReplaceDangerousFileTypeAttachments:
+					return 2;
+				case SmtpContentFilterActionType.Allow:
+					return 1;
+				default:
+					return 0;
+			}
+		}
+
 		public override string ToString()
 		{
 			return string.Format(CultureInfo.InvariantCulture,

@@ -15,5 +15,13 @@ namespace Brarebex.EvdaDor.MailValidation
 		public static WebPortalContentFilterAction None => new WebPortalContentFilterAction { ActionType = WebPortalContentFilterActionType.NoChange };
 
 		public WebPortalContentFilterActionType ActionType { get; set; }
+
+		/// <summary>
+		/// A rejected file is more severe than one taken as it is.
+		/// </summary>
+		public override int GetSeverity()
+		{
+			return ActionType == WebPortalContentFilterActionType.Reject ? 1 : 0;
+		}
 	}
 }
