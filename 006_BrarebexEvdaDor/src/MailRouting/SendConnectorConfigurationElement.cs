@@ -16,5 +16,10 @@ namespace Brarebex.EvdaDor.MailRouting
 			get { return (string)this["name"]; }
 			set { this["name"] = value; }
 		}
+
+		/// <summary>
+		/// Gets the key that identifies the connector towards the web services; by default its name.
+		/// </summary>
+		public virtual string Key => Name;
 	}
 }
