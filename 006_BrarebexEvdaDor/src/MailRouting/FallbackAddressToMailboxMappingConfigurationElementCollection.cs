@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 
 using JetBrains.Annotations;
@@ -12,15 +11,6 @@ namespace Brarebex.EvdaDor.MailRouting
 	[ConfigurationCollection(typeof(FallbackAddressToMailboxMappingConfigurationElement), AddItemName = "mapping")]
 	public sealed class FallbackAddressToMailboxMappingConfigurationElementCollection : Brarebex.Configuration.ConfigurationElementCollection<FallbackAddressToMailboxMappingConfigurationElement, string>
 	{
-		public FallbackAddressToMailboxMappingConfigurationElementCollection()
-		{
-		}
-
-		public FallbackAddressToMailboxMappingConfigurationElementCollection([NotNull] IEnumerable<FallbackAddressToMailboxMappingConfigurationElement> items)
-			: base(items)
-		{
-		}
-
 		/// <inheritdoc />
 		protected override object GetElementKey([NotNull] FallbackAddressToMailboxMappingConfigurationElement element)
 		{

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 
 using JetBrains.Annotations;
@@ -13,15 +12,6 @@ namespace Brarebex.EvdaDor.MailRouting
 	[ConfigurationCollection(typeof(HeaderMatchConfigurationElement), AddItemName = "headerMatch")]
 	public sealed class HeaderMatchConfigurationElementCollection : Brarebex.Configuration.ConfigurationElementCollection<HeaderMatchConfigurationElement, string>
 	{
-		public HeaderMatchConfigurationElementCollection()
-		{
-		}
-
-		public HeaderMatchConfigurationElementCollection([NotNull] IEnumerable<HeaderMatchConfigurationElement> items)
-			: base(items)
-		{
-		}
-
 		/// <summary>
 		/// Gets or sets how the matches are combined.
 		/// </summary>

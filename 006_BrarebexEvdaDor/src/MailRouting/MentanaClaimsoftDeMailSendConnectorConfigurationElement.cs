@@ -1,4 +1,3 @@
-
 namespace Brarebex.EvdaDor.MailRouting
 {
 	/// <summary>
