@@ -42,5 +42,30 @@ namespace Brarebex.EvdaDor.Portal
         /// Returns the address of the web portal the file is stored on, for a file of another portal.
         /// </summary>
         public string RemoteWebPortalUrl { get; set; }
+
+        /// <summary>
+        /// Whether the upload is complete.
+        /// </summary>
+        public Storage.LargeFileStatus Status { get; set; }
+
+        /// <summary>
+        /// Returns the metadata row for this file.
+        /// </summary>
+        public Storage.LargeFileMetadata ToMetadata()
+        {
+            return new Storage.LargeFileMetadata
+            {
+                FolderId = Id,
+                Filename = FileName,
+                MimeType = MimeType,
+                Size = Size,
+                ContainerSize = ContainerSize,
+                Created = Created,
+                Status = Status,
+                IsQuarantined = IsQuarantined,
+                IsPersonalizationRequired = IsPersonalizationRequired,
+                RemoteWebPortalUrl = RemoteWebPortalUrl,
+            };
+        }
     }
 }

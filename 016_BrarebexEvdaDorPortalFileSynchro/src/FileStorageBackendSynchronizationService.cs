@@ -22,6 +22,9 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 	[UsedImplicitly]
 	internal class FileStorageBackendSynchronizationService
 	{
+		// BG_E_HTTP_ERROR_404: the other role no longer has the file.
+		private const int BitsHttpNotFound = unchecked((int)0x80190194);
+
 		private readonly Lazy<IIntraWebRoleService> _IntraWebRoleService;
 		private readonly Lazy<IBasicWebPortalConfigurationService> _WebPortalConfiguration;
 		private readonly Lazy<IStorageService> _StorageService;
@@ -412,7 +415,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 				case JobState.Error:
 				{
 					_Trace.Verbose("An error occured while transferring the file {0}. Error {1} - {2}", job.Error.File.RemoteName, job.Error.ErrorCode, job.Error.Description);
-					tcs.TrySetException(new BitsException(job, job.Error));
+					tcs.TrySetException(job.Error?.ErrorCode == BitsHttpNotFound ? (Exception)new RemoteFileNotFoundException(new Uri(job.Error.File.RemoteName)) : new BitsException(job, job.Error));
 					job.Cancel();
 					break;
 				}
@@ -482,7 +485,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 								job.Error?.Description,
 								job.Error?.ErrorContext,
 								job.Error?.ContextDescription);
-							tcs.TrySetException(new BitsException(job, job.Error));
+							tcs.TrySetException(job.Error?.ErrorCode == BitsHttpNotFound ? (Exception)new RemoteFileNotFoundException(new Uri(job.Error.File.RemoteName)) : new BitsException(job, job.Error));
 						}
 					}
 

@@ -22,5 +22,13 @@ namespace Brarebex
 		{
 			return DateTime.UtcNow;
 		}
+
+		/// <summary>
+		/// Gets the current local date and time with its offset from UTC.
+		/// </summary>
+		public static DateTimeOffset NowWithOffset()
+		{
+			return DateTimeOffset.Now;
+		}
 	}
 }

@@ -39,11 +39,11 @@ namespace Brarebex.EvdaDor.Replication
 		/// <summary>
 		/// Initializes a new instance of the <see cref="AntiVirusScanResultReplicationArtefact"/> class.
 		/// </summary>
-		public AntiVirusScanResultReplicationArtefact(string id, bool? result, bool hasBeenReleased, MalwareScanFailure malwareScanFailure, string failureMessage)
+		public AntiVirusScanResultReplicationArtefact(string id, bool? result, bool released, MalwareScanFailure malwareScanFailure, string failureMessage)
 		{
 			Id = id;
 			Result = result;
-			HasBeenReleased = hasBeenReleased;
+			HasBeenReleased = released;
 			MalwareScanFailure = malwareScanFailure;
 			FailureMessage = failureMessage;
 		}

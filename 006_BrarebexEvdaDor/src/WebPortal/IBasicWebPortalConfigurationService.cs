@@ -16,5 +16,15 @@ namespace Brarebex.EvdaDor.WebPortal
 		/// Gets the URL of the web portal as reached from the internal network, or <see langword="null"/> if there is none.
 		/// </summary>
 		Uri InternalServerUrl { get; }
+
+		/// <summary>
+		/// Gets how long an uploaded file is kept.
+		/// </summary>
+		TimeSpan DefaultFileLifeTime { get; }
+
+		/// <summary>
+		/// Gets whether uploaded files are scanned for malware.
+		/// </summary>
+		bool UseCyrenAntivirus { get; }
 	}
 }

@@ -94,7 +94,7 @@ namespace Security.Tests.Addins
             var container = new UnityContainer();
             container.RegisterInstance<IConfigurationManager>(new MappedConfigurationManager
             {
-                Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = _ConfigurationFile }, ConfigurationUserLevel.None)
+                Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = _ConfigurationFile }, ConfigurationUserLevel.None)
             });
             container.RegisterInstance(new Punctuation { Mark = "!" });
             var webServices = new KnownTypesRecorder();

@@ -20,7 +20,7 @@ namespace Security.Tests.ConfigurationSections
     {
         private static MappedConfigurationManager Open(string path) => new MappedConfigurationManager
         {
-            Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
+            Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
         };
 
         private static readonly Guid Source = new Guid("0f8fad5b-d9cb-469f-a165-70867728950e");

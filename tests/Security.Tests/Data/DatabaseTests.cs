@@ -35,7 +35,7 @@ namespace Security.Tests.Data
 
         private static MappedConfigurationManager Open(string path) => new MappedConfigurationManager
         {
-            Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
+            Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
         };
 
         private static string WriteConfiguration(string dataSource)

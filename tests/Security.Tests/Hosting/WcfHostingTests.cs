@@ -29,7 +29,7 @@ namespace Security.Tests.Hosting
             File.WriteAllText(_ConfigurationFile, "<configuration />");
             _Configuration = new MappedConfigurationManager
             {
-                Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = _ConfigurationFile }, ConfigurationUserLevel.None)
+                Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = _ConfigurationFile }, ConfigurationUserLevel.None)
             };
 
             // As the portal joins them: the certificate manager is resolved from Unity with the IIS web service manager.

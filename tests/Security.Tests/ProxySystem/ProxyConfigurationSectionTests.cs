@@ -21,7 +21,7 @@ namespace Security.Tests.ProxySystem
             try
             {
                 var map = new ExeConfigurationFileMap { ExeConfigFilename = path };
-                var manager = new MappedConfigurationManager { Configuration = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None) };
+                var manager = new MappedConfigurationManager { Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None) };
                 return ProxyConfigurationSection.Open(manager);
             }
             finally

@@ -56,7 +56,7 @@ namespace Security.Tests.Replication
                                                       new UncheckedDatabaseMonitor(), new DiagnosticsService(TestEnvironment.ConfigurationManager), new IssueService(TestEnvironment.ConfigurationManager));
             var manager = new MappedConfigurationManager
             {
-                Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config") },
+                Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config") },
                                                                                 ConfigurationUserLevel.None)
             };
             var configuration = new RoleContentFilterConfiguration(manager, server);

@@ -86,7 +86,7 @@ namespace Security.Tests.TextMessaging
             {
                 var manager = new MappedConfigurationManager
                 {
-                    Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(environment.Folder, "Sms.config") }, ConfigurationUserLevel.None)
+                    Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(environment.Folder, "Sms.config") }, ConfigurationUserLevel.None)
                 };
                 var section = TextMessageServiceConfigurationSection.Create(manager);
                 var anySms = Profile<AnySmsHttpTextMessageProviderConfigurationElement>("any", port, "/anysms");

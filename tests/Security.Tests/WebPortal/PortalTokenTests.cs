@@ -26,6 +26,8 @@ namespace Security.Tests.WebPortal
         {
             public Uri ExternalServerUrl => new Uri("https://portal.example.org/app");
             public Uri InternalServerUrl => null;
+            public TimeSpan DefaultFileLifeTime => TimeSpan.FromDays(7);
+            public bool UseCyrenAntivirus => false;
         }
 
         private static ISecureDataService Service(DiagnosticsTestEnvironment environment)
