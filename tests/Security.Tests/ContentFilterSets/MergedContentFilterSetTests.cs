@@ -66,7 +66,7 @@ namespace Security.Tests.ContentFilterSets
             {
                 var manager = new MappedConfigurationManager
                 {
-                    Configuration = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
+                    Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
                 };
                 // Nothing is replicated here: a replication service that takes the subscriptions.
                 var replication = new Mock<IReplicationService> { DefaultValue = DefaultValue.Mock }.Object;
