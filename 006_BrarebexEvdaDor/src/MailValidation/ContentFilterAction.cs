@@ -15,5 +15,29 @@ namespace Brarebex.EvdaDor.MailValidation
 		/// Gets or sets the name by which the entries of content filter sets refer to the action.
 		/// </summary>
 		public string Name { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether Word documents are converted to PDF.
+		/// </summary>
+		public bool ConvertWordDocumentToPdf { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether Excel spreadsheets are converted to PDF.
+		/// </summary>
+		public bool ConvertExcelDocumentToPdf { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether JavaScript, embedded files and other active
+		/// content are removed from PDF documents.
+		/// </summary>
+		public bool RemoveActiveContentFromPdf { get; set; }
+
+		/// <summary>
+		/// Returns whether the action disarms any kind of document.
+		/// </summary>
+		public bool IsContentDisarmEnabled()
+		{
+			return ConvertWordDocumentToPdf || ConvertExcelDocumentToPdf || RemoveActiveContentFromPdf;
+		}
 	}
 }
