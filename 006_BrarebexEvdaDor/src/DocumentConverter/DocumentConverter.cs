@@ -53,7 +53,7 @@ namespace Brarebex.EvdaDor.DocumentConverter
 			// pipe.
 			string inputPipeName = $"EvdaDor_DocumentConverter_{Guid.NewGuid()}";
 
-			string arguments = $"{SourceType} EVOPDF_LICENSE_KEY {SecureBlackBox.LicenceKeys.First()} {inputPipeName}";
+			string arguments = $"{SourceType} EVOPDF_LICENSE_KEY \"{SecureBlackBox.LicenceKeys.First()}\" {inputPipeName}";
 
 			// Standard error is redirected but never read here; the error text comes back through
 			// the pipe instead.
