@@ -12,8 +12,49 @@ namespace Brarebex.EvdaDor.MailValidation
 	public abstract class ContentFilterAction
 	{
 		/// <summary>
+		/// Gets or sets a value indicating whether a mail is held until an administrator approves it.
+		/// </summary>
+		public bool RequireAdministrativeApproval { get; set; }
+
+		/// <summary>
+		/// Gets or sets the time after which a held mail is approved without an administrator, or
+		/// <c>null</c> if it waits for one.
+		/// </summary>
+		public TimeSpan? AutoApproveThreshold { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether a page telling about the conversion is put in front
+		/// of Office documents converted to PDF.
+		/// </summary>
+		public bool AddInformationalPrefacePage { get; set; }
+
+		/// <summary>
 		/// Gets or sets the name by which the entries of content filter sets refer to the action.
 		/// </summary>
 		public string Name { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether Word documents are converted to PDF.
+		/// </summary>
+		public bool ConvertWordDocumentToPdf { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether Excel spreadsheets are converted to PDF.
+		/// </summary>
+		public bool ConvertExcelDocumentToPdf { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether JavaScript, embedded files and other active
+		/// content are removed from PDF documents.
+		/// </summary>
+		public bool RemoveActiveContentFromPdf { get; set; }
+
+		/// <summary>
+		/// Returns whether the action disarms any kind of document.
+		/// </summary>
+		public bool IsContentDisarmEnabled()
+		{
+			return ConvertWordDocumentToPdf || ConvertExcelDocumentToPdf || RemoveActiveContentFromPdf;
+		}
 	}
 }
