@@ -44,5 +44,35 @@ namespace Brarebex.EvdaDor.Configuration
 			get { return (TimeSpan?)this["autoApproveThreshold"]; }
 			set { this["autoApproveThreshold"] = value; }
 		}
+
+		/// <summary>
+		/// Gets or sets a value indicating whether Word documents are converted to PDF.
+		/// </summary>
+		[ConfigurationProperty("convertWordDocumentToPdf", DefaultValue = false)]
+		public bool ConvertWordDocumentToPdf
+		{
+			get { return (bool)this["convertWordDocumentToPdf"]; }
+			set { this["convertWordDocumentToPdf"] = value; }
+		}
+
+		/// <summary>
+		/// Gets or sets a value indicating whether Excel spreadsheets are converted to PDF.
+		/// </summary>
+		[ConfigurationProperty("convertExcelDocumentToPdf", DefaultValue = false)]
+		public bool ConvertExcelDocumentToPdf
+		{
+			get { return (bool)this["convertExcelDocumentToPdf"]; }
+			set { this["convertExcelDocumentToPdf"] = value; }
+		}
+
+		/// <summary>
+		/// Gets or sets a value indicating whether active content is removed from PDF documents.
+		/// </summary>
+		[ConfigurationProperty("removeActiveContentFromPdf", DefaultValue = false)]
+		public bool RemoveActiveContentFromPdf
+		{
+			get { return (bool)this["removeActiveContentFromPdf"]; }
+			set { this["removeActiveContentFromPdf"] = value; }
+		}
 	}
 }

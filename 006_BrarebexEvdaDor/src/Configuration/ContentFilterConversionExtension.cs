@@ -66,7 +66,10 @@ namespace Brarebex.EvdaDor.Configuration
 				       IsAttachmentPasswordRequired = action.IsAttachmentPasswordRequired,
 				       KeepAttachmentOnWebPortal = action.KeepAttachmentOnWebPortal,
 				       RequireAdministrativeApproval = action.RequireAdministrativeApproval,
-				       AutoApproveThreshold = action.AutoApproveThreshold
+				       AutoApproveThreshold = action.AutoApproveThreshold,
+				       ConvertWordDocumentToPdf = action.ConvertWordDocumentToPdf,
+				       ConvertExcelDocumentToPdf = action.ConvertExcelDocumentToPdf,
+				       RemoveActiveContentFromPdf = action.RemoveActiveContentFromPdf
 			       };
 		}
 
@@ -80,7 +83,10 @@ namespace Brarebex.EvdaDor.Configuration
 				       Name = action.Name,
 				       ActionType = action.ActionType,
 				       RequireAdministrativeApproval = action.RequireAdministrativeApproval,
-				       AutoApproveThreshold = action.AutoApproveThreshold
+				       AutoApproveThreshold = action.AutoApproveThreshold,
+				       ConvertWordDocumentToPdf = action.ConvertWordDocumentToPdf,
+				       ConvertExcelDocumentToPdf = action.ConvertExcelDocumentToPdf,
+				       RemoveActiveContentFromPdf = action.RemoveActiveContentFromPdf
 			       };
 		}
 
@@ -96,7 +102,10 @@ namespace Brarebex.EvdaDor.Configuration
 				       IsAttachmentPasswordRequired = element.IsAttachmentPasswordRequired,
 				       KeepAttachmentOnWebPortal = element.KeepAttachmentOnWebPortal,
 				       RequireAdministrativeApproval = element.RequireAdministrativeApproval,
-				       AutoApproveThreshold = element.AutoApproveThreshold
+				       AutoApproveThreshold = element.AutoApproveThreshold,
+				       ConvertWordDocumentToPdf = element.ConvertWordDocumentToPdf,
+				       ConvertExcelDocumentToPdf = element.ConvertExcelDocumentToPdf,
+				       RemoveActiveContentFromPdf = element.RemoveActiveContentFromPdf
 			       };
 		}
 
@@ -110,7 +119,10 @@ namespace Brarebex.EvdaDor.Configuration
 				       Name = element.Name,
 				       ActionType = element.ActionType,
 				       RequireAdministrativeApproval = element.RequireAdministrativeApproval,
-				       AutoApproveThreshold = element.AutoApproveThreshold
+				       AutoApproveThreshold = element.AutoApproveThreshold,
+				       ConvertWordDocumentToPdf = element.ConvertWordDocumentToPdf,
+				       ConvertExcelDocumentToPdf = element.ConvertExcelDocumentToPdf,
+				       RemoveActiveContentFromPdf = element.RemoveActiveContentFromPdf
 			       };
 		}
 
@@ -130,7 +142,10 @@ namespace Brarebex.EvdaDor.Configuration
 				       Name = element.Name,
 				       ActionType = refuses ? WebPortalContentFilterActionType.Reject : WebPortalContentFilterActionType.NoChange,
 				       RequireAdministrativeApproval = element.RequireAdministrativeApproval,
-				       AutoApproveThreshold = element.AutoApproveThreshold
+				       AutoApproveThreshold = element.AutoApproveThreshold,
+				       ConvertWordDocumentToPdf = element.ConvertWordDocumentToPdf,
+				       ConvertExcelDocumentToPdf = element.ConvertExcelDocumentToPdf,
+				       RemoveActiveContentFromPdf = element.RemoveActiveContentFromPdf
 			       };
 		}
 	}

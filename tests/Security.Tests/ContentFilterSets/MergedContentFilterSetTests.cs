@@ -41,7 +41,7 @@ namespace Security.Tests.ContentFilterSets
             "<smtpAction name=\"Allow attachment\" actionType=\"Allow\" />" +
             "<smtpAction name=\"Remove attachment\" actionType=\"Remove\" />" +
             "<smtpAction name=\"Reject entire mail\" actionType=\"Reject\" />" +
-            "<smtpAction name=\"Hold attachment\" actionType=\"Remove\" requireAdministrativeApproval=\"true\" autoApproveThreshold=\"01:00:00\" />" +
+            "<smtpAction name=\"Hold attachment\" actionType=\"Remove\" requireAdministrativeApproval=\"true\" autoApproveThreshold=\"01:00:00\" removeActiveContentFromPdf=\"true\" />" +
             "</smtpContentFilterActions></actions>";
 
         // The configuration as the portal's content filter service holds it.
@@ -110,6 +110,7 @@ namespace Security.Tests.ContentFilterSets
             Assert.Equal(SmtpContentFilterActionType.Remove, toLocal.ActionType);
             Assert.True(toLocal.RequireAdministrativeApproval);
             Assert.Equal(TimeSpan.FromHours(1), toLocal.AutoApproveThreshold);
+            Assert.True(toLocal.RemoveActiveContentFromPdf);
             Assert.False(set.GetSmtpContentFilterAction("offer.pdf", isPdf, true, false, 1000).RequireAdministrativeApproval);
             Assert.Equal(SmtpContentFilterActionType.None, set.GetSmtpContentFilterAction("offer.pdf", isPdf, true, true, 1001).ActionType);
 
