@@ -32,7 +32,7 @@ namespace Security.Tests.FileSynchronization
 {
     /// <summary>
     /// 016's services over a portal database in the SQL Server stand-in: fetching the files of another role,
-    /// the scheduled malware scan, and the migration of legacy metadata.
+    /// the scheduled malware scan, the clean-up of expired files and the migration of legacy metadata.
     /// </summary>
     [Collection(SqlServerCollection.Name)]
     public class FileSynchronizationTests
@@ -218,6 +218,27 @@ namespace Security.Tests.FileSynchronization
                 Assert.Equal("CLEAN001", stored[0].Id);
                 Assert.False(Directory.Exists(Path.Combine(services.Root, "EICAR001")));
             }
+        }
+
+        [Fact]
+        public async Task CleanupRemovesFilesOlderThanTheDefaultLifeTimeWithTheirMetadata()
+        {
+            var services = new Services(_Fixture, "FileSyncCleanup");
+            await services.StoreAsync("OLD00001", Encoding.UTF8.GetBytes("old"), null);
+            await services.StoreAsync("NEW00001", Encoding.UTF8.GetBytes("new"), null);
+            using (LargeFileDataContext context = services.Database.CreateDbContext<LargeFileDataContext>())
+            {
+                (await context.Metadata.FirstAsync(m => m.FolderId == "OLD00001")).Created = DateTime.Now - services.WebPortal.DefaultFileLifeTime - TimeSpan.FromHours(1);
+                await context.SaveChangesAsync();
+            }
+
+            // The callback Initialize schedules on the dispatcher (first run after 30 s, then half-hourly).
+            var removeExpiredFiles = (Func<Task<bool>>)Delegate.CreateDelegate(typeof(Func<Task<bool>>), services.Storage, "RemoveExpiredFilesAsync");
+            Assert.True(await removeExpiredFiles());
+
+            Assert.Equal("NEW00001", Assert.Single(await services.Storage.EnumerateFilesAsync()).Id);
+            Assert.False(Directory.Exists(Path.Combine(services.Root, "OLD00001")));
+            Assert.True(Directory.Exists(Path.Combine(services.Root, "NEW00001")));
         }
 
         [Fact]
