@@ -35,7 +35,7 @@ namespace Security.Tests.FileSynchronization
     /// the scheduled malware scan, the clean-up of expired files and the migration of legacy metadata.
     /// </summary>
     [Collection(SqlServerCollection.Name)]
-    public class FileSynchronizationTests
+    public class FileSynchronizationTests : IDisposable
     {
         private static readonly byte[] Eicar = Encoding.ASCII.GetBytes(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*");
 
@@ -45,6 +45,15 @@ namespace Security.Tests.FileSynchronization
         {
             _Fixture = server;
             SqlServerFixture.ClearAmbientTransactions();
+        }
+
+        // The storage folders of the services made by the tests.
+        private static readonly string TestRoot = Path.Combine(Path.GetTempPath(), "filesync-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(TestRoot))
+                Directory.Delete(TestRoot, true);
         }
 
         /// <summary>The services of 016 as SynchronizationService joins them, over a new portal database.</summary>
@@ -57,7 +66,7 @@ namespace Security.Tests.FileSynchronization
             public readonly ServerReplicationService Replication;
             public readonly FileSynchronizationStorageService Storage;
             public readonly WebPortalConfigurationService WebPortal;
-            public readonly string Root = Path.Combine(Path.GetTempPath(), "filesync-" + Guid.NewGuid().ToString("N"));
+            public readonly string Root = Path.Combine(TestRoot, Guid.NewGuid().ToString("N"));
 
             public Services(SqlServerFixture fixture, string databaseName)
             {
