@@ -3,9 +3,6 @@ using System.Configuration;
 using Brarebex.Configuration;
 using Brarebex.EvdaDor.Data;
 
-// Under Mono the test host crashed (SIGSEGV) now and then while test collections ran side by side: they run one after another.
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Security.Tests
 {
     /// <summary>

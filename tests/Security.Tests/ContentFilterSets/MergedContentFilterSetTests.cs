@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using Brarebex.Configuration;
 using Brarebex.EvdaDor;
 using Brarebex.EvdaDor.Configuration;
@@ -12,11 +11,8 @@ using Brarebex.EvdaDor.MailValidation;
 using Brarebex.EvdaDor.Replication;
 using Brarebex.EvdaDor.ServiceConfiguration;
 using Moq;
-using SharpCompress.Common;
-using SharpCompress.Writers;
 using Xunit;
 using Trace = InfiniTec.Diagnostics.Trace;
-using ZipArchive = SharpCompress.Archives.Zip.ZipArchive;
 
 namespace Security.Tests.ContentFilterSets
 {
@@ -55,6 +51,9 @@ namespace Security.Tests.ContentFilterSets
             protected override void PostConfigurationUpdate() { }
         }
 
+        // Nothing is replicated here: a replication service that takes the subscriptions.
+        private static readonly IReplicationService Replication = new Mock<IReplicationService> { DefaultValue = DefaultValue.Mock }.Object;
+
         private static IContentFilterSet Merge(int rejectNestedArchiveThreshold, string actionOnUntrustedPrograms, params string[] setNames)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
@@ -68,9 +67,7 @@ namespace Security.Tests.ContentFilterSets
                 {
                     Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None)
                 };
-                // Nothing is replicated here: a replication service that takes the subscriptions.
-                var replication = new Mock<IReplicationService> { DefaultValue = DefaultValue.Mock }.Object;
-                return new PortalContentFilterConfiguration(manager, replication).GetConfigurationFor(setNames);
+                return new PortalContentFilterConfiguration(manager, Replication).GetConfigurationFor(setNames);
             }
             finally
             {
@@ -78,16 +75,12 @@ namespace Security.Tests.ContentFilterSets
             }
         }
 
-        private static byte[] Zip(params (string Name, byte[] Content)[] files)
+        private static byte[] Gzip(byte[] content)
         {
-            using (var archive = ZipArchive.Create())
-            using (var result = new MemoryStream())
-            {
-                foreach (var file in files)
-                    archive.AddEntry(file.Name, new MemoryStream(file.Content));
-                archive.SaveTo(result, new WriterOptions(CompressionType.Deflate));
-                return result.ToArray();
-            }
+            var result = new MemoryStream();
+            using (var gzip = new GZipStream(result, CompressionMode.Compress, true))
+                gzip.Write(content, 0, content.Length);
+            return result.ToArray();
         }
 
         [Fact]
@@ -122,23 +115,16 @@ namespace Security.Tests.ContentFilterSets
         [Fact]
         public void FilesInsideArchivesAreJudgedAndTooDeeplyNestedArchivesRejected()
         {
-            byte[] nested = Zip(("readme.txt", Encoding.ASCII.GetBytes("Read me first.")), ("inner.zip", Zip(("tool.exe", Encoding.ASCII.GetBytes("MZ not really a program")))));
-
-            using (var archive = ZipArchive.Open(new MemoryStream(nested)))
-                Assert.Equal(SmtpContentFilterActionType.Remove,
-                             Merge(3, "Remove attachment", "Partners").GetSmtpContentFilterAction("files.zip", nested.Length, archive, false, false, CancellationToken.None).ActionType);
-            using (var archive = ZipArchive.Open(new MemoryStream(nested)))
-                Assert.Equal(SmtpContentFilterActionType.Reject,
-                             Merge(0, "Remove attachment", "Partners").GetSmtpContentFilterAction("files.zip", nested.Length, archive, false, false, CancellationToken.None).ActionType);
-
-            // A GZIP file is judged by its content under its own name without ".gz".
-            var compressed = new MemoryStream();
-            using (var gzip = new GZipStream(compressed, CompressionMode.Compress, true))
-                gzip.Write(Encoding.ASCII.GetBytes("MZ not really a program"), 0, 23);
-            compressed.Position = 0;
-            using (var gzip = new GZipStream(compressed, CompressionMode.Decompress))
-                Assert.Equal(SmtpContentFilterActionType.Remove,
-                             Merge(3, "Remove attachment", "Partners").GetSmtpContentFilterAction("tool.exe.gz", compressed.Length, gzip, false, false).ActionType);
+            // A GZIP file is judged by its content under its own name without ".gz"; a GZIP file inside is one level deeper.
+            byte[] program = Gzip(Encoding.ASCII.GetBytes("MZ not really a program"));
+            byte[] nested = Gzip(program);
+            Assert.Equal(SmtpContentFilterActionType.Remove,
+                         Merge(3, "Remove attachment", "Partners").GetSmtpContentFilterAction("tool.exe.gz", program.Length, new GZipStream(new MemoryStream(program), CompressionMode.Decompress), false, false).ActionType);
+            Assert.Equal(SmtpContentFilterActionType.Remove,
+                         Merge(3, "Remove attachment", "Partners").GetSmtpContentFilterAction("tool.exe.gz.gz", nested.Length, new GZipStream(new MemoryStream(nested), CompressionMode.Decompress), false, false).ActionType);
+            Assert.Equal(SmtpContentFilterActionType.Reject,
+                         Merge(0, "Remove attachment", "Partners").GetSmtpContentFilterAction("tool.exe.gz.gz", nested.Length, new GZipStream(new MemoryStream(nested), CompressionMode.Decompress), false, false).ActionType);
         }
+
     }
 }

@@ -121,15 +121,18 @@ namespace Security.Tests.SqlServer
             var workingWarnings = new StringWriter();
             var failingWarnings = new StringWriter();
             working.Source.Switch.Level = failing.Source.Switch.Level = System.Diagnostics.SourceLevels.Warning;
-            working.Source.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(workingWarnings));
-            failing.Source.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(failingWarnings));
+            // The runs trace on their own threads: the writers are synchronised (on themselves) and read under that lock.
+            TextWriter workingLog = TextWriter.Synchronized(workingWarnings), failingLog = TextWriter.Synchronized(failingWarnings);
+            working.Source.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(workingLog));
+            failing.Source.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(failingLog));
 
             new IndexDefragmentation(working, service);
             new IndexDefragmentation(failing, new DatabaseService(SqlServerFixture.WriteConnectionString("Data Source=127.0.0.1,1;Initial Catalog=None;User ID=none;Password=none;Connect Timeout=1"), new DiagnosticsService(TestEnvironment.ConfigurationManager)));
 
-            Assert.True(SpinWait.SpinUntil(() => failingWarnings.ToString().Contains("Retrying in a few hours"), TimeSpan.FromSeconds(30)));
+            Assert.True(SpinWait.SpinUntil(() => { lock (failingLog) return failingWarnings.ToString().Contains("Retrying in a few hours"); }, TimeSpan.FromSeconds(30)));
             Thread.Sleep(TimeSpan.FromSeconds(2));
-            Assert.Equal(string.Empty, workingWarnings.ToString());
+            lock (workingLog)
+                Assert.Equal(string.Empty, workingWarnings.ToString());
         }
     }
 }
