@@ -124,6 +124,14 @@ namespace Brarebex.Net
 			return true;
 		}
 
+		/// <summary>
+		/// Whether the text is a valid, non-empty mail address.
+		/// </summary>
+		public static bool IsValid([CanBeNull] string address)
+		{
+			return TryParse(address, out _, false);
+		}
+
 		internal static bool TryParse([CanBeNull] string address, out EmailAddress result)
 		{
 			if (address == null || !TrySplit(address, out string localPart, out string domain))

@@ -30,11 +30,11 @@ namespace Portal.Code
 		{
 			var categories = await _CyrenService.ClassifyUrlAsync(url, cancellationToken);
 
-			// If there are no categories, or none of the three listed ones, the result is Safe.
+			// If there are no categories, or none of the three listed ones, the result is None.
 			return _MalwareCategories.Intersect(categories)
 				.Any()
-					? UrlScanResult.Dangerous
-					: UrlScanResult.Safe;
+					? UrlScanResult.MalwareDetected
+					: UrlScanResult.None;
 		}
 	}
 }

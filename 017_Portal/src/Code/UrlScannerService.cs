@@ -152,7 +152,7 @@ namespace Portal.Code
                 {
                     switch (urlScanResult.Value)
                     {
-                        case UrlScanResult.LegitimateUrl:
+                        case UrlScanResult.None:
                             noScannerReportedHarmfulContent = true;
                             break;
 

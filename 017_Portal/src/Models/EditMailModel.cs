@@ -104,7 +104,7 @@ namespace Portal.Models
 
                     var stream = new BinaryReader(new MemoryStream(encryptedData));
 
-                    byte version = stream.EnsureVersion(5);
+                    int version = stream.EnsureVersion(5);
 
                     byte[] iv = stream.ReadBytes(8);
                     byte[] mac = stream.ReadBytes(HashLength);

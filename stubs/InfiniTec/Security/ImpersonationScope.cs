@@ -20,7 +20,15 @@ namespace InfiniTec.Security
         private const int ErrorLogonFailure = 1326;
 
         internal static Exception Refuse(string userName) =>
-            new Win32Exception(ErrorLogonFailure, $"The logon of '{userName}' failed: Windows logon is not available on this host.");
+            new InvalidCredentialException(ErrorLogonFailure, $"The logon of '{userName}' failed: Windows logon is not available on this host.");
+    }
+
+    /// <summary>
+    /// The logon was refused for the user name and password given.
+    /// </summary>
+    public class InvalidCredentialException : Win32Exception
+    {
+        public InvalidCredentialException(int error, string message) : base(error, message) { }
     }
 
     public sealed class ImpersonationScope : IDisposable
