@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using JetBrains.Annotations;
 using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
@@ -7,6 +8,8 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using System.Web.Mvc;
+using HttpGetAttribute = System.Web.Mvc.HttpGetAttribute;
+using HttpPostAttribute = System.Web.Mvc.HttpPostAttribute;
 
 using InfiniTec.Diagnostics;
 
@@ -14,7 +17,6 @@ using Brarebex;
 using Brarebex.EvdaDor.Diagnostics;
 using Brarebex.EvdaDor.Replication;
 using Brarebex.EvdaDor.Security;
-using Brarebex.EvdaDor.Translations;
 using Brarebex.EvdaDor.UrlSafeguard;
 using Brarebex.EvdaDor.WebPortal;
 
