@@ -26,5 +26,10 @@ namespace Brarebex.EvdaDor.WebPortal
 		/// Gets whether uploaded files are scanned for malware.
 		/// </summary>
 		bool UseCyrenAntivirus { get; }
+
+		/// <summary>
+		/// Gets how strong the passwords of the portal's users must be.
+		/// </summary>
+		PdfMailPasswordStrength PasswordStrength { get; }
 	}
 }

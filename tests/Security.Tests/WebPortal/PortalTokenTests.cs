@@ -28,6 +28,7 @@ namespace Security.Tests.WebPortal
             public Uri InternalServerUrl => null;
             public TimeSpan DefaultFileLifeTime => TimeSpan.FromDays(7);
             public bool UseCyrenAntivirus => false;
+            public PdfMailPasswordStrength PasswordStrength => PdfMailPasswordStrength.Medium;
         }
 
         private static ISecureDataService Service(DiagnosticsTestEnvironment environment)
