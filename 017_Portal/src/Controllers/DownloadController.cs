@@ -25,7 +25,7 @@ using Brarebex.EvdaDor.RazorModels;
 using Brarebex.EvdaDor.Security;
 using Brarebex.EvdaDor.Text;
 using Brarebex.EvdaDor.WebPortal;
-using Brarebex.Time;
+using static Brarebex.Time;
 using Portal.Code;
 using FileNotFoundException = System.IO.FileNotFoundException;
 
@@ -528,7 +528,7 @@ namespace Portal.Controllers
 		private HttpResponseMessage RedirectToRegistration(EmailAddress emailAddress, string folder)
 		{
 			// The registration invitation expires one hour after it is created.
-			RegistrationInfo registrationInfo = new RegistrationInfo(emailAddress, InvitationType.EvdaDorWeb, Now.Invoke() + TimeSpan.FromHours(1));
+			RegistrationInfo registrationInfo = new RegistrationInfo(emailAddress, InvitationType.EvdaDorWeb, Now() + TimeSpan.FromHours(1));
 
 			return new HttpResponseMessage(HttpStatusCode.Redirect)
 			{
