@@ -1,7 +1,7 @@
 using Brarebex.EvdaDor.Configuration.Deployment;
 
 using InfiniTec;
-using SolbeNex.Configuration.Install.ManagedInstaller;
+using SolbeNex.Configuration.Install;
 using JetBrains.Annotations;
 using Microsoft.Web.Administration;
 

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml.Linq;
 
 using Brarebex.EvdaDor.Configuration.Deployment;
+using Brarebex.EvdaDor.MailValidation;
 using Brarebex.EvdaDor.ServiceConfiguration;
 
 namespace Portal.Code.Upgrades

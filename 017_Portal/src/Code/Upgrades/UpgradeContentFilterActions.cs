@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using Brarebex;
 using Brarebex.Collections.Generic;
 using Brarebex.EvdaDor.Configuration.Deployment;
+using Brarebex.EvdaDor.MailValidation;
 using Brarebex.EvdaDor.ServiceConfiguration;
 
 using JetBrains.Annotations;

@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 
 using Brarebex.EvdaDor.Configuration.Deployment;
+using Brarebex.EvdaDor.MailValidation;
 using Brarebex.EvdaDor.ServiceConfiguration;
 
 namespace Portal.Code.Upgrades
