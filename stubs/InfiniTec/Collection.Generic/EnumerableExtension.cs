@@ -23,6 +23,11 @@ namespace InfiniTec.Collection.Generic
         public static IReadOnlyCollection<T> MaterializeOrEmpty<T>(this IEnumerable<T> source) =>
             source == null ? new T[0] : source.MaterializeIfRequired();
 
+        /// <summary>
+        /// Whether the collection is null or holds no item.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this IReadOnlyCollection<T> source) => source == null || source.Count == 0;
+
         public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
 
         public static void Foreach<T>(this IEnumerable<T> source, Action<T> action)
