@@ -36,5 +36,18 @@ namespace Brarebex
 				writeValue(writer, value.Value);
 			}
 		}
+
+		/// <summary>
+		/// Writes <paramref name="hasValue"/> as a flag, then the value if it is set; read back with
+		/// <see cref="BinaryReaderExtension.ReadOptional{T}"/>.
+		/// </summary>
+		public static void WriteOptional<T>(this BinaryWriter writer, bool hasValue, T value, Action<BinaryWriter, T> writeValue)
+		{
+			writer.Write(hasValue);
+			if (hasValue)
+			{
+				writeValue(writer, value);
+			}
+		}
 	}
 }

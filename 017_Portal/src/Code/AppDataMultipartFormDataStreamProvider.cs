@@ -67,7 +67,7 @@ namespace Portal.Code
             get
             {
                 // ReSharper disable once PossibleNullReferenceException
-                return _FormData.SafeGet("CorrelationToken", null).IsNotNullOrEmpty();
+                return _FormData.SafeGetValue("CorrelationToken", null).IsNotNullOrEmpty();
             }
         }
 
