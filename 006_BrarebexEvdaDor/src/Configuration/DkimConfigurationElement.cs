@@ -3,15 +3,10 @@ using System.Configuration;
 namespace Brarebex.EvdaDor.Configuration
 {
 	/// <summary>
-	/// The DKIM settings of a partner domain: whether its mails must carry a valid signature.
+	/// The DKIM settings of a partner domain, as <see cref="MailValidation.IPartnerSettingsService.TryGetDkimConfiguration"/>
+	/// gives them. No caller reads a setting yet, so the element holds none.
 	/// </summary>
 	public sealed class DkimConfigurationElement : ConfigurationElement
 	{
-		[ConfigurationProperty("requireValidSignature", DefaultValue = false)]
-		public bool RequireValidSignature
-		{
-			get { return (bool)this["requireValidSignature"]; }
-			set { this["requireValidSignature"] = value; }
-		}
 	}
 }

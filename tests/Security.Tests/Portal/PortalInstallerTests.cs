@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Configuration.Install;
 using System.Xml.Linq;
 using System.Xml.XPath;
@@ -11,6 +12,7 @@ namespace Security.Tests.Portal
     /// </summary>
     public class PortalInstallerTests
     {
+        [RunInstaller(false)]
         private sealed class UpgradingPortalInstaller : PortalInstaller
         {
             public UpgradingPortalInstaller(string previousVersion)
