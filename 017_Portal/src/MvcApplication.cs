@@ -323,7 +323,7 @@ namespace Portal
         {
             if (!args.WasSavingSuccessful)
             {
-                Trace?.ExceptionAsWarning(0, args.Exception, string.Format(CultureInfo.InvariantCulture, Resources.WebPortal_CannotSaveConfiguration,
+                Trace?.ExceptionAsWarning(0, args.Exception, string.Format(CultureInfo.InvariantCulture, Properties.Resources.WebPortal_CannotSaveConfiguration,
                         args.Exception.Message, args.Exception.FormatException()));
             }
         }

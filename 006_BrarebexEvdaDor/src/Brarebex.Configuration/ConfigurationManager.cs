@@ -41,6 +41,11 @@ namespace Brarebex.Configuration
 				ConfigurationUserLevel.None);
 		}
 
+		/// <summary>
+		/// Raised after the file was written, or a write failed.
+		/// </summary>
+		public event EventHandler<ConfigurationSavedEventArgs> ConfigurationSaved;
+
 		public T GetSection<T>(string sectionName) where T : ConfigurationSection => (T)_Configuration.GetSection(sectionName);
 
 		public void CreateSection(string sectionName, ConfigurationSection section)
@@ -48,7 +53,17 @@ namespace Brarebex.Configuration
 			_Configuration.Sections.Add(sectionName, section);
 			if (!_ReadOnly)
 			{
-				_Configuration.Save(ConfigurationSaveMode.Modified);
+				Exception exception = null;
+				try
+				{
+					_Configuration.Save(ConfigurationSaveMode.Modified);
+				}
+				catch (ConfigurationErrorsException ex)
+				{
+					exception = ex;
+				}
+
+				ConfigurationSaved?.Invoke(this, new ConfigurationSavedEventArgs(exception));
 			}
 		}
 	}

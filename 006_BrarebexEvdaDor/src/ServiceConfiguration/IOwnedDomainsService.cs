@@ -14,6 +14,11 @@ namespace Brarebex.EvdaDor.ServiceConfiguration
 		ISet<string> GetOwnedDomains();
 
 		/// <summary>
+		/// Prepares the service before its first use.
+		/// </summary>
+		void Initialize();
+
+		/// <summary>
 		/// Raised when domains are added or removed.
 		/// </summary>
 		event EventHandler<OwnedDomainsChangedEventArgs> OwnedDomainsChanged;

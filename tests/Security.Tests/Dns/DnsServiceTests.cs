@@ -68,6 +68,10 @@ namespace Security.Tests.DnsLookup
         {
             public ISet<string> GetOwnedDomains() => new HashSet<string>();
 
+            public void Initialize()
+            {
+            }
+
             public event EventHandler<OwnedDomainsChangedEventArgs> OwnedDomainsChanged { add { } remove { } }
         }
 

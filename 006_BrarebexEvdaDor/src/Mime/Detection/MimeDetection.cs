@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -58,6 +59,18 @@ namespace Brarebex.EvdaDor.Mime.Detection
 			(new byte[] { 0x4F, 0x67, 0x67, 0x53 }, 0, "application/ogg"),
 			(new byte[] { 0x2D, 0x2D, 0x2D, 0x2D, 0x2D, 0x42, 0x45, 0x47, 0x49, 0x4E, 0x20, 0x50, 0x47, 0x50 }, 0, "application/pgp-encrypted"),
 		};
+
+		private static Func<string, bool> _IsExternalDomain;
+
+		/// <summary>
+		/// Sets up the detectors. <paramref name="isExternalDomain"/> tells the hosts whose URLs are reported; URLs of other
+		/// hosts belong to the installation and are left out. The mail address check, the callback for started child
+		/// processes and the licence keys are for detectors that run outside this class; none is in this build.
+		/// </summary>
+		public static void InitializeDetectors([NotNull] Func<string, bool> isMailAddress, [NotNull] Func<string, bool> isExternalDomain, [CanBeNull] Action<Process> childProcessStarted, [CanBeNull] IEnumerable<string> licenceKeys, [CanBeNull] InfiniTec.Diagnostics.Trace trace)
+		{
+			_IsExternalDomain = isExternalDomain ?? throw new ArgumentNullException(nameof(isExternalDomain));
+		}
 
 		/// <summary>
 		/// Detects the media type of the content from the current position of <paramref name="stream"/>.
@@ -284,7 +297,7 @@ namespace Brarebex.EvdaDor.Mime.Detection
 			foreach (Match match in UrlRegex.Matches(text))
 			{
 				string value = match.Value.TrimEnd('.', ',', ';', ':', '!', '?');
-				if (seen.Add(value) && Uri.TryCreate(value, UriKind.Absolute, out Uri uri))
+				if (seen.Add(value) && Uri.TryCreate(value, UriKind.Absolute, out Uri uri) && (_IsExternalDomain == null || _IsExternalDomain(uri.Host)))
 				{
 					urls.Add(uri);
 				}
