@@ -47,5 +47,14 @@ namespace Portal.Code
                 await context.SaveChangesAsync();
             }
         }
+
+        public async Task<int> GetRepliesUsedAsync(string conversationId, EmailAddress sender)
+        {
+            using (MailReplyDataContext context = _Database.Value.CreateDbContext<MailReplyDataContext>())
+            {
+                ReplyLimit limit = await context.ReplyLimits.FirstOrDefaultAsync(l => l.Id == conversationId && l.ExternalAddress == sender.Address);
+                return limit?.RepliesUsed ?? 0;
+            }
+        }
     }
 }
