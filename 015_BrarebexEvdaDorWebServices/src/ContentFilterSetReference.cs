@@ -32,6 +32,14 @@ namespace Brarebex.EvdaDor.WebServices
         }
 
         /// <summary>
+        /// The stored form, see <see cref="ToString"/>; <c>null</c> stays <c>null</c>.
+        /// </summary>
+        public static implicit operator string(ContentFilterSetReference reference)
+        {
+            return reference?.ToString();
+        }
+
+        /// <summary>
         /// Returns the stored form: an empty string for the built-in set, else the name.
         /// </summary>
         public override string ToString()

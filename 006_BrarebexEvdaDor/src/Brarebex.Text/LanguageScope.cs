@@ -25,17 +25,35 @@ namespace Brarebex.Text
 		}
 
 		public LanguageScope(CultureInfo culture)
+			: this(culture, culture)
+		{
+		}
+
+		/// <summary>
+		/// Switches to the cultures of the given names, e.g. "en-us": the first for formatting, the second for texts.
+		/// </summary>
+		public LanguageScope(string cultureName, string uiCultureName)
+			: this(CultureInfo.GetCultureInfo(cultureName), CultureInfo.GetCultureInfo(uiCultureName))
+		{
+		}
+
+		public LanguageScope(CultureInfo culture, CultureInfo uiCulture)
 		{
 			if (culture == null)
 			{
 				throw new ArgumentNullException(nameof(culture));
 			}
 
+			if (uiCulture == null)
+			{
+				throw new ArgumentNullException(nameof(uiCulture));
+			}
+
 			_PreviousCulture = CultureInfo.CurrentCulture;
 			_PreviousUICulture = CultureInfo.CurrentUICulture;
 
 			CultureInfo.CurrentCulture = culture;
-			CultureInfo.CurrentUICulture = culture;
+			CultureInfo.CurrentUICulture = uiCulture;
 		}
 
 		public void Dispose()

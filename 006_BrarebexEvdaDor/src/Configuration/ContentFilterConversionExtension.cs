@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using JetBrains.Annotations;
 
@@ -49,6 +50,47 @@ namespace Brarebex.EvdaDor.Configuration
 				element.Conditions.Add(condition);
 
 				result.FilterEntries.Add(element);
+			}
+
+			return result;
+		}
+
+		/// <summary>
+		/// The way back: each condition of an entry, with each of its media types, becomes an entry of
+		/// its own with the entry's name and actions, in the order of the entries.
+		/// </summary>
+		public static ContentFilterSet Convert([NotNull] this ContentFilterSetConfigurationElement element)
+		{
+			if (element == null)
+				throw new ArgumentNullException(nameof(element));
+
+			var result = new ContentFilterSet
+			             {
+				             Name = element.Name,
+				             MaxMailSize = element.MaxMailSize,
+				             AutoUploadToWebPortalThreshold = element.AutoUploadToWebPortalThreshold,
+				             RejectNestedArchiveThreshold = element.RejectNestedArchiveThreshold
+			             };
+
+			foreach (var entry in element.FilterEntries)
+			{
+				foreach (var condition in entry.Conditions)
+				{
+					var fileNamePattern = condition.FileName.IsNullOrEmpty() ? null : condition.FileName;
+					var mediaTypes = condition.ContentTypes.Select(c => c.Value).DefaultIfEmpty(null);
+					foreach (var mediaType in mediaTypes)
+					{
+						result.FilterEntries.Add(new ContentFilterEntry
+						                         {
+							                         Name = entry.Name,
+							                         FileNamePattern = fileNamePattern,
+							                         MediaType = mediaType,
+							                         ActionOnTrustedMails = entry.ActionOnTrustedMails,
+							                         ActionOnUntrustedMails = entry.ActionOnUntrustedMails,
+							                         ActionOnWebPortalMails = entry.ActionOnWebPortalMails
+						                         });
+					}
+				}
 			}
 
 			return result;

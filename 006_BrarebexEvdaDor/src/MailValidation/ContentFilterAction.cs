@@ -28,6 +28,22 @@ namespace Brarebex.EvdaDor.MailValidation
 		public bool RequireAdministrativeApproval { get; set; }
 
 		/// <summary>
+		/// Gets or sets a value indicating whether the administrators are told about a held mail or file.
+		/// </summary>
+		public bool SendAdministrativeNotification { get; set; }
+
+		/// <summary>
+		/// Gets or sets a value indicating whether the attachment is uploaded to the Web Portal and
+		/// replaced by a download link.
+		/// </summary>
+		public bool KeepAttachmentOnWebPortal { get; set; }
+
+		/// <summary>
+		/// Gets or sets what becomes of the original of a disarmed document.
+		/// </summary>
+		public DocumentRetentionType OriginalDocumentRetention { get; set; }
+
+		/// <summary>
 		/// Gets or sets the time after which a held mail or file is approved without an administrator,
 		/// or <c>null</c> if it waits for one.
 		/// </summary>

@@ -25,12 +25,6 @@ namespace Brarebex.EvdaDor.MailValidation
 		public bool IsAttachmentPasswordRequired { get; set; }
 
 		/// <summary>
-		/// Gets or sets a value indicating whether the attachment is uploaded to the Web Portal and
-		/// replaced by a download link.
-		/// </summary>
-		public bool KeepAttachmentOnWebPortal { get; set; }
-
-		/// <summary>
 		/// Reject is the most severe, then Remove, then the obsolete types that keep the attachment on the
 		/// Web Portal, then Allow and None.
 		/// </summary>

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 
+using JetBrains.Annotations;
+
+using Brarebex.Net;
+
 namespace Brarebex.EvdaDor.ServiceConfiguration
 {
 	/// <summary>
@@ -12,6 +16,11 @@ namespace Brarebex.EvdaDor.ServiceConfiguration
 		/// Gets the owned domains.
 		/// </summary>
 		ISet<string> GetOwnedDomains();
+
+		/// <summary>
+		/// Returns whether the address belongs to an owned domain.
+		/// </summary>
+		bool Contains([NotNull] EmailAddress mailAddress);
 
 		/// <summary>
 		/// Raised when domains are added or removed.

@@ -31,5 +31,25 @@ namespace Brarebex.EvdaDor.WebPortal
 		/// Gets how strong the passwords of the portal's users must be.
 		/// </summary>
 		PdfMailPasswordStrength PasswordStrength { get; }
+
+		/// <summary>
+		/// Gets whether large files may be uploaded to the portal.
+		/// </summary>
+		bool IsLargeFileTransferEnabled { get; }
+
+		/// <summary>
+		/// Gets whether attachments of PDF mails are kept on the portal instead of in the mail.
+		/// </summary>
+		bool AvoidAttachmentsInPdfMail { get; }
+
+		/// <summary>
+		/// Gets whether the keys of quarantined files are sent to the other portal roles.
+		/// </summary>
+		bool StoreEncryptionKeysForQuarantinedFiles { get; }
+
+		/// <summary>
+		/// Gets the secret the Outlook add-in sends with its requests; empty when none is set.
+		/// </summary>
+		string SharedSecret { get; }
 	}
 }

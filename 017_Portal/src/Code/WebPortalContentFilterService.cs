@@ -214,8 +214,6 @@ namespace Portal.Code
 		{
 			HostingEnvironment.QueueBackgroundWorkItem(cancellation =>
 			{
-				// Only the first run after start reports the partner hashes as complete; later
-				// runs mark them as outdated.
 				var fullAlignment = _IsFirstUserAlignment;
 				_IsFirstUserAlignment = false;
 
@@ -235,7 +233,7 @@ namespace Portal.Code
 
 						// The hash covers inbound and outbound set names joined together, so a
 						// change in either changes the hash.
-						var partner = dbContext.Partners.AsNoTracking().AsEnumerable().Select(p => new PartnerStatus(EmailAddress.Create(p.LocalPart, p.Domain), Crc64.Compute(p.InboundContentFilterSet + p.OutboundContentFilterSet)));
+						var partner = dbContext.Partners.AsNoTracking().AsEnumerable().Select(p => new PartnerStatus(EmailAddress.Create(p.LocalPart, p.Domain, false), Crc64.Compute(p.InboundContentFilterSet + p.OutboundContentFilterSet)));
 
 						// Users are sent before partners; a cancellation between the two leaves
 						// the partner alignment for the next run.
@@ -246,7 +244,7 @@ namespace Portal.Code
 							return;
 						}
 
-						var hashCoverage = fullAlignment ? PartnerSettingsHashCoverage.Complete : PartnerSettingsHashCoverage.Outdated;
+						var hashCoverage = PartnerSettingsHashCoverage.ContentFilterSetOnly;
 						_ReplicationService.Replicate(new PartnerSettingsAlignmentReplicationArtefact(partner, hashCoverage));
 					}
 				}
@@ -292,10 +290,10 @@ namespace Portal.Code
 					var user = record.Artifact;
 					switch (user.UpdateType)
 					{
-						case Brarebex.EvdaDor.UserManagement.UpdateType.AddOrUpdate:
+						case Brarebex.EvdaDor.UserManagement.UpdateType.Set:
 							AddOrUpdateUser(user, context);
 							break;
-						case Brarebex.EvdaDor.UserManagement.UpdateType.Delete:
+						case Brarebex.EvdaDor.UserManagement.UpdateType.Remove:
 							RemoveUser(user, context);
 							break;
 						// Unknown update types are skipped; their ids are still acknowledged
@@ -375,8 +373,8 @@ namespace Portal.Code
 				// Only the newest default settings matter; earlier artefacts in the batch are
 				// superseded.
 				var configuration = data.Artefacts.Last().Artifact;
-				_Configuration.DefaultUserSettings.OutboundContentFilterSet = configuration.OutboundContentFilterSet;
-				_Configuration.DefaultUserSettings.InboundContentFilterSet = configuration.InboundContentFilterSet;
+				_Configuration.DefaultUserSettings.OutboundContentFilterSet = (Brarebex.EvdaDor.WebServices.ContentFilterSetReference)configuration.OutboundContentFilterSet;
+				_Configuration.DefaultUserSettings.InboundContentFilterSet = (Brarebex.EvdaDor.WebServices.ContentFilterSetReference)configuration.InboundContentFilterSet;
 
 				return data.Artefacts.Select(e => e.Id);
 			}
@@ -428,7 +426,7 @@ namespace Portal.Code
 					var artifact = added.Artifact;
 					// An artefact without an address becomes the "*@*" wildcard entry that matches
 					// every partner.
-					var address = artifact.EmailAddress ?? EmailAddress.Create("*", "*");
+					var address = artifact.EmailAddress ?? EmailAddress.Create("*", "*", false);
 					// Tracked entities are checked first, case-insensitively, so an entry added
 					// earlier in this batch is reused rather than added twice.
 					var partner = context.Partners.Local
@@ -628,11 +626,11 @@ namespace Portal.Code
 					// convert the untrusted or trusted SMTP action.
 					switch (x.ActionOnWebPortalMailsFallback)
 					{
-						case WebPortalContentFilterActionFallback.Drop:
+						case WebPortalContentFilterActionFallback.Block:
 							return null;
-						case WebPortalContentFilterActionFallback.Untrusted:
+						case WebPortalContentFilterActionFallback.DecideByActionForUntrustedMails:
 							return GetSmtpContentFilterActionByName(x.ActionOnUntrustedMails).ConvertToWebPortalAction();
-						case WebPortalContentFilterActionFallback.Trusted:
+						case WebPortalContentFilterActionFallback.DecideByActionForTrustedMails:
 							return GetSmtpContentFilterActionByName(x.ActionOnTrustedMails).ConvertToWebPortalAction();
 						default:
 							// The sequence is lazy, so an unknown fallback throws only when the
@@ -644,7 +642,7 @@ namespace Portal.Code
 				.GroupBy(x => x.Name)
 				.Select(x => x.First());
 
-			return Task.FromResult(smtpActions.Concat(webPortalActions));
+			return Task.FromResult(smtpActions.Concat<ContentFilterActionConfigurationElement>(webPortalActions));
 		}
 
 		protected override void PostConfigurationUpdate()

@@ -47,6 +47,8 @@ using SharpCompress.Readers;
 
 namespace Portal.Controllers
 {
+    using Resources = Portal.Properties.Resources;
+
     public class UploadController : ApiController
     {
         private enum RequestSource
@@ -294,7 +296,7 @@ namespace Portal.Controllers
                         {
                             // Add-in uploads must name the sender in a header, because the filter
                             // set is chosen from the sender alone.
-                            if (!Request.Headers.TryGetValues("Sender", out var senderHeaders) || !EmailAddress.TryParse(senderHeaders.FirstOrDefault(), out var sender))
+                            if (!Request.Headers.TryGetValues("Sender", out var senderHeaders) || !EmailAddress.TryParse(senderHeaders.FirstOrDefault(), out var sender, false))
                             {
                                 return Json(new { error = "Missing or invalid 'Sender' header" }, HttpStatusCode.BadRequest);
                             }

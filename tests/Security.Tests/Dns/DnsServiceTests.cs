@@ -68,6 +68,8 @@ namespace Security.Tests.DnsLookup
         {
             public ISet<string> GetOwnedDomains() => new HashSet<string>();
 
+            public bool Contains(Brarebex.Net.EmailAddress mailAddress) => false;
+
             public event EventHandler<OwnedDomainsChangedEventArgs> OwnedDomainsChanged { add { } remove { } }
         }
 

@@ -29,6 +29,10 @@ namespace Security.Tests.WebPortal
             public TimeSpan DefaultFileLifeTime => TimeSpan.FromDays(7);
             public bool UseCyrenAntivirus => false;
             public PdfMailPasswordStrength PasswordStrength => PdfMailPasswordStrength.Medium;
+            public bool IsLargeFileTransferEnabled => false;
+            public bool AvoidAttachmentsInPdfMail => false;
+            public bool StoreEncryptionKeysForQuarantinedFiles => false;
+            public string SharedSecret => null;
         }
 
         private static ISecureDataService Service(DiagnosticsTestEnvironment environment)
