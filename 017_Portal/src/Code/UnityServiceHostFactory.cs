@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
 using JetBrains.Annotations;
@@ -22,6 +23,17 @@ namespace Portal.Code
             _UnityContainer = unityContainer ?? throw new ArgumentNullException(nameof(unityContainer));
             // The configurator is resolved once here and reused for every host.
             _WebServicesConfigurator = _UnityContainer.Resolve<IisWebServiceManager>();
+        }
+
+        /// <summary>
+        /// Finds the service type named in the .svc file among the loaded assemblies itself:
+        /// Mono's base implementation of this overload throws NotImplementedException.
+        /// </summary>
+        public override ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
+        {
+            Type serviceType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(constructorString, false)).FirstOrDefault(t => t != null)
+                ?? throw new InvalidOperationException($"The service type {constructorString} was not found.");
+            return CreateServiceHost(serviceType, baseAddresses);
         }
 
         protected override ServiceHost CreateServiceHost(Type serviceType, Uri[] baseAddresses)

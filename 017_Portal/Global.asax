@@ -1,0 +1,1 @@
+<%@ Application Codebehind="MvcApplication.cs" Inherits="Portal.MvcApplication" Language="C#" %>
