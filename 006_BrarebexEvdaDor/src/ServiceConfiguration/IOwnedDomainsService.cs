@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 
+using JetBrains.Annotations;
+
+using Brarebex.Net;
+
 namespace Brarebex.EvdaDor.ServiceConfiguration
 {
 	/// <summary>
@@ -17,6 +21,11 @@ namespace Brarebex.EvdaDor.ServiceConfiguration
 		/// Prepares the service before its first use.
 		/// </summary>
 		void Initialize();
+
+		/// <summary>
+		/// Returns whether the address belongs to an owned domain.
+		/// </summary>
+		bool Contains([NotNull] EmailAddress mailAddress);
 
 		/// <summary>
 		/// Raised when domains are added or removed.

@@ -72,6 +72,8 @@ namespace Security.Tests.DnsLookup
             {
             }
 
+            public bool Contains(Brarebex.Net.EmailAddress mailAddress) => false;
+
             public event EventHandler<OwnedDomainsChangedEventArgs> OwnedDomainsChanged { add { } remove { } }
         }
 
