@@ -28,6 +28,9 @@ site="$run/site"
 mkdir -p "$site" "$run/tmp" "$run/logs" "$run/eventlog"
 for f in Global.asax Web.config Views Content bin "$here"/*.svc; do ln -sfn "$here/$(basename "$f")" "$site/$(basename "$f")"; done
 [ -d "$site/App_Data" ] || cp -r "$here/App_Data" "$site/App_Data"
+# A fresh WebPortal.config on every start: Mono's Configuration.Save(Modified), which the portal calls
+# when it adds a section, writes the sections it has read as empty (the connection string among them).
+cp "$here/App_Data/WebPortal.config" "$site/App_Data/WebPortal.config"
 ln -sfn App_Data "$site/app_data"
 [ -d "$run/windir" ] || cp -r "$repo/stubs/windir" "$run/windir"
 export windir="$run/windir" TMPDIR="$run/tmp" MONO_IOMAP=all MONO_EVENTLOG_TYPE="local:$run/eventlog"
@@ -48,16 +51,32 @@ sed -i "s|<add name=\"Database\" connectionString=\"[^\"]*\"|<add name=\"Databas
 
 if [ ! -f "$run/database-installed" ]; then
     # What Windows Installer does with the deferred custom actions: Install, then Commit, with the
-    # parameters in CustomActionData (";;" stands for a ';' inside a value).
-    cat > "$run/install.cs" <<CS
-var session = new Microsoft.Deployment.WindowsInstaller.Session();
-session["CustomActionData"] = "_Assembly=$here/bin/Portal.dll;Database=${connection//;/;;};ConfigurationFile=$site/App_Data/WebPortal.config;PreviousVersion=";
-var install = SolbeNex.Configuration.Install.ManagedInstallerCustomActions.Install(session);
-var commit = install == Microsoft.Deployment.WindowsInstaller.ActionResult.Success ? SolbeNex.Configuration.Install.ManagedInstallerCustomActions.Commit(session) : install;
-Console.WriteLine("PortalInstaller: Install " + install + ", Commit " + commit);
-if (commit != Microsoft.Deployment.WindowsInstaller.ActionResult.Success) Environment.Exit(1);
+    # parameters in CustomActionData (";;" stands for a ';' inside a value). The program runs from a
+    # copy of bin/, so Portal.dll finds its assemblies (and its .installstate stays in the run folder).
+    installer="$run/installer"
+    mkdir -p "$installer" && cp -r "$here/bin/." "$installer/"
+    cat > "$installer/Install.cs" <<CS
+using System;
+using Microsoft.Deployment.WindowsInstaller;
+using SolbeNex.Configuration.Install;
+
+static class Install
+{
+    static int Main()
+    {
+        System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Console.Out));
+        var session = new Session();
+        session["CustomActionData"] = "_Assembly=$installer/Portal.dll;Database=${connection//;/;;};ConfigurationFile=$site/App_Data/WebPortal.config;PreviousVersion=";
+        var install = ManagedInstallerCustomActions.Install(session);
+        var commit = install == ActionResult.Success ? ManagedInstallerCustomActions.Commit(session) : install;
+        Console.WriteLine("PortalInstaller: Install " + install + ", Commit " + commit);
+        return commit == ActionResult.Success ? 0 : 1;
+    }
+}
 CS
-    (cd "$here/bin" && csharp -r:SolbeNex.Configuration.Install.dll -r:Microsoft.Deployment.WindowsInstaller.dll -r:System.Configuration.Install.dll "$run/install.cs") | tee "$run/install.log"
+    (cd "$installer" && mcs -nologo -out:Install.exe -r:SolbeNex.Configuration.Install.dll -r:Microsoft.Deployment.WindowsInstaller.dll Install.cs \
+        && mono Install.exe > "$run/install.log") || { grep -v "^Checking wheter" "$run/install.log" >&2; exit 1; }
+    grep "^PortalInstaller:" "$run/install.log"
     touch "$run/database-installed"
 fi
 

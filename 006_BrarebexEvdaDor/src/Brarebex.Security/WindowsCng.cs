@@ -1,3 +1,4 @@
+using System;
 using System.Security.Cryptography;
 
 namespace Brarebex.Security
@@ -9,11 +10,23 @@ namespace Brarebex.Security
 	{
 		/// <summary>
 		/// Registers the CNG implementations of the elliptic curve algorithms under their names, so that
-		/// <see cref="CryptoConfig.CreateFromName(string)"/> hands them out.
+		/// <see cref="CryptoConfig.CreateFromName(string)"/> hands them out. Mono's System.Core has no
+		/// ECDiffieHellmanCng: there ECDH keeps the runtime's own implementation.
 		/// </summary>
 		public static void EnableDefaultProviders()
 		{
 			CryptoConfig.AddAlgorithm(typeof(ECDsaCng), "ECDsa", "ECDsaCng", "System.Security.Cryptography.ECDsa");
+			try
+			{
+				EnableEcdhCng();
+			}
+			catch (TypeLoadException)
+			{
+			}
+		}
+
+		private static void EnableEcdhCng()
+		{
 			CryptoConfig.AddAlgorithm(typeof(ECDiffieHellmanCng), "ECDH", "ECDiffieHellman", "ECDiffieHellmanCng", "System.Security.Cryptography.ECDiffieHellman");
 		}
 	}
