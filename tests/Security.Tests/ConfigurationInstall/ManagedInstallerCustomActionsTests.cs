@@ -9,10 +9,29 @@ using Xunit;
 
 namespace Security.Tests.ConfigurationInstall
 {
+    /// <summary>A child installer, run by its parent with the parent's context and a saved state of its own.</summary>
+    public class ChildRecordingInstaller : Installer
+    {
+        public override void Install(IDictionary stateSaver)
+        {
+            stateSaver["Child"] = "child of " + Context.Parameters["Target"];
+            RecordingInstaller.Calls.Add("Install " + stateSaver["Child"]);
+        }
+
+        public override void Commit(IDictionary savedState) => RecordingInstaller.Calls.Add("Commit " + savedState["Child"]);
+
+        public override void Uninstall(IDictionary savedState) => RecordingInstaller.Calls.Add("Uninstall " + savedState["Child"]);
+    }
+
     [RunInstaller(true)]
-    public class RecordingInstaller : Installer
+    public class RecordingInstaller : ManagedInstaller
     {
         public static readonly List<string> Calls = new List<string>();
+
+        public RecordingInstaller()
+        {
+            Installers.Add(new ChildRecordingInstaller());
+        }
 
         public override void Install(IDictionary stateSaver)
         {
@@ -53,7 +72,11 @@ namespace Security.Tests.ConfigurationInstall
             Assert.Equal(ActionResult.Success, ManagedInstallerCustomActions.Commit(session));
             Assert.Equal(ActionResult.Success, ManagedInstallerCustomActions.Uninstall(session));
 
-            Assert.Equal(new[] { "Install C:\\Portal", "Commit C:\\Portal", "Uninstall C:\\Portal" }, RecordingInstaller.Calls);
+            Assert.Equal(new[]
+                         {
+                             "Install child of C:\\Portal", "Install C:\\Portal", "Commit child of C:\\Portal", "Commit C:\\Portal",
+                             "Uninstall child of C:\\Portal", "Uninstall C:\\Portal"
+                         }, RecordingInstaller.Calls);
             Assert.False(File.Exists(assembly + ".installstate"));
         }
 
