@@ -8,6 +8,7 @@ using Portal.Models;
 
 namespace Portal.Controllers
 {
+	[Authorize(Roles = "Administrator")]
 	public class AdminController : PortalController
 	{
 		private readonly Lazy<CyrenConfigurationService> _CyrenConfigurationService;

@@ -51,6 +51,16 @@ namespace Brarebex.EvdaDor.Configuration.Deployment
 
             base.Install(stateSaver);
 
+            // Mono's Installer.Install runs neither OnBeforeInstall nor the child installers.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                OnBeforeInstall(stateSaver);
+                foreach (System.Configuration.Install.Installer child in Installers)
+                {
+                    child.Install(stateSaver);
+                }
+            }
+
             string fileName = Context.Parameters[ConfigurationFileParameter];
             if (PreviousVersion == null || string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
             {
