@@ -512,7 +512,8 @@ namespace Portal
                 // The match is a substring test against the app-relative path, so any route
                 // containing Upload/File in any letter case reads its body unbuffered and can
                 // process partially received data.
-                if (context != null && context.Request.AppRelativeCurrentExecutionFilePath.IndexOf(@"Upload/File", StringComparison.OrdinalIgnoreCase) != -1)
+                // Under Mono the request input stream already exists here, so the body can only be read buffered.
+                if (context != null && Type.GetType("Mono.Runtime") == null && context.Request.AppRelativeCurrentExecutionFilePath.IndexOf(@"Upload/File", StringComparison.OrdinalIgnoreCase) != -1)
                 {
                     return false;
                 }

@@ -288,7 +288,8 @@ namespace Portal.Controllers
                             return new HttpResponseMessage(HttpStatusCode.Unauthorized);
                         }
 
-                        var tempFolder = HostingEnvironment.MapPath("~/App_Data/LargeFilesScratchPad");
+                        // Under Mono MapPath needs HttpContext.Current, which Web API actions do not have.
+                        var tempFolder = Path.Combine(HostingEnvironment.ApplicationPhysicalPath, "App_Data", "LargeFilesScratchPad");
                         _FileSystem.Value.EnsureDirectory(tempFolder);
 
                         AppDataMultipartFormDataStreamProvider provider;

@@ -1,0 +1,75 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Security.Principal;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using Brarebex.EvdaDor.Security;
+using Portal.Code;
+using Portal.Controllers;
+using Portal.Models;
+using Xunit;
+
+namespace Security.Tests.Portal
+{
+    /// <summary>
+    /// The home page, the download error pages and the URL safeguard's refusals, through the controllers the portal routes to.
+    /// </summary>
+    public class PortalPagesTests
+    {
+        private sealed class Context : HttpContextBase
+        {
+            public override IPrincipal User { get; set; } = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
+        }
+
+        [Fact]
+        public void HomePageSendsAnAnonymousVisitorToTheLogOn()
+        {
+            var controller = new HomeController();
+            controller.ControllerContext = new ControllerContext(new Context(), new RouteData(), controller);
+
+            var result = Assert.IsType<RedirectToRouteResult>(controller.Index());
+
+            Assert.Equal("Account", result.RouteValues["controller"]);
+            Assert.Equal("LogOn", result.RouteValues["action"]);
+        }
+
+        [Fact]
+        public void GenericErrorShowsTheMessageItsLinkCarries()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
+            File.WriteAllText(path, "<?xml version=\"1.0\"?><configuration />");
+            try
+            {
+                var manager = new MappedConfigurationManager { Configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = path }, ConfigurationUserLevel.None) };
+                var controller = new FileController(manager, new Lazy<ISecureDataService>(() => null), new Lazy<Brarebex.EvdaDor.Portal.Storage.IStorageService>(() => null));
+
+                var view = Assert.IsType<ViewResult>(controller.GenericError(HttpServerUtility.UrlTokenEncode(Encoding.UTF8.GetBytes("Die Datei ist abgelaufen."))));
+
+                Assert.Equal("GenericError", view.ViewName);
+                Assert.Equal("Die Datei ist abgelaufen.", Assert.IsType<GenericErrorModel>(view.Model).Error);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Theory]
+        [InlineData("", UrlSafeguardValidationResultType.NoLinkId)]
+        [InlineData("not a link token!", UrlSafeguardValidationResultType.InvalidLinkId)]
+        public async Task LinkWithoutAValidIdShowsTheValidationResult(string id, UrlSafeguardValidationResultType expected)
+        {
+            var controller = new LinkController(new Lazy<ISecureDataService>(() => null), null, null, null, null);
+
+            var view = Assert.IsType<ViewResult>(await controller.ValidateLink(id, CancellationToken.None));
+
+            Assert.Equal("UrlSafeguardValidationResult", view.ViewName);
+            Assert.Equal(expected, Assert.IsType<UrlSafeguardValidationModel>(view.Model).Result);
+        }
+    }
+}
