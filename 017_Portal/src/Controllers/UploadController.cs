@@ -343,6 +343,8 @@ namespace Portal.Controllers
                         _Trace.Verbose("Reading content.");
                         // The provider writes the chunk to storage and fills CorrelationToken,
                         // LocalFilePath, completion state and the add-in options used below.
+                        // The provider reads the anti-forgery cookie from HttpContext.Current, which Mono does not carry across the awaits above.
+                        HttpContext.Current = HttpContext.Current ?? ((HttpContextBase)Request.Properties["MS_HttpContext"]).ApplicationInstance.Context;
                         await httpContent.ReadAsMultipartAsync(provider);
 
                         _Trace.Verbose("FolderId is {0}", provider.CorrelationToken);
