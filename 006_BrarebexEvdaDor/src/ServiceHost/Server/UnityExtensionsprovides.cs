@@ -130,7 +130,7 @@ namespace Brarebex.EvdaDor.ServiceHost.Server
     ///     Instance provider attribute that uses Unity for creating instances.
     /// </summary>
     [MeansImplicitUse]
-    public class UnityInstanceProviderAttribute : Attribute, IContractBehaviorAttribute, IContractBehavior
+    public class UnityInstanceProviderAttribute : Attribute, IContractBehaviorAttribute, IContractBehavior, IServiceBehavior
     {
         /// <summary>
         ///     Gets or sets the target contract.
@@ -158,6 +158,29 @@ namespace Brarebex.EvdaDor.ServiceHost.Server
         public void ApplyDispatchBehavior(ContractDescription contractDescription, ServiceEndpoint endpoint, DispatchRuntime dispatchRuntime)
         {
             dispatchRuntime.InstanceProvider = new UnityInstanceProvider(contractDescription.ContractType);
+        }
+
+        /// <summary>
+        ///     Sets the Unity instance provider on every endpoint of the service's contracts, including endpoints the runtime adds
+        ///     while opening (Mono adds its default endpoints after OnOpening, without the class's contract behaviours).
+        /// </summary>
+        public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
+            foreach (EndpointDispatcher endpointDispatcher in serviceHostBase.ChannelDispatchers.OfType<ChannelDispatcher>().SelectMany(d => d.Endpoints)
+                .Where(e => serviceDescription.Endpoints.Any(s => s.Contract.Name == e.ContractName && s.Contract.Namespace == e.ContractNamespace)))
+            {
+                endpointDispatcher.DispatchRuntime.InstanceProvider = new UnityInstanceProvider(serviceDescription.ServiceType);
+            }
+        }
+
+        void IServiceBehavior.Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
+            // Nothing to do here
+        }
+
+        void IServiceBehavior.AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase, System.Collections.ObjectModel.Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters)
+        {
+            // Nothing to do here
         }
 
         /// <summary>
@@ -214,7 +237,7 @@ namespace Brarebex.EvdaDor.ServiceHost.Server
 
         /// <summary>
         ///     Adds the contract behaviours the service class carries as attributes ([UnityInstanceProvider]) to
-        ///     its endpoints' contracts where the runtime has not done so (Mono's WCF reads none from the class).
+        ///     its endpoints' contracts, and its service behaviours, where the runtime has not done so (Mono's WCF reads none from the class).
         /// </summary>
         protected override void OnOpening()
         {
@@ -226,6 +249,14 @@ namespace Brarebex.EvdaDor.ServiceHost.Server
                     {
                         endpoint.Contract.Behaviors.Add(behavior);
                     }
+                }
+            }
+
+            foreach (IServiceBehavior behavior in Description.ServiceType.GetCustomAttributes(true).OfType<IServiceBehavior>())
+            {
+                if (!Description.Behaviors.Contains(behavior.GetType()))
+                {
+                    Description.Behaviors.Add(behavior);
                 }
             }
 
