@@ -26,8 +26,8 @@ namespace Brarebex.EvdaDor.RazorModels
 		AdministratorGeneratedPasswordReset,
 
 		/// <summary>
-		/// The user comes from the web mail client.
+		/// The recipient of a download link registers himself from it: the same value as <see cref="UserRegistered"/>.
 		/// </summary>
-		EvdaDorWeb
+		EvdaDorWeb = UserRegistered
 	}
 }

@@ -76,7 +76,7 @@ namespace Brarebex.EvdaDor.Portal.Storage
 
         public override bool CanRead => _Inner.CanRead;
 
-        public override bool CanSeek => false;
+        public override bool CanSeek => _Inner.CanSeek;
 
         public override bool CanWrite => _Inner.CanWrite;
 
@@ -85,12 +85,15 @@ namespace Brarebex.EvdaDor.Portal.Storage
         public override long Position
         {
             get => _Position;
-            set => throw new NotSupportedException();
+            set => Seek(value, SeekOrigin.Begin);
         }
 
         public override void Flush() => _Inner.Flush();
 
-        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+        /// <summary>
+        /// Moves within the container; the counter follows the position, so reading goes on decrypted from there.
+        /// </summary>
+        public override long Seek(long offset, SeekOrigin origin) => _Position = _Inner.Seek(offset, origin);
 
         public override void SetLength(long value) => throw new NotSupportedException();
 

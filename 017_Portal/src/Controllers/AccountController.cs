@@ -59,7 +59,7 @@ namespace Portal.Controllers
 				{
                     MailAddress = encryptedFileId.Recipient,
                     IsMailAddressReadOnly = true,
-                    ReturnUrl = Url.HttpRouteUrl("FileDownloadLandingPage", new { id })
+                    ReturnUrl = Url.HttpRouteUrl("FileDownloadLandingPage", new { folder = id })
 				});
 			}
 
@@ -123,7 +123,7 @@ namespace Portal.Controllers
 
 				if (folder != null)
 				{
-					model.ReturnUrl = Url.HttpRouteUrl("FileDownloadLandingPage", new { id = folder });
+					model.ReturnUrl = Url.HttpRouteUrl("FileDownloadLandingPage", new { folder });
 				}
 				return View(model);
 			}

@@ -301,7 +301,7 @@ namespace Portal.Controllers
 				{
 					// With an unknown total, the requested end doubles as the total length in the
 					// Content-Range header.
-					responseRangeHeader = new ContentRangeHeaderValue(range.From.Value, Math.Min(range.To.Value, contentLength ?? 0L), contentLength ?? range.To.Value);
+					responseRangeHeader = new ContentRangeHeaderValue(range.From.Value, Math.Min(range.To.Value, contentLength - 1 ?? range.To.Value), contentLength ?? range.To.Value);
 				}
 				catch (Exception ex)
 				{
@@ -314,9 +314,9 @@ namespace Portal.Controllers
 			{
 				try
 				{
-					// An open range runs to the end of the content; the header uses the total
-					// length as the end value.
-					responseRangeHeader = new ContentRangeHeaderValue(range.From.Value, contentLength ?? 0L, contentLength ?? 0L);
+					// An open range runs to the end of the content, its last byte being the
+					// total length - 1.
+					responseRangeHeader = new ContentRangeHeaderValue(range.From.Value, contentLength - 1 ?? 0L, contentLength ?? 0L);
 				}
 				catch (Exception ex)
 				{
@@ -368,7 +368,8 @@ namespace Portal.Controllers
 				{
 					Headers =
 					{
-						ContentLength = contentLength,
+						// A range reply announces the length of the range it sends.
+						ContentLength = responseRangeHeader == null || contentLength == null ? contentLength : responseRangeHeader.To - responseRangeHeader.From + 1,
 						ContentRange = responseRangeHeader,
 					},
 				},
