@@ -48,7 +48,7 @@ namespace Security.Tests.FileSynchronization
         }
 
         // The storage folders of the services made by the tests.
-        private static readonly string TestRoot = Path.Combine(Path.GetTempPath(), "filesync-" + Guid.NewGuid().ToString("N"));
+        internal static readonly string TestRoot = Path.Combine(Path.GetTempPath(), "filesync-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
         {
@@ -56,8 +56,8 @@ namespace Security.Tests.FileSynchronization
                 Directory.Delete(TestRoot, true);
         }
 
-        /// <summary>The services of 016 as SynchronizationService joins them, over a new portal database.</summary>
-        private sealed class Services
+        /// <summary>The services of 016 as SynchronizationService joins them, over a new portal database (the portal's download tests use them too).</summary>
+        internal sealed class Services
         {
             public readonly IConfigurationManager Configuration;
             public readonly DatabaseService Database;

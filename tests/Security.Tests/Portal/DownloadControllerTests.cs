@@ -8,18 +8,12 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using Brarebex.Configuration;
-using Brarebex.EvdaDor.Diagnostics;
-using Brarebex.EvdaDor.Portal;
-using Brarebex.EvdaDor.Portal.FileSynchronization;
 using Brarebex.EvdaDor.Portal.Storage;
 using Brarebex.EvdaDor.Replication;
 using Brarebex.EvdaDor.Security;
-using Brarebex.EvdaDor.WebPortal;
 using Portal.Controllers;
+using Security.Tests.FileSynchronization;
 using Security.Tests.SqlServer;
-using Unity;
-using Unity.Lifetime;
 using Xunit;
 
 namespace Security.Tests.Portal
@@ -41,38 +35,25 @@ namespace Security.Tests.Portal
         [Fact]
         public async Task ARangeOfAnEncryptedFileComesDecryptedAsPartialContent()
         {
-            IConfigurationManager configuration = _Fixture.InstallPortalDatabase("PortalDownload");
-            string root = Path.Combine(Path.GetTempPath(), "download-" + Guid.NewGuid().ToString("N"));
-            var container = new UnityContainer();
-            container.RegisterInstance(configuration);
-            container.RegisterInstance<IIssueService>(new IssueService(configuration));
-            container.RegisterType<IDiagnosticsService, DiagnosticsService>(new ContainerControlledLifetimeManager());
-            container.RegisterType<ISecureDataService, SecureDataService>(new ContainerControlledLifetimeManager());
-            var diagnostics = container.Resolve<IDiagnosticsService>();
-            var secureData = container.Resolve<ISecureDataService>();
-            var database = new DatabaseService(configuration, diagnostics);
-            var replication = new ServerReplicationService(new Lazy<Brarebex.EvdaDor.Data.IDatabaseService>(() => database), new UncheckedDatabaseMonitor(), diagnostics, new IssueService(configuration));
-            StorageServiceConfigurationSection.Create(configuration).Storage.Storage = new LocalDirectoryFileStorageConfigurationElement { RoleId = "Download", Path = root };
-            var storage = new FileSynchronizationStorageService(configuration, replication, container, diagnostics, new Lazy<IBasicWebPortalConfigurationService>(() => null),
-                new Lazy<Brarebex.EvdaDor.Data.IDatabaseService>(() => database));
+            var services = new FileSynchronizationTests.Services(_Fixture, "PortalDownload");
             try
             {
                 byte[] content = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Range(0, 100).Select(i => $"line {i:000} of the report\n")));
                 byte[] key = Guid.NewGuid().ToByteArray();
-                string id = await storage.CreateFileIdAsync();
-                using (Stream stream = await storage.GetContentWriteStreamAsync(id, "report.txt", key, content.Length, CancellationToken.None))
+                string id = await services.Storage.CreateFileIdAsync();
+                using (Stream stream = await services.Storage.GetContentWriteStreamAsync(id, "report.txt", key, content.Length, CancellationToken.None))
                 {
                     stream.Write(content, 0, content.Length);
                 }
 
-                await storage.MarkFileAsReadyAsync(id, false, false, content.Length, "text/plain");
-                var controller = new DownloadController(new Lazy<ISecureDataService>(() => secureData), new Lazy<IReplicationService>(() => replication), configuration,
-                    new Lazy<IStorageService>(() => storage), null)
+                await services.Storage.MarkFileAsReadyAsync(id, false, false, content.Length, "text/plain");
+                var controller = new DownloadController(new Lazy<ISecureDataService>(() => services.SecureData), new Lazy<IReplicationService>(() => services.Replication), services.Configuration,
+                    new Lazy<IStorageService>(() => services.Storage), null)
                 {
                     Request = new HttpRequestMessage(HttpMethod.Get, "http://portal.example/File/x") { Headers = { Range = new RangeHeaderValue(23, 45) } },
                 };
 
-                HttpResponseMessage response = await controller.Get(HttpServerUtility.UrlTokenEncode(new EncryptedFileId(id, key, null, false).Encrypt(secureData)));
+                HttpResponseMessage response = await controller.Get(HttpServerUtility.UrlTokenEncode(new EncryptedFileId(id, key, null, false).Encrypt(services.SecureData)));
 
                 Assert.Equal(HttpStatusCode.PartialContent, response.StatusCode);
                 Assert.Equal("bytes 23-45/2300", response.Content.Headers.ContentRange.ToString());
@@ -81,7 +62,7 @@ namespace Security.Tests.Portal
             }
             finally
             {
-                Directory.Delete(root, true);
+                Directory.Delete(FileSynchronizationTests.TestRoot, true);
             }
         }
     }
