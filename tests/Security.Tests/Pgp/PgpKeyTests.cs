@@ -7,10 +7,13 @@ using Brarebex.EvdaDor.Security;
 using Brarebex.Net;
 using Org.BouncyCastle.Bcpg.OpenPgp;
 using Security.Tests.Diagnostics;
+using Security.Tests.SqlServer;
 using Xunit;
 
 namespace Security.Tests.Pgp
 {
+	// The secure data password is kept in the shared test configuration, which the certificate tests set too: not side by side with them.
+	[Collection(SqlServerCollection.Name)]
 	public class PgpKeyTests
 	{
 		private static readonly DiagnosticsTestEnvironment TestEnvironment = new DiagnosticsTestEnvironment(string.Empty);
