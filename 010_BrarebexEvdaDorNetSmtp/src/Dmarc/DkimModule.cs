@@ -48,7 +48,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
         internal Task CanonicalizeHeaderAsync(SmtpHeaderCollection headers, Stream stream, IReadOnlyCollection<string> dkimHeaderTemplate)
         {
             var enumeratedHeaders = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-            using (var writer = new StreamWriter(stream, Utf8NoBom, 1024, true))
+            using (var writer = new StreamWriter(stream, Utf8NoBom, 1024, true) { NewLine = "\r\n" })
             {
                 Action<IReadOnlyCollection<string>, TextWriter> canonicalize =
                     GetCanonicalizeHeaderMethod(HeaderCanonicalization);
