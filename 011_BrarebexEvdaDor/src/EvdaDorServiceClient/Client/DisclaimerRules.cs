@@ -94,7 +94,7 @@ namespace Brarebex.EvdaDor.EvdaDorServiceClient.Client
         /// <inheritdoc />
         public async Task<HttpOperationResponse> CreateDefaultRulesWithHttpMessagesAsync(Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return await Client.SendAsync<object>(HttpMethod.Post, "api/disclaimerRules/" + "createDefaultRules", null, customHeaders, cancellationToken).ConfigureAwait(false);
+            return await Client.SendAsync<object>(HttpMethod.Post, "api/disclaimerRules/createDefaultRules", null, customHeaders, cancellationToken).ConfigureAwait(false);
         }
     }
 }

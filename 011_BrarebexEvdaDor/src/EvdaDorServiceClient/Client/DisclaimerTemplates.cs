@@ -116,7 +116,7 @@ namespace Brarebex.EvdaDor.EvdaDorServiceClient.Client
         /// <inheritdoc />
         public async Task<HttpOperationResponse> CreateDefaultTemplatesWithHttpMessagesAsync(Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return await Client.SendAsync<object>(HttpMethod.Post, "api/disclaimerTemplates/" + "createDefaultTemplates", null, customHeaders, cancellationToken).ConfigureAwait(false);
+            return await Client.SendAsync<object>(HttpMethod.Post, "api/disclaimerTemplates/createDefaultTemplates", null, customHeaders, cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -64,37 +64,37 @@ namespace Brarebex.EvdaDor.EvdaDorServiceClient.Client
         /// <inheritdoc />
         public Task<HttpOperationResponse<IList<GroupReference>>> GetGroupsWithHttpMessagesAsync(Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return Client.SendAsync<IList<GroupReference>>(HttpMethod.Get, "api/people/" + "groups", null, customHeaders, cancellationToken);
+            return Client.SendAsync<IList<GroupReference>>(HttpMethod.Get, "api/people/groups", null, customHeaders, cancellationToken);
         }
 
         /// <inheritdoc />
         public Task<HttpOperationResponse<GroupReference>> GetGroupWithHttpMessagesAsync(string id, Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return Client.SendAsync<GroupReference>(HttpMethod.Get, "api/people/" + "groups/" + System.Uri.EscapeDataString(id), null, customHeaders, cancellationToken);
+            return Client.SendAsync<GroupReference>(HttpMethod.Get, "api/people/groups/" + System.Uri.EscapeDataString(id), null, customHeaders, cancellationToken);
         }
 
         /// <inheritdoc />
         public Task<HttpOperationResponse<IList<OwnedDomain>>> GetOwnedDomainsWithHttpMessagesAsync(Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return Client.SendAsync<IList<OwnedDomain>>(HttpMethod.Get, "api/people/" + "ownedDomains", null, customHeaders, cancellationToken);
+            return Client.SendAsync<IList<OwnedDomain>>(HttpMethod.Get, "api/people/ownedDomains", null, customHeaders, cancellationToken);
         }
 
         /// <inheritdoc />
         public async Task<HttpOperationResponse> AddOwnedDomainsWithHttpMessagesAsync(OwnedDomainCreateModel domain, Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return await Client.SendAsync<object>(HttpMethod.Post, "api/people/" + "ownedDomains", domain, customHeaders, cancellationToken).ConfigureAwait(false);
+            return await Client.SendAsync<object>(HttpMethod.Post, "api/people/ownedDomains", domain, customHeaders, cancellationToken).ConfigureAwait(false);
         }
 
         /// <inheritdoc />
         public async Task<HttpOperationResponse> SetOwnedDomainWithHttpMessagesAsync(string domain, OwnedDomainUpdateModel model, Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return await Client.SendAsync<object>(HttpMethod.Put, "api/people/" + "ownedDomains/" + System.Uri.EscapeDataString(domain), model, customHeaders, cancellationToken).ConfigureAwait(false);
+            return await Client.SendAsync<object>(HttpMethod.Put, "api/people/ownedDomains/" + System.Uri.EscapeDataString(domain), model, customHeaders, cancellationToken).ConfigureAwait(false);
         }
 
         /// <inheritdoc />
         public async Task<HttpOperationResponse> DeleteOwnedDomainWithHttpMessagesAsync(string domain, Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return await Client.SendAsync<object>(HttpMethod.Delete, "api/people/" + "ownedDomains/" + System.Uri.EscapeDataString(domain), null, customHeaders, cancellationToken).ConfigureAwait(false);
+            return await Client.SendAsync<object>(HttpMethod.Delete, "api/people/ownedDomains/" + System.Uri.EscapeDataString(domain), null, customHeaders, cancellationToken).ConfigureAwait(false);
         }
     }
 }

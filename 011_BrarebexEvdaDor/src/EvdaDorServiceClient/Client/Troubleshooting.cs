@@ -44,13 +44,13 @@ namespace Brarebex.EvdaDor.EvdaDorServiceClient.Client
         /// <inheritdoc />
         public Task<HttpOperationResponse<SmtpLoggingConfiguration>> GetSmtpLoggingConfigurationWithHttpMessagesAsync(Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return Client.SendAsync<SmtpLoggingConfiguration>(HttpMethod.Get, "api/troubleshooting/" + "smtpLoggingConfiguration", null, customHeaders, cancellationToken);
+            return Client.SendAsync<SmtpLoggingConfiguration>(HttpMethod.Get, "api/troubleshooting/smtpLoggingConfiguration", null, customHeaders, cancellationToken);
         }
 
         /// <inheritdoc />
         public async Task<HttpOperationResponse> SetSmtpLoggingConfigurationWithHttpMessagesAsync(SmtpLoggingConfiguration configuration, Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return await Client.SendAsync<object>(HttpMethod.Put, "api/troubleshooting/" + "smtpLoggingConfiguration", configuration, customHeaders, cancellationToken).ConfigureAwait(false);
+            return await Client.SendAsync<object>(HttpMethod.Put, "api/troubleshooting/smtpLoggingConfiguration", configuration, customHeaders, cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -94,7 +94,7 @@ namespace Brarebex.EvdaDor.EvdaDorServiceClient.Client
         /// <inheritdoc />
         public Task<HttpOperationResponse<IList<IdentifiableCustomUserField>>> CreateDefaultFieldsWithHttpMessagesAsync(DefaultFieldsRequest request, Dictionary<string, List<string>> customHeaders = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return Client.SendAsync<IList<IdentifiableCustomUserField>>(HttpMethod.Post, "api/userCustomFields/" + "createDefaultFields", request, customHeaders, cancellationToken);
+            return Client.SendAsync<IList<IdentifiableCustomUserField>>(HttpMethod.Post, "api/userCustomFields/createDefaultFields", request, customHeaders, cancellationToken);
         }
     }
 }
