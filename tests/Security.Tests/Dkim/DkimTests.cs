@@ -148,6 +148,20 @@ namespace Security.Tests.Dkim
             Assert.Equal(expected, await VerifyAsync(signed.Replace(original, changed)));
         }
 
+        [Fact]
+        public async Task RelaxedHeaderCanonicalization_EndsEachSignedHeaderWithCrLf()
+        {
+            // Other verifiers hash the headers with CRLF line ends, whatever the platform's new line.
+            var mail = new Mail(new MemoryStream(Encoding.ASCII.GetBytes(MailText)));
+            var output = new MemoryStream();
+            await new DkimSigner(new[] { CreateProvider("rsa") }, DkimCanonicalization.Relaxed, DkimCanonicalization.Relaxed)
+                .CanonicalizeHeaderAsync(mail.Headers, output, new[] { "DKIM-Signature: v=1; b=" });
+
+            Assert.Equal("subject:Is dinner ready?\r\nfrom:Joe SixPack <joe@football.example.com>\r\n" +
+                "date:Fri, 11 Jul 2003 21:00:37 -0700\r\nmessage-id:<20030712040037.46341.5F8J@football.example.com>\r\n" +
+                "dkim-signature:v=1; b=", Encoding.ASCII.GetString(output.ToArray()));
+        }
+
         [Theory]
         [InlineData(DkimCanonicalization.Simple, "\r\n\r\n\r\n", "\r\n")]
         [InlineData(DkimCanonicalization.Relaxed, "\r\n\r\n\r\n", "\r\n")]
