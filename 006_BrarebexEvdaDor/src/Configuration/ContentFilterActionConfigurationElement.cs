@@ -33,16 +33,26 @@ namespace Brarebex.EvdaDor.Configuration
 		}
 
 		/// <summary>
+		/// Gets or sets a value indicating whether an administrator is notified of a held mail.
+		/// </summary>
+		[ConfigurationProperty("sendAdministrativeApproval", DefaultValue = false)]
+		public bool SendAdministrativeNotification
+		{
+			get { return (bool)this["sendAdministrativeApproval"]; }
+			set { this["sendAdministrativeApproval"] = value; }
+		}
+
+		/// <summary>
 		/// Gets or sets the time after which a held mail is approved without an administrator, or
 		/// <c>null</c> if it waits for one.
 		/// </summary>
-		[ConfigurationProperty("autoApproveThreshold", DefaultValue = null)]
+		[ConfigurationProperty("autoApprovalThreshold", DefaultValue = null)]
 		[TypeConverter(typeof(NullableTypeConverter<TimeSpan>))]
 		[NullableTimeSpanValidator(MinValueString = "00:00:00")]
 		public TimeSpan? AutoApproveThreshold
 		{
-			get { return (TimeSpan?)this["autoApproveThreshold"]; }
-			set { this["autoApproveThreshold"] = value; }
+			get { return (TimeSpan?)this["autoApprovalThreshold"]; }
+			set { this["autoApprovalThreshold"] = value; }
 		}
 
 		/// <summary>

@@ -12,9 +12,9 @@ namespace Brarebex.EvdaDor.Configuration
 	public sealed class ContentFilterEntryConditionConfigurationElement : ConfigurationElement
 	{
 		/// <summary>
-		/// Gets or sets the position of the condition in its entry.
+		/// Gets or sets the position of the condition in its entry; 0 when not given (as in the entry the upgrade to 13.1 adds).
 		/// </summary>
-		[ConfigurationProperty("index", IsRequired = true, IsKey = true)]
+		[ConfigurationProperty("index", IsKey = true)]
 		public int Index
 		{
 			get { return (int)this["index"]; }

@@ -71,6 +71,13 @@ namespace Brarebex.EvdaDor.Configuration
 		}
 
 		/// <summary>
+		/// Gets the handling of password-protected archives earlier versions kept on the set (<c>Ignore</c>,
+		/// <c>removeFromMail</c> or <c>rejectMail</c>); the upgrade to 13.1 turns it into the set's first entry and leaves it.
+		/// </summary>
+		[ConfigurationProperty("passwordProtectedArchiveHandling")]
+		public string PasswordProtectedArchiveHandling => (string)this["passwordProtectedArchiveHandling"];
+
+		/// <summary>
 		/// Gets the entries of the set.
 		/// </summary>
 		[ConfigurationProperty("filterEntries")]

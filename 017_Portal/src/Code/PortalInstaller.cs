@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration.Install;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 
@@ -82,7 +83,9 @@ namespace Portal.Code
 				content = upgrade.ExecuteUpgradeRaw(content);
 			}
 
-			return content;
+			// This build compiles Brarebex.EvdaDor.Common into the assembly Brarebex.EvdaDor: section types named
+			// with the old assembly (by earlier versions and by the upgrades above) are pointed at it.
+			return Regex.Replace(content, @"(type=""[\w.]+, Brarebex\.EvdaDor)\.Common(,[^""]*)?""", "$1\"");
 		}
 
 		protected override void ScheduleChildInstallers()

@@ -37,7 +37,7 @@ namespace Security.Tests.ContentFilterSets
             "<smtpAction name=\"Allow attachment\" actionType=\"Allow\" />" +
             "<smtpAction name=\"Remove attachment\" actionType=\"Remove\" />" +
             "<smtpAction name=\"Reject entire mail\" actionType=\"Reject\" />" +
-            "<smtpAction name=\"Hold attachment\" actionType=\"Remove\" requireAdministrativeApproval=\"true\" autoApproveThreshold=\"01:00:00\" removeActiveContentFromPdf=\"true\" />" +
+            "<smtpAction name=\"Hold attachment\" actionType=\"Remove\" requireAdministrativeApproval=\"true\" autoApprovalThreshold=\"01:00:00\" removeActiveContentFromPdf=\"true\" />" +
             "</smtpContentFilterActions></actions>";
 
         // The configuration as the portal's content filter service holds it.

@@ -1,7 +1,12 @@
+using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Configuration.Install;
+using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
+using Brarebex.EvdaDor.Configuration;
 using Portal.Code;
 using Xunit;
 
@@ -59,6 +64,43 @@ namespace Security.Tests.Portal
             var upgraded = XDocument.Parse(new UpgradingPortalInstaller("13.1").Upgrade(Config11));
 
             Assert.NotNull(upgraded.XPathSelectElement("configuration/brarebex.evdador.licensing"));
+        }
+
+        [Fact]
+        public void UpgradeFrom10GivesTheContentFilterSectionTheConfigurationClassesRead()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
+            File.WriteAllText(path, new UpgradingPortalInstaller("10.0").Upgrade(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Portal", "WebPortal.10.0.config"))));
+            try
+            {
+                var configuration = new Brarebex.Configuration.ConfigurationManager(path, true, false);
+                Assert.Null(configuration.GetSection<ConfigurationSection>("brarebex.evdador.licensing"));
+
+                var section = ContentFilterConfigurationSection.Open(configuration);
+                var entries = section.ContentFilters.Single().FilterEntries.OrderBy(e => e.Index).ToList();
+                // First the entry for encrypted archives the set's handling asks for, then the old entries with their names.
+                Assert.Equal(new[] { "", "Entry 0", "Entry 1" }, entries.Select(e => e.Name));
+                Assert.Equal(new[] { "application/zip-encrypted application/unprocessable+archive", "application/msword application/macroenabled-msword", "video/avi video/mpeg" },
+                             entries.Select(e => string.Join(" ", e.Conditions.Single().ContentTypes.Select(c => c.Value))));
+                Assert.Equal("*.doc", entries[1].Conditions.Single().FileName);
+                Assert.Equal(1000000, entries[2].Conditions.Single().MaximumSize);
+                Assert.Equal(new[] { "Reject entire email if it contains encrypted or unprocessable ZIP archives", "Allow attachment", "Allow attachment" }, entries.Select(e => e.ActionOnTrustedMails));
+                Assert.Equal(new[] { "Reject entire email if it contains encrypted or unprocessable ZIP archives", "Allow attachment, upload file to Web Portal and lock with auto-approval and notification", "Reject entire mail" },
+                             entries.Select(e => e.ActionOnUntrustedMails));
+
+                // Each name an entry holds is an action: the locked upload keeps the file on the portal until approved,
+                // as the content filter reads it.
+                var actions = section.Actions.SmtpContentFilterActions.ToDictionary(a => a.Name);
+                Assert.Equal(new[] { "Reject", "Allow", "Allow" }, entries.Select(e => actions[e.ActionOnTrustedMails].ActionType.ToString()));
+                Assert.Equal(new[] { "Reject", "Allow", "Reject" }, entries.Select(e => actions[e.ActionOnUntrustedMails].ActionType.ToString()));
+                var locked = actions[entries[1].ActionOnUntrustedMails].Convert();
+                Assert.True(locked.KeepAttachmentOnWebPortal && locked.RequireAdministrativeApproval && locked.SendAdministrativeNotification);
+                Assert.Equal(TimeSpan.FromDays(1), locked.AutoApproveThreshold);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }

@@ -183,6 +183,17 @@ namespace Portal.Code.Upgrades
 
             #endregion ActionType
 
+            #region Keep attachment on Web Portal
+
+            // UpgradeContentFilterEntryAttributes writes UploadToWebPortal and LockOnWebPortal as Allow with this flag.
+            var keepAttachment = action.Attribute("keepAttachmentOnWebPortal");
+            if (keepAttachment != null && smtpAction.Attribute(keepAttachment.Name) == null)
+            {
+                smtpAction.Add(keepAttachment);
+            }
+
+            #endregion Keep attachment on Web Portal
+
             #region Require administrative approval
 
             var adminApproval = action.Attribute("requireAdministrativeApproval");
