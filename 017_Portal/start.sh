@@ -5,7 +5,8 @@
 #   017_Portal/start.sh [run folder]        (default: /tmp/portal-run)
 # Run `dotnet build Security.sln` first. The first start installs the database; later starts keep it.
 # Settings: PORTAL_PORT (nginx, default 8017), PORTAL_FASTCGI_PORT (default 9017), SQLSERVER_PORT and
-# SQLSERVER_PG_PORT (see stubs/SqlServer/sqlserver.sh). Ctrl+C stops everything by process id.
+# SQLSERVER_PG_PORT (see stubs/SqlServer/sqlserver.sh),
+# PORTAL_SMTP_HOST and PORTAL_SMTP_PORT (the SMTP server replies go to; default localhost:25). Ctrl+C stops everything by process id.
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 repo="$(cd "$here/.." && pwd)"
@@ -27,6 +28,11 @@ fi
 site="$run/site"
 mkdir -p "$site" "$run/tmp" "$run/logs" "$run/eventlog"
 for f in Global.asax Web.config Views Content bin "$here"/*.svc; do ln -sfn "$here/$(basename "$f")" "$site/$(basename "$f")"; done
+# With PORTAL_SMTP_HOST/PORTAL_SMTP_PORT set, Web.config is a copy naming that SMTP server (the mail gateway's address).
+if [ -n "${PORTAL_SMTP_HOST:-}${PORTAL_SMTP_PORT:-}" ]; then
+    rm -f "$site/Web.config"
+    sed "s|<network host=\"[^\"]*\" port=\"[^\"]*\"|<network host=\"${PORTAL_SMTP_HOST:-localhost}\" port=\"${PORTAL_SMTP_PORT:-25}\"|" "$here/Web.config" > "$site/Web.config"
+fi
 [ -d "$site/App_Data" ] || cp -r "$here/App_Data" "$site/App_Data"
 # A fresh WebPortal.config on every start: Mono's Configuration.Save(Modified), which the portal calls
 # when it adds a section, writes the sections it has read as empty (the connection string among them).

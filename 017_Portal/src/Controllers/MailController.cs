@@ -174,6 +174,15 @@ namespace Portal.Controllers
             return View(model);
         }
 
+        /// <summary>
+        /// Under Mono the continuation of an awaited call has no HttpContext.Current, without which no view is found.
+        /// </summary>
+        protected override void OnResultExecuting(ResultExecutingContext filterContext)
+        {
+            System.Web.HttpContext.Current = System.Web.HttpContext.Current ?? filterContext.HttpContext.ApplicationInstance?.Context;
+            base.OnResultExecuting(filterContext);
+        }
+
         private bool AreMailsWithoutInvitationEnabled =>
             _WebPortalConfigurationService.Value is WebPortalConfigurationService configurationService && configurationService.AreMailsWithoutInvitationEnabled;
 
