@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,6 +9,7 @@ using Brarebex.EvdaDor.Data;
 using Brarebex.EvdaDor.Diagnostics;
 using Brarebex.EvdaDor.MailValidation;
 using Brarebex.EvdaDor.Portal;
+using Brarebex.EvdaDor.Replication;
 using Brarebex.EvdaDor.Security;
 using Brarebex.EvdaDor.WebPortal;
 using Brarebex.Net;
@@ -15,6 +17,7 @@ using Portal.Code;
 using Portal.Controllers;
 using Portal.Models;
 using Security.Tests.Diagnostics;
+using Security.Tests.Replication;
 using Security.Tests.SqlServer;
 using Unity;
 using Unity.Lifetime;
@@ -51,6 +54,25 @@ namespace Security.Tests.Portal
             public Task<IContentFilterSet> GetConfigurationForAsync(EmailAddress sender, EmailAddress recipient = null, CancellationToken cancellationToken = default(CancellationToken)) => Task.FromResult<IContentFilterSet>(null);
             public IContentFilterSet GetConfigurationFor(EmailAddress sender, EmailAddress recipient = null) => null;
             public string GetPrefixFor(MailDirection mailDirection) => string.Empty;
+        }
+
+        [Fact]
+        public void NewMailFormOpensOnceAnotherRoleReplicatesAPortalConfigurationThatAllowsIt()
+        {
+            var environment = new DiagnosticsTestEnvironment(string.Empty);
+            var server = ReplicationTests.CreateServer();
+            var configuration = (IBasicWebPortalConfigurationService)Activator.CreateInstance(typeof(MailController).Assembly.GetType("Portal.Code.WebPortalWebPortalConfigurationService", true),
+                                                                                              server, environment.ConfigurationManager, null);
+            var controller = new MailController(new Lazy<ISecureDataService>(() => null), new Lazy<IReplyManagementService>(() => null), new Lazy<ILocalAddressService>(() => null),
+                                                new Lazy<IContentFilterService>(() => null), new Lazy<IBasicWebPortalConfigurationService>(() => configuration));
+            Assert.IsType<HttpNotFoundResult>(controller.New());
+
+            var artefact = new PortalConfigurationUpdateReplicationArtifact(new Uri("https://portal.example/"), new Uri("https://portal.example/"), true, true, false, true, TimeSpan.FromDays(14),
+                                                                            "add-in secret", false, PdfMailPasswordStrength.Medium, false, true, WebPortalUploadUrl.External);
+            ReplicationTests.WithController(server, client => client.ReplicateArtefactsToServer(new List<TransportableArtefact> { ReplicationTests.Transportable(artefact) }));
+
+            Assert.IsType<ViewResult>(controller.New());
+            Assert.Equal("add-in secret", configuration.SharedSecret);
         }
 
         [Fact]

@@ -36,12 +36,12 @@ namespace Security.Tests.Replication
     {
         private static readonly DiagnosticsTestEnvironment TestEnvironment = new DiagnosticsTestEnvironment(string.Empty);
 
-        private static ServerReplicationService CreateServer() =>
+        internal static ServerReplicationService CreateServer() =>
             new ServerReplicationService(new Lazy<IDatabaseService>(() => throw new InvalidOperationException("No SQL Server is configured.")),
                                          new UncheckedDatabaseMonitor(), new DiagnosticsService(TestEnvironment.ConfigurationManager), new IssueService(TestEnvironment.ConfigurationManager));
 
         // What a partner role sends: the artefact's JSON, written as the replication service writes it.
-        private static TransportableArtefact Transportable(ReplicationArtifact artifact) => new TransportableArtefact
+        internal static TransportableArtefact Transportable(ReplicationArtifact artifact) => new TransportableArtefact
         {
             Id = Guid.NewGuid(),
             Data = Encoding.UTF8.GetString(new SerializedArtefact(artifact, new[] { "gw1" }, ReplicationService.CreateSerializer()).Artefact)
@@ -55,7 +55,7 @@ namespace Security.Tests.Replication
         /// <summary>
         /// Hosts the ReplicationController as the portal does (Unity instance provider), with a BasicHttpBinding on 127.0.0.1.
         /// </summary>
-        private static void WithController(ServerReplicationService server, Action<IReplicationController> use)
+        internal static void WithController(ServerReplicationService server, Action<IReplicationController> use)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
