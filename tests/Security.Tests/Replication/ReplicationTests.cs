@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Brarebex.EvdaDor.Data;
 using Brarebex.EvdaDor.Diagnostics;
@@ -107,6 +108,36 @@ namespace Security.Tests.Replication
             Assert.Equal(new[] { "alice@example.org", "a@example.org" }, artifact.EmailAddresses.Select(a => a.Address));
             Assert.Equal("Room 12", Assert.Single(artifact.CustomFields).Value);
             Assert.Equal(UpdateType.Set, artifact.UpdateType);
+        }
+
+        [Fact]
+        public void OpeningAHostGivesTheOpenersThreadItsAmbientTransactionBack()
+        {
+            // A binding with transaction flow gets Mono's transaction channel listener, which opens a TransactionScope it never disposes.
+            object ambient = "not read";
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var address = new Uri($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/Replication");
+            listener.Stop();
+            var thread = new Thread(() =>
+            {
+                var host = new UnityServiceHost(typeof(ReplicationController), new UnityContainer(), address);
+                host.AddServiceEndpoint(typeof(IReplicationController), new WSHttpBinding(SecurityMode.None) { TransactionFlow = true }, "");
+                try
+                {
+                    host.Open();
+                    ambient = System.Transactions.Transaction.Current;
+                }
+                catch (Exception ex)
+                {
+                    ambient = ex;
+                }
+                host.Abort();
+            });
+            thread.Start();
+            thread.Join();
+
+            Assert.Null(ambient);
         }
 
         [Fact]

@@ -235,6 +235,8 @@ namespace Brarebex.EvdaDor.ServiceHost.Server
 
         public IUnityContainer UnityContainer { get; private set; }
 
+        private System.Transactions.Transaction _OpenersTransaction;
+
         /// <summary>
         ///     Adds the contract behaviours the service class carries as attributes ([UnityInstanceProvider]) to
         ///     its endpoints' contracts, and its service behaviours, where the runtime has not done so (Mono's WCF reads none from the class).
@@ -260,7 +262,18 @@ namespace Brarebex.EvdaDor.ServiceHost.Server
                 }
             }
 
+            _OpenersTransaction = System.Transactions.Transaction.Current;
             base.OnOpening();
+        }
+
+        /// <summary>
+        ///     Gives the thread that opened the host its ambient transaction back: Mono's transaction channel listener
+        ///     opens a TransactionScope it never disposes, and the database connections of that thread would join its transaction.
+        /// </summary>
+        protected override void OnOpened()
+        {
+            base.OnOpened();
+            System.Transactions.Transaction.Current = _OpenersTransaction;
         }
     }
 }
