@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Brarebex.EvdaDor.Data;
 using Brarebex.EvdaDor.Diagnostics;
@@ -36,12 +37,12 @@ namespace Security.Tests.Replication
     {
         private static readonly DiagnosticsTestEnvironment TestEnvironment = new DiagnosticsTestEnvironment(string.Empty);
 
-        private static ServerReplicationService CreateServer() =>
+        internal static ServerReplicationService CreateServer() =>
             new ServerReplicationService(new Lazy<IDatabaseService>(() => throw new InvalidOperationException("No SQL Server is configured.")),
                                          new UncheckedDatabaseMonitor(), new DiagnosticsService(TestEnvironment.ConfigurationManager), new IssueService(TestEnvironment.ConfigurationManager));
 
         // What a partner role sends: the artefact's JSON, written as the replication service writes it.
-        private static TransportableArtefact Transportable(ReplicationArtifact artifact) => new TransportableArtefact
+        internal static TransportableArtefact Transportable(ReplicationArtifact artifact) => new TransportableArtefact
         {
             Id = Guid.NewGuid(),
             Data = Encoding.UTF8.GetString(new SerializedArtefact(artifact, new[] { "gw1" }, ReplicationService.CreateSerializer()).Artefact)
@@ -55,7 +56,7 @@ namespace Security.Tests.Replication
         /// <summary>
         /// Hosts the ReplicationController as the portal does (Unity instance provider), with a BasicHttpBinding on 127.0.0.1.
         /// </summary>
-        private static void WithController(ServerReplicationService server, Action<IReplicationController> use)
+        internal static void WithController(ServerReplicationService server, Action<IReplicationController> use)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -107,6 +108,36 @@ namespace Security.Tests.Replication
             Assert.Equal(new[] { "alice@example.org", "a@example.org" }, artifact.EmailAddresses.Select(a => a.Address));
             Assert.Equal("Room 12", Assert.Single(artifact.CustomFields).Value);
             Assert.Equal(UpdateType.Set, artifact.UpdateType);
+        }
+
+        [Fact]
+        public void OpeningAHostGivesTheOpenersThreadItsAmbientTransactionBack()
+        {
+            // A binding with transaction flow gets Mono's transaction channel listener, which opens a TransactionScope it never disposes.
+            object ambient = "not read";
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var address = new Uri($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/Replication");
+            listener.Stop();
+            var thread = new Thread(() =>
+            {
+                var host = new UnityServiceHost(typeof(ReplicationController), new UnityContainer(), address);
+                host.AddServiceEndpoint(typeof(IReplicationController), new WSHttpBinding(SecurityMode.None) { TransactionFlow = true }, "");
+                try
+                {
+                    host.Open();
+                    ambient = System.Transactions.Transaction.Current;
+                }
+                catch (Exception ex)
+                {
+                    ambient = ex;
+                }
+                host.Abort();
+            });
+            thread.Start();
+            thread.Join();
+
+            Assert.Null(ambient);
         }
 
         [Fact]
