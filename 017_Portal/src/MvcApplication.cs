@@ -70,6 +70,7 @@ namespace Portal
         private static void RegisterGlobalFilters(GlobalFilterCollection filters)
         {
             filters.Add(new HandleAndLogErrorAttribute { View = @"Error" });
+            filters.Add(new RestoreHttpContextAttribute());
         }
 
         private static void RegisterRoutes(RouteCollection routes)

@@ -63,7 +63,8 @@ namespace Portal.Controllers
 						machineKeySection.Decryption = "AES";
 						machineKeySection.Validation = MachineKeyValidation.HMACSHA384;
                         machineKeySection.ValidationKey = sharedSecret;
-						machineKeySection.ApplicationName = "EvdaDor Web Portal";
+						// ApplicationName is a member of .NET 4.5 and later; Mono's MachineKeySection has none.
+						typeof(MachineKeySection).GetProperty(nameof(MachineKeySection.ApplicationName))?.SetValue(machineKeySection, "EvdaDor Web Portal");
 
 						configuration.Save();
 					}

@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Security.Principal;
 using System.Text;
@@ -9,6 +10,8 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
 using Brarebex.EvdaDor.Security;
+using Portal;
+using Portal.Attributes;
 using Portal.Code;
 using Portal.Controllers;
 using Portal.Models;
@@ -24,6 +27,10 @@ namespace Security.Tests.Portal
         private sealed class Context : HttpContextBase
         {
             public override IPrincipal User { get; set; } = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
+
+            public override bool IsCustomErrorEnabled => true;
+
+            public override HttpResponseBase Response { get; } = new HttpResponseWrapper(new HttpResponse(TextWriter.Null));
         }
 
         [Fact]
@@ -57,6 +64,23 @@ namespace Security.Tests.Portal
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void AnExceptionInAControllerIsLoggedAndShowsTheErrorView()
+        {
+            var log = new StringWriter();
+            var trace = new InfiniTec.Diagnostics.Trace("Portal") { Source = { Switch = { Level = SourceLevels.All }, Listeners = { new TextWriterTraceListener(log) } } };
+            typeof(MvcApplication).GetProperty(nameof(MvcApplication.Trace)).SetValue(null, trace);
+            var controller = new HomeController();
+            var context = new ExceptionContext(new ControllerContext(new Context(), new RouteData { Values = { ["controller"] = "Home", ["action"] = "Index" } }, controller),
+                new InvalidOperationException("The database is gone."));
+
+            new HandleAndLogErrorAttribute { View = "Error" }.OnException(context);
+
+            Assert.Equal("Error", Assert.IsType<ViewResult>(context.Result).ViewName);
+            Assert.Equal(500, context.HttpContext.Response.StatusCode);
+            Assert.Contains("An unexpected error occured in the controller Home, action Index: The database is gone.", log.ToString());
         }
 
         [Theory]

@@ -161,15 +161,19 @@ namespace Brarebex.EvdaDor.ServiceHost.Server
         }
 
         /// <summary>
-        ///     Sets the Unity instance provider on every endpoint of the service's contracts, including endpoints the runtime adds
-        ///     while opening (Mono adds its default endpoints after OnOpening, without the class's contract behaviours).
+        ///     Sets the Unity instance provider of each endpoint's contract, as the contract behaviour does, on every endpoint,
+        ///     including those the runtime adds while opening (Mono adds its default endpoints after OnOpening, and its WCF
+        ///     applies no contract behaviour the service class carries).
         /// </summary>
         public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
         {
-            foreach (EndpointDispatcher endpointDispatcher in serviceHostBase.ChannelDispatchers.OfType<ChannelDispatcher>().SelectMany(d => d.Endpoints)
-                .Where(e => serviceDescription.Endpoints.Any(s => s.Contract.Name == e.ContractName && s.Contract.Namespace == e.ContractNamespace)))
+            foreach (ServiceEndpoint endpoint in serviceDescription.Endpoints)
             {
-                endpointDispatcher.DispatchRuntime.InstanceProvider = new UnityInstanceProvider(serviceDescription.ServiceType);
+                foreach (EndpointDispatcher endpointDispatcher in serviceHostBase.ChannelDispatchers.OfType<ChannelDispatcher>().SelectMany(d => d.Endpoints)
+                    .Where(e => e.ContractName == endpoint.Contract.Name && e.ContractNamespace == endpoint.Contract.Namespace))
+                {
+                    endpointDispatcher.DispatchRuntime.InstanceProvider = new UnityInstanceProvider(endpoint.Contract.ContractType);
+                }
             }
         }
 
@@ -236,22 +240,11 @@ namespace Brarebex.EvdaDor.ServiceHost.Server
         public IUnityContainer UnityContainer { get; private set; }
 
         /// <summary>
-        ///     Adds the contract behaviours the service class carries as attributes ([UnityInstanceProvider]) to
-        ///     its endpoints' contracts, and its service behaviours, where the runtime has not done so (Mono's WCF reads none from the class).
+        ///     Adds the service behaviours the service class carries as attributes ([UnityInstanceProvider]) where the runtime
+        ///     has not done so (Mono's WCF reads none from the class).
         /// </summary>
         protected override void OnOpening()
         {
-            foreach (ServiceEndpoint endpoint in Description.Endpoints)
-            {
-                foreach (IContractBehavior behavior in Description.ServiceType.GetCustomAttributes(true).OfType<IContractBehavior>())
-                {
-                    if (!endpoint.Contract.Behaviors.Contains(behavior.GetType()))
-                    {
-                        endpoint.Contract.Behaviors.Add(behavior);
-                    }
-                }
-            }
-
             foreach (IServiceBehavior behavior in Description.ServiceType.GetCustomAttributes(true).OfType<IServiceBehavior>())
             {
                 if (!Description.Behaviors.Contains(behavior.GetType()))
