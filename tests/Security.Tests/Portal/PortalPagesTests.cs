@@ -9,21 +9,34 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using Brarebex.EvdaDor.Data;
+using Brarebex.EvdaDor.Replication;
 using Brarebex.EvdaDor.Security;
+using Brarebex.EvdaDor.UrlSafeguard;
+using Brarebex.EvdaDor.WebPortal;
+using Brarebex.Net;
 using Portal;
 using Portal.Attributes;
 using Portal.Code;
 using Portal.Controllers;
 using Portal.Models;
+using Security.Tests.FileSynchronization;
+using Security.Tests.SqlServer;
 using Xunit;
 
 namespace Security.Tests.Portal
 {
     /// <summary>
-    /// The home page, the download error pages and the URL safeguard's refusals, through the controllers the portal routes to.
+    /// The home page, the download error pages, the URL safeguard (its refusals, and a safeguarded link against the allow list the
+    /// intranet role replicates) and the error handling, through the controllers the portal routes to.
     /// </summary>
+    [Collection(SqlServerCollection.Name)]
     public class PortalPagesTests
     {
+        private readonly SqlServerFixture _Fixture;
+
+        public PortalPagesTests(SqlServerFixture server) => _Fixture = server;
+
         private sealed class Context : HttpContextBase
         {
             public override IPrincipal User { get; set; } = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
@@ -94,6 +107,24 @@ namespace Security.Tests.Portal
 
             Assert.Equal("UrlSafeguardValidationResult", view.ViewName);
             Assert.Equal(expected, Assert.IsType<UrlSafeguardValidationModel>(view.Model).Result);
+        }
+
+        [Fact]
+        public async Task AnAllowedLinkRedirectsAndADeactivatedOneShowsTheValidationResult()
+        {
+            SqlServerFixture.ClearAmbientTransactions();
+            var services = new FileSynchronizationTests.Services(_Fixture, "PortalLink");
+            var whitelist = new UrlSafeguardWhitelistService(services.Diagnostics, services.Replication, new Lazy<IDatabaseService>(() => services.Database));
+            var entry = new SerializedArtefact(new UrlSafeguardWhitelistEntityReplicationArtifact(0, "example.org", UrlSafeguardWhitelistEntityReplicationArtifactOperation.Add), new[] { "intranet" }, ReplicationService.CreateSerializer());
+            services.Replication.ProcessArtifacts(new[] { new TransportableArtefact { Id = Guid.NewGuid(), Data = Encoding.UTF8.GetString(entry.Artefact) } });
+            var controller = new LinkController(new Lazy<ISecureDataService>(() => services.SecureData), null, null, new Lazy<IUrlSafeguardWhitelistService>(() => whitelist), null);
+            Func<string, string> link = target => HttpServerUtility.UrlTokenEncode(new SafeguardUrl(EmailAddress.Parse("alice@example.org"), new Uri(target), false, false, false, false)
+                .Encrypt(SafeguardUrl.CreateSecureDataSession(services.SecureData)));
+
+            Assert.Equal("https://www.example.org/page?a=1", Assert.IsType<RedirectResult>(await controller.ValidateLink(link("https://www.example.org/page?a=1"), CancellationToken.None)).Url);
+            var view = Assert.IsType<ViewResult>(await controller.ValidateLink(link("https://www.example.net/page"), CancellationToken.None));
+            Assert.Equal("UrlSafeguardValidationResult", view.ViewName);
+            Assert.Equal(UrlSafeguardValidationResultType.LinkDeactivated, Assert.IsType<UrlSafeguardValidationModel>(view.Model).Result);
         }
     }
 }
