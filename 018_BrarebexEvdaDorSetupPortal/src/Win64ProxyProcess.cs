@@ -43,7 +43,7 @@ namespace Brarebex.EvdaDor.Setup.Portal
 				process.Start();
 
 				var outputReader = process.StandardOutput;
-				var result = new KeyedCollection<string, WindowsFeature>(f => f.Name, null);
+				var result = new KeyedCollection<string, WindowsFeature>(f => f.Name, (IEqualityComparer<string>)null);
 
 				// Reads until the first empty line or the end of the stream. Each line must be
 				// "name<TAB>True|False<TAB>display name", otherwise parsing throws.

@@ -12,7 +12,6 @@ using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Brarebex.EvdaDor.Setup.Portal.Properties;
 using Brarebex.EvdaDor.UI.ViewModels;
 using InfiniTec.Collection.Generic;
-using Application = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Application;
 using ErrorEventArgs = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ErrorEventArgs;
 
 namespace Brarebex.EvdaDor.Setup.Portal.ViewModels
