@@ -20,8 +20,9 @@ namespace Brarebex.EvdaDor.WebPortal.Setup
                 Trace.WriteLine("Opening channel.");
 
                 // The channel must be registered before the proxy is used, so the remote call has
-                // an IPC transport.
-                ChannelServices.RegisterChannel(new IpcChannel("IISDetectionClient"), true);
+                // an IPC transport. Mono's IPC channel (a Unix socket) cannot be secured: there it is registered
+                // without it.
+                ChannelServices.RegisterChannel(new IpcChannel("IISDetectionClient"), Type.GetType("Mono.Runtime") == null);
 
                 Trace.WriteLine("Connecting to server.");
 

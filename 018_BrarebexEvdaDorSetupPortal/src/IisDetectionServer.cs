@@ -35,7 +35,8 @@ namespace Brarebex.EvdaDor.Setup.Portal
 
 			IpcChannel channel = new IpcChannel(props, null, null);
 
-			ChannelServices.RegisterChannel(channel, true);
+			// Mono's IPC channel (a Unix socket) cannot be secured: there the channel is registered without it.
+			ChannelServices.RegisterChannel(channel, Type.GetType("Mono.Runtime") == null);
 			RemotingServices.Marshal(this, "IISDetection");
 
 			// Blocks until the helper process exits. The helper reports its sites through

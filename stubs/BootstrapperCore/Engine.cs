@@ -23,17 +23,14 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 		private readonly string _BundleFile;
 		private readonly string _LogFile;
 		private readonly XDocument _Bundle;
-		private readonly BootstrapperApplication _Application;
+		private BootstrapperApplication _Application;
 		private int _ExitCode;
 
-		public Engine(string bundleFile, string logFile, BootstrapperApplication application, Command command)
+		public Engine(string bundleFile, string logFile)
 		{
 			_BundleFile = Path.GetFullPath(bundleFile);
 			_LogFile = logFile;
 			_Bundle = XDocument.Load(_BundleFile);
-			_Application = application;
-			application.Engine = this;
-			application.Command = command;
 
 			StringVariables = new Variables<string>(_Variables, v => Convert.ToString(v));
 			NumericVariables = new Variables<long>(_Variables, Convert.ToInt64);
@@ -78,9 +75,12 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 
 		/// <summary>Runs the bootstrapper application on a thread of its own and the engine on this one, until Quit.</summary>
 		/// <returns>The exit code given to Quit.</returns>
-		public int Run()
+		public int Run(BootstrapperApplication application, Command command)
 		{
-			var application = new Thread(() =>
+			_Application = application;
+			application.Engine = this;
+			application.Command = command;
+			var thread = new Thread(() =>
 			{
 				try
 				{
@@ -92,7 +92,7 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 					Quit(e.HResult);
 				}
 			}) { IsBackground = true };
-			application.Start();
+			thread.Start();
 
 			foreach (var step in _Queue.GetConsumingEnumerable())
 			{

@@ -40,8 +40,18 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 			{
 				types = e.Types;
 			}
-			var application = (BootstrapperApplication)Activator.CreateInstance(types.Single(t => t != null && t.IsSubclassOf(typeof(BootstrapperApplication))));
-			int exitCode = new Engine(args[1], log, application, new Command(action, display, layoutDirectory, rest.ToArray())).Run();
+			var engine = new Engine(args[1], log);
+			int exitCode;
+			try
+			{
+				var application = (BootstrapperApplication)Activator.CreateInstance(types.Single(t => t != null && t.IsSubclassOf(typeof(BootstrapperApplication))));
+				exitCode = engine.Run(application, new Command(action, display, layoutDirectory, rest.ToArray()));
+			}
+			catch (Exception e)
+			{
+				engine.Log(LogLevel.Error, "Failed to create the bootstrapper application: " + e);
+				exitCode = e.HResult;
+			}
 			Console.Write(File.ReadAllText(log));
 			Console.WriteLine($"Exit code: {exitCode}");
 			return exitCode;

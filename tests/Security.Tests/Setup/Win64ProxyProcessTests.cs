@@ -1,0 +1,35 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Brarebex.EvdaDor.Setup.Portal;
+using Xunit;
+
+namespace Security.Tests.Setup
+{
+    public class Win64ProxyProcessTests
+    {
+        [Fact]
+        public async Task EnumerateIisWebsitesGetsTheSitesOf002OverIpc()
+        {
+            var engine = SetupEnvironment.CreateEngine(out string folder);
+
+            var sites = await Win64ProxyProcess.EnumerateIisWebsitesAsync(engine);
+
+            Assert.Equal(new[] { "Default Web Site:1:True", "Intranet:2:False" }, sites.Select(s => $"{s.Name}:{s.Id}:{s.IsSslEnabled}"));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task EnumerateWindowsFeaturesGetsTheFeaturesOf019()
+        {
+            SetupEnvironment.CreateEngine(out string folder);
+
+            var features = await Win64ProxyProcess.EnumerateWindowsFeaturesAsync();
+
+            Assert.Equal(new[] { "Web-ISAPI-Ext", "Web-ISAPI-Filter", "Web-Dyn-Compression", "Web-Asp-Net45", "Web-Net-Ext45", "NET-Framework-45-ASPNET" },
+                features.Where(f => !f.IsInstalled).Select(f => f.Name));
+            Assert.True(features["Web-Mgmt-Tools"].IsInstalled);
+            Directory.Delete(folder, true);
+        }
+    }
+}
