@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using Brarebex.EvdaDor.Setup.Portal;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 namespace Security.Tests.Setup
@@ -17,6 +20,17 @@ namespace Security.Tests.Setup
             folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "setup-" + Guid.NewGuid().ToString("N"))).FullName;
             File.Copy(Path.Combine(Stubs, "BootstrapperCore", "Bundle.xml"), Path.Combine(folder, "Bundle.xml"));
             return new Engine(Path.Combine(folder, "Bundle.xml"), Path.Combine(folder, "Bundle.log"));
+        }
+
+        /// <summary>
+        /// The model's constructor takes the Bootstrapper, whose type Mono cannot load (its View is a WPF Window):
+        /// the model is made without it, holding the engine it would take from the Bootstrapper.
+        /// </summary>
+        public static InstallationModel CreateModel(out string folder)
+        {
+            var model = (InstallationModel)FormatterServices.GetUninitializedObject(typeof(InstallationModel));
+            typeof(InstallationModel).GetField("<Engine>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(model, CreateEngine(out folder));
+            return model;
         }
     }
 }
