@@ -92,6 +92,7 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 					Quit(e.HResult);
 				}
 			}) { IsBackground = true };
+			thread.SetApartmentState(ApartmentState.STA);
 			thread.Start();
 
 			foreach (var step in _Queue.GetConsumingEnumerable())

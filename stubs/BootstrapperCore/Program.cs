@@ -49,7 +49,7 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 			}
 			catch (Exception e)
 			{
-				engine.Log(LogLevel.Error, "Failed to create the bootstrapper application: " + e);
+				engine.Log(LogLevel.Error, $"Failed to create the bootstrapper application: {e.GetType().Name}: {e.Message}");
 				exitCode = e.HResult;
 			}
 			Console.Write(File.ReadAllText(log));
