@@ -2,9 +2,9 @@ using System;
 using System.Windows.Input;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Brarebex.EvdaDor.UI.Commands;
+using Brarebex.EvdaDor.UI.Controls;
 using Brarebex.EvdaDor.UI.Dialogs;
 using Brarebex.EvdaDor.UI.ViewModels;
-using Brarebex.EvdaDor.UI.Views;
 
 namespace Brarebex.EvdaDor.Setup.Portal.ViewModels
 {
@@ -36,7 +36,7 @@ namespace Brarebex.EvdaDor.Setup.Portal.ViewModels
 		protected override void SaveData() => SaveToModel();
 
 		/// <summary>Shows a view of a new view model in a dialog; once saved, this one loads the saved values.</summary>
-		protected void Modify<T>(Func<T> createViewModel, Func<T, DialogControl<T>> createView) where T : BundleViewModel
+		protected void Modify<T>(Func<T> createViewModel, Func<T, IDialogControl> createView) where T : BundleViewModel
 		{
 			T viewModel = createViewModel();
 			viewModel.LoadFromModel();

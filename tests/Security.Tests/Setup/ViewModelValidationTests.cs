@@ -1,4 +1,5 @@
 using System.IO;
+using Brarebex.EvdaDor.Setup.Portal;
 using Brarebex.EvdaDor.Setup.Portal.ViewModels;
 using Xunit;
 
@@ -51,6 +52,24 @@ namespace Security.Tests.Setup
             Assert.Equal("127.0.0.1,14333/Portal", model.Engine.StringVariables["DatabaseServer"] + "/" + model.Engine.StringVariables["DatabaseName"]);
             Assert.Equal(1, model.Engine.NumericVariables["AdministrativeDatabaseWindowsAuthentication"]);
             Assert.Equal("portal", model.Engine.StringVariables["RuntimeDatabaseUserName"]);
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void IisSiteChoiceIsSiteOneOrTheSavedSiteWithTheDefaultVirtualDirectory()
+        {
+            var model = SetupEnvironment.CreateModel(out string folder);
+            typeof(InstallationModel).GetProperty("AvailableWebSites").SetValue(model, new[] { new WebSite("Default Web Site", 1, true), new WebSite("Intranet", 2, false) });
+            var page = new IisConfigurationViewModel(model);
+
+            page.LoadFromModel();
+            Assert.Equal("Default Web Site/enQsig", page.SelectedIisWebSite.Name + "/" + page.VirtualDirectory);
+
+            model.Engine.StringVariables["IisWebSiteName"] = "intranet";
+            page.LoadFromModel();
+            page.SaveToModel();
+            Assert.Equal(2, model.Engine.NumericVariables["IisWebSiteId"]);
+            Assert.Equal("Intranet", model.Engine.StringVariables["IisWebSiteName"]);
             Directory.Delete(folder, true);
         }
     }
