@@ -23,6 +23,22 @@ namespace Security.Tests.Setup
         }
 
         /// <summary>
+        /// xunit runs the tests from shadow copies, one folder for each assembly: the helpers 002 and 019 and what they
+        /// load go beside the setup's copy, where Win64ProxyProcess looks for them, as in the bundle's payload.
+        /// </summary>
+        public static void PlaceHelpers()
+        {
+            foreach (var file in new[] { "IISDetection.exe", "Microsoft.Web.Administration.dll", "WindowsFeatureCheck.exe", "System.Management.Automation.dll", "WindowsFeatures.txt" })
+            {
+                string target = Win64ProxyProcess.GetProcessPath(file);
+                if (target != Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file))
+                {
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), target, true);
+                }
+            }
+        }
+
+        /// <summary>
         /// The model's constructor takes the Bootstrapper, whose type Mono cannot load (its View is a WPF Window):
         /// the model is made without it, holding the engine it would take from the Bootstrapper.
         /// </summary>

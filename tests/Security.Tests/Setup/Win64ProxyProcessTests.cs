@@ -12,6 +12,7 @@ namespace Security.Tests.Setup
         public async Task EnumerateIisWebsitesGetsTheSitesOf002OverIpc()
         {
             var engine = SetupEnvironment.CreateEngine(out string folder);
+            SetupEnvironment.PlaceHelpers();
 
             var sites = await Win64ProxyProcess.EnumerateIisWebsitesAsync(engine);
 
@@ -23,6 +24,7 @@ namespace Security.Tests.Setup
         public async Task EnumerateWindowsFeaturesGetsTheFeaturesOf019()
         {
             SetupEnvironment.CreateEngine(out string folder);
+            SetupEnvironment.PlaceHelpers();
 
             var features = await Win64ProxyProcess.EnumerateWindowsFeaturesAsync();
 
