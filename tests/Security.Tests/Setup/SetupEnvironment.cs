@@ -12,6 +12,43 @@ namespace Security.Tests.Setup
     /// </summary>
     internal static class SetupEnvironment
     {
+        /// <summary>
+        /// Runs a test of the setup in an application domain of its own. Under Mono a setup type that needs WPF
+        /// (Bootstrapper, the views) fails to load, and stays failed in its domain together with the types that hold
+        /// it (InstallationModel); tests that scan every loaded assembly (Web API's controller discovery) would fail
+        /// on them and break them for these tests.
+        /// </summary>
+        public static void Run(CrossAppDomainDelegate test)
+        {
+            var domain = AppDomain.CreateDomain("Setup", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.SetData("test", test);
+                domain.DoCallBack(RunInDomain);
+                // xunit's assertion exceptions cannot cross domains: a failure comes back as its text.
+                if (domain.GetData("failure") is string failure)
+                {
+                    throw new Xunit.Sdk.XunitException(failure);
+                }
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void RunInDomain()
+        {
+            try
+            {
+                ((CrossAppDomainDelegate)AppDomain.CurrentDomain.GetData("test"))();
+            }
+            catch (Exception e)
+            {
+                AppDomain.CurrentDomain.SetData("failure", e.ToString());
+            }
+        }
+
         public static readonly string Stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs"));
 
         public static Engine CreateEngine(out string folder)

@@ -12,7 +12,9 @@ namespace Security.Tests.Setup
     public class ViewModelValidationTests
     {
         [Fact]
-        public void InstallationPathIsLoadedSavedAndABlankOneIsRefused()
+        public void InstallationPathIsLoadedSavedAndABlankOneIsRefused() => SetupEnvironment.Run(InstallationPath);
+
+        private static void InstallationPath()
         {
             var model = SetupEnvironment.CreateModel(out string folder);
             model.Engine.StringVariables["InstallationPath"] = "/opt/portal";
@@ -34,7 +36,9 @@ namespace Security.Tests.Setup
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task DatabaseConfigurationNeedsServerAndDatabaseAndSavesBothCredentials()
+        public void DatabaseConfigurationNeedsServerAndDatabaseAndSavesBothCredentials() => SetupEnvironment.Run(DatabaseConfiguration);
+
+        private static void DatabaseConfiguration()
         {
             var model = SetupEnvironment.CreateModel(out string folder);
             var page = new DatabaseConfigurationViewModel(model, false);
@@ -44,9 +48,9 @@ namespace Security.Tests.Setup
             page.RuntimeAuthentication.UserName = "portal";
 
             Assert.True(page.IsLocked);
-            Assert.False(await page.ValidateAsync(false));
+            Assert.False(page.ValidateAsync(false).Result);
             page.DatabaseName = "Portal";
-            Assert.True(await page.ValidateAsync(false));
+            Assert.True(page.ValidateAsync(false).Result);
             page.SaveToModel();
 
             Assert.Equal("127.0.0.1,14333/Portal", model.Engine.StringVariables["DatabaseServer"] + "/" + model.Engine.StringVariables["DatabaseName"]);
@@ -56,7 +60,9 @@ namespace Security.Tests.Setup
         }
 
         [Fact]
-        public void IisSiteChoiceIsSiteOneOrTheSavedSiteWithTheDefaultVirtualDirectory()
+        public void IisSiteChoiceIsSiteOneOrTheSavedSiteWithTheDefaultVirtualDirectory() => SetupEnvironment.Run(IisSiteChoice);
+
+        private static void IisSiteChoice()
         {
             var model = SetupEnvironment.CreateModel(out string folder);
             typeof(InstallationModel).GetProperty("AvailableWebSites").SetValue(model, new[] { new WebSite("Default Web Site", 1, true), new WebSite("Intranet", 2, false) });

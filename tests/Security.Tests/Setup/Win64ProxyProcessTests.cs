@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Brarebex.EvdaDor.Setup.Portal;
 using Xunit;
 
@@ -9,24 +8,28 @@ namespace Security.Tests.Setup
     public class Win64ProxyProcessTests
     {
         [Fact]
-        public async Task EnumerateIisWebsitesGetsTheSitesOf002OverIpc()
+        public void EnumerateIisWebsitesGetsTheSitesOf002OverIpc() => SetupEnvironment.Run(EnumerateIisWebsites);
+
+        private static void EnumerateIisWebsites()
         {
             var engine = SetupEnvironment.CreateEngine(out string folder);
             SetupEnvironment.PlaceHelpers();
 
-            var sites = await Win64ProxyProcess.EnumerateIisWebsitesAsync(engine);
+            var sites = Win64ProxyProcess.EnumerateIisWebsitesAsync(engine).Result;
 
             Assert.Equal(new[] { "Default Web Site:1:True", "Intranet:2:False" }, sites.Select(s => $"{s.Name}:{s.Id}:{s.IsSslEnabled}"));
             Directory.Delete(folder, true);
         }
 
         [Fact]
-        public async Task EnumerateWindowsFeaturesGetsTheFeaturesOf019()
+        public void EnumerateWindowsFeaturesGetsTheFeaturesOf019() => SetupEnvironment.Run(EnumerateWindowsFeatures);
+
+        private static void EnumerateWindowsFeatures()
         {
             SetupEnvironment.CreateEngine(out string folder);
             SetupEnvironment.PlaceHelpers();
 
-            var features = await Win64ProxyProcess.EnumerateWindowsFeaturesAsync();
+            var features = Win64ProxyProcess.EnumerateWindowsFeaturesAsync().Result;
 
             Assert.Equal(new[] { "Web-ISAPI-Ext", "Web-ISAPI-Filter", "Web-Dyn-Compression", "Web-Asp-Net45", "Web-Net-Ext45", "NET-Framework-45-ASPNET" },
                 features.Where(f => !f.IsInstalled).Select(f => f.Name));
