@@ -73,6 +73,8 @@ namespace Security.Tests.Hosting
             configuration.DependencyResolver = new UnityDependencyResolver(container, true);
             configuration.MessageHandlers.Add(container.Resolve<ClaimsAuthenticationFilter>());
             configuration.Filters.Add(new NoCachingForWebApiAttribute());
+            // Only this test's controller: under Mono the setup's (018) WPF types, loaded in the test run, fail type checks.
+            configuration.Services.Replace(typeof(System.Web.Http.Dispatcher.IHttpControllerTypeResolver), new System.Web.Http.Dispatcher.DefaultHttpControllerTypeResolver(t => t == typeof(GreetingController)));
 
             using (var server = new HttpServer(configuration))
             using (var client = new HttpClient(server))

@@ -26,7 +26,6 @@ namespace Security.Tests.Setup
 
         private static void EnumerateWindowsFeatures()
         {
-            SetupEnvironment.CreateEngine(out string folder);
             SetupEnvironment.PlaceHelpers();
 
             var features = Win64ProxyProcess.EnumerateWindowsFeaturesAsync().Result;
@@ -34,7 +33,6 @@ namespace Security.Tests.Setup
             Assert.Equal(new[] { "Web-ISAPI-Ext", "Web-ISAPI-Filter", "Web-Dyn-Compression", "Web-Asp-Net45", "Web-Net-Ext45", "NET-Framework-45-ASPNET" },
                 features.Where(f => !f.IsInstalled).Select(f => f.Name));
             Assert.True(features["Web-Mgmt-Tools"].IsInstalled);
-            Directory.Delete(folder, true);
         }
     }
 }
