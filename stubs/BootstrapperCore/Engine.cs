@@ -59,11 +59,17 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 
 		public void Apply(IntPtr hwndParent) => Post(DoApply);
 
-		/// <summary>Ends the engine with the given exit code once the running step is done.</summary>
+		/// <summary>Ends the engine with the given exit code once the running step is done; a later Quit is ignored.</summary>
 		public void Quit(int exitCode)
 		{
-			_ExitCode = exitCode;
-			_Queue.CompleteAdding();
+			lock (_Queue)
+			{
+				if (!_Queue.IsAddingCompleted)
+				{
+					_ExitCode = exitCode;
+					_Queue.CompleteAdding();
+				}
+			}
 		}
 
 		/// <summary>This engine has no parent bundle to send progress to: it only logs it.</summary>
@@ -114,9 +120,12 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 
 		private void Post(Action step)
 		{
-			if (!_Queue.IsAddingCompleted)
+			lock (_Queue)
 			{
-				_Queue.Add(step);
+				if (!_Queue.IsAddingCompleted)
+				{
+					_Queue.Add(step);
+				}
 			}
 		}
 
