@@ -31,6 +31,7 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 			_BundleFile = Path.GetFullPath(bundleFile);
 			_LogFile = logFile;
 			_Bundle = XDocument.Load(_BundleFile);
+			File.WriteAllText(logFile, string.Empty);
 
 			StringVariables = new Variables<string>(_Variables, v => Convert.ToString(v));
 			NumericVariables = new Variables<long>(_Variables, Convert.ToInt64);
