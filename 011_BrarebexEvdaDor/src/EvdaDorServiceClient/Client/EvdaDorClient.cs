@@ -87,27 +87,10 @@ namespace Brarebex.EvdaDor.EvdaDorServiceClient.Client
             Redis = new Redis(this);
             Troubleshooting = new Troubleshooting(this);
             UserCustomFields = new UserCustomFields(this);
-            SerializationSettings = new JsonSerializerSettings
-            {
-                Formatting = Formatting.Indented,
-                DateFormatHandling = DateFormatHandling.IsoDateFormat,
-                DateTimeZoneHandling = DateTimeZoneHandling.Utc,
-                NullValueHandling = NullValueHandling.Ignore,
-                ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
-                ContractResolver = new ReadOnlyJsonContractResolver(),
-                Converters = new List<JsonConverter> { new Iso8601TimeSpanConverter() }
-            };
+            SerializationSettings = HttpOperations.CreateSerializationSettings();
             SerializationSettings.Converters.Add(new PolymorphicSerializeJsonConverter<DisclaimerRuleCondition>("type"));
             SerializationSettings.Converters.Add(new PolymorphicSerializeJsonConverter<DnsServerConfiguration>("type"));
-            DeserializationSettings = new JsonSerializerSettings
-            {
-                DateFormatHandling = DateFormatHandling.IsoDateFormat,
-                DateTimeZoneHandling = DateTimeZoneHandling.Utc,
-                NullValueHandling = NullValueHandling.Ignore,
-                ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
-                ContractResolver = new ReadOnlyJsonContractResolver(),
-                Converters = new List<JsonConverter> { new Iso8601TimeSpanConverter() }
-            };
+            DeserializationSettings = HttpOperations.CreateDeserializationSettings();
             DeserializationSettings.Converters.Add(new PolymorphicDeserializeJsonConverter<DisclaimerRuleCondition>("type"));
             DeserializationSettings.Converters.Add(new PolymorphicDeserializeJsonConverter<DnsServerConfiguration>("type"));
         }

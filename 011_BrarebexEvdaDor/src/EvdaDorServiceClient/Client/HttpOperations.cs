@@ -22,6 +22,33 @@ namespace Brarebex.EvdaDor.EvdaDorServiceClient.Client
         private static readonly int[] _DeclaredErrorStatuses = { 400, 401, 404, 409, 500 };
 
         /// <summary>
+        /// The JSON settings of a client's request bodies.
+        /// </summary>
+        internal static JsonSerializerSettings CreateSerializationSettings() => new JsonSerializerSettings
+            {
+                Formatting = Formatting.Indented,
+                DateFormatHandling = DateFormatHandling.IsoDateFormat,
+                DateTimeZoneHandling = DateTimeZoneHandling.Utc,
+                NullValueHandling = NullValueHandling.Ignore,
+                ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
+                ContractResolver = new ReadOnlyJsonContractResolver(),
+                Converters = new List<JsonConverter> { new Iso8601TimeSpanConverter() }
+            };
+
+        /// <summary>
+        /// The JSON settings of a client's response bodies.
+        /// </summary>
+        internal static JsonSerializerSettings CreateDeserializationSettings() => new JsonSerializerSettings
+            {
+                DateFormatHandling = DateFormatHandling.IsoDateFormat,
+                DateTimeZoneHandling = DateTimeZoneHandling.Utc,
+                NullValueHandling = NullValueHandling.Ignore,
+                ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
+                ContractResolver = new ReadOnlyJsonContractResolver(),
+                Converters = new List<JsonConverter> { new Iso8601TimeSpanConverter() }
+            };
+
+        /// <summary>
         /// Sends <paramref name="method"/> to <paramref name="path"/> below the base URI, with the
         /// body as JSON (a stream is sent as it is), and reads a 2xx response body as
         /// <typeparamref name="T"/>.

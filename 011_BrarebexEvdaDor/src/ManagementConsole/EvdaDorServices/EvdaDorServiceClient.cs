@@ -2,7 +2,6 @@ namespace Brarebex.EvdaDor.ManagementConsole.EvdaDorServices
 {
     using Brarebex.EvdaDor.EvdaDorServiceClient.Client;
     using Microsoft.Rest;
-    using Microsoft.Rest.Serialization;
     using Newtonsoft.Json;
     using System.Collections.Generic;
     using System.Net.Http;
@@ -82,25 +81,8 @@ namespace Brarebex.EvdaDor.ManagementConsole.EvdaDorServices
         {
             UrlSafeguard = new UrlSafeguard(this);
             BaseUri = new System.Uri("http://localhost");
-            SerializationSettings = new JsonSerializerSettings
-            {
-                Formatting = Formatting.Indented,
-                DateFormatHandling = DateFormatHandling.IsoDateFormat,
-                DateTimeZoneHandling = DateTimeZoneHandling.Utc,
-                NullValueHandling = NullValueHandling.Ignore,
-                ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
-                ContractResolver = new ReadOnlyJsonContractResolver(),
-                Converters = new List<JsonConverter> { new Iso8601TimeSpanConverter() }
-            };
-            DeserializationSettings = new JsonSerializerSettings
-            {
-                DateFormatHandling = DateFormatHandling.IsoDateFormat,
-                DateTimeZoneHandling = DateTimeZoneHandling.Utc,
-                NullValueHandling = NullValueHandling.Ignore,
-                ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
-                ContractResolver = new ReadOnlyJsonContractResolver(),
-                Converters = new List<JsonConverter> { new Iso8601TimeSpanConverter() }
-            };
+            SerializationSettings = HttpOperations.CreateSerializationSettings();
+            DeserializationSettings = HttpOperations.CreateDeserializationSettings();
             Credentials = credentials;
             Credentials?.InitializeServiceClient(this);
         }
