@@ -16,7 +16,9 @@ namespace Security.Tests.Setup
         /// Runs a test of the setup in an application domain of its own. Under Mono a setup type that needs WPF
         /// (Bootstrapper, the views) fails to load, and stays failed in its domain together with the types that hold
         /// it (InstallationModel); tests that scan every loaded assembly (Web API's controller discovery) would fail
-        /// on them and break them for these tests.
+        /// on them and break them for these tests. The setup tests run in the database collection, one after the other
+        /// with the certificate tests: run beside these domains, the certificate service test failed in 3 of 5 runs
+        /// (an imported private key lost, a store not loaded); the cause in Mono was not found.
         /// </summary>
         public static void Run(CrossAppDomainDelegate test)
         {

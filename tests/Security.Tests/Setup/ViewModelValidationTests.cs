@@ -9,6 +9,7 @@ namespace Security.Tests.Setup
     /// The rules of the setup's pages that need no window. The licence agreement (J2), the progress (J7) and the
     /// name=value arguments of the Bootstrapper need the Bootstrapper itself, which Mono cannot load.
     /// </summary>
+    [Collection(SqlServer.SqlServerCollection.Name)]
     public class ViewModelValidationTests
     {
         [Fact]

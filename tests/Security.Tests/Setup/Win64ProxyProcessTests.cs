@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Security.Tests.Setup
 {
+    [Collection(SqlServer.SqlServerCollection.Name)]
     public class Win64ProxyProcessTests
     {
         [Fact]
