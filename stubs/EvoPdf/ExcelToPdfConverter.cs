@@ -73,7 +73,7 @@ namespace EvoExcelToPdf
 					if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "si")
 						item = new StringBuilder();
 					else if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "t" && item != null && !reader.IsEmptyElement)
-						item.Append(reader.ReadElementContentAsString());
+						item.Append(reader.ReadString());
 					else if (reader.NodeType == XmlNodeType.EndElement && reader.LocalName == "si" && item != null)
 						strings.Add(item.ToString());
 				}

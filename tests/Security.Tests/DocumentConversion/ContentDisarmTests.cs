@@ -126,7 +126,10 @@ namespace Security.Tests.DocumentConversion
             var result = (await Disarm(document.Item1, document.Item2, "report.x")).Single();
 
             Assert.Equal(document.Item3, result.OriginalDocumentType);
-            Assert.True(PdfReader.Open(result.Content, PdfDocumentOpenMode.Import).PageCount >= 1);
+            var pages = PdfReader.Open(result.Content, PdfDocumentOpenMode.Import).Pages.Cast<PdfPage>();
+            var text = string.Concat(pages.SelectMany(page => Enumerable.Range(0, page.Contents.Elements.Count)
+                .Select(index => Encoding.ASCII.GetString(page.Contents.Elements.GetDictionary(index).Stream.UnfilteredValue))));
+            Assert.Contains("Quarterly report", text);
         }
 
         [Fact]
