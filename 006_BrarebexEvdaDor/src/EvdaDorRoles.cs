@@ -15,11 +15,13 @@ namespace Brarebex.EvdaDor
 		Intranet = 8,
 		EnqsigWebPortal = 16,
 		LocalMailGw = 32,
-		ManagementService = 64,
+		// The management role under the name the portal and the partner service use; the portal's file
+		// synchronisation service takes it too, so the other roles pull what both replicate.
+		ManagementService = Management,
 		Configuration = 128,
 		AutomaticRootCertificateUpdate = 256,
 		CorporateRole = 512,
-		FilesynchronizationService = 1024,
+		FilesynchronizationService = ManagementService,
 		ProcessingServers = 2048,
 		IntranetRole = Intranet,
 		WebPortal = EnqsigWebPortal

@@ -176,6 +176,10 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
         /// </summary>
         private static EventWaitHandle CreateEventWaitHandle()
         {
+            // Mono maps no NT SERVICE account, so the handle is made there without access rules.
+            if (Type.GetType("Mono.Runtime") != null)
+                return new EventWaitHandle(false, EventResetMode.AutoReset, "Global\\EvdaDorFileSynchronizationAVScan");
+
             EventWaitHandleSecurity security = new EventWaitHandleSecurity();
             security.AddAccessRule(new EventWaitHandleAccessRule(ServiceManagement.GetServiceAccountPrincipal(EvdaDorRoles.IntranetRole), EventWaitHandleRights.Modify | EventWaitHandleRights.Synchronize, AccessControlType.Allow));
             security.AddAccessRule(new EventWaitHandleAccessRule(ServiceManagement.GetServiceAccountPrincipal(EvdaDorRoles.CorporateRole), EventWaitHandleRights.FullControl, AccessControlType.Allow));

@@ -25,11 +25,9 @@ namespace Brarebex.EvdaDor.Security
             { EvdaDorRoles.Intranet, "BrarebexMailGatewayIntranet" },
             { EvdaDorRoles.EnqsigWebPortal, "BrarebexMailGatewayWebPortal" },
             { EvdaDorRoles.LocalMailGw, "BrarebexMailGatewayLocalMailGw" },
-            { EvdaDorRoles.ManagementService, "BrarebexMailGatewayManagementService" },
             { EvdaDorRoles.Configuration, "BrarebexMailGatewayConfiguration" },
             { EvdaDorRoles.AutomaticRootCertificateUpdate, "BrarebexMailGatewayAutomaticRootCertificateUpdate" },
             { EvdaDorRoles.CorporateRole, "BrarebexMailGatewayCorporate" },
-            { EvdaDorRoles.FilesynchronizationService, "BrarebexMailGatewayFileSynchronization" },
             { EvdaDorRoles.ProcessingServers, "BrarebexMailGatewayProcessingServers" }
         };
 

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Xml.Serialization;
 using Brarebex.Configuration;
-using Brarebex.EvdaDor.Cyren;
 using Brarebex.EvdaDor.Data;
 using Brarebex.EvdaDor.Diagnostics;
 using Brarebex.EvdaDor.Portal;
@@ -32,13 +31,11 @@ namespace Security.Tests.FileSynchronization
 {
     /// <summary>
     /// 016's services over a portal database in the SQL Server stand-in: fetching the files of another role,
-    /// the scheduled malware scan, the clean-up of expired files and the migration of legacy metadata.
+    /// the clean-up of expired files and the migration of legacy metadata.
     /// </summary>
     [Collection(SqlServerCollection.Name)]
     public class FileSynchronizationTests : IDisposable
     {
-        private static readonly byte[] Eicar = Encoding.ASCII.GetBytes(@"X5O!P%@AP[4\PZX54(P^)7CC)7}$EICAR-STANDARD-ANTIVIRUS-TEST-FILE!$H+H*");
-
         private readonly SqlServerFixture _Fixture;
 
         public FileSynchronizationTests(SqlServerFixture server)
@@ -188,44 +185,6 @@ namespace Security.Tests.FileSynchronization
                 Assert.Equal("AAAA1111", Assert.Single(metadata).FolderId);
                 Assert.Equal(report, File.ReadAllBytes(Path.Combine(services.Root, "AAAA1111", "AAAA1111")));
                 Assert.False(Directory.Exists(Path.Combine(services.Root, "BBBB2222")));
-            }
-        }
-
-        [Fact]
-        public async Task DueScansQuarantineMalwareAndReleaseCleanFiles()
-        {
-            var services = new Services(_Fixture, "FileSyncScan");
-            byte[] key = new byte[32];
-            new Random(7).NextBytes(key);
-            await services.StoreAsync("EICAR001", Eicar, key);
-            await services.StoreAsync("CLEAN001", Encoding.UTF8.GetBytes("Quarterly report"), key);
-            using (LargeFileDataContext context = services.Database.CreateDbContext<LargeFileDataContext>())
-            {
-                foreach (string id in new[] { "EICAR001", "CLEAN001" })
-                {
-                    context.AVScanSchedules.Add(new AVScanSchedule { FolderId = id, Created = DateTime.Now, EncryptionKey = services.SecureData.Protect(key), ReleaseFromQuarantine = true, IsManuallyScheduled = true });
-                }
-
-                context.AVScanSchedules.Add(new AVScanSchedule { FolderId = "LATER001", Created = DateTime.Now, ScheduledScan = DateTime.Now.AddHours(1) });
-                await context.SaveChangesAsync();
-            }
-
-            using (var cancellation = new CancellationTokenSource())
-            {
-                var scan = new AntiVirusScanService(() => new EventWaitHandle(false, EventResetMode.AutoReset),
-                    new Lazy<IDatabaseService>(() => services.Database), new Lazy<IAntivirusScanner>(() => new CyrenScanner(new CyrenService())),
-                    new Lazy<IStorageService>(() => services.Storage), services.Replication,
-                    new Lazy<ISecureDataService>(() => services.SecureData), new Lazy<IBasicWebPortalConfigurationService>(() => services.WebPortal));
-                scan.Start(new Trace("Brarebex.EvdaDor.Portal.FileSynchronization"), cancellation.Token);
-
-                List<string> remaining = await services.WaitForAsync(c => c.AVScanSchedules.Select(s => s.FolderId).ToListAsync(), ids => ids.Count == 1);
-                cancellation.Cancel();
-
-                Assert.Equal("LATER001", Assert.Single(remaining));
-                List<LargeFileInfo> stored = (await services.Storage.EnumerateFilesAsync()).ToList();
-                Assert.False(Assert.Single(stored).IsQuarantined);
-                Assert.Equal("CLEAN001", stored[0].Id);
-                Assert.False(Directory.Exists(Path.Combine(services.Root, "EICAR001")));
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Security.Principal;
+using System.Threading;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -10,6 +11,7 @@ using Brarebex.Configuration;
 using Brarebex.EvdaDor;
 using Brarebex.EvdaDor.Diagnostics;
 using Brarebex.EvdaDor.RazorModels;
+using Brarebex.EvdaDor.Replication;
 using Brarebex.EvdaDor.Security;
 using Brarebex.EvdaDor.WebPortal;
 using Brarebex.Net;
@@ -18,6 +20,9 @@ using Portal.Code;
 using Portal.Controllers;
 using Portal.Models;
 using Security.Tests.Diagnostics;
+using Security.Tests.FileSynchronization;
+using Security.Tests.Replication;
+using Security.Tests.SqlServer;
 using Unity;
 using Unity.Lifetime;
 using Xunit;
@@ -25,10 +30,15 @@ using Xunit;
 namespace Security.Tests.Portal
 {
     /// <summary>
-    /// Log on, invitation links and the password change of the portal's AccountController.
+    /// Log on, invitation links, the password change and the password reset request of the portal's AccountController.
     /// </summary>
+    [Collection(SqlServerCollection.Name)]
     public class AccountTests
     {
+        private readonly SqlServerFixture _Fixture;
+
+        public AccountTests(SqlServerFixture server) => _Fixture = server;
+
         /// <summary>
         /// Holds one user's password, as the membership tables would.
         /// </summary>
@@ -47,7 +57,7 @@ namespace Security.Tests.Portal
             public bool TryRegisterUser(EmailAddress address, string password) => throw new NotSupportedException();
             public void Initialize(Trace trace) { }
             public bool TryResetPassword(EmailAddress address, string newPassword) => throw new NotSupportedException();
-            public bool TryInitiatePasswordReset(EmailAddress address) => throw new NotSupportedException();
+            public bool TryInitiatePasswordReset(EmailAddress address) => true;
             public bool IsPasswordResetPending(EmailAddress address) => throw new NotSupportedException();
         }
 
@@ -103,6 +113,37 @@ namespace Security.Tests.Portal
             var done = Assert.IsType<RedirectToRouteResult>(Controller(passwords).ChangePassword(new ChangePasswordModel { OldPassword = "Sommer-Regen42", NewPassword = "Winter-Schnee77", ConfirmPassword = "Winter-Schnee77" }));
             Assert.Equal("ChangePasswordSuccess", done.RouteValues["action"]);
             Assert.Equal("Winter-Schnee77", passwords.Password);
+        }
+
+        [Fact]
+        public void APasswordResetRequestIsAmongTheArtefactsTheOtherRolesPullFromThePortal()
+        {
+            EvdaDorRoles role = ServiceManagement.CurrentRole;
+            // The role MvcApplication runs the portal in.
+            ServiceManagement.CurrentRole = EvdaDorRoles.ManagementService;
+            try
+            {
+                SqlServerFixture.ClearAmbientTransactions();
+                // The portal's replication service less its hand-over to ASP.NET's background queue, which needs a hosted site.
+                var services = new FileSynchronizationTests.Services(_Fixture, "PortalReset");
+                var controller = new AccountController(new OneUserPasswords(), new Lazy<IBasicWebPortalConfigurationService>(() => new LowStrength()), new Lazy<IReplicationService>(() => services.Replication), null);
+                controller.ControllerContext = new ControllerContext(new Context(), new RouteData(), controller);
+
+                var view = Assert.IsType<ViewResult>(controller.ResetPassword(new ResetPasswordModel { MailAddress = "anna@example.org" }));
+                Assert.True(Assert.IsType<ResetPasswordModel>(view.Model).HasRequestBeenProcessed);
+
+                for (DateTime end = DateTime.Now.AddSeconds(30); !services.Replication.GetPendingArtifacts(10).Any() && DateTime.Now < end; Thread.Sleep(250))
+                {
+                }
+
+                IList<TransportableArtefact> pulled = null;
+                ReplicationTests.WithController(services.Replication, client => pulled = client.ReplicateArtefactsToClient(10));
+                Assert.Contains(pulled, artefact => artefact.Data.Contains(nameof(RequestPasswordResetArtifact)) && artefact.Data.Contains("anna@example.org"));
+            }
+            finally
+            {
+                ServiceManagement.CurrentRole = role;
+            }
         }
 
         /// <summary>
