@@ -20,6 +20,13 @@ namespace Portal.Code
 
         protected override Task<bool> ReplicatePendingEntriesToDatabaseAsync(CancellationToken cancellationToken = new CancellationToken())
         {
+            // Mono's background queue needs an application host its fastcgi server never makes (it throws
+            // InvalidOperationException), so there the run goes straight on and the artefacts reach the database.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                return base.ReplicatePendingEntriesToDatabaseAsync(cancellationToken);
+            }
+
             var completionSource = new TaskCompletionSource<bool>();
 
             // Runs on the ASP.NET background queue, so IIS delays app-domain shutdown until the
