@@ -9,6 +9,7 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using Brarebex.Configuration;
 using Brarebex.EvdaDor;
+using Brarebex.EvdaDor.Data;
 using Brarebex.EvdaDor.Diagnostics;
 using Brarebex.EvdaDor.RazorModels;
 using Brarebex.EvdaDor.Replication;
@@ -124,20 +125,20 @@ namespace Security.Tests.Portal
             try
             {
                 SqlServerFixture.ClearAmbientTransactions();
-                // The portal's replication service less its hand-over to ASP.NET's background queue, which needs a hosted site.
                 var services = new FileSynchronizationTests.Services(_Fixture, "PortalReset");
-                var controller = new AccountController(new OneUserPasswords(), new Lazy<IBasicWebPortalConfigurationService>(() => new LowStrength()), new Lazy<IReplicationService>(() => services.Replication), null);
+                var replication = new WebPortalReplicationService(new Lazy<IDatabaseService>(() => services.Database), new UncheckedDatabaseMonitor(), services.Diagnostics, new IssueService(services.Configuration));
+                var controller = new AccountController(new OneUserPasswords(), new Lazy<IBasicWebPortalConfigurationService>(() => new LowStrength()), new Lazy<IReplicationService>(() => replication), null);
                 controller.ControllerContext = new ControllerContext(new Context(), new RouteData(), controller);
 
                 var view = Assert.IsType<ViewResult>(controller.ResetPassword(new ResetPasswordModel { MailAddress = "anna@example.org" }));
                 Assert.True(Assert.IsType<ResetPasswordModel>(view.Model).HasRequestBeenProcessed);
 
-                for (DateTime end = DateTime.Now.AddSeconds(30); !services.Replication.GetPendingArtifacts(10).Any() && DateTime.Now < end; Thread.Sleep(250))
+                for (DateTime end = DateTime.Now.AddSeconds(30); !replication.GetPendingArtifacts(10).Any() && DateTime.Now < end; Thread.Sleep(250))
                 {
                 }
 
                 IList<TransportableArtefact> pulled = null;
-                ReplicationTests.WithController(services.Replication, client => pulled = client.ReplicateArtefactsToClient(10));
+                ReplicationTests.WithController(replication, client => pulled = client.ReplicateArtefactsToClient(10));
                 Assert.Contains(pulled, artefact => artefact.Data.Contains(nameof(RequestPasswordResetArtifact)) && artefact.Data.Contains("anna@example.org"));
             }
             finally
