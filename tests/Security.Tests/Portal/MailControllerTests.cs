@@ -131,6 +131,10 @@ namespace Security.Tests.Portal
             await controller.Edit(reply);
             Assert.Equal(1, reply.RepliesUsed);
             Assert.Equal(global::Portal.Properties.Resources.MailController_Edit_InvalidForm, controller.ModelState[string.Empty].Errors[0].ErrorMessage);
+            // The refused form names the contact the reply goes to and shows no replies left.
+            string page = PortalPagesTests.Render("Mail/Edit.cshtml", reply);
+            Assert.Contains("to your contact person at user@local.example.", page);
+            Assert.DoesNotContain("can be replied to", page);
         }
     }
 }

@@ -1,20 +1,28 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Principal;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
+using System.Web.Configuration;
+using System.Web.Hosting;
 using System.Web.Mvc;
+using System.Web.Mvc.Razor;
+using System.Web.Razor;
 using System.Web.Routing;
+using System.Web.WebPages.Razor.Configuration;
 using Brarebex.EvdaDor.Data;
 using Brarebex.EvdaDor.Replication;
 using Brarebex.EvdaDor.Security;
 using Brarebex.EvdaDor.UrlSafeguard;
 using Brarebex.EvdaDor.WebPortal;
 using Brarebex.Net;
+using Microsoft.CSharp;
 using Portal;
 using Portal.Attributes;
 using Portal.Code;
@@ -28,7 +36,8 @@ namespace Security.Tests.Portal
 {
     /// <summary>
     /// The home page, the download error pages, the URL safeguard (its refusals, and a safeguarded link against the allow list the
-    /// intranet role replicates) and the error handling, through the controllers the portal routes to.
+    /// intranet role replicates), the error handling and the texts of the account pages, through the controllers the portal
+    /// routes to and the views they return.
     /// </summary>
     [Collection(SqlServerCollection.Name)]
     public class PortalPagesTests
@@ -44,6 +53,50 @@ namespace Security.Tests.Portal
             public override bool IsCustomErrorEnabled => true;
 
             public override HttpResponseBase Response { get; } = new HttpResponseWrapper(new HttpResponse(TextWriter.Null));
+        }
+
+        /// <summary>
+        /// Renders a view of the site with its model as the view engine does, without layout, compiled with the namespaces of
+        /// Views/Web.config. Mono's runtime finds the site's configuration (the machine key that protects the anti-forgery field)
+        /// through the domain data a hosted site has, so these are set for the request and removed again.
+        /// </summary>
+        internal static string Render(string view, object model)
+        {
+            string site = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "017_Portal"));
+            var razor = (RazorWebSectionGroup)System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(site, "Views", "Web.config") }, ConfigurationUserLevel.None).GetSectionGroup(RazorWebSectionGroup.GroupName);
+            var host = new MvcWebPageRazorHost("~/Views/" + view, Path.Combine(site, "Views", view));
+            foreach (NamespaceInfo name in razor.Pages.Namespaces) host.NamespaceImports.Add(name.Namespace);
+            GeneratorResults code;
+            using (var reader = new StreamReader(host.PhysicalPath)) code = new RazorTemplateEngine(host).GenerateCode(reader);
+            var references = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.Location != string.Empty).Select(a => a.Location).Concat(new[] { "Microsoft.CSharp.dll", Path.Combine(site, "bin", "System.Web.Optimization.dll") });
+            var compiled = new CSharpCodeProvider().CompileAssemblyFromDom(new CompilerParameters(references.ToArray()), code.GeneratedCode);
+            Assert.False(compiled.Errors.HasErrors, string.Join("\n", compiled.Errors.Cast<CompilerError>()));
+
+            var writer = new StringWriter();
+            AppDomain.CurrentDomain.SetData(".appPath", site);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest(view, string.Empty, writer));
+            try
+            {
+                var controller = new HomeController();
+                controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new RouteData(), controller);
+                var razorView = new RenderedView(controller.ControllerContext, host.VirtualPath);
+                razorView.Render(new ViewContext(controller.ControllerContext, razorView, new ViewDataDictionary(model), new TempDataDictionary(), writer), writer, Activator.CreateInstance(compiled.CompiledAssembly.GetExportedTypes()[0]));
+                return writer.ToString();
+            }
+            finally
+            {
+                HttpContext.Current = null;
+                AppDomain.CurrentDomain.SetData(".appPath", null);
+                AppDomain.CurrentDomain.SetData(".appVPath", null);
+            }
+        }
+
+        private sealed class RenderedView : RazorView
+        {
+            public RenderedView(ControllerContext context, string path) : base(context, path, null, false, null) { }
+
+            public void Render(ViewContext context, TextWriter writer, object page) => RenderView(context, writer, page);
         }
 
         [Fact]
@@ -94,6 +147,13 @@ namespace Security.Tests.Portal
             Assert.Equal("Error", Assert.IsType<ViewResult>(context.Result).ViewName);
             Assert.Equal(500, context.HttpContext.Response.StatusCode);
             Assert.Contains("An unexpected error occured in the controller Home, action Index: The database is gone.", log.ToString());
+        }
+
+        [Fact]
+        public void RegistrationAndPasswordResetPagesShowPlainApostrophesAndQuotes()
+        {
+            Assert.Contains("If you don&#39;t remember your password anymore", Render("Account/RegistrationCompleted.cshtml", null));
+            Assert.Contains("under the &quot;Change Password&quot; option", Render("Account/ResetPassword.cshtml", new ResetPasswordModel { HasRequestBeenProcessed = true }));
         }
 
         [Theory]
