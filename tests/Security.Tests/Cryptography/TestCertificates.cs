@@ -17,7 +17,12 @@ namespace Security.Tests.Cryptography
 	/// </summary>
 	internal static class TestCertificates
 	{
-		private static readonly AsymmetricCipherKeyPair Key = new RsaKeyPairGenerator().Let(g => g.Init(new KeyGenerationParameters(new SecureRandom(), 2048))).GenerateKeyPair();
+		// Mono's PKCS#12 export loses an RSA private key whose private exponent is a byte shorter than the modulus
+		// (one random key in about twenty), so a certificate's key came back missing after a save; the tests take a
+		// key whose exponent has full length.
+		private static readonly AsymmetricCipherKeyPair Key = Enumerable.Range(0, int.MaxValue)
+			.Select(_ => new RsaKeyPairGenerator().Let(g => g.Init(new KeyGenerationParameters(new SecureRandom(), 2048))).GenerateKeyPair())
+			.First(key => ((Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)key.Private).Exponent.BitLength > 2040);
 		private static readonly X509Name CaName = new X509Name("CN=Test Mail CA, O=Security Tests");
 
 		public static X509Certificate2 CreateCa() => Issue(CaName, 1, g => g.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true)));
