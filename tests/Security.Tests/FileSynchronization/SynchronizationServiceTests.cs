@@ -67,7 +67,7 @@ namespace Security.Tests.FileSynchronization
             }
         }
 
-        private static bool WaitFor(Func<bool> done)
+        internal static bool WaitFor(Func<bool> done)
         {
             for (DateTime end = DateTime.Now.AddSeconds(60); !done(); Thread.Sleep(250))
             {

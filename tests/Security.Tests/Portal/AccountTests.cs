@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Security.Principal;
-using System.Threading;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -133,9 +132,7 @@ namespace Security.Tests.Portal
                 var view = Assert.IsType<ViewResult>(controller.ResetPassword(new ResetPasswordModel { MailAddress = "anna@example.org" }));
                 Assert.True(Assert.IsType<ResetPasswordModel>(view.Model).HasRequestBeenProcessed);
 
-                for (DateTime end = DateTime.Now.AddSeconds(30); !replication.GetPendingArtifacts(10).Any() && DateTime.Now < end; Thread.Sleep(250))
-                {
-                }
+                Assert.True(SynchronizationServiceTests.WaitFor(() => replication.GetPendingArtifacts(10).Any()));
 
                 IList<TransportableArtefact> pulled = null;
                 ReplicationTests.WithController(replication, client => pulled = client.ReplicateArtefactsToClient(10));
