@@ -730,8 +730,10 @@ namespace Brarebex.EvdaDor.Security
 
 					// Entries are decoded in parallel. Every write to the result lists or to an
 					// entity goes through contextLock, because List<T> and the tracked entities
-					// are not thread-safe.
-					Parallel.ForEach(context.Certificates.Where(entry => entry.StoreId == StoreId),
+					// are not thread-safe. The rows are read first, on this thread: under Mono,
+					// SqlClient's reads over MARS wait for a thread-pool thread, which the loop's
+					// workers, waiting for the next row, would hold.
+					Parallel.ForEach(context.Certificates.Where(entry => entry.StoreId == StoreId).Execute(),
 									entry => DeserializeCertificate(entry, entries, pgpKeys, contextLock));
 
 					// This saves the Thumbprint and HasPrivateKey corrections made while decoding
