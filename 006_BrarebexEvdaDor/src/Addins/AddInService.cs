@@ -86,6 +86,10 @@ namespace Brarebex.EvdaDor.Addins
 			foreach (AddInReferenceElement referenceElement in _Configuration.AddIns)
 			{
 				var type = Type.GetType(referenceElement.AssemblyQualifiedTypeName);
+				if (type == null)
+				{
+					continue;
+				}
 
 				// Skips types that are already loaded, so another call does not create duplicates.
 				// Types must match exactly.

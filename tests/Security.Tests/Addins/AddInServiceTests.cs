@@ -90,7 +90,7 @@ namespace Security.Tests.Addins
         {
             File.WriteAllText(_ConfigurationFile,
                 "<configuration><configSections><section name=\"brarebex.evdador.addins\" type=\"" + typeof(AddinConfigurationSection).AssemblyQualifiedName + "\" /></configSections>" +
-                "<brarebex.evdador.addins><addIns><add name=\"" + typeof(GreeterAddIn).FullName + "\" type=\"" + typeof(GreeterAddIn).AssemblyQualifiedName + "\" /></addIns></brarebex.evdador.addins></configuration>");
+                "<brarebex.evdador.addins><addIns><add name=\"Missing\" type=\"Missing.AddIn, Missing\" /><add name=\"" + typeof(GreeterAddIn).FullName + "\" type=\"" + typeof(GreeterAddIn).AssemblyQualifiedName + "\" /></addIns></brarebex.evdador.addins></configuration>");
             var container = new UnityContainer();
             container.RegisterInstance<IConfigurationManager>(new MappedConfigurationManager
             {
@@ -100,6 +100,7 @@ namespace Security.Tests.Addins
             var webServices = new KnownTypesRecorder();
             var service = new AddInService(new DiagnosticsService(new DiagnosticsTestEnvironment(string.Empty).ConfigurationManager), webServices, container);
 
+            // An add-in whose type cannot be found is left out; the others still load.
             service.LoadAddIns();
             service.InitializeAddIns();
 
