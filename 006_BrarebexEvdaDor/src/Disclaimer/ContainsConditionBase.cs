@@ -45,8 +45,9 @@ namespace Brarebex.EvdaDor.Disclaimer
 			}
 
 			// Removes the trailing "|"; with "a" and "b" the group becomes "(?:a|b)". With no
-			// terms this removes "(" instead.
-			patternBuilder.Length--;
+			// terms there is nothing to remove and the group stays empty.
+			if (patternBuilder[patternBuilder.Length - 1] == '|')
+				patternBuilder.Length--;
 			patternBuilder.Append(")");
 
 			// see above
