@@ -85,6 +85,11 @@ namespace Brarebex.EvdaDor.LevelOfTrust
                 }
                 catch (Exception)
                 {
+                    if (retryCount <= 0)
+                    {
+                        throw;
+                    }
+
                     requiresRetry = true;
                 }
 
