@@ -164,7 +164,7 @@ namespace Brarebex.EvdaDor.MailRouting
                 sender.Address,
                 recipientAddress);
 
-            IReadOnlyCollection<Dictionary<EmailAddress, AddressRewritingEntry>> entries =
+            AddressRewritingEntry result =
                 _Lock.Read(
                         () =>
                         {
@@ -200,20 +200,15 @@ namespace Brarebex.EvdaDor.MailRouting
                                             }
                                         })
                                     .Where(entry => recipientAddress.MatchesWildcardPattern(entry.Key))
-                                    .Select(entry => entry.Value);
+                                    .Select(entry => entry.Value)
+                                    .Select(bucket => bucket.TryGetValue(sender, out AddressRewritingEntry bucketEntry) ? bucketEntry : null)
+                                    .FirstOrDefault(candidate => candidate != null);
                             }
 
-                            return new[]
-                            {
-                                _DeMailEntries
-                            };
-                        })
-                    .MaterializeIfRequired();
+                            return _DeMailEntries.TryGetValue(sender, out AddressRewritingEntry deMailEntry) ? deMailEntry : null;
+                        });
 
-                AddressRewritingEntry result = null;
-
-                if (entries.Any(
-                        bucket => bucket.TryGetValue(sender, out result)))
+                if (result != null)
                 {
                     Trace.Verbose(
                         "Found an address rewriting entry. New sender is {0}.",
@@ -594,9 +589,15 @@ namespace Brarebex.EvdaDor.MailRouting
                     foreach ((Dictionary<EmailAddress, AddressRewritingEntry> Bucket, AddressRewritingEntry Entry) entry in entriesToRemove)
                     {
                         entry.Bucket.Remove(entry.Entry.InternalAddress);
-                        // The reverse mapping is dropped by external address alone, whatever
-                        // internal address it pointed to.
-                        reverseCacheCopy.Remove(entry.Entry.ExternalAddress);
+                        // The reverse mapping is dropped only when no remaining rule still maps
+                        // back through the same external address.
+                        if (!cacheCopy.Values.SelectMany(b => b.Values).Concat(_DeMailEntries.Values).Any(
+                                e => e.ExternalAddress == entry.Entry.ExternalAddress &&
+                                     (e.InboundMailRewritingBehavior == InboundMailRewritingBehavior.ReverseRewriteMail ||
+                                      e.InboundMailRewritingBehavior == InboundMailRewritingBehavior.OnlyRewriteMail)))
+                        {
+                            reverseCacheCopy.Remove(entry.Entry.ExternalAddress);
+                        }
 
                         if (replicateEntry)
                         {

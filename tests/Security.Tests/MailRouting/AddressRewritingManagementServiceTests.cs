@@ -62,7 +62,8 @@ namespace Security.Tests.MailRouting
             IDatabaseService database = new DatabaseService(_Server.InstallPortalDatabase("AddressRewriting"), new DiagnosticsService(TestEnvironment.ConfigurationManager));
             AddressRewritingManagementService service = Start(database);
 
-            Assert.Equal(AddressRewritingAddResult.Success, service.TryAdd(Entry("alice@intra.example", "info@example.com", RecipientRestrictionType.ForEveryone)));
+            AddressRewritingEntry everyone = Entry("alice@intra.example", "info@example.com", RecipientRestrictionType.ForEveryone);
+            Assert.Equal(AddressRewritingAddResult.Success, service.TryAdd(everyone));
             Assert.Equal(AddressRewritingAddResult.Success, service.TryAdd(Entry("alice@intra.example", "sales@example.com", RecipientRestrictionType.ForDomain, "*@partner.example")));
             Assert.Equal(AddressRewritingAddResult.Success, service.TryAdd(Entry("alice@intra.example", "alice@example.de-mail.de", RecipientRestrictionType.ForDemail)));
 
@@ -76,6 +77,11 @@ namespace Security.Tests.MailRouting
 
             Assert.True(service.TryMapExternalAddressToInternalAddress(EmailAddress.Parse("sales@example.com"), out EmailAddress internalAddress));
             Assert.Equal(alice, internalAddress);
+
+            // Another rule through the same external address keeps the way back when the first one is removed.
+            Assert.Equal(AddressRewritingAddResult.Success, service.TryAdd(Entry("alice@intra.example", "info@example.com", RecipientRestrictionType.ForDomain, "*@other.example")));
+            service.Remove(everyone.Id);
+            Assert.True(service.TryMapExternalAddressToInternalAddress(EmailAddress.Parse("info@example.com"), out internalAddress));
 
             service.Remove(alice);
             Assert.Empty(Start(database).GetRewritingEntries());
