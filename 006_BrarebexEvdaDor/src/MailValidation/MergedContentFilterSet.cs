@@ -434,7 +434,7 @@ namespace Brarebex.EvdaDor.MailValidation
 			if (compressionFactor > ArchiveMaxCompressionFactor &&
 			    entry.Size > ArchiveMaxUncompressedSize)
 			{
-				_Trace.Verbose("ZIP file entry '{0}' will not be expanded for content filtering because it is a possible ZIP bomb file (compression factor is '{1:D}' which is larger than the limit of '{2}', uncompressed size is '{3}' which is larger than the limit of '{4}')",
+				_Trace.Verbose("ZIP file entry '{0}' will not be expanded for content filtering because it is a possible ZIP bomb file (compression factor is '{1:F2}' which is larger than the limit of '{2}', uncompressed size is '{3}' which is larger than the limit of '{4}')",
 				               entry.Key,
 				               compressionFactor,
 				               ArchiveMaxCompressionFactor,
