@@ -149,9 +149,8 @@ namespace Brarebex.EvdaDor.Net
 		/// <inheritdoc />
 		public virtual void UpdateDaneQueries(bool isEnabled)
 		{
-			// Only the stored setting changes here; the running external client keeps its DNSSEC
-			// flag until it is rebuilt.
-			_Configuration.Dane.IsEnabled = isEnabled;
+			// Updates the stored setting and the running external client's DNSSEC flag.
+			IsDaneEnabled = isEnabled;
 		}
 
 		/// <inheritdoc />
@@ -239,10 +238,10 @@ namespace Brarebex.EvdaDor.Net
 				throw new ArgumentException($"The host name {host} could not be parsed. It does not seem to be a valid host name.", nameof(host));
 			}
 
-			// The reserved-domain and public suffix checks sit inside the lambda over
-			// _OwnedDomains, so with no owned domains they are never evaluated. Once the suffix
+			// The reserved-domain and public suffix checks apply regardless of the owned domains;
+			// the suffix check is skipped when no suffix list is available. Once the suffix
 			// list service exists, it throws NotInitializedException until its list has loaded.
-			if (name.LabelCount == 1 || _OwnedDomains.Any(e => name.IsEqualOrSubDomainOf(e) || ReservedDomains.Any(name.IsEqualOrSubDomainOf) || ReferenceEquals(_PublicSuffixList, null) || _PublicSuffixList.GetOrganizationalDomainOrNull(host) == null))
+			if (name.LabelCount == 1 || _OwnedDomains.Any(name.IsEqualOrSubDomainOf) || ReservedDomains.Any(name.IsEqualOrSubDomainOf) || (!ReferenceEquals(_PublicSuffixList, null) && _PublicSuffixList.GetOrganizationalDomainOrNull(host) == null))
 			{
 				_Trace.Verbose("Using resolver for internal queries since {0} is local.", host);
 				return _Internal;

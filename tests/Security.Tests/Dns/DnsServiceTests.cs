@@ -89,9 +89,9 @@ namespace Security.Tests.DnsLookup
 
         private static readonly Dictionary<(string, ushort), byte[][]> Records = new Dictionary<(string, ushort), byte[][]>
         {
-            [("example.org", 15)] = new[] { new byte[] { 0, 10 }.Concat(Name("mx.example.org")).ToArray() },
-            [("mx.example.org", 1)] = new[] { new byte[] { 192, 0, 2, 25 } },
-            [("example.org", 16)] = new[] { new[] { (byte)11 }.Concat(Encoding.ASCII.GetBytes("v=spf1 -all")).ToArray() },
+            [("partner.de", 15)] = new[] { new byte[] { 0, 10 }.Concat(Name("mx.partner.de")).ToArray() },
+            [("mx.partner.de", 1)] = new[] { new byte[] { 192, 0, 2, 25 } },
+            [("partner.de", 16)] = new[] { new[] { (byte)11 }.Concat(Encoding.ASCII.GetBytes("v=spf1 -all")).ToArray() },
         };
 
         [Fact]
@@ -102,18 +102,18 @@ namespace Security.Tests.DnsLookup
             {
                 IDnsService service = new LocalDnsService(environment);
 
-                var mx = await service.TryGetMxEntryAsync("example.org", CancellationToken.None, false, DnsResolverType.Auto);
-                var txt = await service.TryGetTextEntriesAsync("example.org", CancellationToken.None, false, DnsResolverType.Auto);
-                var host = await service.TryGetHostEntryAsync("mx.example.org", CancellationToken.None, false, DnsResolverType.Auto);
+                var mx = await service.TryGetMxEntryAsync("partner.de", CancellationToken.None, false, DnsResolverType.Auto);
+                var txt = await service.TryGetTextEntriesAsync("partner.de", CancellationToken.None, false, DnsResolverType.Auto);
+                var host = await service.TryGetHostEntryAsync("mx.partner.de", CancellationToken.None, false, DnsResolverType.Auto);
 
                 Assert.Equal(DnsStatusCode.Ok, mx.Status);
                 var entry = Assert.Single(mx.Result);
-                Assert.Equal(("mx.example.org", 10, IPAddress.Parse("192.0.2.25")), (entry.Name, entry.Priority, entry.Addresses.Single()));
+                Assert.Equal(("mx.partner.de", 10, IPAddress.Parse("192.0.2.25")), (entry.Name, entry.Priority, entry.Addresses.Single()));
                 Assert.Equal("v=spf1 -all", Assert.Single(txt.Result));
                 Assert.Equal(DnsSecStatus.Insecure, txt.DnsSecStatus);
                 Assert.Equal(IPAddress.Parse("192.0.2.25"), Assert.Single(host.Result));
-                Assert.Equal("mx.example.org", host.TargetHostName);
-                Assert.Equal(DnsStatusCode.NoSuchDomain, (await service.TryGetTextEntriesAsync("nothing.example.org", CancellationToken.None, false, DnsResolverType.Auto)).Status);
+                Assert.Equal("mx.partner.de", host.TargetHostName);
+                Assert.Equal(DnsStatusCode.NoSuchDomain, (await service.TryGetTextEntriesAsync("nothing.partner.de", CancellationToken.None, false, DnsResolverType.Auto)).Status);
             }
         }
 
@@ -130,16 +130,16 @@ namespace Security.Tests.DnsLookup
                     var issues = new IssueService(environment.ConfigurationManager);
                     var monitoring = new DnsMonitoringService(new Lazy<IIssueService>(() => issues), new DiagnosticsService(environment.ConfigurationManager));
 
-                    monitoring.AddRequiredDnsEntry("example.org", "SPF", DnsEntryType.Text, () => "Sender policy");
-                    monitoring.AddRequiredDnsEntry("_dmarc.example.org", "DMARC", DnsEntryType.Text, () => "Sender policy");
+                    monitoring.AddRequiredDnsEntry("partner.de", "SPF", DnsEntryType.Text, () => "Sender policy");
+                    monitoring.AddRequiredDnsEntry("_dmarc.partner.de", "DMARC", DnsEntryType.Text, () => "Sender policy");
                     var statuses = (await monitoring.GetAllAsync(CancellationToken.None)).ToDictionary(e => e.Name, e => e.Status);
 
                     Assert.Equal(DnsStatusCode.Ok, statuses["SPF"]);
                     Assert.Equal(DnsStatusCode.NoSuchDomain, statuses["DMARC"]);
-                    for (var i = 0; i < 100 && issues.GetIssues().All(e => e.Issue.Id != "DnsEntryMissingIssue__dmarc.example.org"); i++)
+                    for (var i = 0; i < 100 && issues.GetIssues().All(e => e.Issue.Id != "DnsEntryMissingIssue__dmarc.partner.de"); i++)
                         await Task.Delay(50);
                     var issue = Assert.Single(issues.GetIssues(), e => e.Issue is DnsEntryMissingIssue);
-                    Assert.Equal(("DnsEntryMissingIssue__dmarc.example.org", IssueStatus.Pending), (issue.Issue.Id, issue.Status));
+                    Assert.Equal(("DnsEntryMissingIssue__dmarc.partner.de", IssueStatus.Pending), (issue.Issue.Id, issue.Status));
                 }
                 finally
                 {
