@@ -41,7 +41,9 @@ namespace Brarebex.EvdaDor.Net
 			// The total timeout is split evenly across the servers, so trying them all stays
 			// within roughly queryTimeout. Example: 6000 ms with 3 servers gives each server 2000
 			// ms.
-			_QueryTimeoutPerDnsServer = TimeSpan.FromMilliseconds(queryTimeout.TotalMilliseconds / Math.Max(1, dnsServerList.Count));
+			_QueryTimeoutPerDnsServer = queryTimeout == Timeout.InfiniteTimeSpan
+				? Timeout.InfiniteTimeSpan
+				: TimeSpan.FromMilliseconds(queryTimeout.TotalMilliseconds / Math.Max(1, dnsServerList.Count));
 			// Lazy creation means a client for a fallback server is only built the first time that
 			// server is actually tried.
 			_Clients = dnsServerList
