@@ -40,10 +40,9 @@ namespace Brarebex.EvdaDor.Replication
                 return true;
             }
 
-            // The type is not compared. Issues with the same solved flag and the same exception
-            // are equal even if their types differ. Exception equality is by reference unless a
-            // subclass overrides it.
-            return _IsSolved == other._IsSolved && Equals(_Exception, other._Exception);
+            // Issues are equal when their type, solved flag and exception all match. Exception
+            // equality is by reference unless a subclass overrides it.
+            return _Type == other._Type && _IsSolved == other._IsSolved && Equals(_Exception, other._Exception);
         }
 
         public string ClaimResource => "http://brarebex.de/mailgateway/identity/resources/configuration";
@@ -106,9 +105,9 @@ namespace Brarebex.EvdaDor.Replication
         {
             unchecked
             {
-                // Hashes the same two fields Equals compares. The unchecked block lets the
+                // Hashes the same three fields Equals compares. The unchecked block lets the
                 // multiply wrap instead of throwing.
-                return (_IsSolved.GetHashCode() * 397) ^ (_Exception is not null ? _Exception.GetHashCode() : 0);
+                return (((_IsSolved.GetHashCode() * 397) ^ (_Exception is not null ? _Exception.GetHashCode() : 0)) * 397) ^ _Type.GetHashCode();
             }
         }
 
