@@ -131,14 +131,6 @@ namespace Brarebex.EvdaDor.Security
                             // Only the file part of the entry key is passed, so directory paths
                             // inside the archive never reach the attachment name.
                             result.AddRange(await DisarmAttachmentAsync(() => Task.FromResult(seekableStream), partMimeType, Path.GetFileName(entry.Key), action, outputFactory, cancellationToken));
-
-                            // Processing stops at the first entry that yields a result, so later
-                            // entries of the same archive are never disarmed.
-                            if (result.IsNullOrEmpty() == false)
-                            {
-                                // Zip into zip is disarmed already - no further processing of the archive needed
-                                return result;
-                            }
                         }
                     }
                 }

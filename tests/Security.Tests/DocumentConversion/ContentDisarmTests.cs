@@ -45,6 +45,14 @@ namespace Security.Tests.DocumentConversion
             return stream.ToArray();
         }
 
+        private static void AddOpenActionScript(PdfDocument document)
+        {
+            var action = new PdfDictionary(document);
+            action.Elements["/S"] = new PdfName("/JavaScript");
+            action.Elements["/JS"] = new PdfString("app.alert('active');");
+            document.Internals.Catalog.Elements["/OpenAction"] = action;
+        }
+
         private static byte[] MakeZip(params (string Name, string Content)[] entries)
         {
             var stream = new MemoryStream();
@@ -65,10 +73,7 @@ namespace Security.Tests.DocumentConversion
         {
             var pdf = MakePdf(document =>
             {
-                var action = new PdfDictionary(document);
-                action.Elements["/S"] = new PdfName("/JavaScript");
-                action.Elements["/JS"] = new PdfString("app.alert('active');");
-                document.Internals.Catalog.Elements["/OpenAction"] = action;
+                AddOpenActionScript(document);
                 document.AddEmbeddedFile("movie.swf", new MemoryStream(Encoding.ASCII.GetBytes("FWS\u0009flash body")));
             });
 
@@ -80,6 +85,25 @@ namespace Security.Tests.DocumentConversion
             string text = Encoding.ASCII.GetString(((MemoryStream)result.Content).ToArray());
             Assert.DoesNotContain("app.alert", text);
             Assert.DoesNotContain("FWS", text);
+        }
+
+        [Fact]
+        public async Task EveryActivePdfOfAZipComesBack()
+        {
+            var pdf = MakePdf(AddOpenActionScript);
+            var stream = new MemoryStream();
+            using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                foreach (var name in new[] { "first.pdf", "second.pdf" })
+                {
+                    using (var entry = zip.CreateEntry(name).Open())
+                        entry.Write(pdf, 0, pdf.Length);
+                }
+            }
+
+            var results = await Disarm(stream.ToArray(), "application/zip", "documents.zip");
+
+            Assert.Equal(new[] { "first.pdf", "second.pdf" }, results.Select(result => result.OriginalFileName));
         }
 
         [Fact]
