@@ -840,7 +840,7 @@ namespace Brarebex.EvdaDor.Security.Cryptography
 
             // A PGP key with at least one e-mail identity is imported into the private store only
             // with a private key; otherwise only public keys that have an identity are accepted.
-            if (key.KeyInfo.Identity.MailAddress.AsEnumerable().Concat(key.KeyInfo.AdditionalIdentities.Select(e => e.MailAddress)).Any(e => e.IsNotNullOrEmpty()) && AssociatedStoreId == CertificateStoreId.Private)
+            if (key.KeyInfo.Identity != null && key.KeyInfo.Identity.MailAddress.AsEnumerable().Concat(key.KeyInfo.AdditionalIdentities.Select(e => e.MailAddress)).Any(e => e.IsNotNullOrEmpty()) && AssociatedStoreId == CertificateStoreId.Private)
             {
                 return key.KeyInfo.HasPrivateKey;
             }
