@@ -312,7 +312,7 @@ namespace Brarebex.EvdaDor.Security
 					.Select(a => a.cert)
 					.MaterializeIfRequired();
 
-				IQueryable<Certificate> dbEntries = context.Certificates.Where(cert => certificateThumbprints.Contains(cert.Thumbprint));
+				IQueryable<Certificate> dbEntries = context.Certificates.Where(cert => cert.StoreId == StoreId && certificateThumbprints.Contains(cert.Thumbprint));
 				context.Certificates.RemoveRange(dbEntries);
 
 				context.SaveChanges();
@@ -410,7 +410,7 @@ namespace Brarebex.EvdaDor.Security
 					return null;
 				}
 				pgpKey.ReplaceAdditionalIdentities(associatedMailAddresses);
-				context.Certificates.Where(c => c.Thumbprint == thumbprint && c.KeyType == KeyType.Pgp)
+				context.Certificates.Where(c => c.StoreId == StoreId && c.Thumbprint == thumbprint && c.KeyType == KeyType.Pgp)
 					.ToList()
 					.DefaultIfEmpty(new Certificate { KeyType = KeyType.Pgp, Thumbprint = thumbprint, HasPrivateKey = pgpKey.KeyInfo.HasPrivateKey, StoreId = StoreId })
 					.First().SerializedCertificate = pgpKey.SerializeToDatabase(_SecureDataService);

@@ -144,6 +144,12 @@ namespace Security.Tests.Certificates
             Assert.Equal(carol.Thumbprint, service.GetQuarantinedCertificate(carol.Thumbprint)?.Thumbprint);
             Assert.Null(service.GetQuarantinedCertificate(alice.Thumbprint));
             Assert.Null(service.FindX509CertificateByThumbprint(carol.Thumbprint, CertificateStoreId.AllTrusted));
+
+            // Approval copies her into a trusted store; taking her out of the quarantine then leaves the trusted row.
+            service.ApproveCryptographicKeys(new[] { carol.Thumbprint }, KeyType.X509Certificate);
+            var stores = (Dictionary<CertificateStoreId, List<ICertificateStore>>)typeof(CertificateService).GetProperty("Stores", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+            stores[CertificateStoreId.Quarantined].OfType<DatabaseCertificateStore>().Single().Remove(new[] { carol.Thumbprint }, false);
+            Assert.Equal(carol.Thumbprint, Start(database).FindX509CertificateByThumbprint(carol.Thumbprint, CertificateStoreId.AllTrusted)?.Thumbprint);
         }
 
         [Fact]
