@@ -260,11 +260,11 @@ namespace Brarebex.EvdaDor.Security
 		}
 
 		/// <summary>
-		/// Reads the cache without taking the lock, and the result is evaluated lazily.
+		/// Reads the cache under the read lock and returns a copy of its contents.
 		/// </summary>
 		public IEnumerable<X509Certificate2> GetAllCertificates()
 		{
-			return _Certificates.Select(c => c.Certificate);
+			return _CertificatesLock.Read(() => _Certificates.Select(c => c.Certificate).ToList());
 		}
 
 		public IEnumerable<IPgpKey> GetAllPgpKeys()
