@@ -72,6 +72,7 @@ namespace Brarebex.EvdaDor.UrlSafeguard
 					if (settingsEntity == null)
 					{
 						settingsEntity = context.Settings.Create();
+						settingsEntity.TenantId = tenantId;
 						context.Settings.Add(settingsEntity);
 					}
 
@@ -135,7 +136,10 @@ namespace Brarebex.EvdaDor.UrlSafeguard
 			// is loaded from the database on the first lookup, and that load includes this entry.
 			if (_LocalWhitelistCache.TryGetValue(tenantId, out ISet<string> localWhitelist))
 			{
-				localWhitelist.TryAdd(domain);
+				lock (localWhitelist)
+				{
+					localWhitelist.TryAdd(_IdnMapping.GetAscii(domain));
+				}
 			}
 
 			using (UrlSafeguardDbContext context = CreateDbContext())
@@ -171,7 +175,10 @@ namespace Brarebex.EvdaDor.UrlSafeguard
 		{
 			if (_LocalWhitelistCache.TryGetValue(tenantId, out ISet<string> localWhitelist))
 			{
-				localWhitelist.Remove(domain);
+				lock (localWhitelist)
+				{
+					localWhitelist.Remove(_IdnMapping.GetAscii(domain));
+				}
 			}
 
 			// Removing an entry that does not exist does nothing.
@@ -241,15 +248,19 @@ namespace Brarebex.EvdaDor.UrlSafeguard
 							parsedDomains = streamReader.ReadLines().Execute();
 						}
 
+						// Entries are stored in ASCII (punycode) form, so lookups must
+						// convert the same way. Blank lines are skipped.
+						List<string> asciiDomains = parsedDomains.Where(d => d.IsNotNullOrWhiteSpace()).Select(d => _IdnMapping.GetAscii(d)).ToList();
+
 						// The lock covers both the clear and the refill as one step.
 						using (await _WhitelistLock.WaitAsync())
+						lock (WhitelistDomains)
 						{
 							WhitelistDomains.Clear();
-							foreach (string parsedDomain in parsedDomains)
+							foreach (string asciiDomain in asciiDomains)
 							{
-								// Entries are stored in ASCII (punycode) form, so lookups must
-								// convert the same way. Lines that repeat are stored once.
-								WhitelistDomains.TryAdd(_IdnMapping.GetAscii(parsedDomain));
+								// Lines that repeat are stored once.
+								WhitelistDomains.TryAdd(asciiDomain);
 							}
 						}
 
@@ -314,7 +325,13 @@ namespace Brarebex.EvdaDor.UrlSafeguard
 				{
 					string domainAscii = _IdnMapping.GetAscii(domain);
 
-					if (useCuratedWhitelist && (WhitelistDomains.Contains(domainAscii) || TryRemoveIgnoredDomainPrefix(domainAscii, out string domainWithoutPrefix) && WhitelistDomains.Contains(domainWithoutPrefix)))
+					bool isCuratedWhitelisted;
+					lock (WhitelistDomains)
+					{
+						isCuratedWhitelisted = useCuratedWhitelist && (WhitelistDomains.Contains(domainAscii) || TryRemoveIgnoredDomainPrefix(domainAscii, out string domainWithoutPrefix) && WhitelistDomains.Contains(domainWithoutPrefix));
+					}
+
+					if (isCuratedWhitelisted)
 					{
 						whitelistedDomains.Add(domain);
 					}
@@ -380,7 +397,10 @@ namespace Brarebex.EvdaDor.UrlSafeguard
 			return domains.Where(domain =>
 			{
 				string domainAscii = _IdnMapping.GetAscii(domain);
-				return localWhitelistCache.Contains(domainAscii) || TryRemoveIgnoredDomainPrefix(domainAscii, out string domainWithoutPrefix) && localWhitelistCache.Contains(domainWithoutPrefix);
+				lock (localWhitelistCache)
+				{
+					return localWhitelistCache.Contains(domainAscii) || TryRemoveIgnoredDomainPrefix(domainAscii, out string domainWithoutPrefix) && localWhitelistCache.Contains(domainWithoutPrefix);
+				}
 			});
 		}
 

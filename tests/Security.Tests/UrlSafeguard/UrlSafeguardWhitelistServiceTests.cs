@@ -87,14 +87,16 @@ namespace Security.Tests.UrlSafeguard
             Process(server, new UrlSafeguardWhitelistEntityReplicationArtifact(0, "partner.example", UrlSafeguardWhitelistEntityReplicationArtifactOperation.Add));
             Process(server, new UrlSafeguardWhitelistEntityReplicationArtifact(0, "gone.example", UrlSafeguardWhitelistEntityReplicationArtifactOperation.Add));
             Process(server, new UrlSafeguardWhitelistEntityReplicationArtifact(0, "gone.example", UrlSafeguardWhitelistEntityReplicationArtifactOperation.Remove));
+            Process(server, new UrlSafeguardWhitelistEntityReplicationArtifact(0, "müller.example", UrlSafeguardWhitelistEntityReplicationArtifactOperation.Add));
+            Process(server, new UrlSafeguardWhitelistSettingsReplicationArtifact(7, true));
             Process(server, new UrlSafeguardWhitelistSettingsReplicationArtifact(0, false));
 
-            Assert.Equal(new[] { "www.partner.example" },
-                         await service.GetWhitelistedDomainsAsync(new[] { "www.partner.example", "gone.example", "example.org", "evil.example" }));
+            Assert.Equal(new[] { "www.partner.example", "müller.example" },
+                         await service.GetWhitelistedDomainsAsync(new[] { "www.partner.example", "gone.example", "example.org", "evil.example", "müller.example" }));
             using (UrlSafeguardDbContext context = database.CreateDbContext<UrlSafeguardDbContext>())
             {
-                Assert.Equal("partner.example", context.UrlSafeguardWhitelistEntries.Single().Domain);
-                Assert.False(context.Settings.Single().UseCuratedWhitelist);
+                Assert.Equal(new[] { "müller.example", "partner.example" }, context.UrlSafeguardWhitelistEntries.Select(e => e.Domain).OrderBy(d => d));
+                Assert.Equal(new[] { (0, false), (7, true) }, context.Settings.OrderBy(e => e.TenantId).AsEnumerable().Select(e => (e.TenantId, e.UseCuratedWhitelist)));
             }
         }
     }
