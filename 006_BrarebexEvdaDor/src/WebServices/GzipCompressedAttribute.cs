@@ -52,6 +52,7 @@ namespace Brarebex.EvdaDor.WebServices
 				context.Response.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
 			}
 
+			context.Response.Content.Headers.ContentLength = null;
 			context.Response.Content.Headers.Add("Content-encoding", "gzip");
 			// Set last so that the original content type wins over anything added by the header
 			// copy.
