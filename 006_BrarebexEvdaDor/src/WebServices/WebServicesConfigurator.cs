@@ -106,7 +106,7 @@ namespace Brarebex.EvdaDor.WebServices
                     Trace.Verbose("Authentication mechanism is CertificateAuthentication. Identity is {0}", identity.Name);
 
                     Trace.Verbose("Thumbprint of server certificate is {0}", ServerCertificate?.Thumbprint ?? "(null)");
-                    var certificateIsValid = Configuration.PermittedClientCertificates.Contains(identity.Name, StringComparer.OrdinalIgnoreCase) || ServerCertificate != null && identity.Name.Contains(ServerCertificate.Thumbprint, StringComparison.OrdinalIgnoreCase);
+                    var certificateIsValid = Configuration.PermittedClientCertificates.Contains(identity.Name, StringComparer.OrdinalIgnoreCase) || ServerCertificate != null && identity.Name.EndsWith(ServerCertificate.Thumbprint, StringComparison.OrdinalIgnoreCase);
                     if (certificateIsValid)
                     {
                         Trace.Verbose("The certificate was accepted.");
