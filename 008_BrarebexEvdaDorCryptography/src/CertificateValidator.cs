@@ -48,9 +48,9 @@ namespace Brarebex.EvdaDor.Cryptography
         }
 
         /// <summary>
-        /// Keyed by thumbprint only. A chain built for one store, revocation mode or set of extra
-        /// certificates is returned for later requests with different settings until the entry
-        /// expires or ClearChainCache runs. Lazy ensures that only the stored entry ever builds its
+        /// Keyed by thumbprint together with the store, revocation settings, download settings,
+        /// timeout and extra certificates, so a cached chain is only returned for requests with the
+        /// same settings. Lazy ensures that only the stored entry ever builds its
         /// chain, even when GetOrAdd races.
         /// </summary>
         private readonly ConcurrentDictionary<string, CacheEntry<Lazy<X509CertificateChain>>> _ChainCache = new ConcurrentDictionary<string, CacheEntry<Lazy<X509CertificateChain>>>();
@@ -113,8 +113,8 @@ namespace Brarebex.EvdaDor.Cryptography
             }
 
             // revocationFlags defaults to EntireChain here but to ExcludeRoot when
-            // GetValidationChain is called directly. Because the cache is keyed by thumbprint, a
-            // cached chain may come from either setting.
+            // GetValidationChain is called directly. The cache key includes the revocation
+            // settings, so each setting gets its own cached chain.
             var chain = GetValidationChain(certificate, storeLocation, revocationCheck, additionalCertificates, revocationFlags:revocationFlags, certificateDownloadSettings: certificateDownloadSettings, revocationCheckTimeout: revocationCheckTimeout);
 
             // Example: the chain reports Revoked|NotTimeValid, flagsToCheck is AllFlags and
@@ -170,7 +170,8 @@ namespace Brarebex.EvdaDor.Cryptography
 
             // The factory only wraps a Lazy. The build itself happens on .Value, once for the
             // entry that is actually stored.
-            var chain = _ChainCache.GetOrAdd(certificate.Thumbprint, s => new CacheEntry<Lazy<X509CertificateChain>>(new Lazy<X509CertificateChain>(Builder))).Item.Value;
+            var cacheKey = $"{certificate.Thumbprint}|{storeLocation}|{revocationCheck}|{revocationFlags}|{certificateDownloadSettings}|{revocationCheckTimeout}|{string.Join(",", additionalCertificatesMaterialized?.Select(c => c?.Thumbprint) ?? Enumerable.Empty<string>())}";
+            var chain = _ChainCache.GetOrAdd(cacheKey, s => new CacheEntry<Lazy<X509CertificateChain>>(new Lazy<X509CertificateChain>(Builder))).Item.Value;
             return chain;
         }
 
