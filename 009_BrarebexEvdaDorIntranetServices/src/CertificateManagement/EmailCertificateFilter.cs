@@ -58,9 +58,9 @@ namespace Brarebex.EvdaDor.IntranetServices.CertificateManagement
             }
             set
             {
-                // A null offset becomes int.MaxValue, which skips every row, while a null count
+                // A null offset becomes 0, which skips no rows, while a null count
                 // becomes int.MaxValue, meaning no limit.
-                StartIndex = value ?? int.MaxValue;
+                StartIndex = value ?? 0;
             }
         }
 
