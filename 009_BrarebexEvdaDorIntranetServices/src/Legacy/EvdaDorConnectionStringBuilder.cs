@@ -104,7 +104,7 @@ namespace Brarebex.EvdaDor.IntranetServices.Legacy
 
             Clear();
 
-            ConnectionString = reader.ReadString();
+            ConnectionString = reader.ReadElementContentAsString();
         }
         public void WriteXml([NotNull] XmlWriter writer)
         {
