@@ -113,7 +113,13 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 			}
 
 			// ToDictionary throws on a repeated tag name, so a record that names the same tag
-			// twice fails here rather than returning a result.
+			// twice is reported as an invalid key format before it gets there.
+			if (materializedRecord.Select(t => t.Key).Distinct().Count() != materializedRecord.Count)
+			{
+				trace.Verbose("Key in DNS is invalid.");
+				return DkimKeyLookupResult.Error(DkimSignatureFailures.DnsInvalidKeyFormat);
+			}
+
 			var tags = materializedRecord.ToDictionary(t => t.Key, t => t.Value);
 
 			var keyData = tags.SafeGetValue("p", null);
