@@ -517,6 +517,18 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 		/// <returns><see langword="false" /> when this header is not valid, otherwise <see langword="true" />.</returns>
 		public bool IsValid()
 		{
+			return IsValid(out _);
+		}
+
+		/// <summary>
+		/// Determines whether this DKIM header containes all mandatory values.
+		/// In production, this method is indented as a secondary check after parsing.
+		/// </summary>
+		/// <param name="exception">The reason why this header is invalid or <c>null</c> if it's valid.</param>
+		/// <returns><see langword="false" /> when this header is not valid, otherwise <see langword="true" />.</returns>
+		public bool IsValid(out Exception exception)
+		{
+			exception = null;
 			try
 			{
 				// Any parse error in a property makes the header invalid rather than throwing to
@@ -531,25 +543,6 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 					&& SignatureData.IsNotNullOrEmpty()
 					&& (signatureAlgorithm == DkimAlgorithm.Rsa_Sha1 || signatureAlgorithm == DkimAlgorithm.Rsa_Sha256 || signatureAlgorithm == DkimAlgorithm.Ed25519_Sha256)
 					&& SignedHeaders.Any();
-			}
-			catch
-			{
-				return false;
-			}
-		}
-
-		/// <summary>
-		/// Determines whether this DKIM header containes all mandatory values.
-		/// In production, this method is indented as a secondary check after parsing.
-		/// </summary>
-		/// <param name="exception">The reason why this header is invalid or <c>null</c> if it's valid.</param>
-		/// <returns><see langword="false" /> when this header is not valid, otherwise <see langword="true" />.</returns>
-		public bool IsValid(out Exception exception)
-		{
-			exception = null;
-			try
-			{
-				return IsValid();
 			}
 			catch (Exception ex)
 			{
