@@ -104,13 +104,13 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
                     {
                         _Trace.Verbose("Key found.");
                         signingKey = resolverResult.Key;
+                        result = DkimSignatureFailures.None;
                         break;
                     }
                     else
                     {
                         // Only the last failing resolver's status is kept. A later success ends
-                        // the loop before this line runs, but a failure reached earlier has
-                        // already set the result.
+                        // the loop and clears any failure reached earlier.
                         result = resolverResult.Status;
                     }
                 }
@@ -122,7 +122,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
                                                              domainIdentifier.NullForEmpty().ToPunycodeIfNecessary());
                 }
 
-                // Any stored failure stops verification, even when a key was later found.
+                // A stored failure stops verification only when no resolver found a key.
                 if (result != DkimSignatureFailures.None)
                 {
                     return new DkimValidationResult(result, domainIdentifier.NullForEmpty().ToPunycodeIfNecessary());
