@@ -165,7 +165,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 					{
 						if (num >= 2)
 						{
-							this._crLfAtEnd = buffer[offset + num1 + num - 2] == 13 && buffer[offset + num1 + num - 1] != 10;
+							this._crLfAtEnd = buffer[offset + num1 + num - 2] == 13 && buffer[offset + num1 + num - 1] == 10;
 						}
 						base.Write(buffer, offset + num1, num);
 						num1 = num1 + num;
