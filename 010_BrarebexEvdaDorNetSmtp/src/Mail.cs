@@ -192,8 +192,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
                     throw new ArgumentNullException(nameof(value));
                 }
 
-                // Unlike Subject, existing From headers are not removed first, so the merge option
-                // combines the new address with any that are already there.
+                // As with Subject, existing From headers are removed first, so the new address
+                // replaces any that are already there.
+                Headers.RemoveAll(predicate => WellKnownHeaders.Author.Name.Equals(predicate, StringComparison.OrdinalIgnoreCase));
                 Headers.Add(new RecipientAddressSmtpHeader(WellKnownHeaders.Author.Name, value.ToString()), DuplicateHeaderOption.Merge);
             }
         }
@@ -214,8 +215,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
                     throw new ArgumentNullException(nameof(value));
                 }
 
-                // As with Author, an existing Sender header is merged with the new value rather
-                // than replaced.
+                // As with Author, an existing Sender header is replaced by the new value rather
+                // than merged with it.
+                Headers.RemoveAll(predicate => WellKnownHeaders.Sender.Name.Equals(predicate, StringComparison.OrdinalIgnoreCase));
                 Headers.Add(new RecipientAddressSmtpHeader(WellKnownHeaders.Sender.Name, value.ToString()), DuplicateHeaderOption.Merge);
             }
         }
@@ -298,7 +300,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
         }
 
         /// <inheritdoc />
-        public override bool HasChanges => base.HasChanges || ((IMimePartWithChildren)this).GetChildren().Any(x => x.HasChanges);
+        public override bool HasChanges => base.HasChanges || ((IMimePartWithChildren)this).GetChildren().Any(x => x != null && x.HasChanges);
 
 		/// <summary>
 		/// Gets the date and time the email was sent.
