@@ -670,7 +670,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
             {
                 // Some file types are incorrectly declared as "application/octet-stream" by Outlook. Some programs check this value and do not perform the desired action.
                 // EvdaDor checks the file name extension to avoid this.
-                if (!string.IsNullOrEmpty(headers.ContentDisposition?.FileName) || string.IsNullOrEmpty(headers.ContentType.ContentName))
+                if (!string.IsNullOrEmpty(headers.ContentDisposition?.FileName) || !string.IsNullOrEmpty(headers.ContentType.ContentName))
                 {
                     // When both names are present, the Content-Type name wins. The
                     // Content-Disposition file name is used only when the Content-Type name is
