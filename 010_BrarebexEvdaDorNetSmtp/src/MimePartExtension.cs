@@ -151,9 +151,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
         /// <returns><see langword="true" /> if a clone was found.</returns>
         public static bool TryFindClone(this MimePart mimePart, MimePart other, out ParentChildMimePart clone, Func<MimePart, MimePart> childModifier = null)
         {
-            // Other is searched, not mimePart itself, and the first part with the same Id wins.
+            // The descendants of mimePart are searched, not mimePart itself, and the first part with the same Id wins.
             // Parts are matched by Id, so a clone is found even though it is a different instance.
-            clone = other.GetAllMimePartsWithParents(childModifier).FirstOrDefault(m => m.Child.Id == mimePart.Id);
+            clone = mimePart.GetAllMimePartsWithParents(childModifier).FirstOrDefault(m => m.Child.Id == other.Id);
 
             return clone != null;
         }
