@@ -93,7 +93,17 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
             // The content is encrypted after its headers were extracted, so those outer headers
             // are not part of the ciphertext.
-            var encrypted = await EncryptContentUsingPgpAsync(encryptionService, settings, content, algorithm);
+            MimePart encrypted;
+            try
+            {
+                encrypted = await EncryptContentUsingPgpAsync(encryptionService, settings, content, algorithm);
+            }
+            catch
+            {
+                // Return removed headers in case of error.
+                content.Headers.Import(headers, ContentTypeAndDispositionImportBehavior.KeepExisting);
+                throw;
+            }
 
             var controlInformation = TextMimePart.CreateFromString("Version: 1\r\n",
                 Encoding.ASCII,
