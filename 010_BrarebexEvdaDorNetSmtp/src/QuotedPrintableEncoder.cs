@@ -151,26 +151,17 @@ namespace Brarebex.EvdaDor.Net.Smtp
 		{
 			bool hasLineWrapBeenInserted;
 			currentLineLength = AppendEncodingStart(output, currentLineLength, out hasLineWrapBeenInserted);
+			char pendingHighSurrogate = '\0';
 
 			foreach (char singleChar in value)
 			{
 				switch (singleChar)
 				{
-					// A space right after a fold is dropped, because the fold already starts with
-					// a space.
+					// A space is always written as '_', also right after a fold, because the
+					// whitespace of the fold itself is ignored when decoding.
 					case ' ':
-						// Whitespace after encoding start must be collapsed
-						if (hasLineWrapBeenInserted)
-						{
-							// Remove the flag
-							hasLineWrapBeenInserted = false;
-						}
-						else
-						{
-							currentLineLength = EnsureLineLengthConformity(output, 1, currentLineLength, out hasLineWrapBeenInserted);
-							output.Append('_');
-						}
-
+						currentLineLength = EnsureLineLengthConformity(output, 1, currentLineLength, out hasLineWrapBeenInserted);
+						output.Append('_');
 						break;
 					case '=':
 						currentLineLength = EnsureLineLengthConformity(output, 3, currentLineLength, out hasLineWrapBeenInserted);
@@ -181,14 +172,22 @@ namespace Brarebex.EvdaDor.Net.Smtp
 						output.Append("=2C");
 						break;
 					default:
-						if (singleChar > ' ' && singleChar < 127)
+						if (singleChar > ' ' && singleChar < 127 && singleChar != '?' && singleChar != '_')
 						{
 							currentLineLength = EnsureLineLengthConformity(output, 1, currentLineLength, out hasLineWrapBeenInserted);
 							output.Append(singleChar);
 						}
 						else
 						{
-							byte[] encodedBytes = System.Text.Encoding.UTF8.GetBytes(new[] { singleChar });
+							if (char.IsHighSurrogate(singleChar))
+							{
+								pendingHighSurrogate = singleChar;
+								break;
+							}
+
+							char[] sequence = pendingHighSurrogate != '\0' && char.IsLowSurrogate(singleChar) ? new[] { pendingHighSurrogate, singleChar } : new[] { singleChar };
+							pendingHighSurrogate = '\0';
+							byte[] encodedBytes = System.Text.Encoding.UTF8.GetBytes(sequence);
 							// The whole multi-byte sequence is reserved at once so that no fold
 							// splits a character. For example, 'é' is 2 bytes and needs 6 columns.
 							currentLineLength = EnsureLineLengthConformity(output, encodedBytes.Length * 3, currentLineLength, out hasLineWrapBeenInserted);

@@ -45,6 +45,18 @@ namespace Security.Tests.Mime
             }
         }
 
+        [Fact]
+        public void ChangedSubjectWithEncodedWords_IsReadBackAsSet()
+        {
+            string subject = "Grüße? Ja_nein \U0001F600 " + string.Join(" ", Enumerable.Repeat("Grüße", 20));
+            using (var mail = Parse(MixedWithAttachment))
+            {
+                mail.Subject = subject;
+
+                Assert.Equal(subject, Parse(Encoding.UTF8.GetString(Serialize(mail))).Subject);
+            }
+        }
+
         public static TheoryData<byte[]> EightBitMails => new TheoryData<byte[]>
         {
             Encoding.UTF8.GetBytes(EightBit),
