@@ -18,7 +18,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 				case SMimeType.MultipartEncrypted:
 					return ".p7m";
 				case SMimeType.SignedData:
-					return ".p7c";
+					return ".p7m";
 				case SMimeType.CompressedData:
 					return ".p7z";
 				default:
