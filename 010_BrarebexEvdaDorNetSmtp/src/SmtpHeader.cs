@@ -180,8 +180,8 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
 		private static IEnumerable<string> SerializeAsciiHeaderValue(string value, int currentLineLength, StringBuilder sb, bool allowWrapLines)
 		{
-			value = value.Replace("\r\n", " \r\n");
-			// CRLF sequences inside the value are kept, each with a space put in front of it, so a
+			value = value.Replace("\r\n", "\r\n ");
+			// CRLF sequences inside the value are kept, each with a space put after it, so a
 			// break there becomes a fold point and the following line starts with whitespace.
 			string remaining = value;
 			// When the name prefix already fills the line, the first chunk gets zero width. The
