@@ -17,11 +17,11 @@ namespace Brarebex.EvdaDor.Net.Smtp
 	{
 		/// <summary>
 		/// One match per parameter: optional keyword, optional RFC 2231 "*", "*n" or "*n*" marker,
-		/// then a quoted or bare value up to ';', whitespace or end. The index group takes only one
-		/// digit.
+		/// then a quoted or bare value up to ';', whitespace or end. The index group takes one or
+		/// more digits.
 		/// </summary>
 		private static readonly Regex _StructuredHeaderFieldRegex = new Regex(
-			"(?:(?<keyword>[a-zA-Z0-9][a-zA-Z0-9\\-]*?)\\s*(?<extended>\\*(?<extendedIndex>\\d)?\\*?)?=\\s*)?" + @"(?:""(?<value>(?:""|(\\""|[^""]))*?)(?:""|$)" + @"|(?<value>[\x21\x23-\x3a\x3c-\x7e\s]*))" + "(?:\\\"?)\\s*(?:;\\s*|\\s+|$)",
+			"(?:(?<keyword>[a-zA-Z0-9][a-zA-Z0-9\\-]*?)\\s*(?<extended>\\*(?<extendedIndex>\\d+)?\\*?)?=\\s*)?" + @"(?:""(?<value>(?:""|(\\""|[^""]))*?)(?:""|$)" + @"|(?<value>[\x21\x23-\x3a\x3c-\x7e\s]*))" + "(?:\\\"?)\\s*(?:;\\s*|\\s+|$)",
 			RegexOptions.Compiled | RegexOptions.ExplicitCapture | RegexOptions.CultureInvariant
 		);
 
