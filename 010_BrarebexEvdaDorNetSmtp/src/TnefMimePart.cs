@@ -229,9 +229,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
         /// </param>
         protected override void Dispose(bool disposing)
         {
-            // base.Dispose is not called here, so only the decoded container is released by this
-            // override.
+            // The decoded container is released here; the base class releases its own resources.
             _MultipartMimePart?.Dispose();
+            base.Dispose(disposing);
         }
 
         /// <summary>
