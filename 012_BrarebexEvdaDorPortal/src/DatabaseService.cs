@@ -70,8 +70,8 @@ namespace Brarebex.EvdaDor.Portal
                     case DatabaseAuthenticationType.WindowsSecurity:
                     {
                         builder.IntegratedSecurity = true;
-                        builder.Password = null;
-                        builder.UserID = null;
+                        builder.Remove("Password");
+                        builder.Remove("User ID");
                         break;
                     }
                 }
