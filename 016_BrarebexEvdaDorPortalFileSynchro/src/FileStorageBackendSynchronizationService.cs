@@ -414,7 +414,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 
 				case JobState.Error:
 				{
-					_Trace.Verbose("An error occured while transferring the file {0}. Error {1} - {2}", job.Error.File.RemoteName, job.Error.ErrorCode, job.Error.Description);
+					_Trace.Verbose("An error occured while transferring the file {0}. Error {1} - {2}", job.Error.File?.RemoteName, job.Error.ErrorCode, job.Error.Description);
 					tcs.TrySetException(job.Error?.ErrorCode == BitsHttpNotFound ? (Exception)new RemoteFileNotFoundException(new Uri(job.Error.File.RemoteName)) : new BitsException(job, job.Error));
 					job.Cancel();
 					break;
@@ -431,7 +431,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 						{
 							_Trace.Verbose(
 								"A transient error occured while transferring the file {0}. Error {1} - {2}\nThe BITS service will retry the file at a later time.",
-								job.Error.File.RemoteName,
+								job.Error.File?.RemoteName,
 								job.Error.ErrorCode,
 								job.Error.Description);
 							job.Cancel();
@@ -441,7 +441,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 						_Trace.Information(
 							Event.DatabaseSyncWarnings,
 							"A transient error occured while transferring the file {0}. Error {1} - {2}\nThe BITS service will retry the file at a later time. No action on your part is required at this time.",
-							job.Error.File.RemoteName,
+							job.Error.File?.RemoteName,
 							job.Error.ErrorCode,
 							job.Error.Description);
 					}
@@ -479,7 +479,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 							_Trace.Verbose(
 								"An error occured while transferring the file {0} It is not in the expected 'Transferring' state. Actual state is {1}."
 								+ "Error: {2} - {3}. Context error: {4} - {5}.",
-								job.Error?.File.RemoteName,
+								job.Error?.File?.RemoteName,
 								job.State,
 								job.Error?.ErrorCode,
 								job.Error?.Description,
@@ -508,16 +508,16 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 				tcs.TrySetCanceled();
 			}
 
-			if (job.State == JobState.TransientError)
+			if (job.State == JobState.TransientError || job.State == JobState.Error)
 			{
 				_Trace.Verbose(
 					"An error occured while transferring the file {0}. file. Error: {1} - {2}.  Context error: {3} - {4}",
-					job.Error.File.RemoteName,
+					job.Error.File?.RemoteName,
 					job.Error.ErrorCode,
 					job.Error.Description,
 					job.Error.ErrorContext,
 					job.Error.ContextDescription);
-				tcs.TrySetException(new BitsException(job, null));
+				tcs.TrySetException(new BitsException(job, job.Error));
 			}
 		}
 
