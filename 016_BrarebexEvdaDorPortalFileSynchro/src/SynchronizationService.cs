@@ -35,6 +35,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
         private FileSystemWatcher _Watcher;
         private IAntiVirusScanService _AntiVirusService;
         private FileSynchronizationStorageService _StorageService;
+        private readonly object _RestartLock = new object();
 
         /// <summary>
         /// A new EventLog object is returned on every access.
@@ -239,6 +240,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
         private void HandleConfigurationChange(FileSystemEventArgs eventArgs, string configurationFileName)
         {
             // One save can raise several events, and each of them triggers a full restart.
+            lock (_RestartLock)
             if (eventArgs.ChangeType == WatcherChangeTypes.Created ||
                 eventArgs.ChangeType == WatcherChangeTypes.Changed ||
                 (
