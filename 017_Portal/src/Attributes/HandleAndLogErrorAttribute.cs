@@ -27,8 +27,11 @@ namespace Portal.Attributes
                 controller,
                 action,
                 filterContext.Exception.Message);
-            // Marks the exception handled, so it doesn't propagate further up the pipeline.
-            filterContext.ExceptionHandled = true;
+            // Marks the exception handled when a result was set, so it doesn't propagate further up the pipeline.
+            if (!(filterContext.Result is EmptyResult))
+            {
+                filterContext.ExceptionHandled = true;
+            }
         }
     }
 }

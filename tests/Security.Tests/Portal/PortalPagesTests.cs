@@ -50,7 +50,9 @@ namespace Security.Tests.Portal
         {
             public override IPrincipal User { get; set; } = new GenericPrincipal(new GenericIdentity(string.Empty), new string[0]);
 
-            public override bool IsCustomErrorEnabled => true;
+            public bool CustomErrors = true;
+
+            public override bool IsCustomErrorEnabled => CustomErrors;
 
             public override HttpResponseBase Response { get; } = new HttpResponseWrapper(new HttpResponse(TextWriter.Null));
         }
@@ -147,6 +149,11 @@ namespace Security.Tests.Portal
             Assert.Equal("Error", Assert.IsType<ViewResult>(context.Result).ViewName);
             Assert.Equal(500, context.HttpContext.Response.StatusCode);
             Assert.Contains("An unexpected error occured in the controller Home, action Index: The database is gone.", log.ToString());
+
+            // With custom errors off no view is set, so the error is left to the server to answer.
+            context = new ExceptionContext(new ControllerContext(new Context { CustomErrors = false }, context.RouteData, controller), context.Exception);
+            new HandleAndLogErrorAttribute { View = "Error" }.OnException(context);
+            Assert.False(context.ExceptionHandled);
         }
 
         [Fact]
