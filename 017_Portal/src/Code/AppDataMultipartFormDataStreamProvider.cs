@@ -268,7 +268,7 @@ namespace Portal.Code
 
             if (ContentFilterSet != null && ContentFilterSet.MaxMailSize != null)
             {
-                return new SizeLimitedStream(stream, ContentFilterSet.MaxMailSize.Value);
+                return new SizeLimitedStream(stream, ContentFilterSet.MaxMailSize.Value - readSideOfStream.Length);
             }
 
             return stream;
