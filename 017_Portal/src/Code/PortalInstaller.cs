@@ -105,6 +105,7 @@ namespace Portal.Code
         public override void Commit(IDictionary savedState)
         {
             // The pool is restarted only on commit; Rollback also restarts it.
+            base.Commit(savedState);
             ChangeIisApplicationPoolState(ObjectState.Started);
         }
 
