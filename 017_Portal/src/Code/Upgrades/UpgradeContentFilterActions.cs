@@ -87,6 +87,7 @@ namespace Portal.Code.Upgrades
                     }
 
                     var converted = Convert(actionForTrustedMails);
+                    EnsureUniqueName(contentFilterActionsNode, converted);
 
                     // Actions are deduplicated by their generated name, so entries with identical
                     // settings share one action.
@@ -120,6 +121,7 @@ namespace Portal.Code.Upgrades
                     }
 
                     converted = Convert(actionForUnTrustedMails);
+                    EnsureUniqueName(contentFilterActionsNode, converted);
                     if (!ExistsAction(contentFilterActionsNode, converted))
                     {
                         contentFilterActionsNode.Add(converted);
@@ -320,6 +322,30 @@ namespace Portal.Code.Upgrades
             }
 
             return false;
+        }
+
+        private static void EnsureUniqueName(XElement parent, XElement action)
+        {
+            var baseName = action.Attribute("name")?.Value;
+            for (var i = 2; ; i++)
+            {
+                var name = action.Attribute("name")?.Value;
+                var existing = parent.Descendants("smtpAction").FirstOrDefault(a => a.Attribute("name")?.Value == name);
+                if (existing == null || SameSettings(existing, action))
+                {
+                    return;
+                }
+
+                action.SetAttributeValue("name", baseName + " (" + i + ")");
+            }
+        }
+
+        private static bool SameSettings(XElement first, XElement second)
+        {
+            var firstAttributes = first.Attributes().Where(a => a.Name != "name").ToList();
+            var secondCount = second.Attributes().Count(a => a.Name != "name");
+            return firstAttributes.Count == secondCount
+                && firstAttributes.All(a => second.Attribute(a.Name)?.Value == a.Value);
         }
     }
 }
