@@ -38,6 +38,9 @@ namespace Security.Tests.Portal
             "<brarebex.evdador.licensing key=\"x\" />" +
             "<brarebex.evdador.contentfilter><actions><smtpContentFilterActions /></actions><contentFilters><set name=\"Default\"><filterEntries>" +
             "<filter index=\"0\" action=\"UploadToWebPortal\" ignoreOnTrustedMails=\"true\" />" +
+            "<filter index=\"1\" action=\"Reject\" ignoreOnTrustedMails=\"false\" />" +
+            "<filter index=\"2\"><actionForUntrustedMails action=\"Allow\" keepAttachmentOnWebPortal=\"true\" requireAdministrativeApproval=\"true\" autoApprovalThreshold=\"1.00:00:00\" /></filter>" +
+            "<filter index=\"3\"><actionForUntrustedMails action=\"Allow\" keepAttachmentOnWebPortal=\"true\" requireAdministrativeApproval=\"true\" autoApprovalThreshold=\"2.00:00:00\" /></filter>" +
             "</filterEntries></set></contentFilters></brarebex.evdador.contentfilter>" +
             "</configuration>";
 
@@ -56,6 +59,12 @@ namespace Security.Tests.Portal
             Assert.Null(filter.Attribute("ignoreOnTrustedMails"));
             Assert.Equal("DecideByActionForUntrustedMails", filter.Attribute("actionOnWebPortalMailsFallback")?.Value);
             Assert.NotEmpty(upgraded.Root.Descendants("smtpAction"));
+
+            // "false" filters trusted mails with the entry's own action; actions that differ only in their threshold stay apart.
+            var entries = upgraded.XPathSelectElements("//contentFilters/set/filterEntries/filter").ToList();
+            var actions = upgraded.Root.Descendants("smtpAction").ToDictionary(a => a.Attribute("name").Value);
+            Assert.Equal("Reject", actions[entries[1].Attribute("actionNameForTrustedMails").Value].Attribute("actionType").Value);
+            Assert.Equal(new[] { "1.00:00:00", "2.00:00:00" }, entries.Skip(2).Take(2).Select(e => actions[e.Attribute("actionNameForUntrustedMails").Value].Attribute("autoApprovalThreshold").Value));
         }
 
         [Fact]

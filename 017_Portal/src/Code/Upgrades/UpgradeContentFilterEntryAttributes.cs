@@ -32,7 +32,7 @@ namespace Portal.Code.Upgrades
             foreach (var entry in configurationDocument.Root.XPathSelectElements(
                 "//contentFilters/set/filterEntries/filter"))
             {
-                // Order matters here. ignoreOnTrustedMails sets Allow first. A later
+                // Order matters here. ignoreOnTrustedMails sets the trusted action first. A later
                 // actionOnTrustedMails attribute on the same entry then overwrites it, because
                 // both write to the same element.
                 var ignoreOnTrustedMailsAttribute = entry.Attribute("ignoreOnTrustedMails");
@@ -50,7 +50,16 @@ namespace Portal.Code.Upgrades
                         entry.Add(actionForTrustedMailsNode);
                     }
 
-                    actionForTrustedMailsNode.SetAttributeValue("action", SmtpContentFilterActionType.Allow);
+                    // With "false" the entry filters trusted mails as well, with its own action.
+                    var actionAttributeForTrustedMails = entry.Attribute("action");
+                    if (bool.TryParse(ignoreOnTrustedMailsAttribute.Value, out bool ignoreOnTrustedMails) && !ignoreOnTrustedMails && actionAttributeForTrustedMails != null)
+                    {
+                        UpgradeAction(actionAttributeForTrustedMails.Value, actionForTrustedMailsNode);
+                    }
+                    else
+                    {
+                        actionForTrustedMailsNode.SetAttributeValue("action", SmtpContentFilterActionType.Allow);
+                    }
                 }
 
                 var actionAttribute = entry.Attribute("action");
