@@ -44,9 +44,13 @@ namespace Portal.Code
                     var result = await base.ReplicatePendingEntriesToDatabaseAsync(linkedCancellationToken.Token);
                     completionSource.TrySetResult(result);
                 }
-                catch (TaskCanceledException)
+                catch (OperationCanceledException)
                 {
                     completionSource.TrySetResult(false);
+                }
+                catch (Exception ex)
+                {
+                    completionSource.TrySetException(ex);
                 }
             });
 
