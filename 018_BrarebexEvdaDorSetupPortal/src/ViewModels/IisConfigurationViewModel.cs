@@ -172,10 +172,9 @@ namespace Brarebex.EvdaDor.Setup.Portal.ViewModels
             // name; this keeps the choice when a site was renamed or its id changed.
             if (selectedIisWebSiteName.IsNotNullOrWhiteSpace())
             {
-                // If neither id nor name matches, this still wraps a null site in a new view
-                // model, so SelectedIisWebSite is not null and the fallback below is skipped.
+                // If neither id nor name matches, the selection stays null and the fallback
+                // below applies.
                 SelectedIisWebSite =
-                    new IisWebSiteViewModel(
                         Model.AvailableWebSites.Where(
                             w =>
                                 selectedIisWebSiteId.HasValue && w.Id == selectedIisWebSiteId.GetValueOrDefault())
@@ -185,7 +184,9 @@ namespace Brarebex.EvdaDor.Setup.Portal.ViewModels
                                         w.Name.Equals(
                                             selectedIisWebSiteName,
                                             StringComparison.OrdinalIgnoreCase)))
-                            .FirstOrDefault());
+                            .NotNull()
+                            .Select(s => new IisWebSiteViewModel(s))
+                            .FirstOrDefault();
             }
 
             if (SelectedIisWebSite == null)
