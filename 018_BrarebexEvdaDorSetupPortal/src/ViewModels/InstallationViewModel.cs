@@ -342,6 +342,13 @@ namespace Brarebex.EvdaDor.Setup.Portal.ViewModels
 						_Model.InvokeShutdown();
 					});
 				}
+				else
+				{
+					_Model.InvokeOnDispatcher(() =>
+					{
+						Plan(_Model.Command.Action);
+					});
+				}
 			}
 			else
 			{
