@@ -145,70 +145,70 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 		/// </summary>
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			int num = 0;
-			int num1 = 0;
+			int runLength = 0;
+			int position = 0;
 			// A CR that ended the previous block is resolved against the first byte of this block
 			// before anything else is written.
 			if (this._lastBlockEndedWithPossibleCrlf)
 			{
-				num1 = this.HandleCrlf(buffer, offset, 0);
+				position = this.HandleCrlf(buffer, offset, 0);
 			}
-			while (num1 < count)
+			while (position < count)
 			{
 				if (!this._lastBlockEndedWithWhiteSpace)
 				{
-					while (num1 + num < count && !RelaxedCanonicalizationDkimStream.IsWhiteSpace(buffer, offset + num1 + num))
+					while (position + runLength < count && !RelaxedCanonicalizationDkimStream.IsWhiteSpace(buffer, offset + position + runLength))
 					{
-						num++;
+						runLength++;
 					}
-					if (num > 0)
+					if (runLength > 0)
 					{
-						if (num >= 2)
+						if (runLength >= 2)
 						{
-							this._crLfAtEnd = buffer[offset + num1 + num - 2] == 13 && buffer[offset + num1 + num - 1] == 10;
+							this._crLfAtEnd = buffer[offset + position + runLength - 2] == 13 && buffer[offset + position + runLength - 1] == 10;
 						}
-						base.Write(buffer, offset + num1, num);
-						num1 = num1 + num;
-						num = 0;
+						base.Write(buffer, offset + position, runLength);
+						position = position + runLength;
+						runLength = 0;
 					}
-					if (num1 >= count)
+					if (position >= count)
 					{
 						break;
 					}
 				}
-				while (num1 + num < count && RelaxedCanonicalizationDkimStream.IsWhiteSpace(buffer, offset + num1 + num))
+				while (position + runLength < count && RelaxedCanonicalizationDkimStream.IsWhiteSpace(buffer, offset + position + runLength))
 				{
-					num++;
+					runLength++;
 				}
 				// A run still open at the end of the block is carried over, and nothing is written
 				// for it yet.
-				if (num1 + num >= count)
+				if (position + runLength >= count)
 				{
 					this._lastBlockEndedWithWhiteSpace = true;
 					break;
 				}
 				else
 				{
-					num1 = num1 + num;
-					num = 0;
+					position = position + runLength;
+					runLength = 0;
 					// Whitespace followed by CR is dropped. Any other following byte turns the
 					// whole run into a single space.
-					if (buffer[offset + num1] != 13)
+					if (buffer[offset + position] != 13)
 					{
 						base.Write(new byte[] { 32 }, 0, 1);
 					}
 					else
 					{
-						num1++;
+						position++;
 						// A CR that is the last byte cannot be paired with an LF until the next
 						// Write or Close.
-						if (num1 >= count)
+						if (position >= count)
 						{
 							this._lastBlockEndedWithPossibleCrlf = true;
 						}
 						else
 						{
-							num1 = this.HandleCrlf(buffer, offset, num1);
+							position = this.HandleCrlf(buffer, offset, position);
 						}
 					}
 					this._lastBlockEndedWithWhiteSpace = false;
