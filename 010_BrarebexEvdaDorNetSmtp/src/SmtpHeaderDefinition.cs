@@ -1,34 +1,32 @@
-using System;
-using JetBrains.Annotations;
+using System.Collections.Concurrent;
 
 namespace Brarebex.EvdaDor.Net.Smtp
 {
 	/// <summary>
-	/// Typed definition that turns a raw header value into a T through the factory given at
-	/// construction.
+	/// Represents an <see cref="SmtpHeaderDefinition"/>, which describes how an SMTP header should be treated.
 	/// </summary>
-	public class SmtpHeaderDefinition<T> : SmtpHeaderDefinition, ISmtpHeaderDefinition<T>
-		where T : SmtpHeader
+	public abstract class SmtpHeaderDefinition
 	{
-		private readonly Func<string, string, T> _Factory;
+		/// <summary>
+		/// Gets the name of the header this definition describes.
+		/// </summary>
+		public string Name { get; private set; }
 
-		public SmtpHeaderDefinition(string name, [NotNull] Func<string, string, T> factory)
-			: base(name)
+		/// <summary>
+		/// Initializes a new instance of the <see cref="SmtpHeaderDefinition"/> class.
+		/// </summary>
+		/// <param name="name">The name of the header.</param>
+		protected SmtpHeaderDefinition(string name)
 		{
-			if (factory == null)
-				throw new ArgumentNullException("factory");
-			_Factory = factory;
+			// The name is also the registry key in SmtpHeader, where it is matched without regard
+			// to case.
+			Name = name;
 		}
-
-		protected internal override SmtpHeader ParseValue(string value)
-		{
-			return _Factory(Name, value);
-		}
-
-		public T Parse(string value)
-		{
-			// The cast holds as long as the factory returns T, which its signature enforces.
-			return (T) ParseValue(value);
-		}
+		/// <summary>
+		/// Parses a value and returns the corresponding <see cref="SmtpHeader"/>.
+		/// </summary>
+		/// <param name="value">The header value.</param>
+		/// <returns></returns>
+		protected internal abstract SmtpHeader ParseValue(string value);
 	}
 }
