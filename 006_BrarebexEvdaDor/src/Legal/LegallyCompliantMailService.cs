@@ -101,15 +101,15 @@ namespace Brarebex.EvdaDor.Legal
 		{
 			// Only the first artifact of the batch is applied, and only its Id is returned.
 			var artifact = artifacts.Artefacts.First();
-			var domains = ((DeMailDomainsReplicationArtifact)artifact.Artifact).Domains.Execute();
+			var domains = artifact.Artifact.Domains.Execute();
 
 			_ConfigurationLock.Write(() =>
 				{
 					// An unchanged list ends here, so it is neither saved nor forwarded again.
 					if (!_AllowedDeMailDomainsForConfirmationOfRetrieve.SetEquals(domains))
 					{
-						_AllowedDeMailDomainsForConfirmationOfRetrieve = new HashSet<string>(((DeMailDomainsReplicationArtifact)artifact.Artifact).Domains, StringComparer.OrdinalIgnoreCase);
-						UpdateConfiguration(((DeMailDomainsReplicationArtifact)artifact.Artifact).Domains, _Configuration.DomainsAllowedForConfirmationOfRetrieve);
+						_AllowedDeMailDomainsForConfirmationOfRetrieve = new HashSet<string>(artifact.Artifact.Domains, StringComparer.OrdinalIgnoreCase);
+						UpdateConfiguration(artifact.Artifact.Domains, _Configuration.DomainsAllowedForConfirmationOfRetrieve);
 
 						if (ServiceManagement.CurrentRole == EvdaDorRoles.Gateway)
 						{
@@ -186,7 +186,7 @@ namespace Brarebex.EvdaDor.Legal
 		private IEnumerable<Guid> ProcessDeMailDomainsUpdate(ReplicationData<AvailableDeMailDomainsReplicationArtifact> artifacts)
 		{
 			var artifact = artifacts.Artefacts.First();
-			var domains = ((DeMailDomainsReplicationArtifact)artifact.Artifact).Domains.Execute();
+			var domains = artifact.Artifact.Domains.Execute();
 
 			var hasUpdate = RegisterDeMailDomains(domains, false);
 			if (hasUpdate && ServiceManagement.CurrentRole == EvdaDorRoles.Gateway)

@@ -547,7 +547,7 @@ namespace Brarebex.EvdaDor.Security
                     NotBefore = element.NotBefore,
                     Thumbprint = element.Thumbprint,
                     ValidationResult = element.ChainStatus,
-                    RevocationCheckUrls = downloadResults.ToDictionary(e => (Uri)e.url, r => r.Task.Result)
+                    RevocationCheckUrls = downloadResults.ToDictionary(e => e.url, r => r.Task.Result)
                 });
             }
 
@@ -1135,7 +1135,7 @@ namespace Brarebex.EvdaDor.Security
             // store persist it when it adds the certificate.
             foreach (var storeWithAddedCerts in materializedIds.Select(entry => new { entry, certificate = new X509Certificate2(entry.Artifact.SerializedCertificate, (string)null, 
                                                                                        X509KeyStorageFlags.Exportable | X509KeyStorageFlags.EphemeralKeySet) })
-                       .GroupBy(a => new { StoreId = ((CertificateReplicationArtifact)a.entry.Artifact).StoreId, a.entry.Artifact.StoreLocation }, a => a.certificate)
+                       .GroupBy(a => new { StoreId = a.entry.Artifact.StoreId, a.entry.Artifact.StoreLocation }, a => a.certificate)
                        .SelectMany(certificateGroup => GetStoreLocations(certificateGroup.Key.StoreLocation), (certificateGroup, storeLocation) => new { certificateGroup, storeLocation })
                        .Select(a => new { a.certificateGroup, a.storeLocation, store = GetTargetStore(a.certificateGroup.Key.StoreId, a.storeLocation) })
                        .Select(storeWithCertificates => new { storeWithCertificates.store, certsToProcess = storeWithCertificates.certificateGroup
@@ -1182,7 +1182,7 @@ namespace Brarebex.EvdaDor.Security
             // Like certificate updates, this adds each store's keys in one call, and the second
             // argument to Add is true only on the Gateway role.
             materializedIds.Select(entry => new {entry, key = new PgpKey(entry.Artifact.SerializedPublicKey, entry.Artifact.SerializedPrivateKey)})
-                .GroupBy(a => ((CertificateReplicationArtifact) a.entry.Artifact).StoreId, a => a.key)
+                .GroupBy(a => a.entry.Artifact.StoreId, a => a.key)
                 .Select(certificateGroup => new {certificateGroup, store = GetTargetStore(certificateGroup.Key, CertificateStoreLocation.LocalMachine)})
                 .Select(a => new {a, addedKeys = a.store.Add(a.certificateGroup, ServiceManagement.CurrentRole == EvdaDorRoles.Gateway).Execute()})
                 .Where(a => a.addedKeys.Any())
@@ -1206,10 +1206,10 @@ namespace Brarebex.EvdaDor.Security
             var materializedIds = data.Artefacts.Execute();
 
             var pgpKeys = (from id in materializedIds
-                           group id.Artifact by ((CertificateReplicationArtifact) id.Artifact).StoreId
+                           group id.Artifact by id.Artifact.StoreId
                             into groupedArtefact
                             from artefact in groupedArtefact
-                            let key = new PgpKey(((SetPgpKeyReplicationArtifact)artefact).SerializedPublicKey, ((SetPgpKeyReplicationArtifact)artefact).SerializedPrivateKey)
+                            let key = new PgpKey(artefact.SerializedPublicKey, artefact.SerializedPrivateKey)
                             let addresses = key.KeyInfo.AllIdentities
                             let store = GetTargetStore(groupedArtefact.Key, CertificateStoreLocation.LocalMachine)
                             select store.UpdatePgpKey(key.KeyInfo.Footprint, addresses)

@@ -342,10 +342,10 @@ namespace Brarebex.EvdaDor.Data.Installer
                 case DatabaseAuthenticationType.SqlServer:
                     {
                         // The credentials are those of the DatabaseAuthentication itself.
-                        connectionStringBuilder.UserID = ((Authentication)databaseAuthentication).Username;
-                        connectionStringBuilder.Password = ((Authentication)databaseAuthentication).Password;
+                        connectionStringBuilder.UserID = databaseAuthentication.Username;
+                        connectionStringBuilder.Password = databaseAuthentication.Password;
 
-                        Trace.WriteLine($"Using credential {((Authentication)databaseAuthentication).Username}/*********** to connect to database server {serverName}");
+                        Trace.WriteLine($"Using credential {databaseAuthentication.Username}/*********** to connect to database server {serverName}");
 
                         return GetOpenDatabaseConnection(connectionStringBuilder);
                     }
