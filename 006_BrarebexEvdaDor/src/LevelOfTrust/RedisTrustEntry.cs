@@ -103,9 +103,9 @@ namespace Brarebex.EvdaDor.LevelOfTrust
             }
         }
 
-        private static Task<HashEntry[]> GetAllValuesFromRedis(IDatabaseAsync db, long e)
+        private static Task<HashEntry[]> GetAllValuesFromRedis(IDatabaseAsync db, long hash)
         {
-            return RetryAsync(() => db.HashGetAllAsync(GetRedisKey(e)));
+            return RetryAsync(() => db.HashGetAllAsync(GetRedisKey(hash)));
         }
 
         public static Task<ITrustEntry<long>> GetAsync(long hash, IRedisService connection)

@@ -580,9 +580,9 @@ namespace Brarebex.EvdaDor.Security
             try
             {
                 HttpResponseMessage response;
-                using (CancellationTokenSource canellcationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(30)))
+                using (CancellationTokenSource cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(30)))
                 {
-                    response = await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, url), canellcationTokenSource.Token);
+                    response = await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, url), cancellationTokenSource.Token);
                 }
 
                 return $"{(int)response.StatusCode} - {response.ReasonPhrase}";

@@ -26,16 +26,16 @@ namespace Brarebex.EvdaDor.Security
 			return certificates.Where(c => FilterCertificate(filter, c, trace)).Select(e => e.Certificate);
 		}
 
-		protected static bool FilterCertificate([NotNull]X509CertificateFilter filter, [NotNull]IX509CertificateInfo c,
+		protected static bool FilterCertificate([NotNull]X509CertificateFilter filter, [NotNull]IX509CertificateInfo certificate,
 		                                        [NotNull]Trace trace)
 		{
-			trace.Verbose("Processing certificate {0} (Thumbprint {1})", c.Subject, c.Thumbprint);
+			trace.Verbose("Processing certificate {0} (Thumbprint {1})", certificate.Subject, certificate.Thumbprint);
 
 			// Subject Pattern
 			if (filter.SubjectDistinguishedName.IsNotNullOrEmpty())
 			{
 				// When a subject pattern is set, the subject must match it.
-				if (!c.Subject.MatchesWildcardPattern(filter.SubjectDistinguishedName))
+				if (!certificate.Subject.MatchesWildcardPattern(filter.SubjectDistinguishedName))
 				{
 					return false;
 				}
@@ -43,7 +43,7 @@ namespace Brarebex.EvdaDor.Security
 				// In addition, if the certificate has alternative names, at least one of them must
 				// match the same pattern. A certificate with no alternative names passes on its
 				// subject alone.
-				IReadOnlyCollection<ISubjectAlternativeName> alternativeNames = c.AlternativeNames.MaterializeIfRequired();
+				IReadOnlyCollection<ISubjectAlternativeName> alternativeNames = certificate.AlternativeNames.MaterializeIfRequired();
 				if (alternativeNames.Any() && alternativeNames.All(e => !e.Value.MatchesWildcardPattern(filter.SubjectDistinguishedName)))
 				{
 					return false;
@@ -52,19 +52,19 @@ namespace Brarebex.EvdaDor.Security
 
 			// Key Usages
 			if (filter.RequiredKeyUsages != X509KeyUsageFlags.None &&
-				(c.KeyUsage & filter.RequiredKeyUsages) == X509KeyUsageFlags.None)
+				(certificate.KeyUsage & filter.RequiredKeyUsages) == X509KeyUsageFlags.None)
 			{
 				return false;
 			}
 
 			// Private Keys
-			if (filter.IsPrivateKeyRequired && !c.HasPrivateKey)
+			if (filter.IsPrivateKeyRequired && !certificate.HasPrivateKey)
 			{
 				return false;
 			}
 
 			// Thumbprint
-			if (filter.Thumbprint.IsNotNullOrEmpty() && !c.Thumbprint.MatchesWildcardPattern(filter.Thumbprint))
+			if (filter.Thumbprint.IsNotNullOrEmpty() && !certificate.Thumbprint.MatchesWildcardPattern(filter.Thumbprint))
 			{
 				return false;
 			}
@@ -73,7 +73,7 @@ namespace Brarebex.EvdaDor.Security
 			// Certificate Purpose
 			if (filter.RequiredCertificatesPurposes.Any())
 			{
-				X509EnhancedKeyUsageExtension enhancedKeyUsage = c.EnhancedKeyUsage;
+				X509EnhancedKeyUsageExtension enhancedKeyUsage = certificate.EnhancedKeyUsage;
 				// A certificate without an enhanced key usage extension passes this check. One
 				// that has the extension must list every required purpose.
 				if (enhancedKeyUsage != null &&
@@ -85,32 +85,32 @@ namespace Brarebex.EvdaDor.Security
 
 			// Subject Key Identifier
 			if (filter.SubjectKeyIdentifier.IsNotNullOrEmpty() &&
-				!filter.SubjectKeyIdentifier.Equals(c.SubjectKeyIdentifier, StringComparison.OrdinalIgnoreCase))
+				!filter.SubjectKeyIdentifier.Equals(certificate.SubjectKeyIdentifier, StringComparison.OrdinalIgnoreCase))
 			{
 				return false;
 			}
 
 			// Serial Number
 			if (filter.SerialNumber.IsNotNullOrEmpty() &&
-				!filter.SerialNumber.Equals(c.SerialNumber, StringComparison.OrdinalIgnoreCase))
+				!filter.SerialNumber.Equals(certificate.SerialNumber, StringComparison.OrdinalIgnoreCase))
 			{
 				return false;
 			}
 
 			// Issuer Name
-			if (filter.IssuerName != null && !c.IssuerName.IsEqualTo(filter.IssuerName))
+			if (filter.IssuerName != null && !certificate.IssuerName.IsEqualTo(filter.IssuerName))
 			{
 				return false;
 			}
 
 			// Custom Filters
-			if (filter.CustomFilter != null && !filter.CustomFilter(c))
+			if (filter.CustomFilter != null && !filter.CustomFilter(certificate))
 			{
 				return false;
 			}
 
 			// Validity Checks
-			return filter.Validity.Matches(c);
+			return filter.Validity.Matches(certificate);
 		}
 	}
 }

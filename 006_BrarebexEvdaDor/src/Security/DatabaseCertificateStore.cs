@@ -583,16 +583,16 @@ namespace Brarebex.EvdaDor.Security
 		/// This logs the failure and returns null instead of throwing, so one bad certificate does
 		/// not stop the full replication.
 		/// </summary>
-		private SetCertificateReplicationArtifact CreateReplicationEntry(IX509CertificateInfo c)
+		private SetCertificateReplicationArtifact CreateReplicationEntry(IX509CertificateInfo certificate)
 		{
 			try
 			{
-				return new SetCertificateReplicationArtifact(c.Certificate, StoreId, CertificateStoreLocation.Database, default(bool?));
+				return new SetCertificateReplicationArtifact(certificate.Certificate, StoreId, CertificateStoreLocation.Database, default(bool?));
 
 			}
 			catch (Exception ex)
 			{
-				_Trace.ExceptionAsWarning(5001, ex, "The certificate with the subject {0} (Thumbprint {1}) cannot be replicated. Reason: {2}", c.Subject, c.Thumbprint, ex.Message);
+				_Trace.ExceptionAsWarning(5001, ex, "The certificate with the subject {0} (Thumbprint {1}) cannot be replicated. Reason: {2}", certificate.Subject, certificate.Thumbprint, ex.Message);
 				return null;
 			}
 		}

@@ -66,21 +66,21 @@ namespace Brarebex.EvdaDor.WebPortal
                 else
                 {
                     var salt = reader.ReadBuffer();
-                    var data2 = secureDataSession.DecryptAndAuthenticate(reader.ReadBuffer());
-                    using (var reader2 = new BinaryReader(new MemoryStream(data2)))
+                    var decryptedData = secureDataSession.DecryptAndAuthenticate(reader.ReadBuffer());
+                    using (var decryptedReader = new BinaryReader(new MemoryStream(decryptedData)))
                     {
-                        Recipient = EmailAddress.Parse(reader2.ReadString());
-                        OriginalUrl = new Uri(reader2.ReadString());
-                        IsEmbedded = reader2.ReadBoolean();
-                        IsLinkTrackingEnabled = reader2.ReadBoolean();
-                        IsEnabled = reader2.ReadBoolean();
+                        Recipient = EmailAddress.Parse(decryptedReader.ReadString());
+                        OriginalUrl = new Uri(decryptedReader.ReadString());
+                        IsEmbedded = decryptedReader.ReadBoolean();
+                        IsLinkTrackingEnabled = decryptedReader.ReadBoolean();
+                        IsEnabled = decryptedReader.ReadBoolean();
 
                         if (version > 2)
                         {
-                            TenantId = reader2.ReadInt32();
+                            TenantId = decryptedReader.ReadInt32();
                         }
 
-                        IsUrlTooLong = version > 3 && reader2.ReadBoolean();
+                        IsUrlTooLong = version > 3 && decryptedReader.ReadBoolean();
                     }
                 }
             }
@@ -129,11 +129,11 @@ namespace Brarebex.EvdaDor.WebPortal
 
             var baseUri = useExternalWebPortalUrl ? webPortalConfigurationService.ExternalServerUrl : webPortalConfigurationService.InternalServerUrl ?? webPortalConfigurationService.ExternalServerUrl;
 
-            var tmp = baseUri.AbsoluteUri;
-            if (!tmp.EndsWith("/", StringComparison.OrdinalIgnoreCase))
-                tmp += "/";
+            var baseUrl = baseUri.AbsoluteUri;
+            if (!baseUrl.EndsWith("/", StringComparison.OrdinalIgnoreCase))
+                baseUrl += "/";
 
-            return new Uri(tmp + "link?id=" + id);
+            return new Uri(baseUrl + "link?id=" + id);
         }
         private static readonly byte[] Salt = new byte[32];
 

@@ -301,34 +301,34 @@ namespace Brarebex.EvdaDor.Security.Cryptography
 				setting.Select(CreateUpdateReplicationArtefact));
 		}
 
-		protected PartnerSettingsUpdatedReplicationArtefact CreateUpdateReplicationArtefact(PartnerSetting s)
+		protected PartnerSettingsUpdatedReplicationArtefact CreateUpdateReplicationArtefact(PartnerSetting setting)
 		{
-			Trace.Verbose("Updating partner {0}@{1}", s.LocalPart, s.Domain);
+			Trace.Verbose("Updating partner {0}@{1}", setting.LocalPart, setting.Domain);
 			// The "*"/"*" global partner is sent as the empty address. The receiving side maps an
 			// empty address back to "*"/"*".
 			return new PartnerSettingsUpdatedReplicationArtefact(
-				s.Domain == "*" && s.LocalPart == "*"
+				setting.Domain == "*" && setting.LocalPart == "*"
 					? EmailAddress.Empty
-					: EmailAddress.Create(s.LocalPart, s.Domain, false),
-				s.PreferredTechnology,
+					: EmailAddress.Create(setting.LocalPart, setting.Domain, false),
+				setting.PreferredTechnology,
 				null,
-				s.SymmetricEncryptionPassword,
-				s.AreAlgorithmsPinned,
-				s.SignatureAlgorithm,
-				s.SignaturePaddingAlgorithm,
-				s.EncryptionAlgorithm,
-				s.EncryptionPaddingAlgorithm,
-				s.InboundContentFilterSet,
-				s.OutboundContentFilterSet,
+				setting.SymmetricEncryptionPassword,
+				setting.AreAlgorithmsPinned,
+				setting.SignatureAlgorithm,
+				setting.SignaturePaddingAlgorithm,
+				setting.EncryptionAlgorithm,
+				setting.EncryptionPaddingAlgorithm,
+				setting.InboundContentFilterSet,
+				setting.OutboundContentFilterSet,
 				new UrlProtectionSettings
 				{
-					TrustedEmails = s.UrlProtectionTrustedMails,
-					UntrustedEmails = s.UrlProtectionUntrustedMails,
-					LinkTracking = s.IsLinkTrackingEnabled,
-					RewriteUrlsInAttachmentsTrustedMails = s.RewriteUrlsInAttachmentsTrustedMails,
-					RewriteUrlsInAttachmentsUntrustedMails = s.RewriteUrlsInAttachmentsUntrustedMails,
-					RewriteHostnamesTrustedMails = s.RewriteHostnamesTrustedMails,
-					RewriteHostnamesUntrustedMails = s.RewriteHostnamesUntrustedMails
+					TrustedEmails = setting.UrlProtectionTrustedMails,
+					UntrustedEmails = setting.UrlProtectionUntrustedMails,
+					LinkTracking = setting.IsLinkTrackingEnabled,
+					RewriteUrlsInAttachmentsTrustedMails = setting.RewriteUrlsInAttachmentsTrustedMails,
+					RewriteUrlsInAttachmentsUntrustedMails = setting.RewriteUrlsInAttachmentsUntrustedMails,
+					RewriteHostnamesTrustedMails = setting.RewriteHostnamesTrustedMails,
+					RewriteHostnamesUntrustedMails = setting.RewriteHostnamesUntrustedMails
 				});
 		}
 
