@@ -227,12 +227,8 @@ namespace Brarebex.EvdaDor.Diagnostics
 		{
 			foreach (var driveBeingMonitored in _DrivesToMonitor)
 			{
-				long totalSize;
-				long freeSpace;
 				// A drive that cannot be read reports RecordingFailed with -1 for both sizes.
-				var (newStressLevel, item2, item3) = GetHddUsageState(driveBeingMonitored.Key);
-				totalSize = item2;
-				freeSpace = item3;
+				var (newStressLevel, totalSize, freeSpace) = GetHddUsageState(driveBeingMonitored.Key);
 				if (driveBeingMonitored.Value != newStressLevel)
 				{
 					// The event below passes driveBeingMonitored.Value, the level read at the

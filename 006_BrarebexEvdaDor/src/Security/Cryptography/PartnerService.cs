@@ -234,8 +234,7 @@ namespace Brarebex.EvdaDor.Security.Cryptography
 			{
 				foreach (var address in addresses)
 				{
-					var address1 = address;
-					var entry = context.Partners.Find(address1.Domain, address1.LocalPart);
+					var entry = context.Partners.Find(address.Domain, address.LocalPart);
 					if (entry == null)
 					{
 						continue;
@@ -277,8 +276,7 @@ namespace Brarebex.EvdaDor.Security.Cryptography
 			{
 				foreach (var address in addresses)
 				{
-					var address1 = address;
-					var entry = context.Partners.Find(address1.Domain, address1.LocalPart);
+					var entry = context.Partners.Find(address.Domain, address.LocalPart);
 					if (entry == null)
 					{
 						continue;
@@ -895,12 +893,10 @@ namespace Brarebex.EvdaDor.Security.Cryptography
 						var changedEntriesList = new List<PartnerSetting>();
 						foreach (var address in addresses)
 						{
-							var address1 = address;
-
 							// We need to perform a manual check before we call FindAsync because this does not consider added entries if we're using an addNew partner scenario.
 							// (As the result of a CreateAndAdd / Create call)
 							var entry =
-								context.Partners.Local.FirstOrDefault(p => p.Domain.Equals(address1.Domain, StringComparison.OrdinalIgnoreCase) && p.LocalPart.Equals(address1.LocalPart, StringComparison.OrdinalIgnoreCase))
+								context.Partners.Local.FirstOrDefault(p => p.Domain.Equals(address.Domain, StringComparison.OrdinalIgnoreCase) && p.LocalPart.Equals(address.LocalPart, StringComparison.OrdinalIgnoreCase))
 								?? await context.Partners.FindAsync(cancellationToken, address.Domain, address.LocalPart);
 							if (entry == null)
 							{
