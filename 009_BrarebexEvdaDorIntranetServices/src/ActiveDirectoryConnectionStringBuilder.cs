@@ -64,9 +64,9 @@ namespace Brarebex.EvdaDor.IntranetServices
 			public const string Password = "Password";
 
 			/// <summary>
-			/// The Procotol keyword.
+			/// The Protocol keyword.
 			/// </summary>
-			public const string Procotol = "Protocol";
+			public const string Protocol = "Protocol";
 		}
 
 		private string _Server;
@@ -170,7 +170,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 				if (_Protocol != value)
 				{
 					_Protocol = value;
-					base[Keywords.Procotol] = value.ToString();
+					base[Keywords.Protocol] = value.ToString();
 				}
 			}
 		}
@@ -181,9 +181,9 @@ namespace Brarebex.EvdaDor.IntranetServices
 		/// </summary>
 		private static T ConvertTo<T>(object value)
 		{
-			if (value is T targetType)
+			if (value is T typedValue)
 			{
-				return targetType;
+				return typedValue;
 			}
 
 			var converter = TypeDescriptor.GetConverter(typeof(T));
@@ -252,7 +252,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 					UseIntegratedSecurity = ConvertTo<bool>(value);
 					return;
 				}
-				if (keyword.Equals(Keywords.Procotol, StringComparison.OrdinalIgnoreCase))
+				if (keyword.Equals(Keywords.Protocol, StringComparison.OrdinalIgnoreCase))
 				{
 					Protocol = ConvertTo<ActiveDirectoryConnectionProtocol>(value);
 					return;
@@ -298,7 +298,7 @@ namespace Brarebex.EvdaDor.IntranetServices
 				value = UseIntegratedSecurity;
 				return true;
 			}
-			if (keyword.Equals(Keywords.Procotol, StringComparison.OrdinalIgnoreCase))
+			if (keyword.Equals(Keywords.Protocol, StringComparison.OrdinalIgnoreCase))
 			{
 				value = Protocol;
 				return true;
