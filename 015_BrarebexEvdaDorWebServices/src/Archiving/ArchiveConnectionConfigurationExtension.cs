@@ -263,14 +263,14 @@ namespace Brarebex.EvdaDor.WebServices.Archiving
                 throw new ArgumentException("Argument not of type MailboxArchiveProfileConfigurationElement.", nameof(simpleArchiveProfile));
             }
 
-            MailboxArchiveProfileConfiguration element = new MailboxArchiveProfileConfiguration
+            MailboxArchiveProfileConfiguration configuration = new MailboxArchiveProfileConfiguration
             {
                 MailAddress = mailboxProfile.MailAddress
             };
 
-            ConvertSimpleArchiveProfileConfigurationElement(mailboxProfile, element);
+            ConvertSimpleArchiveProfileConfigurationElement(mailboxProfile, configuration);
 
-            return element;
+            return configuration;
         }
 
         private static SimpleArchiveProfileConfiguration ConvertD3ArchiveProfileConfigurationElement(SimpleArchiveProfileConfigurationElement simpleArchiveProfile)
@@ -281,10 +281,10 @@ namespace Brarebex.EvdaDor.WebServices.Archiving
                 throw new ArgumentException("Argument not of type D3ArchiveProfileConfigurationElement.", nameof(simpleArchiveProfile));
             }
 
-            D3ArchiveProfileConfiguration element = new D3ArchiveProfileConfiguration();
-            ConvertCompleteArchiveProfileConfigurationElement(d3Profile, element);
+            D3ArchiveProfileConfiguration configuration = new D3ArchiveProfileConfiguration();
+            ConvertCompleteArchiveProfileConfigurationElement(d3Profile, configuration);
 
-            return element;
+            return configuration;
         }
 
         private static SimpleArchiveProfileConfiguration ConvertFileSystemArchiveProfileConfigurationElement(SimpleArchiveProfileConfigurationElement simpleArchiveProfile)
@@ -295,16 +295,16 @@ namespace Brarebex.EvdaDor.WebServices.Archiving
                 throw new ArgumentException("Argument not of type FileSystemArchiveProfileConfigurationElement.", nameof(simpleArchiveProfile));
             }
 
-            FileSystemArchiveProfileConfiguration element = new FileSystemArchiveProfileConfiguration
+            FileSystemArchiveProfileConfiguration configuration = new FileSystemArchiveProfileConfiguration
             {
                 RetentionBehavior = fileSystemProfile.RetentionBehavior,
                 ArchiveFolder = fileSystemProfile.ArchiveFolder,
                 RetentionPeriodInMonths = fileSystemProfile.RetentionPeriodInMonths
             };
 
-            ConvertCompleteArchiveProfileConfigurationElement(fileSystemProfile, element);
+            ConvertCompleteArchiveProfileConfigurationElement(fileSystemProfile, configuration);
 
-            return element;
+            return configuration;
         }
     }
 }
