@@ -195,9 +195,7 @@ namespace Brarebex.EvdaDor.WebServices.Archiving
             configuration.ArchiveInboundEmails = element.ArchiveInboundEmails;
             configuration.ArchiveOutboundEmails = element.ArchiveOutboundEmails;
 
-            // The cast to object forces a reference null test, in case the element type overloads
-            // the equality operator.
-            if ((object)element.LtansArchiving != null)
+            if (element.LtansArchiving != null)
             {
                 configuration.LtansArchiving = new LtansArchivingConfiguration()
                 {
