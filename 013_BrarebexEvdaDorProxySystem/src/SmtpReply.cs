@@ -209,8 +209,7 @@ namespace Brarebex.EvdaDor.ProxySystem
 			// is used.
 			StatusCode = errorCode;
 
-			IEnumerable<string> lines = ConvertToLines(description);
-			_DescriptionLines.AddRange(lines);
+			_DescriptionLines.AddRange(ConvertToLines(description));
 		}
 
 		/// <summary>
@@ -288,8 +287,7 @@ namespace Brarebex.EvdaDor.ProxySystem
 			// Must come after the StatusCode assignment, which resets EnhancedStatusCode.
 			EnhancedStatusCode = new EnhancedStatusCode((StatusCodeSeverity)severityDigit, template);
 
-			IEnumerable<string> lines = ConvertToLines(description);
-			_DescriptionLines.AddRange(lines);
+			_DescriptionLines.AddRange(ConvertToLines(description));
 		}
 
 		protected SmtpReply()
