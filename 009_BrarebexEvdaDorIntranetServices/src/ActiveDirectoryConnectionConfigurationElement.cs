@@ -17,8 +17,8 @@ namespace Brarebex.EvdaDor.IntranetServices
 		[ConfigurationProperty("useIntegratedAuthentication", DefaultValue = true)]
 		public bool UseIntegratedAuthentication
 		{
-			// No useUupdate attribute means true, so an element written without it falls back to
-			// Windows authentication rather than explicit credentials.
+			// No useIntegratedAuthentication attribute means true, so an element written without it
+			// falls back to Windows authentication rather than explicit credentials.
 			get { return (bool)this["useIntegratedAuthentication"]; }
 			set { this["useIntegratedAuthentication"] = value; }
 		}
