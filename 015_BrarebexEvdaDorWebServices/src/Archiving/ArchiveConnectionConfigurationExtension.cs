@@ -183,8 +183,8 @@ namespace Brarebex.EvdaDor.WebServices.Archiving
             configuration.ArchiveAttachmentsSeparately = element.ArchiveAttachmentsSeparately;
 
             configuration.PropertyMappings = element.PropertyMapping.ToDictionary(
-                key => key.GatewayRoleProperty,
-                value => value.ArchiveProperty);
+                mapping => mapping.GatewayRoleProperty,
+                mapping => mapping.ArchiveProperty);
         }
 
         private static void ConvertSimpleArchiveProfileConfigurationElement(SimpleArchiveProfileConfigurationElement element,
