@@ -85,14 +85,14 @@ namespace Brarebex.EvdaDor.ProxySystem
 		/// Gets a state of the given type or returns a given default value.
 		/// </summary>
 		/// <typeparam name="T">The type of the state to be get.</typeparam>
-		/// <param name="result">null or the state to be get.</param>
+		/// <param name="defaultValue">The value returned when no state of the type is stored.</param>
 		/// <returns>The state or null.</returns>
-		public T GetOrDefault<T>(T result = default(T))
+		public T GetOrDefault<T>(T defaultValue = default(T))
 		{
 			T state;
 			if (!TryGet(out state))
 			{
-				return result;
+				return defaultValue;
 			}
 			return state;
 		}
@@ -102,14 +102,14 @@ namespace Brarebex.EvdaDor.ProxySystem
 		/// </summary>
 		/// <typeparam name="T">The type of the state to be get.</typeparam>
         /// <param name="name">The name of the state to be get.</param>
-        /// <param name="result">null or the state to be get.</param>
+        /// <param name="defaultValue">The value returned when no state of that name is stored.</param>
         /// <returns>The state or null.</returns>
-		public T GetOrDefault<T>(string name, T result = default(T))
+		public T GetOrDefault<T>(string name, T defaultValue = default(T))
 		{
 			T state;
 			if (!TryGet(name, out state))
 			{
-				return result;
+				return defaultValue;
 			}
 
 			return state;
