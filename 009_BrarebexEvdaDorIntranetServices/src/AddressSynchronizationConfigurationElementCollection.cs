@@ -19,9 +19,9 @@ namespace Brarebex.EvdaDor.IntranetServices
         /// </summary>
         static AddressSynchronizationConfigurationElementCollection()
         {
-            RegisterType<TextFileSynchronizationConfigurationElement>("textFile");
-            RegisterType<ActiveDirectorySynchronizationConfigurationElement>("activeDirectory");
-            RegisterType<GenericLdapSynchronizationConfigurationElement>("genericLdap");
+            RegisterType<TextFileSynchronizationConfigurationElement>(TextFileSynchronizationConfigurationElement.ElementName);
+            RegisterType<ActiveDirectorySynchronizationConfigurationElement>(ActiveDirectorySynchronizationConfigurationElement.ElementName);
+            RegisterType<GenericLdapSynchronizationConfigurationElement>(GenericLdapSynchronizationConfigurationElement.ElementName);
         }
 
         protected override object GetElementKey([NotNull] UserSynchronizationConfigurationElement element)
