@@ -72,8 +72,8 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 		/// </summary>
 		public override void Write(byte[] buffer, int offset, int count)
 		{
-			int b = 0;
-			int c = 0;
+			int runLength = 0;
+			int position = 0;
 
 			if (count == 0)
 				return;
@@ -88,7 +88,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 					_ConsecutiveCrlfs++;
 					// The first byte was handled against the carried-over CR, so scanning starts after
 					// it.
-					c = 1;
+					position = 1;
 				}
 				else
 				{
@@ -100,48 +100,48 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 			}
 
 			// The last byte is excluded because Crlf reads the byte after the given position.
-			while (c < count - 1) // We treat the last character of a block as special, so we leave it out of the first loop.
+			while (position < count - 1) // We treat the last character of a block as special, so we leave it out of the first loop.
 			{
 				// Step 1: Count consecutive Crlfs
-				while (c + b < count - 1 && Crlf(buffer, offset + c + b))
+				while (position + runLength < count - 1 && Crlf(buffer, offset + position + runLength))
 				{
 					// Skip the two bytes of the Crlf and count it.
-					b += 2;
+					runLength += 2;
 					_ConsecutiveCrlfs++;
 				}
 
 				// Step 2: Skip Crlfs, look out for non-Crlf sequences
-				if (c + b >= count - 1)
+				if (position + runLength >= count - 1)
 					break;
 
 				// Content follows, so the held Crlfs belong inside the body and must be written
 				// before it.
 				UnfoldPendingCrlfs();
 
-				// c is the position of the first not crlf character.
-				c += b;
-				b = 0;
+				// position is now at the first not crlf character.
+				position += runLength;
+				runLength = 0;
 
 				// Step 3: Look out for Crlfs
-				while (c + b < count - 1 && !Crlf(buffer, offset + c + b))
+				while (position + runLength < count - 1 && !Crlf(buffer, offset + position + runLength))
 				{
 					// step ahead by exactly one byte (no two, because the Crlf might start at position of the next byte.)
-					b++;
+					runLength++;
 				}
 
 				// Write out characters to next level
-				if (b > 0)
-					_InnerStream.Write(buffer, offset + c, b);
+				if (runLength > 0)
+					_InnerStream.Write(buffer, offset + position, runLength);
 
-				c += b;
-				b = 0;
+				position += runLength;
+				runLength = 0;
 
-				if (c + b == count)
+				if (position + runLength == count)
 					break;
 			}
 
 			// Write out the last character in a block if it is not '\r', which is the indicator that we need to test this at the beginning of the next block.
-			if (c + b == count - 1)
+			if (position + runLength == count - 1)
 			{
 				if (buffer[offset + count - 1] == CR)
 				{
@@ -153,7 +153,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 				{
 					// The last byte is not a CR, so the pending Crlfs can be written out here.
 					UnfoldPendingCrlfs();
-					_InnerStream.Write(buffer, offset + c + b, 1);
+					_InnerStream.Write(buffer, offset + position + runLength, 1);
 				}
 			}
 		}
