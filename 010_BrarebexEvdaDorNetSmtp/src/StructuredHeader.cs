@@ -101,7 +101,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 			for (int i = 0; i < orderedParameters.Count; i++)
 			{
 				var isLast = i == orderedParameters.Count - 1;
-				var p = orderedParameters[i];
+				var parameter = orderedParameters[i];
 
 				if (buffer.Length > 0 && buffer[buffer.Length - 1] != ' ')
 					buffer.Append(" ");
@@ -109,7 +109,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 				// 77 leaves room on a 78-character line for the folding that follows.
 				var remainingLength = 77 - buffer.Length;
 
-				var serializedParameter = p.Serialize(remainingLength, 77, isLast, isFirst).ToArray();
+				var serializedParameter = parameter.Serialize(remainingLength, 77, isLast, isFirst).ToArray();
 
 				// Impossible to fit anything due to restricted line width
 				if (!serializedParameter.Any())
@@ -368,9 +368,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
 		private static string GetMappedCharset(string charset)
 		{
-			if (!CharsetMapping.TryGetValue(charset, out string str))
+			if (!CharsetMapping.TryGetValue(charset, out string mappedCharset))
 				return charset;
-			return str;
+			return mappedCharset;
 		}
 
 		protected void ImportParameters([NotNull] StructuredHeader sourceHeader)
