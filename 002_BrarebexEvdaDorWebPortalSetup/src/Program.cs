@@ -26,7 +26,7 @@ namespace Brarebex.EvdaDor.WebPortal.Setup
 
                 Trace.WriteLine("Connecting to server.");
 
-                var serverObj = (IIisDetectionServer)Activator.GetObject(typeof(IIisDetectionServer), @"ipc://BrarebexMailGatewaySetup/IISDetection");
+                var detectionServer = (IIisDetectionServer)Activator.GetObject(typeof(IIisDetectionServer), @"ipc://BrarebexMailGatewaySetup/IISDetection");
 
                 Trace.WriteLine("Creating server manager.");
 
@@ -38,7 +38,7 @@ namespace Brarebex.EvdaDor.WebPortal.Setup
                     // carries a non-empty certificate hash. An https binding with no certificate
                     // reports false. The array is built before the remote call, so all sites go in
                     // one message.
-                    serverObj.ReportIisSites(
+                    detectionServer.ReportIisSites(
                         server.Sites.Select(
                             s => new WebSite(
                                 s.Name,
