@@ -37,8 +37,8 @@ namespace SolbeNex.Configuration.Install {
             BinaryFormatter formatter = new BinaryFormatter();
 
             if(!File.Exists(stateSaverFile)) return new Hashtable();
-            using(Stream str = File.OpenRead(stateSaverFile)) {
-                return (Hashtable)formatter.Deserialize(str);
+            using(Stream stream = File.OpenRead(stateSaverFile)) {
+                return (Hashtable)formatter.Deserialize(stream);
             }
         }
 
@@ -62,9 +62,9 @@ namespace SolbeNex.Configuration.Install {
             BinaryFormatter formatter = new BinaryFormatter();
 
             Trace.WriteLine(String.Format("Saving state to {0}", stateSaverFile));
-            using(Stream str = File.Create(stateSaverFile)) {
-                formatter.Serialize(str, savedState);
-                str.Flush();
+            using(Stream stream = File.Create(stateSaverFile)) {
+                formatter.Serialize(stream, savedState);
+                stream.Flush();
             }
         }
 
