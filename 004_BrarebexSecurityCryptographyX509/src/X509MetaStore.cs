@@ -27,12 +27,12 @@ namespace Brarebex.Security.Cryptography.X509Certificates
 
             // Each store gets a distinct priority by position: 1, 2, and so on, in the order
             // passed.
-            var prefix = 0;
+            var priority = 0;
             foreach (var storeHandle in storeHandles)
             {
-                prefix++;
+                priority++;
                 // Any failure throws, even when earlier stores were already added.
-                if (!SafeNativeMethods.CertAddStoreToCollection(StoreHandle, storeHandle, 0, (uint)prefix))
+                if (!SafeNativeMethods.CertAddStoreToCollection(StoreHandle, storeHandle, 0, (uint)priority))
                     throw new Win32Exception();
             }
         }
