@@ -82,31 +82,31 @@ namespace Brarebex.EvdaDor.Net.Smtp
             var chunks = new List<char[]>();
             if (_LastLine != null)
             {
-                var remaingChars = new char[_LastLine.Length];
+                var base64Chars = new char[_LastLine.Length];
                 // Characters outside the Base64 alphabet are dropped here. Only non-control,
                 // non-whitespace ones count towards the invalid-character threshold.
-                var returnedBytes = CopyBase64Characters(_LastLine.ToCharArray(), 0, _LastLine.Length, remaingChars, 0);
+                var base64CharCount = CopyBase64Characters(_LastLine.ToCharArray(), 0, _LastLine.Length, base64Chars, 0);
 
-                var endOfPaddingIndex = GetEndOfPaddingIndex(remaingChars, 0, returnedBytes);
+                var endOfPaddingIndex = GetEndOfPaddingIndex(base64Chars, 0, base64CharCount);
 
                 // Text after a padding run is split into its own chunk, so the padded group is
                 // decoded and closed first. For example "QQ==QUJD" gives the chunks "QQ==" and
                 // "QUJD".
-                if (endOfPaddingIndex != -1 && endOfPaddingIndex < returnedBytes - 1)
+                if (endOfPaddingIndex != -1 && endOfPaddingIndex < base64CharCount - 1)
                 {
                     var firstRemaining = new char[endOfPaddingIndex + 1];
-                    Array.Copy(remaingChars, 0, firstRemaining, 0, firstRemaining.Length);
+                    Array.Copy(base64Chars, 0, firstRemaining, 0, firstRemaining.Length);
 
-                    var secondRemaining = new char[returnedBytes - firstRemaining.Length];
-                    Array.Copy(remaingChars, endOfPaddingIndex + 1, secondRemaining, 0, secondRemaining.Length);
+                    var secondRemaining = new char[base64CharCount - firstRemaining.Length];
+                    Array.Copy(base64Chars, endOfPaddingIndex + 1, secondRemaining, 0, secondRemaining.Length);
 
                     chunks.Add(firstRemaining);
                     chunks.Add(secondRemaining);
                 }
                 else
                 {
-                    Array.Resize(ref remaingChars, returnedBytes);
-                    chunks.Add(remaingChars);
+                    Array.Resize(ref base64Chars, base64CharCount);
+                    chunks.Add(base64Chars);
                 }
             }
 
