@@ -187,7 +187,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
                     // might be added for ExcessChars from prefix or the new input and will be different for each run.
                     // While remaining line-parts will always be appended at the end. So chars from ExcessChars have to be removed
                     // and the remaining part can safely be added at the end of the new content. 
-                    // Finishing the decoding forces DecodeInteral to ignore all remaing Excess Chars so we have to re-add them by decoding them in the next run.
+                    // Finishing the decoding forces DecodeInternal to ignore all remaing Excess Chars so we have to re-add them by decoding them in the next run.
                     // Be it in the next line or after the code has left the current loop
                     if (_ExcessChars.Length == 0)
                     {

@@ -99,7 +99,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
                 return child switch
                 {
                     MultipartEncryptedMimePart multipartEncryptedMimePart => multipartEncryptedMimePart.EncryptedContent,
-                    MultipartSignedMimePart multiaprtSignedMimePart => multiaprtSignedMimePart.Content,
+                    MultipartSignedMimePart multipartSignedMimePart => multipartSignedMimePart.Content,
                     _ => child
                 }; ;
             };

@@ -90,7 +90,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
                 case DkimCanonicalization.Relaxed:
                     return CanonicalizeHeaderRelaxed;
                 case DkimCanonicalization.Simple:
-                    return CanocalizeHaderSimple;
+                    return CanonicalizeHeaderSimple;
                 default:
                     throw new InvalidEnumArgumentException(nameof(canonicalization), (int)canonicalization, typeof(DkimCanonicalization));
             }
@@ -138,7 +138,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
         /// <summary>
         /// Simple form keeps the lines unchanged and only omits the line break after the last one.
         /// </summary>
-        private static void CanocalizeHaderSimple(IReadOnlyCollection<string> lines, TextWriter writer)
+        private static void CanonicalizeHeaderSimple(IReadOnlyCollection<string> lines, TextWriter writer)
         {
             int i = 0;
             foreach (var line in lines)
