@@ -375,9 +375,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
             // check if the trailing characters are all '='
             bool padLast = true;
-            for (var ch = Math.Max(0, validCharCount - paddingChars); ch < charsToDecode.Length; ch++)
+            for (var index = Math.Max(0, validCharCount - paddingChars); index < charsToDecode.Length; index++)
             {
-                if (charsToDecode[ch] != '=')
+                if (charsToDecode[index] != '=')
                 {
                     padLast = false;
                     break;
@@ -386,7 +386,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
             char[] boundaryChars = null;
             char[] decodeBuffer;
-            int charsToGetFromConverArray;
+            int charsToCopy;
 
             // When finishing with 2 or 3 leftover characters and no padding, the buffer is
             // enlarged so that '=' can complete the last group. For example, 6 chars become 8 with
@@ -396,7 +396,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
                 // The leftover chars are all '=' here, so there is nothing to decode.
                 if (padLast && validCharCount == paddingChars)
                 {
-                    charsToGetFromConverArray = 0;
+                    charsToCopy = 0;
                     decodeBuffer = Array.Empty<char>();
                     validCharCount = 0;
                 }
@@ -404,7 +404,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
                 {
                     paddingChars = 4 - paddingChars;
 
-                    charsToGetFromConverArray = validCharCount;
+                    charsToCopy = validCharCount;
                     decodeBuffer = new char[inputBuffLength + paddingChars];
                     validCharCount = decodeBuffer.Length;
                 }
@@ -416,7 +416,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
                 decodeBuffer = new char[paddingChars];
                 boundaryChars = new char[paddingChars];
 
-                charsToGetFromConverArray = validCharCount;
+                charsToCopy = validCharCount;
 
                 Array.Copy(_ExcessChars, 0, boundaryChars, 0, _ExcessChars.Length);
                 Array.Copy(charsToDecode, 0, boundaryChars, _ExcessChars.Length, validCharCount);
@@ -428,7 +428,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
                 decodeBuffer = new char[inputBuffLength];
                 boundaryChars = new char[paddingChars];
 
-                charsToGetFromConverArray = validCharCount - paddingChars;
+                charsToCopy = validCharCount - paddingChars;
 
                 Array.Copy(charsToDecode, validCharCount - paddingChars, boundaryChars, 0, paddingChars);
             }
@@ -443,8 +443,8 @@ namespace Brarebex.EvdaDor.Net.Smtp
             int lastGetPos = inputOffset;
             if (validCharCount != 0)
             {
-                Array.Copy(charsToDecode, 0, decodeBuffer, lastGetPos, charsToGetFromConverArray);
-                lastGetPos += charsToGetFromConverArray;
+                Array.Copy(charsToDecode, 0, decodeBuffer, lastGetPos, charsToCopy);
+                lastGetPos += charsToCopy;
             }
 
             // When finishing, 2 or 3 chars in the last group get "==" or "=". A single leftover
