@@ -254,8 +254,8 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 			{
 				// Both halves are rewritten together, so setting the header form keeps the current
 				// body form.
-				string bodyCanonicalization = GetCanocalizationString(BodyCanonicalization);
-				string headerCanonicalization = GetCanocalizationString(value);
+				string bodyCanonicalization = GetCanonicalizationString(BodyCanonicalization);
+				string headerCanonicalization = GetCanonicalizationString(value);
 
 				SetParameterValue(CanonicalizationParameterName, headerCanonicalization + "/" + bodyCanonicalization,
 					HeaderValueQuoting.WhenRequired);
@@ -268,7 +268,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 			return GetTrimmedParameterValue(CanonicalizationParameterName, "simple/simple");
 		}
 
-		private static string GetCanocalizationString(DkimCanonicalization canonicalization)
+		private static string GetCanonicalizationString(DkimCanonicalization canonicalization)
 		{
 			switch (canonicalization)
 			{
@@ -303,8 +303,8 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 			}
 			set
 			{
-				string bodyCanonicalization = GetCanocalizationString(value);
-				string headerCanonicalization = GetCanocalizationString(HeaderCanonicalization);
+				string bodyCanonicalization = GetCanonicalizationString(value);
+				string headerCanonicalization = GetCanonicalizationString(HeaderCanonicalization);
 
 				SetParameterValue(
 					CanonicalizationParameterName,

@@ -117,7 +117,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 
                     writer.Write(name.ToLowerInvariant());
                     writer.Write(":");
-                    var relaxedLine = CanocalizeLineRelaxed(line.Substring(indexOfFirstColon + 1)).TrimStart(_WhitespaceSet);
+                    var relaxedLine = CanonicalizeLineRelaxed(line.Substring(indexOfFirstColon + 1)).TrimStart(_WhitespaceSet);
                     // When the first line has an empty value, the first continuation is joined
                     // without a leading space, so "X:" followed by " a" becomes "x:a".
                     switchToNoFoldingMode = relaxedLine == String.Empty;
@@ -130,7 +130,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
                         writer.Write(" ");
                     }
                     switchToNoFoldingMode = false;
-                    writer.Write(CanocalizeLineRelaxed(line).TrimStart(_WhitespaceSet));
+                    writer.Write(CanonicalizeLineRelaxed(line).TrimStart(_WhitespaceSet));
                 }
             }
         }
@@ -182,7 +182,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
             }
         }
 
-        private static string CanocalizeLineRelaxed(string line)
+        private static string CanonicalizeLineRelaxed(string line)
         {
             // Example: "a \t b  " becomes "a b".
             return Regex.Replace(line, "[ \\t]+", " ").TrimEnd(_WhitespaceSet);
