@@ -477,26 +477,26 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
             foreach (var multipartMimePart in mimeParts)
             {
-                IEnumerable<MimePart> mimeParts1;
+                IEnumerable<MimePart> discardedChildren;
                 // In an alternative multipart, one inline part of each text media type is kept, so
                 // a text/plain and a text/html alternative both stay; media types are compared
                 // ignoring case.
                 if (multipartMimePart.Headers.ContentType.IsOfMediaType("multipart/alternative"))
                 {
-                    mimeParts1 = multipartMimePart.Children
-                                                  .Where(child => !child.IsAttachment && child.IsOfMediaType("text/"))
-                                                  .GroupBy(child => child.Headers.ContentType.MediaType, StringComparer.OrdinalIgnoreCase)
-                                                  .SelectMany(childrenByMediaTypes => childrenByMediaTypes.Skip(1));
+                    discardedChildren = multipartMimePart.Children
+                                                         .Where(child => !child.IsAttachment && child.IsOfMediaType("text/"))
+                                                         .GroupBy(child => child.Headers.ContentType.MediaType, StringComparer.OrdinalIgnoreCase)
+                                                         .SelectMany(childrenByMediaTypes => childrenByMediaTypes.Skip(1));
                 }
                 else
                 {
                     // In any other multipart, only the first inline text part of any type is kept.
-                    mimeParts1 = multipartMimePart.Children
-                                                  .Where(e => !e.IsAttachment && e.IsOfMediaType("text/"))
-                                                  .Skip(1);
+                    discardedChildren = multipartMimePart.Children
+                                                         .Where(e => !e.IsAttachment && e.IsOfMediaType("text/"))
+                                                         .Skip(1);
                 }
 
-                foreach (var discardedChild in mimeParts1)
+                foreach (var discardedChild in discardedChildren)
                 {
                     // ChangeFileName is called with the part's filename and true, which marks the
                     // extra text part as an attachment while keeping its filename.

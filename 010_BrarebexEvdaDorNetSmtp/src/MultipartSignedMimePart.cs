@@ -456,9 +456,9 @@ namespace Brarebex.EvdaDor.Net.Smtp
 					signature.Seek(0, SeekOrigin.Begin);
 
 					// The first retry normalizes line breaks while reading.
-					using (CrLfFixReadStream fixed2Stream = new CrLfFixReadStream(message))
+					using (CrLfFixReadStream fixedStream = new CrLfFixReadStream(message))
 					{
-						signatureValidationResult = signatureService.ValidateSignature(new SMimeSignatureValidationRequest(fixed2Stream, signature));
+						signatureValidationResult = signatureService.ValidateSignature(new SMimeSignatureValidationRequest(fixedStream, signature));
 					}
 
 					if (signatureValidationResult.HasContentBeenModified)
