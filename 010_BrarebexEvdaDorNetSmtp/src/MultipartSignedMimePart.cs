@@ -217,12 +217,12 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
 			MimePart signature = await CreateSMimeSignatureAsync(signatureService, signatureKey, canonicalizedContent, messageIntegrityCheckAlgorithm, certificatesToInclude, signaturePadding, createSmimeCapabilities);
 
-			MultipartSignedMimePart mmp = new MultipartSignedMimePart(canonicalizedContent, signature,
+			MultipartSignedMimePart signedMimePart = new MultipartSignedMimePart(canonicalizedContent, signature,
 				"application/pkcs7-signature",
 				GetSmimeMicAlg(messageIntegrityCheckAlgorithm));
-			mmp.Headers.Import(headers, ContentTypeAndDispositionImportBehavior.KeepExisting);
-			mmp.Headers.Add("MIME-Version", "1.0", DuplicateHeaderOption.DoNotAdd, LineBreakHandling.Soft);
-			return mmp;
+			signedMimePart.Headers.Import(headers, ContentTypeAndDispositionImportBehavior.KeepExisting);
+			signedMimePart.Headers.Add("MIME-Version", "1.0", DuplicateHeaderOption.DoNotAdd, LineBreakHandling.Soft);
+			return signedMimePart;
 		}
 
 		private static string GetSmimeMicAlg(MessageIntegrityCheckAlgorithm messageIntegrityCheckAlgorithm)
@@ -291,11 +291,11 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
 			MimePart signature = await CreatePgpSignatureAsync(signatureService, key, canonicalizedContent, messageIntegrityCheckAlgorithm);
 
-			MultipartSignedMimePart mmp = new MultipartSignedMimePart(canonicalizedContent, signature, "application/pgp-signature", GetOpenPgpMicAlg(messageIntegrityCheckAlgorithm));
-			mmp.Headers.Import(headers, ContentTypeAndDispositionImportBehavior.KeepExisting);
-			mmp.Headers.Add("MIME-Version", "1.0", DuplicateHeaderOption.DoNotAdd, LineBreakHandling.Soft);
+			MultipartSignedMimePart signedMimePart = new MultipartSignedMimePart(canonicalizedContent, signature, "application/pgp-signature", GetOpenPgpMicAlg(messageIntegrityCheckAlgorithm));
+			signedMimePart.Headers.Import(headers, ContentTypeAndDispositionImportBehavior.KeepExisting);
+			signedMimePart.Headers.Add("MIME-Version", "1.0", DuplicateHeaderOption.DoNotAdd, LineBreakHandling.Soft);
 
-			return mmp;
+			return signedMimePart;
 		}
 
 		protected internal override void Parse(ILineReader reader, int nestingLevel)
