@@ -171,8 +171,7 @@ namespace Brarebex.EvdaDor.Cryptography
             // The factory only wraps a Lazy. The build itself happens on .Value, once for the
             // entry that is actually stored.
             var cacheKey = $"{certificate.Thumbprint}|{storeLocation}|{revocationCheck}|{revocationFlags}|{certificateDownloadSettings}|{revocationCheckTimeout}|{string.Join(",", additionalCertificatesMaterialized?.Select(c => c?.Thumbprint) ?? Enumerable.Empty<string>())}";
-            var chain = _ChainCache.GetOrAdd(cacheKey, s => new CacheEntry<Lazy<X509CertificateChain>>(new Lazy<X509CertificateChain>(Builder))).Item.Value;
-            return chain;
+            return _ChainCache.GetOrAdd(cacheKey, s => new CacheEntry<Lazy<X509CertificateChain>>(new Lazy<X509CertificateChain>(Builder))).Item.Value;
         }
 
         /// <summary>

@@ -38,8 +38,7 @@ namespace Brarebex.EvdaDor.Cryptography
                 throw new ArgumentNullException(nameof(configurationManager));
             }
 
-            var section = configurationManager.GetSection<CryptographicKeyLookupServiceConfigurationSection>(ConfigurationSectionName);
-            return section;
+            return configurationManager.GetSection<CryptographicKeyLookupServiceConfigurationSection>(ConfigurationSectionName);
         }
 
         /// <summary>

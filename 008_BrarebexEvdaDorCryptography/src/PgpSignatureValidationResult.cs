@@ -55,8 +55,7 @@ namespace Brarebex.EvdaDor.Cryptography
         public override CryptographicOperationResult CreateSignatureValidationResult()
         {
             // A new result object wrapping the same signer infos is built on each call.
-            var result = new PgpSignatureValidation(SignerInfos);
-            return result;
+            return new PgpSignatureValidation(SignerInfos);
         }
 
         /// <summary>
