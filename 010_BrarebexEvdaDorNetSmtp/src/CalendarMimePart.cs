@@ -46,8 +46,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 			using (TextReader inner = base.GetContentReader())
 			{
 				string content = FoldingLineBreak.Replace(inner.ReadToEnd(), string.Empty);
-				TextReader reader = new StringReader(content);
-				return reader;
+				return new StringReader(content);
 			}
 		}
 
