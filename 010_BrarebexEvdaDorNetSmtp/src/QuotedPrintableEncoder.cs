@@ -48,23 +48,23 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
 			foreach (int codePoint in GetCodePoints(text))
 			{
-				byte[] chars = _Encoding.GetBytes(char.ConvertFromUtf32(codePoint));
+				byte[] encodedBytes = _Encoding.GetBytes(char.ConvertFromUtf32(codePoint));
 
-				foreach (byte c in chars)
+				foreach (byte currentByte in encodedBytes)
 				{
 					// A space is always written literally here. With entropy on, a character that
 					// could stay literal is still hex-encoded unless the random draw in 0..99 is
 					// at most 66, so roughly a third of such bytes get encoded.
-					if (c == 0x20 || !MustBeEncoded(c) && (!_IncreaseEntropy || Random.Next(0, 100) <= 66))
+					if (currentByte == 0x20 || !MustBeEncoded(currentByte) && (!_IncreaseEntropy || Random.Next(0, 100) <= 66))
 					{
 						await EnsureLineLengthConformityAsync(1, lineStatus);
-						await _Writer.WriteAsync((char)c);
+						await _Writer.WriteAsync((char)currentByte);
 					}
 					else
 					{
 						// An encoded byte takes three columns, for example 0xE4 becomes "=E4".
 						await EnsureLineLengthConformityAsync(3, lineStatus);
-						await _Writer.WriteAsync("=" + c.ToString("X2"));
+						await _Writer.WriteAsync("=" + currentByte.ToString("X2"));
 					}
 				}
 			}
