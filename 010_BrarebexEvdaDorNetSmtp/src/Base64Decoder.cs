@@ -533,7 +533,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
         private int CopyBase64Characters(char[] source, int sourceOffset, int length, char[] target, int targetOffset)
         {
-            int encodedBytes = 0;
+            int copiedCount = 0;
 
             for (int i = 0; i < length; i++)
             {
@@ -551,10 +551,10 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
                 target[targetOffset] = currentChar;
                 targetOffset++;
-                encodedBytes++;
+                copiedCount++;
             }
 
-            return encodedBytes;
+            return copiedCount;
         }
 
         /// <summary>
