@@ -76,8 +76,7 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 
                 // The template is not followed by a line break, matching the rule that the
                 // signature header ends the hashed data.
-                var template = dkimHeaderTemplate;
-                canonicalize(template, writer);
+                canonicalize(dkimHeaderTemplate, writer);
                 writer.Flush();
             }
             return Task.CompletedTask;
