@@ -98,7 +98,6 @@ namespace Portal.Code
 
 		private void HashPasswordIfRequired()
 		{
-			// issue 46877
 			// the passwords in the database may originate from a time where they were protected with DPAPI. 
 			// If these passwords are read now, the web portal will be unable to verify any passwords.
 			// To fix this, all passwords with a missing salt are rehashed.
