@@ -237,16 +237,16 @@ namespace Portal.Code
                     addresses.Add(address);
                     string password = artefact.Artifact.Password;
 
-                    var besteAlteBenutzer = Membership.FindUsersByEmail(address).OfType<MembershipUser>().FirstOrDefault();
+                    var existingUser = Membership.FindUsersByEmail(address).OfType<MembershipUser>().FirstOrDefault();
 
-                    if (besteAlteBenutzer != null)
+                    if (existingUser != null)
                     {
                         if (password.IsNotNullOrEmpty())
                         {
                             // The user is deleted and recreated instead of changed, because no old
                             // password is known here; the policy is skipped since it was checked
                             // on the originating server.
-                            Membership.DeleteUser(besteAlteBenutzer.UserName);
+                            Membership.DeleteUser(existingUser.UserName);
                             provider.CreateUserIgnorePasswordPolicy(address, password);
                         }
                         else
