@@ -23,13 +23,13 @@ namespace Portal.Code
             var id = HttpServerUtility.UrlTokenEncode(new EncryptedFileId(folderId, encryptionKey, recipient, isPasswordProtected).Encrypt(secureDataService));
 
             var baseUri = useExternalWebPortalUrl ? webPortalConfigurationService.ExternalServerUrl : webPortalConfigurationService.InternalServerUrl ?? webPortalConfigurationService.ExternalServerUrl;
-            var tmp = baseUri.AbsoluteUri;
-            if (!tmp.EndsWith("/", StringComparison.Ordinal))
+            var baseAddress = baseUri.AbsoluteUri;
+            if (!baseAddress.EndsWith("/", StringComparison.Ordinal))
             {
-                tmp += "/";
+                baseAddress += "/";
             }
 
-            return new Uri(tmp + "File/" + id);
+            return new Uri(baseAddress + "File/" + id);
         }
     }
 }
