@@ -183,8 +183,8 @@ namespace Portal.Code
 			// still compare.
 			using (var rfc2898 = new Rfc2898DeriveBytes(password, pw.Salt, pw.IterationCount ?? DefaultIterationCount))
 			{
-				var res = rfc2898.GetBytes(pw.HashedPassword.Length);
-				return res.SequenceEqual(pw.HashedPassword);
+				var hash = rfc2898.GetBytes(pw.HashedPassword.Length);
+				return hash.SequenceEqual(pw.HashedPassword);
 			}
 		}
 
