@@ -147,11 +147,11 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 
         private async Task<TimeSpan> GetWaitingTimeSpanAsync(CancellationToken cancellationToken, LargeFileDataContext context)
         {
-            AVScanSchedule latest = await context.AVScanSchedules.OrderBy(e => e.ScheduledScan).FirstOrDefaultAsync(cancellationToken);
+            AVScanSchedule earliest = await context.AVScanSchedules.OrderBy(e => e.ScheduledScan).FirstOrDefaultAsync(cancellationToken);
 
             // No schedule entries at all yields one minute. Example: the earliest entry due in 20
             // seconds gives 20 seconds; one due in 3 minutes is capped to one minute below.
-            TimeSpan? waitingSpan = (latest?.ScheduledScan - Time.Now()) ?? TimeSpan.FromMinutes(1);
+            TimeSpan? waitingSpan = (earliest?.ScheduledScan - Time.Now()) ?? TimeSpan.FromMinutes(1);
 
             if (waitingSpan > TimeSpan.FromMinutes(1))
             {
