@@ -91,7 +91,7 @@ namespace Brarebex.EvdaDor.Setup.Portal
 
 		public static IEnumerable<string> EnumerateSqlServers()
 		{
-			short accessVersion = 0;
+			short outConnectionStringLength = 0;
 			var servers = new List<string>();
 
 			// Adding local SQL Server installations to the first search result entries
@@ -154,7 +154,7 @@ namespace Brarebex.EvdaDor.Setup.Portal
 
 					// The length -3 marks the input as null-terminated. NeedData is the expected
 					// result, and its output lists the candidate servers.
-					returnValue = SafeNativeMethods.SqlBrowseConnect(connectionHandle, new StringBuilder("Driver={SQL Server}"), -3, outConnectionString, 8192, ref accessVersion);
+					returnValue = SafeNativeMethods.SqlBrowseConnect(connectionHandle, new StringBuilder("Driver={SQL Server}"), -3, outConnectionString, 8192, ref outConnectionStringLength);
 					SafeNativeMethods.SqlDisconnect(connectionHandle);
 
 					Trace.WriteLine($"SqlBrowseConnect() return code: {returnValue}");
