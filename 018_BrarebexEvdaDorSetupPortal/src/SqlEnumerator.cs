@@ -169,8 +169,8 @@ namespace Brarebex.EvdaDor.Setup.Portal
 						int startIndex = results.IndexOf("{", StringComparison.Ordinal) + 1;
 						int endIndex = results.IndexOf("}", StringComparison.Ordinal);
 
-						string[] localServers = results.Substring(startIndex, endIndex - startIndex).Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
-						foreach (string name in localServers)
+						string[] browsedServers = results.Substring(startIndex, endIndex - startIndex).Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries);
+						foreach (string name in browsedServers)
 						{
 							if (!servers.Contains(name))
 							{
