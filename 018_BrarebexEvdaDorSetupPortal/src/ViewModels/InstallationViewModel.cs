@@ -428,7 +428,7 @@ namespace Brarebex.EvdaDor.Setup.Portal.ViewModels
 					else
 					{
 						Message = e.ErrorMessage;
-						if ((int) _Model.Command.Display == (int) Display.Full)
+						if (_Model.Command.Display == Display.Full)
 						{
 							// Authentication errors are answered with TryAgain, so the engine asks
 							// for credentials again instead of failing.
