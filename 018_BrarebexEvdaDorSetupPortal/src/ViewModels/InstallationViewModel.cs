@@ -421,7 +421,7 @@ namespace Brarebex.EvdaDor.Setup.Portal.ViewModels
 				{
 					// Error 1223 while applying is treated as a user cancel: the earlier state is
 					// restored and no dialog is shown.
-					if (InstallationState.Applying == _RootViewModel.State && 1223 == e.ErrorCode)
+					if (InstallationState.Applying == _RootViewModel.State && Win64ProxyProcess.UserCanceledError == e.ErrorCode)
 					{
 						_RootViewModel.State = _RootViewModel.PreApplyState;
 					}
