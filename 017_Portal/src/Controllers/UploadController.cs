@@ -457,9 +457,9 @@ namespace Portal.Controllers
                     return Json(new { error = Resources.UploadController_FileNotAllowed }, HttpStatusCode.Forbidden);
                 }
 
-                var cdrDirectoryInfo = new FileInfo(localFileName);
+                var localFileInfo = new FileInfo(localFileName);
 
-                var msg = await ProcessStandardAttachmentAsync(provider, result, source, cdrDirectoryInfo, mimeType, fileInfo, malwareScanResult);
+                var msg = await ProcessStandardAttachmentAsync(provider, result, source, localFileInfo, mimeType, fileInfo, malwareScanResult);
 
                 return Json(msg);
             }
