@@ -233,7 +233,7 @@ namespace Portal.Code
 
 						// The hash covers inbound and outbound set names joined together, so a
 						// change in either changes the hash.
-						var partner = dbContext.Partners.AsNoTracking().AsEnumerable().Select(p => new PartnerStatus(EmailAddress.Create(p.LocalPart, p.Domain, false), Crc64.Compute(p.InboundContentFilterSet + p.OutboundContentFilterSet)));
+						var partnerStatuses = dbContext.Partners.AsNoTracking().AsEnumerable().Select(p => new PartnerStatus(EmailAddress.Create(p.LocalPart, p.Domain, false), Crc64.Compute(p.InboundContentFilterSet + p.OutboundContentFilterSet)));
 
 						// Users are sent before partners; a cancellation between the two leaves
 						// the partner alignment for the next run.
@@ -245,7 +245,7 @@ namespace Portal.Code
 						}
 
 						var hashCoverage = PartnerSettingsHashCoverage.ContentFilterSetOnly;
-						_ReplicationService.Replicate(new PartnerSettingsAlignmentReplicationArtefact(partner, hashCoverage));
+						_ReplicationService.Replicate(new PartnerSettingsAlignmentReplicationArtefact(partnerStatuses, hashCoverage));
 					}
 				}
 				catch (ThreadAbortException)
@@ -470,13 +470,13 @@ namespace Portal.Code
 
 		private static async Task<PartnerSetting> GetContentFilterSetForPartnerAsync([NotNull] EmailAddress address, SettingsDbContext context)
 		{
-			var partner = await QueryPartners(address, context).ToListAsync();
+			var partners = await QueryPartners(address, context).ToListAsync();
 			return new PartnerSetting
 			{
 				Domain = address.Domain,
 				LocalPart = address.LocalPart,
-				InboundContentFilterSet = partner.Select(x => x.InboundContentFilterSet).NotNull().FirstOrDefault(),
-				OutboundContentFilterSet = partner.Select(x => x.OutboundContentFilterSet).NotNull().FirstOrDefault()
+				InboundContentFilterSet = partners.Select(x => x.InboundContentFilterSet).NotNull().FirstOrDefault(),
+				OutboundContentFilterSet = partners.Select(x => x.OutboundContentFilterSet).NotNull().FirstOrDefault()
 			};
 		}
 
@@ -487,13 +487,13 @@ namespace Portal.Code
 
 		private static PartnerSetting GetContentFilterSetForPartner([NotNull] EmailAddress address, SettingsDbContext context)
 		{
-			var partner = QueryPartners(address,context).ToList();
+			var partners = QueryPartners(address,context).ToList();
 			return new PartnerSetting
 			{
 				Domain = address.Domain,
 				LocalPart = address.LocalPart,
-				InboundContentFilterSet = partner.Select(x => x.InboundContentFilterSet).NotNull().FirstOrDefault(),
-				OutboundContentFilterSet = partner.Select(x => x.OutboundContentFilterSet).NotNull().FirstOrDefault()
+				InboundContentFilterSet = partners.Select(x => x.InboundContentFilterSet).NotNull().FirstOrDefault(),
+				OutboundContentFilterSet = partners.Select(x => x.OutboundContentFilterSet).NotNull().FirstOrDefault()
 			};
 		}
 
