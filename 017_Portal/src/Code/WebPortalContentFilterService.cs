@@ -244,8 +244,7 @@ namespace Portal.Code
 							return;
 						}
 
-						var hashCoverage = PartnerSettingsHashCoverage.ContentFilterSetOnly;
-						_ReplicationService.Replicate(new PartnerSettingsAlignmentReplicationArtefact(partnerStatuses, hashCoverage));
+						_ReplicationService.Replicate(new PartnerSettingsAlignmentReplicationArtefact(partnerStatuses, PartnerSettingsHashCoverage.ContentFilterSetOnly));
 					}
 				}
 				catch (ThreadAbortException)
