@@ -143,8 +143,7 @@ namespace Portal.Controllers
 
 		private void UpdateModel(ModelWithPasswordStrength model)
 		{
-			var registrationService = _WebPortalConfigurationService.Value;
-			model.PasswordStrength = registrationService.PasswordStrength;
+			model.PasswordStrength = _WebPortalConfigurationService.Value.PasswordStrength;
 		}
 
 		[HttpPost]
