@@ -50,11 +50,11 @@ namespace Portal.Code
                 throw new ArgumentNullException(nameof(configurationManager));
             }
 
-            var spec = new WebPortalContentFilterServiceConfigurationSection();
+            var section = new WebPortalContentFilterServiceConfigurationSection();
             
-            configurationManager.CreateSection(ConfigurationSectionName, spec);
+            configurationManager.CreateSection(ConfigurationSectionName, section);
 
-            return spec;
+            return section;
         }
     }
 }
