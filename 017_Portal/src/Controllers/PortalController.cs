@@ -25,13 +25,13 @@ namespace Portal.Controllers
 		public string GetScriptNonce()
 		{
 			var randomNumberGenerator = new CryptoRandom();
-			var scriptNonceKey = (List<string>)HttpContext.Items["NSPScriptNonces"];
+			var scriptNonces = (List<string>)HttpContext.Items["NSPScriptNonces"];
 
 			var nonceBuffer = new byte[8];
 			randomNumberGenerator.NextBytes(nonceBuffer);
 			var scriptNonce = nonceBuffer.ToHexString();
 
-			scriptNonceKey.Add(scriptNonce);
+			scriptNonces.Add(scriptNonce);
 
 			return scriptNonce;
 		}
