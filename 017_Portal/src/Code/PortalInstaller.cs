@@ -188,9 +188,9 @@ namespace Portal.Code
             {
                 ChangeIisApplicationPoolState(ObjectState.Started);
             }
-            catch(Exception firstWave)
+            catch(Exception ex)
             {
-                InstallerContext.LogMessage("Failed to restart application pool. Error: {0}", firstWave.FormatMessage());
+                InstallerContext.LogMessage("Failed to restart application pool. Error: {0}", ex.FormatMessage());
             }
         }
         #endregion Iis
