@@ -31,7 +31,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
         private UnityContainer _UnityContainer;
         private ConfigurationManager _ConfigurationManager;
         private FileStorageBackendSynchronizationService _SynchronizationService;
-        private CancellationTokenSource _CancellationToken;
+        private CancellationTokenSource _CancellationTokenSource;
         private FileSystemWatcher _Watcher;
         private IAntiVirusScanService _AntiVirusService;
         private FileSynchronizationStorageService _StorageService;
@@ -99,7 +99,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
         {
             // Shutdown stops the storage service's own token; the shared token only stops the sync
             // and antivirus services.
-            _CancellationToken.Cancel();
+            _CancellationTokenSource.Cancel();
             _StorageService.Shutdown();
         }
 
@@ -180,14 +180,14 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
             _SynchronizationService = _UnityContainer.Resolve<FileStorageBackendSynchronizationService>();
 
             _AntiVirusService = _UnityContainer.Resolve<IAntiVirusScanService>();
-            _CancellationToken = new CancellationTokenSource();
+            _CancellationTokenSource = new CancellationTokenSource();
 
             _StorageService = (FileSynchronizationStorageService)_UnityContainer.Resolve<IStorageService>();
             // The storage service is a container singleton, so this instance is the one that other
             // resolved services use.
             _StorageService.Initialize();
-            _SynchronizationService.Start(storagePath, _CancellationToken.Token);
-            _AntiVirusService.Start(trace, _CancellationToken.Token);
+            _SynchronizationService.Start(storagePath, _CancellationTokenSource.Token);
+            _AntiVirusService.Start(trace, _CancellationTokenSource.Token);
         }
 
         private static void CopyConfig(string source, string destination)
@@ -248,7 +248,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
                     string.Equals(eventArgs.Name, configurationFileName, StringComparison.OrdinalIgnoreCase)))
             {
                 // Destroy container
-                _CancellationToken.Cancel();
+                _CancellationTokenSource.Cancel();
                 _StorageService.Shutdown();
                 // Disposing the container disposes its container-controlled singletons, including
                 // the storage service.
@@ -256,7 +256,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 
                 // Clear variables
                 _UnityContainer = null;
-                _CancellationToken = null;
+                _CancellationTokenSource = null;
                 _StorageService = null;
                 _SynchronizationService = null;
 
