@@ -61,23 +61,23 @@ namespace Brarebex.EvdaDor.Setup.Portal
 			{
 				// Splits only at the first '=', so "Path=a=b" gives the name "Path" and the value
 				// "a=b". Arguments with no '=' or an empty side are skipped.
-				var arguments = argument?.Split(new [] { '=' }, 2, StringSplitOptions.RemoveEmptyEntries);
-				if (arguments?.Length == 2)
+				var nameAndValue = argument?.Split(new [] { '=' }, 2, StringSplitOptions.RemoveEmptyEntries);
+				if (nameAndValue?.Length == 2)
 				{
 					// The parse order matters: "5" becomes numeric, "1.2.3" becomes a version and
 					// anything else becomes a string. Moving the version test first would send "5"
 					// to the strings, since Version.TryParse needs at least two parts.
-					if (long.TryParse(arguments[1], out long numericValue))
+					if (long.TryParse(nameAndValue[1], out long numericValue))
 					{
-						Engine.NumericVariables[arguments[0]] = numericValue;
+						Engine.NumericVariables[nameAndValue[0]] = numericValue;
 					}
-					else if (Version.TryParse(arguments[1], out Version versionValue))
+					else if (Version.TryParse(nameAndValue[1], out Version versionValue))
 					{
-						Engine.VersionVariables[arguments[0]] = versionValue;
+						Engine.VersionVariables[nameAndValue[0]] = versionValue;
 					}
 					else
 					{
-						Engine.StringVariables[arguments[0]] = arguments[1];
+						Engine.StringVariables[nameAndValue[0]] = nameAndValue[1];
 					}
 				}
 			}
