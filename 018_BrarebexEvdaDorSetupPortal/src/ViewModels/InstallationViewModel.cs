@@ -439,32 +439,32 @@ namespace Brarebex.EvdaDor.Setup.Portal.ViewModels
 							}
 							else
 							{
-								var msgbox = MessageBoxButton.OK;
+								var buttons = MessageBoxButton.OK;
 								// The low four bits of UIHint select the buttons; other values
 								// keep the OK default.
 								switch (e.UIHint & 0x0000F)
 								{
 									case 0:
-										msgbox = MessageBoxButton.OK;
+										buttons = MessageBoxButton.OK;
 										break;
 									case 0x00001:
-										msgbox = MessageBoxButton.OKCancel;
+										buttons = MessageBoxButton.OKCancel;
 										break;
 									case 0x00003:
-										msgbox = MessageBoxButton.YesNoCancel;
+										buttons = MessageBoxButton.YesNoCancel;
 										break;
 									case 0x00004:
-										msgbox = MessageBoxButton.YesNo;
+										buttons = MessageBoxButton.YesNo;
 										break;
 								}
 
 								MessageBoxResult result = MessageBoxResult.None;
 								_Model.InvokeOnDispatcher((Func<MessageBoxResult>)(() => result = MessageBox.Show(Bootstrapper.View,
-									e.ErrorMessage, "Net at Work Mail Gateway", msgbox, MessageBoxImage.Hand)));
+									e.ErrorMessage, "Net at Work Mail Gateway", buttons, MessageBoxImage.Hand)));
 
 								// The user's answer is handed back only when the chosen buttons
 								// match the engine's hint; otherwise e.Result stays unchanged.
-								if ((e.UIHint & 0x0000F) == (int) msgbox)
+								if ((e.UIHint & 0x0000F) == (int) buttons)
 								{
 									// The suggested result matches the result set by the user, so suggest it.
 									e.Result = (Result) result;
