@@ -57,14 +57,14 @@ namespace Portal.Code
         {
             // Materialised with ToList so the background task and the trace work on one fixed
             // list.
-            var filesToRemove = data.Artefacts.SelectMany(a => a.Artifact.FileIds).ToList();
+            var filesToRelease = data.Artefacts.SelectMany(a => a.Artifact.FileIds).ToList();
 
             _ = System.Threading.Tasks.Task.Run(async () =>
             {
                 try
                 {
-                    Trace.Verbose("Got a request to release these files from quarantine: {0}", filesToRemove.Join(","));
-                    await ReleaseLargesFilesFromQuarantineAsync(filesToRemove, true);
+                    Trace.Verbose("Got a request to release these files from quarantine: {0}", filesToRelease.Join(","));
+                    await ReleaseLargesFilesFromQuarantineAsync(filesToRelease, true);
                 }
                 catch (Exception exception)
                 {
