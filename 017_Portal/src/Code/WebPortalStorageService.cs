@@ -86,13 +86,13 @@ namespace Portal.Code
         /// </summary>
         private IEnumerable<Guid> ProcessRemoveLargeFilesRequest(ReplicationData<RemoveLargeFilesReplicationArtefact> data)
         {
-            var handledFolderIds = data.Artefacts.ToDictionary(artefact => artefact.Id,
+            var removalByArtefactId = data.Artefacts.ToDictionary(artefact => artefact.Id,
                 artefact => RemoveLargesFilesAsync(artefact.Artifact.FileIds, CancellationToken.None));
 
-            Task.WaitAll(handledFolderIds.Values.Cast<Task>().ToArray());
+            Task.WaitAll(removalByArtefactId.Values.Cast<Task>().ToArray());
 
             //Order here only the folder where the removal was successfull to unsubscribe easier in one away change.
-            return handledFolderIds.Where(x=> x.Value.Result).Select(x => x.Key);
+            return removalByArtefactId.Where(x=> x.Value.Result).Select(x => x.Key);
         }
 
         /// <summary>
