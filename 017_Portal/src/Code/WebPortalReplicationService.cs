@@ -37,11 +37,11 @@ namespace Portal.Code
                 {
                     // The linked source cancels on either the caller's token or the host shutdown
                     // token, whichever fires first.
-                    var linkedCancellationToken = new CancellationTokenSource();
-                    cancellationToken.Register(() => linkedCancellationToken.Cancel());
-                    c.Register(() => linkedCancellationToken.Cancel());
+                    var linkedCancellationTokenSource = new CancellationTokenSource();
+                    cancellationToken.Register(() => linkedCancellationTokenSource.Cancel());
+                    c.Register(() => linkedCancellationTokenSource.Cancel());
 
-                    var result = await base.ReplicatePendingEntriesToDatabaseAsync(linkedCancellationToken.Token);
+                    var result = await base.ReplicatePendingEntriesToDatabaseAsync(linkedCancellationTokenSource.Token);
                     completionSource.TrySetResult(result);
                 }
                 catch (OperationCanceledException)
