@@ -69,20 +69,20 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 
 					_Trace.Verbose("Root path is {0}", _RootPath);
 					Directory.CreateDirectory(_RootPath);
-					var subCancellationToken = new CancellationTokenSource();
+					var subCancellationTokenSource = new CancellationTokenSource();
 
 					// Only the first source is linked to the outer token. The sources created
 					// later in the loop are not cancelled by it, so the one-minute wait ends on
 					// its own or through the outer token only by way of the loop check.
-					cancellationToken.Register(() => subCancellationToken.Cancel());
+					cancellationToken.Register(() => subCancellationTokenSource.Cancel());
 
 					while (cancellationToken.IsCancellationRequested == false)
 					{
 						try
 						{
-							subCancellationToken = new CancellationTokenSource();
+							subCancellationTokenSource = new CancellationTokenSource();
 							_Trace.Verbose("Getting files to process");
-							var queue = await GetFilesToProcessAsync(subCancellationToken.Token);
+							var queue = await GetFilesToProcessAsync(subCancellationTokenSource.Token);
 
 							while (true)
 							{
@@ -133,7 +133,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 
 										if (queue.Count == 0)
 										{
-											await Task.Delay(TimeSpan.FromMinutes(1), subCancellationToken.Token);
+											await Task.Delay(TimeSpan.FromMinutes(1), subCancellationTokenSource.Token);
 											break;
 										}
 									}
@@ -155,7 +155,7 @@ namespace Brarebex.EvdaDor.Portal.FileSynchronization
 										// The task is started here and awaited below, so
 										// exceptions raised while it runs reach the second try
 										// block, not these catch clauses.
-										task = QueueDownloadJobAsync(manager, job, subCancellationToken.Token);
+										task = QueueDownloadJobAsync(manager, job, subCancellationTokenSource.Token);
 									}
 									catch (RemoteFileNotFoundException exception)
 									{
