@@ -10,13 +10,13 @@ namespace WindowsFeatureCheck
         static void EnumerateWindowsFeatures()
         {
             // create Powershell runspace
-            Runspace rs = RunspaceFactory.CreateRunspace();
+            Runspace runspace = RunspaceFactory.CreateRunspace();
 
             // open the runspace
-            rs.Open();
+            runspace.Open();
 
             // create a pipeline and feed it the script text
-            Pipeline pipeline = rs.CreatePipeline();
+            Pipeline pipeline = runspace.CreatePipeline();
             // Both scripts run in the same pipeline, in order, so the ServerManager module is
             // loaded before Get-WindowsFeature runs.
             pipeline.Commands.AddScript("Import-Module ServerManager");
