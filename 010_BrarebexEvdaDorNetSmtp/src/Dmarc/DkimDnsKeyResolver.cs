@@ -105,16 +105,10 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 
 			var materializedRecord = DnsTxtRecordParser.ParseRecord(record).MaterializeIfRequired();
 
-			// Check if the key is valid.
-			if (materializedRecord.Count == 0 || materializedRecord.FirstOrDefault(p => p.Key == "v" && p.Value != "DKIM1") != null)
-			{
-				trace.Verbose("Key in DNS is invalid.");
-				return DkimKeyLookupResult.Error(DkimSignatureFailures.DnsInvalidKeyFormat);
-			}
-
-			// ToDictionary throws on a repeated tag name, so a record that names the same tag
-			// twice is reported as an invalid key format before it gets there.
-			if (materializedRecord.Select(t => t.Key).Distinct().Count() != materializedRecord.Count)
+			// Check if the key is valid. ToDictionary throws on a repeated tag name, so a record
+			// that names the same tag twice is reported as an invalid key format here.
+			if (materializedRecord.Count == 0 || materializedRecord.FirstOrDefault(p => p.Key == "v" && p.Value != "DKIM1") != null ||
+				materializedRecord.Select(t => t.Key).Distinct().Count() != materializedRecord.Count)
 			{
 				trace.Verbose("Key in DNS is invalid.");
 				return DkimKeyLookupResult.Error(DkimSignatureFailures.DnsInvalidKeyFormat);
