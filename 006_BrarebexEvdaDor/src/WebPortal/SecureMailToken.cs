@@ -13,7 +13,7 @@ namespace Brarebex.EvdaDor.WebPortal
 {
     public static class SecureMailToken
     {
-        private const byte SecureTokenVersion = 5;
+        private const byte SecureTokenVersion = 6;
 
         private const int MaxLegacyLinkLength = 250;
 
@@ -43,7 +43,8 @@ namespace Brarebex.EvdaDor.WebPortal
                               senderAddress.Address,
                               (object)expirationDate ?? "None",
                               maxReplyCount);
-                var hash = hmac.ComputeHash(Encoding.UTF8.GetBytes(senderAddress.Address + outputRecipient + subject + expirationDate.GetValueOrDefault().Ticks.ToString() + maxReplyCount.ToString()));
+                var conversationIdentifier = maxReplyCount > 0 ? CreateConversationIdentifier(rng) : null;
+                var hash = hmac.ComputeHash(Encoding.UTF8.GetBytes(senderAddress.Address + outputRecipient + subject + expirationDate.GetValueOrDefault().Ticks.ToString() + maxReplyCount.ToString() + conversationIdentifier + isPublicLink));
 
                 writer.WriteVersion(SecureTokenVersion);
                 writer.Write(iv);
@@ -56,7 +57,6 @@ namespace Brarebex.EvdaDor.WebPortal
 
                 if (maxReplyCount > 0)
                 {
-                    var conversationIdentifier = CreateConversationIdentifier(rng);
                     trace.Verbose("Conversation id: {0}", conversationIdentifier);
                     writer.Write(conversationIdentifier);
                 }

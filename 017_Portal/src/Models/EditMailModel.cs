@@ -104,7 +104,7 @@ namespace Portal.Models
 
                     var stream = new BinaryReader(new MemoryStream(encryptedData));
 
-                    int version = stream.EnsureVersion(5);
+                    int version = stream.EnsureVersion(6);
 
                     byte[] iv = stream.ReadBytes(8);
                     byte[] mac = stream.ReadBytes(HashLength);
@@ -146,7 +146,7 @@ namespace Portal.Models
 
                     var hmac = service.GetHMAC(iv);
 
-                    byte[] data = version > 2 ? Encoding.UTF8.GetBytes(snd + rec + sub + expirationDate.GetValueOrDefault().Ticks + maxReplies) : Encoding.UTF8.GetBytes(snd + rec + sub);
+                    byte[] data = version > 2 ? Encoding.UTF8.GetBytes(snd + rec + sub + expirationDate.GetValueOrDefault().Ticks + maxReplies + (version > 5 ? conversationId + isPublicLink : null)) : Encoding.UTF8.GetBytes(snd + rec + sub);
 
                     var result = hmac.ComputeHash(data, 0, data.Length);
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 using System.Web.Mvc;
 using Brarebex.Configuration;
 using Brarebex.EvdaDor.Data;
@@ -122,6 +123,10 @@ namespace Security.Tests.Portal
             // A reply token of one reply: once it is counted, the form is refused; before, a send failure (no SMTP host set) counts nothing.
             string token = SecureMailToken.Create(EmailAddress.Parse("user@local.example"), EmailAddress.Parse("partner@example.org"), "Offer", null, 1, false, container.Resolve<ISecureDataService>(), trace);
             var reply = new EditMailModel(token) { Body = "Thanks" };
+            // The public-link flag, the token's last byte, is signed with the rest.
+            byte[] changed = HttpServerUtility.UrlTokenDecode(token);
+            changed[changed.Length - 1] ^= 1;
+            Assert.Throws<InvalidOperationException>(() => new EditMailModel(HttpServerUtility.UrlTokenEncode(changed)));
             await controller.Edit(reply);
             Assert.Equal(Resources.Mail.Edit.Create_ErrorMailCouldNotBeSent, controller.ModelState[string.Empty].Errors[0].ErrorMessage);
             Assert.Equal(0, reply.RepliesUsed);

@@ -83,20 +83,21 @@ namespace Security.Tests.WebPortal
                 Uri link = url.CreateAbsoluteUri(SafeguardUrl.CreateSecureDataSession(service), new PortalUrls());
                 Assert.StartsWith("https://portal.example.org/app/link?id=", link.AbsoluteUri);
 
-                // Secure mail token: long tokens are cut into segments of 250 characters; the hash covers its fields.
+                // Secure mail token: long tokens are cut into segments of 250 characters; the hash covers its fields, the conversation and the public-link flag included.
                 string token = SecureMailToken.Create(EmailAddress.Parse("sender@example.org"), address, new string('s', 200), null, 2, false, service, new Trace("Tests.SecureMailToken"));
                 Assert.Equal('/', token[250]);
                 using (var reader = new BinaryReader(new MemoryStream(HttpServerUtility.UrlTokenDecode(token.Replace("/", string.Empty)))))
                 {
-                    Assert.Equal(5, reader.ReadInt32());
+                    Assert.Equal(6, reader.ReadInt32());
                     byte[] iv = reader.ReadBytes(8), hash = reader.ReadBytes(20);
                     string sender = reader.ReadString(), recipient = reader.ReadString(), subject = reader.ReadString();
                     long ticks = reader.ReadInt64();
                     int replies = reader.ReadInt32();
-                    Assert.Equal(4, reader.ReadString().Length);
+                    string conversation = reader.ReadString();
+                    Assert.Equal(4, conversation.Length);
                     Assert.Equal(0, reader.ReadByte());
                     Assert.Equal(127, subject.Length);
-                    Func<string, byte[]> hashOf = s => service.GetHMAC(iv).ComputeHash(Encoding.UTF8.GetBytes(sender + recipient + s + ticks + replies));
+                    Func<string, byte[]> hashOf = s => service.GetHMAC(iv).ComputeHash(Encoding.UTF8.GetBytes(sender + recipient + s + ticks + replies + conversation + false));
                     Assert.Equal(hash, hashOf(subject));
                     Assert.NotEqual(hash, hashOf(subject + "x"));
                 }
