@@ -210,6 +210,7 @@ namespace Brarebex.EvdaDor.Net.Smtp
 						return;
 					case DuplicateHeaderOption.Merge:
 						header = header.Merge(existingHeader);
+						_Headers.Remove(existingHeader);
 						break;
 					case DuplicateHeaderOption.Overwrite:
 						RemoveAll((s) => s.Equals(header.Name, StringComparison.OrdinalIgnoreCase));
@@ -222,8 +223,8 @@ namespace Brarebex.EvdaDor.Net.Smtp
 
 			// Inserting at the front makes the newest header win lookups, because TryGetHeader
 			// returns the first name match. With None an existing header of the same name stays in
-			// the list behind the new one. With Merge the merged result goes in front of the
-			// existing header.
+			// the list behind the new one. With Merge the merged result replaces the existing
+			// header.
 			_Headers.Insert(0, header);
 			Changed = true;
 		}

@@ -46,6 +46,18 @@ namespace Security.Tests.Mime
         }
 
         [Fact]
+        public void HeaderAddedTwice_IsMergedIntoOneHeader()
+        {
+            using (var mail = Parse(PlainText))
+            {
+                mail.Headers.Add("X-Test", "a");
+                mail.Headers.Add("X-Test", "b");
+
+                Assert.Equal("a b", Assert.Single(mail.Headers, header => header.Name == "X-Test").RawValue);
+            }
+        }
+
+        [Fact]
         public void ChangedSubjectWithEncodedWords_IsReadBackAsSet()
         {
             string subject = "Grüße? Ja_nein \U0001F600 " + string.Join(" ", Enumerable.Repeat("Grüße", 20));
