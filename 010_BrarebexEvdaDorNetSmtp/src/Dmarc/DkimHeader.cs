@@ -328,9 +328,8 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 		/// </summary>
 		public IReadOnlyCollection<string> SignedHeaders
 		{
-			// This throws when the "h" tag is missing, because Split is called on null; IsValid
-			// catches that and returns false.
-			get { return GetTrimmedParameterValue(SignedHeadersParameterName).Split(ColonSeparator, StringSplitOptions.RemoveEmptyEntries).Select(e => e.Trim()).MaterializeIfRequired(); }
+			// A missing "h" tag gives no signed headers, so IsValid returns false.
+			get { return GetTrimmedParameterValue(SignedHeadersParameterName, string.Empty).Split(ColonSeparator, StringSplitOptions.RemoveEmptyEntries).Select(e => e.Trim()).MaterializeIfRequired(); }
 			set => SetParameterValue(SignedHeadersParameterName, value.Join(":"), HeaderValueQuoting.WhenRequired);
 		}
 
@@ -553,8 +552,8 @@ namespace Brarebex.EvdaDor.Net.Smtp.Dmarc
 
 		public bool IsEquivalent(DkimHeader header)
 		{
-			// A header without "b" or "bh" yields null, and SequenceEqual then throws
-			// ArgumentNullException.
+			// A header without "b" or "bh" yields null, which the span comparison of SequenceEqual
+			// treats as empty.
 			return Version == header.Version
 				   && SignatureAlgorithm == header.SignatureAlgorithm
 				   && SignatureData.SequenceEqual(header.SignatureData)

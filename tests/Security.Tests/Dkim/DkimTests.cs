@@ -162,6 +162,15 @@ namespace Security.Tests.Dkim
                 "dkim-signature:v=1; b=", Encoding.ASCII.GetString(output.ToArray()));
         }
 
+        [Fact]
+        public void HeadersWithoutSignatureBodyHashOrSignedHeaders_AreCompared()
+        {
+            var header = DkimHeader.Parse("v=1; a=rsa-sha256; d=example.com; s=sel");
+
+            Assert.True(header.IsEquivalent(DkimHeader.Parse("v=1; a=rsa-sha256; d=example.com; s=sel")));
+            Assert.False(header.IsEquivalent(DkimHeader.Parse("v=1; a=rsa-sha256; d=example.com; s=sel; bh=AAAA")));
+        }
+
         [Theory]
         [InlineData(DkimCanonicalization.Simple, "\r\n\r\n\r\n", "\r\n")]
         [InlineData(DkimCanonicalization.Relaxed, "\r\n\r\n\r\n", "\r\n")]
