@@ -158,6 +158,13 @@ namespace Brarebex.EvdaDor.Net
                         return new DnsHostNameResult(domainName.ToString(), DnsStatusCode.Refused);
                     }
 
+                    // A negative answer (NXDOMAIN, SERVFAIL, ...) gets the same status as for the
+                    // other record types.
+                    if (item.ReturnCode != ReturnCode.NoError)
+                    {
+                        return new DnsHostNameResult(domainName.ToString(), HandleError<IPAddress>(domainName.ToString(), item.ReturnCode).Status);
+                    }
+
                     // The DNSSEC status is merged across every hop of the CNAME chain; any
                     // disagreement between hops turns the result into Indeterminate.
                     mergedDnsSecResult = MergeDnsSecResult(mergedDnsSecResult, item.DnsSecResult);

@@ -114,6 +114,7 @@ namespace Security.Tests.DnsLookup
                 Assert.Equal(IPAddress.Parse("192.0.2.25"), Assert.Single(host.Result));
                 Assert.Equal("mx.partner.de", host.TargetHostName);
                 Assert.Equal(DnsStatusCode.NoSuchDomain, (await service.TryGetTextEntriesAsync("nothing.partner.de", CancellationToken.None, false, DnsResolverType.Auto)).Status);
+                Assert.Equal(DnsStatusCode.NoSuchDomain, (await service.TryGetHostEntryAsync("nothing.partner.de", CancellationToken.None, false, DnsResolverType.Auto)).Status);
             }
         }
 
