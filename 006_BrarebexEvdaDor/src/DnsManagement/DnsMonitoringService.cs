@@ -163,9 +163,10 @@ namespace Brarebex.EvdaDor.DnsManagement
 					})
 					.ToList();
 				// Lookups start inside the Select; ToList makes every task start once, before they
-				// are awaited.
+				// are awaited. A lookup that failed with an exception is listed as NameServerFailure,
+				// as the periodic check reports it as an error.
 				await InfiniTec.Collection.Generic.TaskExtension.WhenAll(result, e => e.StatusTask, InfiniTec.Collection.Generic.TaskExecutionMode.SafeParallel);
-				return result.Select(e => new DnsEntryStatus(e.Name, e.Category, e.DnsEntry, e.ResourceRecordType, e.StatusTask.Result));
+				return result.Select(e => new DnsEntryStatus(e.Name, e.Category, e.DnsEntry, e.ResourceRecordType, e.StatusTask.IsFaulted ? DnsStatusCode.NameServerFailure : e.StatusTask.Result));
 			}
 		}
 	}

@@ -133,10 +133,12 @@ namespace Security.Tests.DnsLookup
 
                     monitoring.AddRequiredDnsEntry("partner.de", "SPF", DnsEntryType.Text, () => "Sender policy");
                     monitoring.AddRequiredDnsEntry("_dmarc.partner.de", "DMARC", DnsEntryType.Text, () => "Sender policy");
+                    monitoring.AddRequiredDnsEntry("mx.partner.de", "Unchecked", DnsEntryType.None, () => "Sender policy");
                     var statuses = (await monitoring.GetAllAsync(CancellationToken.None)).ToDictionary(e => e.Name, e => e.Status);
 
                     Assert.Equal(DnsStatusCode.Ok, statuses["SPF"]);
                     Assert.Equal(DnsStatusCode.NoSuchDomain, statuses["DMARC"]);
+                    Assert.Equal(DnsStatusCode.NameServerFailure, statuses["Unchecked"]);
                     for (var i = 0; i < 100 && issues.GetIssues().All(e => e.Issue.Id != "DnsEntryMissingIssue__dmarc.partner.de"); i++)
                         await Task.Delay(50);
                     var issue = Assert.Single(issues.GetIssues(), e => e.Issue is DnsEntryMissingIssue);
