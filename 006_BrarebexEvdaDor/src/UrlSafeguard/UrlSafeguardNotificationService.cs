@@ -124,8 +124,8 @@ namespace Brarebex.EvdaDor.UrlSafeguard
         }
 
         /// <summary>
-        /// Because this is async void, every exception after the first await has to be caught
-        /// inside; the try block only covers the send step.
+        /// Because this is async void, every exception has to be caught inside; the try block
+        /// covers rendering the template and the send step.
         /// </summary>
         private async void SendAdministrativeNotification(SendMaliciousUrlVisitedNotificationReplicationArtifact artifact)
         {
@@ -145,12 +145,12 @@ namespace Brarebex.EvdaDor.UrlSafeguard
                 artifact.ClientAddress,
                 previousVisitors);
 
-            MailBuilder mailBuilder = _TemplateService.Value
-                .GetRazorTemplate("MaliciousUrlVisited", model)
-                .CreateMailBuilder(s => Path.Combine(_TemplateService.Value.TemplatePath, s));
-
             try
             {
+                MailBuilder mailBuilder = _TemplateService.Value
+                    .GetRazorTemplate("MaliciousUrlVisited", model)
+                    .CreateMailBuilder(s => Path.Combine(_TemplateService.Value.TemplatePath, s));
+
                 // The recipient's domain is passed so the notification goes to the administrators
                 // who handle that domain.
                 await _UserNotificationConfiguration.Value.SendAdministrativeNotificationAsync(mailBuilder, model.Recipient.Domain);

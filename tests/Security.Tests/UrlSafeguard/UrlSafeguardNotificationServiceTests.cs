@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -54,6 +55,7 @@ namespace Security.Tests.UrlSafeguard
         private sealed class RecordingTemplates : ITemplateService
         {
             public readonly List<(string Name, object Model)> Rendered = new List<(string, object)>();
+            public bool Missing;
 
             private sealed class Template : ITemplate
             {
@@ -67,6 +69,11 @@ namespace Security.Tests.UrlSafeguard
 
             public ITemplate GetRazorTemplate<T>(string templatePath, T model) where T : class
             {
+                if (Missing)
+                {
+                    throw new FileNotFoundException("The template is not in the folder.", templatePath + ".cshtml");
+                }
+
                 lock (Rendered)
                 {
                     Rendered.Add((templatePath, model));
@@ -126,6 +133,29 @@ namespace Security.Tests.UrlSafeguard
             Assert.Equal(new Uri("http://malicious.example/first@example.com"), visited.OriginalUrl);
             Assert.True(visited.HasSinglePreviousVisitor);
             Assert.Equal(yesterday.AddHours(1), Assert.Single(visited.PreviousVisitors).LastVisit.VisitedOn);
+        }
+
+        [Fact]
+        public void AMissingTemplateIsLoggedAndNotThrownFromTheFireAndForgetSend()
+        {
+            var diagnostics = new DiagnosticsService(TestEnvironment.ConfigurationManager);
+            var server = new ServerReplicationService(new Lazy<IDatabaseService>(() => throw new InvalidOperationException("No SQL Server is configured.")),
+                                                      new UncheckedDatabaseMonitor(), diagnostics, new IssueService(TestEnvironment.ConfigurationManager));
+            var notifications = new RecordingNotifications();
+            var service = new UrlSafeguardNotificationService(server, new Lazy<IUserNotificationConfiguration>(() => notifications),
+                                                              new Lazy<ITemplateService>(() => new RecordingTemplates { Missing = true }), diagnostics);
+            var log = new StringWriter();
+            TraceSource trace = diagnostics.TraceCategories.Single(c => c.Name == "URL Safeguard notification").TraceSource;
+            trace.Switch.Level = SourceLevels.Error;
+            trace.Listeners.Add(new TextWriterTraceListener(log));
+
+            // The template is looked up before the first await, so the failure is logged before the batch is acknowledged. An exception
+            // escaping the async void method would end the process (here xunit's synchronization context catches it and fails the test).
+            var batch = new[] { new ArtifactInfo<SendMaliciousUrlVisitedNotificationReplicationArtifact>(Guid.NewGuid(), Visit("first@example.com", (DateTimeOffset.Now.AddDays(-1), "192.0.2.1", false)), "gateway") };
+            service.ProcessSendMaliciousUrlVisitedNotificationReplicationArtifact(new ReplicationData<SendMaliciousUrlVisitedNotificationReplicationArtifact>(batch, server));
+
+            Assert.Contains("Error: 34892 : Sending an administrative notification for visiting a malicious URL failed.", log.ToString());
+            Assert.Empty(notifications.Sent);
         }
     }
 }
