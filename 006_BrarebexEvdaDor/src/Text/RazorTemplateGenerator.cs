@@ -132,10 +132,10 @@ namespace Brarebex.EvdaDor.Text
 					}
 
 					var compilerResults = provider.CompileAssemblyFromSource(BuildCompilerParameters(), new[] { builder.ToString() });
-					if (compilerResults.Errors != null && compilerResults.Errors.Count > 0)
+					if (compilerResults.Errors != null && compilerResults.Errors.HasErrors)
 					{
-						// Any entry in Errors fails, warnings included; the generated source is
-						// attached to the exception.
+						// Only errors fail, warnings do not; the generated source is attached to
+						// the exception.
 						throw new TemplateCompileException(compilerResults.Errors, builder.ToString(), _TemplatePath);
 					}
 

@@ -70,9 +70,9 @@ namespace Security.Tests.Templates
         [Fact]
         public void MailTemplateIsCompiledAndRenderedIntoItsLayoutWithTheModel()
         {
-            // The generator compiles against every assembly loaded in the process and fails on warnings too. Under
-            // Mono, once another test has loaded System.Memory, mcs warns that System.Span is defined twice (in Mono's
-            // mscorlib and in System.Memory), so the template is rendered in an application domain of its own.
+            // The generator compiles against every assembly loaded in the process. Under Mono, once another test has
+            // loaded System.Memory, mcs warns that System.Span is defined twice (in Mono's mscorlib and in System.Memory);
+            // the template is rendered in an application domain of its own, where that warning does not come up.
             AppDomain domain = AppDomain.CreateDomain("Templates", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
@@ -94,6 +94,18 @@ namespace Security.Tests.Templates
                                          .CreateMailBuilder(file => Path.Combine(service.TemplatePath, file));
             AppDomain.CurrentDomain.SetData("subject", builder.Subject);
             AppDomain.CurrentDomain.SetData("html", builder.HtmlBody);
+        }
+
+        [Fact]
+        public void TemplateWhoseCodeOnlyWarnsIsRendered()
+        {
+            // mcs warns CS0219 for the unused variable; the code has no error.
+            File.WriteAllText(Path.Combine(_Folder, "Unused.cshtml"),
+                "@inherits Brarebex.EvdaDor.Text.InternalRazorTemplate<Security.Tests.Templates.WelcomeModel>\n@{ int unused = 1; }\n<p>Hello @Model.Name</p>");
+
+            var output = new StringWriter();
+            _Service.GetRazorTemplate("Unused", new WelcomeModel { Name = "Ann" }).Execute(output);
+            Assert.Contains("<p>Hello Ann</p>", output.ToString());
         }
 
         [Fact]
