@@ -774,6 +774,7 @@ namespace Portal.Controllers
 			public override void Close()
 			{
 				ReplicateEvent();
+				_InnerStream.Dispose();
 				base.Close();
 			}
 

@@ -59,6 +59,13 @@ namespace Security.Tests.Portal
                 Assert.Equal("bytes 23-45/2300", response.Content.Headers.ContentRange.ToString());
                 Assert.Equal(23, response.Content.Headers.ContentLength);
                 Assert.Equal("line 001 of the report\n", await response.Content.ReadAsStringAsync());
+
+                // A personalized link is downloaded through the stream that announces the download; once it is read and closed, the
+                // container is released and can be opened exclusively.
+                controller.Request = new HttpRequestMessage(HttpMethod.Get, "http://portal.example/File/x");
+                response = await controller.Get(HttpServerUtility.UrlTokenEncode(new EncryptedFileId(id, key, "ann@example.com", false).Encrypt(services.SecureData)));
+                Assert.Equal(content, await response.Content.ReadAsByteArrayAsync());
+                File.Open(Path.Combine(services.Root, id, id), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             }
             finally
             {
