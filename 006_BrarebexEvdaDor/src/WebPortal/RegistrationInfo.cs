@@ -16,7 +16,7 @@ namespace Brarebex.EvdaDor.WebPortal
     {
         private const int HashLength = 20;
 
-        private const byte RegistrationInfoVersion = 3;
+        private const byte RegistrationInfoVersion = 4;
 
         /// <summary>
         /// Gets the e-mail address for which the object applies.
@@ -43,7 +43,7 @@ namespace Brarebex.EvdaDor.WebPortal
 
             var hmac = secureDataService.GetHMAC(iv);
 
-            var valueBytes = Encoding.UTF8.GetBytes(MailAddress.Address);
+            var valueBytes = Encoding.UTF8.GetBytes(MailAddress.Address + InvitationType + Expires?.Ticks);
             var hashBytes = hmac.ComputeHash(valueBytes);
 
             byte[] result;
@@ -87,7 +87,7 @@ namespace Brarebex.EvdaDor.WebPortal
             DateTime? expires = version > 2 ? reader.ReadOptional<DateTime?>(r => new DateTime(r.ReadInt64()), null) : default(DateTime?);
 
             var hmac = secureDataService.GetHMAC(iv);
-            var valueBytes = Encoding.UTF8.GetBytes(mailAddressString);
+            var valueBytes = Encoding.UTF8.GetBytes(version > 3 ? mailAddressString + userType + expires?.Ticks : mailAddressString);
 
             if (!hmac.ComputeHash(valueBytes, 0, valueBytes.Length).SequenceEqual(hash) || !EmailAddress.TryParse(mailAddressString, out var mailAddress, false))
             {

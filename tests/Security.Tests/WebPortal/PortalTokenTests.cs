@@ -62,13 +62,15 @@ namespace Security.Tests.WebPortal
                 ISecureDataService service = Service(environment);
                 var address = EmailAddress.Parse("user@example.org");
 
-                // Registration: the address is checked against the HMAC of the token's IV.
+                // Registration: the address, invitation type and expiry are checked against the HMAC of the token's IV.
                 var expires = new DateTime(2030, 1, 2, 3, 4, 5);
                 string registration = new RegistrationInfo(address, InvitationType.AdministratorGeneratedPasswordReset, expires).Export(service);
                 Assert.True(RegistrationInfo.TryParse(registration, service, out RegistrationInfo info));
                 Assert.Equal(new object[] { "user@example.org", InvitationType.AdministratorGeneratedPasswordReset, expires }, new object[] { info.MailAddress.Address, info.InvitationType, info.Expires });
                 // Byte 34 lies in the address (version 4, IV 8, hash 20, length 1 come first).
                 Assert.False(RegistrationInfo.TryParse(Change(registration, 34), service, out info));
+                // The expiry, the last bytes, is signed with the address and the invitation type.
+                Assert.False(RegistrationInfo.TryParse(Change(registration, HttpServerUtility.UrlTokenDecode(registration).Length - 1), service, out info));
                 Assert.Null(info);
 
                 // Safeguarded link: sealed with the session of the fixed salt, opened with the service.
